@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class SlotTooltipCaller : TooltipCaller
+{
+    public ItemSlot slot;
+
+    /// <summary>
+    /// Shows the base tooltip only when the slot is empty.
+    /// </summary>
+    public override void CallTooltip()
+    {
+        if (slot.ItemStack == null)
+        {
+            base.CallTooltip();
+        }
+    }
+}
