@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using static EntityManager;
+using EntityManager;
 
 /// <summary>
 /// One timed step of an ActionInfo; which fields are read depends on type.

@@ -22,7 +22,7 @@ public class Activator : MonoBehaviour, IInteractable, IInspectable
         get
         {
             // No interaction outside the World tab or when interaction is off, whatever the state.
-            if (!worldItem.allowInteraction || MenuManager.Instance.CurrentTab != MenuManager.Tab.World)
+            if (!worldItem.allowInteraction || MenuManager.Instance.CurrentTab != MenuManager.Tab.None)
             {
                 return false;
             }

@@ -3,6 +3,11 @@ using UnityEngine;
 [System.Serializable]
 public class Ammo : Item
 {
+    public enum AmmoType
+    {
+        Arrow
+    }
+
     public GameObject prefab;
     public AmmoType ammoType;
     public int damage;

@@ -75,7 +75,7 @@ public class Arrow : MonoBehaviour
     /// </summary>
     protected virtual void Move()
     {
-        if (movementType == ProjectileType.Straight)
+        if (movementType == ProjectileType.Linear)
         {
             Vector3 translation = direction * Time.deltaTime * speed;
             transform.Translate(translation);

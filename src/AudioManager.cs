@@ -167,7 +167,7 @@ public class AudioManager : MonoBehaviour {
     void LoadBiomeMusic(BiomeID biome, Weather weather) {
         if (BiomeDatabase.Instance.biomes.TryGetValue(biome, out BiomeData biomeData)) {
             switch (weather) {
-                case Weather.Normal:
+                case Weather.Sunny:
                     if (biomeData.biomeMusic) {
                         // The comparison is against the prefab, so a track already playing from
                         // the same prefab is not restarted.

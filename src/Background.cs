@@ -233,7 +233,7 @@ public class Background : MonoBehaviour
         {
             weather = GameManager.Instance.Weather;
         }
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             if (Region.Instance.map.rainType == Map.RainType.AlwaysRain || Region.Instance.map.rainType == Map.RainType.Cloudy)
             {
@@ -265,7 +265,7 @@ public class Background : MonoBehaviour
         {
             case SceneDefinitions.Scene.RegionGenerator:
                 break;
-            case SceneDefinitions.Scene.Map:
+            case SceneDefinitions.Scene.MapEditor:
                 biome = Region.Instance.map.ReferenceBiome;
                 break;
             case SceneDefinitions.Scene.Region:
@@ -382,7 +382,7 @@ public class Background : MonoBehaviour
         for (int i = 0; i < cloudLayers.Length; i++)
         {
             // On the Map scene wind is always Normal; other scenes read the game's current wind.
-            WindForce windSpeed = (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map)
+            WindForce windSpeed = (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                     ? WindForce.Normal
                     : GameManager.Instance.Wind;
             switch (windSpeed)
@@ -415,7 +415,7 @@ public class Background : MonoBehaviour
             BiomeID biome = BiomeID.None;
             switch (SceneDefinitions.Instance.scene)
             {
-                case SceneDefinitions.Scene.Map:
+                case SceneDefinitions.Scene.MapEditor:
                     biome = Region.Instance.map.ReferenceBiome;
                     break;
                 case SceneDefinitions.Scene.Region:

@@ -11,7 +11,7 @@ public static class BiomeGeneration
         NearbyBiome nearbyBiome = Region.Instance.GetNearbyBiome(x);
         // The passed-in biome only matters here. Inside a blend zone it is ignored in favour of
         // the neighbours.
-        if (nearbyBiome.leftBiome == BiomeID.NONE) return GetSurfaceLayer(biome, x, Region.Instance.surfaceLevel);
+        if (nearbyBiome.leftBiome == BiomeID.None) return GetSurfaceLayer(biome, x, Region.Instance.surfaceLevel);
         else return Mathf.Lerp(GetSurfaceLayer(nearbyBiome.leftBiome, x, Region.Instance.surfaceLevel), GetSurfaceLayer(nearbyBiome.rightBiome, x, Region.Instance.surfaceLevel), nearbyBiome.percentage);
     }
     /// <summary>
@@ -21,7 +21,7 @@ public static class BiomeGeneration
     public static float SurfaceLayer(BiomeID biome, int x, RegionGenerator rg)
     {
         NearbyBiome nearbyBiome = rg.GetNearbyBiome(x);
-        if (nearbyBiome.leftBiome == BiomeID.NONE) return GetSurfaceLayer(biome, x, rg.surfaceLevel);
+        if (nearbyBiome.leftBiome == BiomeID.None) return GetSurfaceLayer(biome, x, rg.surfaceLevel);
         else return Mathf.Lerp(GetSurfaceLayer(nearbyBiome.leftBiome, x, rg.surfaceLevel), GetSurfaceLayer(nearbyBiome.rightBiome, x, rg.surfaceLevel), nearbyBiome.percentage);
     }
     /// <summary>
@@ -76,13 +76,13 @@ public static class BiomeGeneration
     public static float LowLayer(BiomeID biome, int x)
     {
         NearbyBiome nearbyBiome = Region.Instance.GetNearbyBiome(x);
-        if (nearbyBiome.leftBiome == BiomeID.NONE) return GetLowLayer(biome, x, Region.Instance.surfaceLevel);
+        if (nearbyBiome.leftBiome == BiomeID.None) return GetLowLayer(biome, x, Region.Instance.surfaceLevel);
         else return Mathf.Lerp(GetLowLayer(nearbyBiome.leftBiome, x, Region.Instance.surfaceLevel), GetLowLayer(nearbyBiome.rightBiome, x, Region.Instance.surfaceLevel), nearbyBiome.percentage);
     }
     public static float LowLayer(BiomeID biome, int x, RegionGenerator rg)
     {
         NearbyBiome nearbyBiome = rg.GetNearbyBiome(x);
-        if (nearbyBiome.leftBiome == BiomeID.NONE) return GetLowLayer(biome, x, rg.surfaceLevel);
+        if (nearbyBiome.leftBiome == BiomeID.None) return GetLowLayer(biome, x, rg.surfaceLevel);
         else return Mathf.Lerp(GetLowLayer(nearbyBiome.leftBiome, x, rg.surfaceLevel), GetLowLayer(nearbyBiome.rightBiome, x, rg.surfaceLevel), nearbyBiome.percentage);
     }
     /// <summary>

@@ -41,7 +41,7 @@ public class Chair : MonoBehaviour, IInteractable
         {
             // Sit offset depends on which way the chair faces; both offsets are relative to the
             // chair position.
-            if (worldItem.Side == WorldItem.WorldSide.Left)
+            if (worldItem.Side == SideDirection.Left)
                 return (Vector2)transform.position + leftSitPosition;
             else
                 return (Vector2)transform.position + rightSitPosition;

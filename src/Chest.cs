@@ -358,7 +358,7 @@ public class Chest : MonoBehaviour, IInteractable, ICustomData, MapEditor.IInspe
     public void LoadFromStream(BinaryReader reader, byte version)
     {
         // si estamos en la scene de inicio, los cofres se guardan en el array itemsToSpawn
-        if (version < 4 && SceneDefinitions.Instance.scene == Scene.StartScene)
+        if (version < 4 && SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             // leemos los items y los añadimos al itemsToSpawn
             for (int i = 0; i < size; ++i)

@@ -752,7 +752,7 @@ public partial class Chunk : MonoBehaviour
         // are removed from this section directly.
         if (region.map != null && region.map.TryGetMapBlockData(region.GetPlanetPosition(this, x, y), out mapBlockData))
         {
-          region.map.SetBackBlock(BlockID.None, region.GetPlanetPosition(this, x, y), true, generatePickupIfDestroyed, playParticleIfDestroyed);
+          region.map.SetBackBlock((ushort)BlockID.None, region.GetPlanetPosition(this, x, y), true, generatePickupIfDestroyed, playParticleIfDestroyed);
         }
         else
         {
@@ -787,7 +787,7 @@ public partial class Chunk : MonoBehaviour
     }
     else
     {
-      if (registeredBlocks[x, y].type != MarkedType.Normal)
+      if (registeredBlocks[x, y].type != MarkedType.None)
       {
         return registeredBlocks[x, y].worldItem.Damage(damage, side);
       }
@@ -822,7 +822,7 @@ public partial class Chunk : MonoBehaviour
             MapBlockData mapBlockData;
             if (region.map != null && region.map.TryGetMapBlockData(region.GetPlanetPosition(this, x, y), out mapBlockData))
             {
-              region.map.SetFrontBlock(BlockID.None, region.GetPlanetPosition(this, x, y), false, generatePickupIfDestroyed, playParticleIfDestroyed);
+              region.map.SetFrontBlock((ushort)BlockID.None, region.GetPlanetPosition(this, x, y), false, generatePickupIfDestroyed, playParticleIfDestroyed);
             }
             else
             {
@@ -883,7 +883,7 @@ public partial class Chunk : MonoBehaviour
         return false;
       }
 
-      if (region.GetRegisteredBlock(this, originX + currentMarkedBlock.x, originY + currentMarkedBlock.y).type != MarkedType.Normal)
+      if (region.GetRegisteredBlock(this, originX + currentMarkedBlock.x, originY + currentMarkedBlock.y).type != MarkedType.None)
       {
         if (ignore == null || region.GetRegisteredBlock(this, originX + currentMarkedBlock.x, originY + currentMarkedBlock.y).worldItem != ignore)
         {
@@ -1120,7 +1120,7 @@ public partial class Chunk : MonoBehaviour
       {
         // Front blocks skip cells held by items unless the cell is a building cell or the block
         // being placed is air or empty.
-        if (GetBuilding(x, y) || id == BlockID.AirBlock || id == BlockID.None || registeredBlocks[x, y].type == MarkedType.Normal)
+        if (GetBuilding(x, y) || id == BlockID.AirBlock || id == BlockID.None || registeredBlocks[x, y].type == MarkedType.None)
         {
           Block block = ItemDatabase.Instance.GetItem<Block>((int)id);
           if (block.renderType != Block.RenderType.BlockTip ||

@@ -49,7 +49,7 @@ public partial class Chunk : MonoBehaviour
 
             // The registered item takes priority over any block in the same cell. Pickup and
             // particle flags are not applied to it here.
-            if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region && block.type != ItemType.None)
+            if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region && block.type != MarkedType.None)
             {
                 RemoveItem(block.worldItem, true, true, true);
                 return true;
@@ -462,7 +462,7 @@ public partial class Chunk : MonoBehaviour
 
                 // In Level scenes, a cell with options is rendered even when it has no block or
                 // light.
-                if (blocks[x, y] > 0 || mapLight[x, y] > 0 || (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Level && options[x, y] > 0))
+                if (blocks[x, y] > 0 || mapLight[x, y] > 0 || (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor && options[x, y] > 0))
                 {
                     RenderBlock(x, y, false);
                     if (blocks[x, y] > 0)
@@ -479,7 +479,7 @@ public partial class Chunk : MonoBehaviour
                     // opaque and all four neighbours are that same block, so it cannot show. The
                     // neighbour reads cross chunk borders, which is why edge edits also mark the
                     // adjacent chunks.
-                    if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Level || blocks[x, y] == 0 || def.transparent ||
+                    if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor || blocks[x, y] == 0 || def.transparent ||
                         region.GetBlock(this, x, y + 1) != (BlockID)blocks[x, y] ||
                         region.GetBlock(this, x, y - 1) != (BlockID)blocks[x, y] ||
                         region.GetBlock(this, x - 1, y) != (BlockID)blocks[x, y] ||

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Drawing;
 
 public partial class Chunk : MonoBehaviour
 {
@@ -230,7 +229,7 @@ public partial class Chunk : MonoBehaviour
 			// The sorting order steps by 3 per orderId. orderId 4 maps to 12, leaving 13 and 14
 			// unused before orderId 5.
 			if (isBack)
-				targetRenderer = RendererPool.Instance.GetRenderer((GetBuilding(x, y)) ? ChunkRenderer.SortingLayer.BehindTileBuilding : ChunkRenderer.SortingLayer.BehindTile, (item.orderId) * 3, region.TerrainLayer, ChunkId);
+				targetRenderer = RendererPool.Instance.GetRenderer((GetBuilding(x, y)) ? ChunkRenderer.SortingLayer.BuildingBackground : ChunkRenderer.SortingLayer.TerrainBackground, (item.orderId) * 3, region.TerrainLayer, ChunkId);
 			else
 			{
 				if (item.platform)
@@ -239,7 +238,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				else
 				{
-					targetRenderer = RendererPool.Instance.GetRenderer((GetBuilding(x, y)) ? ChunkRenderer.SortingLayer.TileBuilding : ChunkRenderer.SortingLayer.Tile, (item.orderId) * 3, region.TerrainLayer, ChunkId);
+					targetRenderer = RendererPool.Instance.GetRenderer((GetBuilding(x, y)) ? ChunkRenderer.SortingLayer.Building : ChunkRenderer.SortingLayer.Terrain, (item.orderId) * 3, region.TerrainLayer, ChunkId);
 				}
 			}
 
@@ -383,14 +382,14 @@ public partial class Chunk : MonoBehaviour
 				{
 					// A test of the form `bits != (bits | B)` is true when bit B is clear, and
 					// `bits == (bits | B)` when it is set. The tests below read that way.
-					if (equalBits != (equalBits | Bitmask.BITMASK_S) && equalBits != (equalBits | Bitmask.BITMASK_W) && equalBits != (equalBits | 16))
-						if (equalBits == (equalBits | 64) && equalBits != (equalBits | 128) || (halfU_NW && equalBits != (equalBits | Bitmask.BITMASK_E) && equalBits != (equalBits | Bitmask.BITMASK_N)))
+					if (equalBits != (equalBits | Bitmask.S) && equalBits != (equalBits | Bitmask.W) && equalBits != (equalBits | 16))
+						if (equalBits == (equalBits | 64) && equalBits != (equalBits | 128) || (halfU_NW && equalBits != (equalBits | Bitmask.E) && equalBits != (equalBits | Bitmask.N)))
 						{
 							diagonalSelected = true;
 							bool NW_Erong = false, NW_Wrong = false;
 							if (equalBits != (equalBits | 64))
 								NW_Erong = true;
-							else if (!halfU_NW && equalBits != (equalBits | Bitmask.BITMASK_E))
+							else if (!halfU_NW && equalBits != (equalBits | Bitmask.E))
 								NW_Wrong = true;
 							if (NW_Erong)
 								uv = item.border.Random_dlcNW(seed);
@@ -403,14 +402,14 @@ public partial class Chunk : MonoBehaviour
 
 				if (!diagonalSelected && item.border.hasNorthDiagonals)
 				{
-					if (equalBits != (equalBits | Bitmask.BITMASK_S) && equalBits != (equalBits | Bitmask.BITMASK_E) && equalBits != (equalBits | 32))
-						if (equalBits == (equalBits | 128) && equalBits != (equalBits | 64) || (halfU_NE && equalBits != (equalBits | Bitmask.BITMASK_W) && equalBits != (equalBits | Bitmask.BITMASK_N)))
+					if (equalBits != (equalBits | Bitmask.S) && equalBits != (equalBits | Bitmask.E) && equalBits != (equalBits | 32))
+						if (equalBits == (equalBits | 128) && equalBits != (equalBits | 64) || (halfU_NE && equalBits != (equalBits | Bitmask.W) && equalBits != (equalBits | Bitmask.N)))
 						{
 							diagonalSelected = true;
 							bool NE_Erong = false, NE_Wrong = false;
 							if (equalBits != (equalBits | 128))
 								NE_Wrong = true;
-							else if (!halfU_NE && equalBits != (equalBits | Bitmask.BITMASK_W))
+							else if (!halfU_NE && equalBits != (equalBits | Bitmask.W))
 								NE_Erong = true;
 							if (NE_Erong)
 								uv = item.border.Random_dlcNE(seed);
@@ -426,19 +425,19 @@ public partial class Chunk : MonoBehaviour
 				// and lrcN when open on both.
 				if (!diagonalSelected)
 				{
-					if ((equalBits == (equalBits | Bitmask.BITMASK_W) && equalBits == (equalBits | Bitmask.BITMASK_E)) || ((equalBits == (equalBits | Bitmask.BITMASK_W) && equalBits == (equalBits | 32)) && halfU_NW) || ((equalBits == (equalBits | Bitmask.BITMASK_E) && equalBits == (equalBits | 16)) && halfU_NE) || (halfU_NW && halfU_NE))
+					if ((equalBits == (equalBits | Bitmask.W) && equalBits == (equalBits | Bitmask.E)) || ((equalBits == (equalBits | Bitmask.W) && equalBits == (equalBits | 32)) && halfU_NW) || ((equalBits == (equalBits | Bitmask.E) && equalBits == (equalBits | 16)) && halfU_NE) || (halfU_NW && halfU_NE))
 					{
 						uv = item.border.Random_tN(seed);
 					}
-					else if (equalBits != (equalBits | Bitmask.BITMASK_W) && (equalBits == (equalBits | Bitmask.BITMASK_E) || halfU_NW))
+					else if (equalBits != (equalBits | Bitmask.W) && (equalBits == (equalBits | Bitmask.E) || halfU_NW))
 					{
 						uv = item.border.Random_lcN(seed);
 					}
-					else if (equalBits != (equalBits | Bitmask.BITMASK_E) && (equalBits == (equalBits | Bitmask.BITMASK_W) || halfU_NE))
+					else if (equalBits != (equalBits | Bitmask.E) && (equalBits == (equalBits | Bitmask.W) || halfU_NE))
 					{
 						uv = item.border.Random_rcN(seed);
 					}
-					else if (equalBits != (equalBits | Bitmask.BITMASK_W) && equalBits != (equalBits | Bitmask.BITMASK_E))
+					else if (equalBits != (equalBits | Bitmask.W) && equalBits != (equalBits | Bitmask.E))
 					{
 						uv = item.border.Random_lrcN(seed);
 					}
@@ -508,7 +507,7 @@ public partial class Chunk : MonoBehaviour
 
 					if (item.border != null)
 					{
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_N))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.N))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -525,7 +524,7 @@ public partial class Chunk : MonoBehaviour
 
 						if (item.border.hasSides)
 						{
-							if (equalBits != (equalBits | Bitmask.BITMASK_W))
+							if (equalBits != (equalBits | Bitmask.W))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -540,7 +539,7 @@ public partial class Chunk : MonoBehaviour
 								AddUVs(borderRenderer, uv, null, shading);
 							}
 
-							if (equalBits != (equalBits | Bitmask.BITMASK_E))
+							if (equalBits != (equalBits | Bitmask.E))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -574,7 +573,7 @@ public partial class Chunk : MonoBehaviour
 
 					if (item.border != null)
 					{
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_S))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.S))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -591,7 +590,7 @@ public partial class Chunk : MonoBehaviour
 
 						if (item.border.hasSides)
 						{
-							if (equalBits != (equalBits | Bitmask.BITMASK_W))
+							if (equalBits != (equalBits | Bitmask.W))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -606,7 +605,7 @@ public partial class Chunk : MonoBehaviour
 								AddUVs(borderRenderer, uv, null, shading);
 							}
 
-							if (equalBits != (equalBits | Bitmask.BITMASK_E))
+							if (equalBits != (equalBits | Bitmask.E))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -640,7 +639,7 @@ public partial class Chunk : MonoBehaviour
 
 					if (item.border != null)
 					{
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_N))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.N))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -656,7 +655,7 @@ public partial class Chunk : MonoBehaviour
 						}
 
 						// hasNorth gates the south border as well as the north one.
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_S))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.S))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -671,7 +670,7 @@ public partial class Chunk : MonoBehaviour
 							AddUVs(borderRenderer, uv, null, shading);
 						}
 
-						if (item.border.hasSides && equalBits != (equalBits | Bitmask.BITMASK_W))
+						if (item.border.hasSides && equalBits != (equalBits | Bitmask.W))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -704,7 +703,7 @@ public partial class Chunk : MonoBehaviour
 
 					if (item.border != null)
 					{
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_N))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.N))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -719,7 +718,7 @@ public partial class Chunk : MonoBehaviour
 							AddUVs(borderRenderer, uv, null, shading);
 						}
 
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_S))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.S))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -734,7 +733,7 @@ public partial class Chunk : MonoBehaviour
 							AddUVs(borderRenderer, uv, null, shading);
 						}
 
-						if (item.border.hasSides && equalBits != (equalBits | Bitmask.BITMASK_E))
+						if (item.border.hasSides && equalBits != (equalBits | Bitmask.E))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -792,12 +791,12 @@ public partial class Chunk : MonoBehaviour
 									// east cell is empty and forms a NW diagonal. Both matching
 									// gives dNW, only W gives drcNW, only E gives dlcNW, and
 									// neither gives dlrcNW.
-									if (!isBack && currentCoverageID != CoverageID.EMPTY)
+									if (!isBack && currentCoverageID != CoverageID.None)
 									{
 										CoverageID coverageW = region.GetCoverage(this, x - 1, y - 1);
 										CoverageID coverageE = region.GetCoverage(this, x + 1, y);
 
-										if (coverageE == CoverageID.EMPTY && region.IsDiagonalNW(this, x + 1, y + 1, item, false))
+										if (coverageE == CoverageID.None && region.IsDiagonalNW(this, x + 1, y + 1, item, false))
 											coverageE = region.GetCoverage(this, x + 1, y + 1);
 
 										if (coverageW == currentCoverageID && coverageE == currentCoverageID)
@@ -851,11 +850,11 @@ public partial class Chunk : MonoBehaviour
 									// This mirrors the NW case. W is read at (x - 1, y), falling
 									// back to (x - 1, y + 1) when that cell is empty and forms an
 									// NE diagonal. E is read at (x + 1, y - 1).
-									if (!isBack && currentCoverageID != CoverageID.EMPTY)
+									if (!isBack && currentCoverageID != CoverageID.None)
 									{
 										CoverageID coverageW = region.GetCoverage(this, x - 1, y);
 
-										if (coverageW == CoverageID.EMPTY && region.IsDiagonalNE(this, x - 1, y + 1, item, false))
+										if (coverageW == CoverageID.None && region.IsDiagonalNE(this, x - 1, y + 1, item, false))
 											coverageW = region.GetCoverage(this, x - 1, y + 1);
 
 										CoverageID coverageE = region.GetCoverage(this, x + 1, y - 1);
@@ -963,7 +962,7 @@ public partial class Chunk : MonoBehaviour
 						}
 						else
 						{
-							if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_N))
+							if (item.border.hasNorth && equalBits != (equalBits | Bitmask.N))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -978,7 +977,7 @@ public partial class Chunk : MonoBehaviour
 								AddUVs(borderRenderer, uv, null, shading);
 							}
 
-							if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_S))
+							if (item.border.hasNorth && equalBits != (equalBits | Bitmask.S))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -995,7 +994,7 @@ public partial class Chunk : MonoBehaviour
 
 							if (item.border.hasSides)
 							{
-								if (equalBits != (equalBits | Bitmask.BITMASK_W))
+								if (equalBits != (equalBits | Bitmask.W))
 								{
 									GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1010,7 +1009,7 @@ public partial class Chunk : MonoBehaviour
 									AddUVs(borderRenderer, uv, null, shading);
 								}
 
-								if (equalBits != (equalBits | Bitmask.BITMASK_E))
+								if (equalBits != (equalBits | Bitmask.E))
 								{
 									GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1277,7 +1276,7 @@ public partial class Chunk : MonoBehaviour
 					{
 						bool diagonalSW = region.IsDiagonalSW(this, x - 1, y + 1, item, isBack);
 
-						if (alreadyMatched != (alreadyMatched | 16) && equalBits != (equalBits | Bitmask.BITMASK_W) && (!(equalBits == (equalBits | 16)) || diagonalSW))
+						if (alreadyMatched != (alreadyMatched | 16) && equalBits != (equalBits | Bitmask.W) && (!(equalBits == (equalBits | 16)) || diagonalSW))
 						{
 							// The upper half of the west side is drawn in four cases: next to a SW
 							// diagonal at (x - 1, y + 1), after the SW external corner (64), after
@@ -1310,7 +1309,7 @@ public partial class Chunk : MonoBehaviour
 
 						bool diagonalSE = region.IsDiagonalSE(this, x + 1, y + 1, item, isBack);
 
-						if (alreadyMatched != (alreadyMatched | 32) && equalBits != (equalBits | Bitmask.BITMASK_E) && (!(equalBits == (equalBits | 32)) || diagonalSE))
+						if (alreadyMatched != (alreadyMatched | 32) && equalBits != (equalBits | Bitmask.E) && (!(equalBits == (equalBits | 32)) || diagonalSE))
 						{
 							if (diagonalSE || alreadyMatched == (alreadyMatched | 128) || alreadyMatched == (alreadyMatched | 512) || region.IsDiagonalNE(this, x + 1, y - 1, item, isBack))
 							{
@@ -1396,7 +1395,7 @@ public partial class Chunk : MonoBehaviour
 					// halves set 8192.
 					if (alreadyMatched != (alreadyMatched | 2))
 					{
-						if (alreadyMatched != (alreadyMatched | 4) && alreadyMatched != (alreadyMatched | 64) && alreadyMatched != (alreadyMatched | 256) && equalBits != (equalBits | Bitmask.BITMASK_W))
+						if (alreadyMatched != (alreadyMatched | 4) && alreadyMatched != (alreadyMatched | 64) && alreadyMatched != (alreadyMatched | 256) && equalBits != (equalBits | Bitmask.W))
 						{
 							uv = item.mask.tW[0];
 							alreadyMatched |= 16384;
@@ -1416,7 +1415,7 @@ public partial class Chunk : MonoBehaviour
 							AddTriangles(targetRenderer);
 						}
 
-						if (alreadyMatched != (alreadyMatched | 8) && alreadyMatched != (alreadyMatched | 128) && alreadyMatched != (alreadyMatched | 512) && equalBits != (equalBits | Bitmask.BITMASK_E))
+						if (alreadyMatched != (alreadyMatched | 8) && alreadyMatched != (alreadyMatched | 128) && alreadyMatched != (alreadyMatched | 512) && equalBits != (equalBits | Bitmask.E))
 						{
 							uv = item.mask.tE[0];
 							alreadyMatched |= 32768;
@@ -1549,19 +1548,19 @@ public partial class Chunk : MonoBehaviour
 					// all four open it is 0.40625 square.
 					if (BitmaskSides.CheckNotExternalCorners(alreadyMatched))
 					{
-						if (equalBits != (equalBits | Bitmask.BITMASK_N))
+						if (equalBits != (equalBits | Bitmask.N))
 							currentSize.y -= 0.046875f;
-						if (equalBits != (equalBits | Bitmask.BITMASK_S))
+						if (equalBits != (equalBits | Bitmask.S))
 						{
 							startPos.y += 0.046875f;
 							currentSize.y -= 0.046875f;
 						}
-						if (equalBits != (equalBits | Bitmask.BITMASK_W))
+						if (equalBits != (equalBits | Bitmask.W))
 						{
 							startPos.x += 0.046875f;
 							currentSize.x -= 0.046875f;
 						}
-						if (equalBits != (equalBits | Bitmask.BITMASK_E))
+						if (equalBits != (equalBits | Bitmask.E))
 							currentSize.x -= 0.046875f;
 
 						AddCenter(targetRenderer, uv, item, startPos.x, startPos.y, currentSize.x, currentSize.y, shading);
@@ -1613,7 +1612,7 @@ public partial class Chunk : MonoBehaviour
 							// wide and 0.25 tall. It loses 0.046875 at the bottom when S differs.
 							currentSize.x = 0.40625f;
 							currentSize.y = 0.25f;
-							if (equalBits != (equalBits | Bitmask.BITMASK_S))
+							if (equalBits != (equalBits | Bitmask.S))
 							{
 								startPos.y += 0.046875f;
 								currentSize.y -= 0.046875f;
@@ -1626,7 +1625,7 @@ public partial class Chunk : MonoBehaviour
 							startPos.y += 0.25f;
 							currentSize.x = 0.40625f;
 							currentSize.y = 0.25f;
-							if (equalBits != (equalBits | Bitmask.BITMASK_N))
+							if (equalBits != (equalBits | Bitmask.N))
 							{
 								currentSize.y -= 0.046875f;
 							}
@@ -1638,7 +1637,7 @@ public partial class Chunk : MonoBehaviour
 							startPos.y += 0.046875f;
 							currentSize.x = 0.25f;
 							currentSize.y = 0.40625f;
-							if (equalBits != (equalBits | Bitmask.BITMASK_E))
+							if (equalBits != (equalBits | Bitmask.E))
 							{
 								currentSize.x -= 0.046875f;
 							}
@@ -1649,7 +1648,7 @@ public partial class Chunk : MonoBehaviour
 							startPos.y += 0.046875f;
 							currentSize.x = 0.25f;
 							currentSize.y = 0.40625f;
-							if (equalBits != (equalBits | Bitmask.BITMASK_W))
+							if (equalBits != (equalBits | Bitmask.W))
 							{
 								startPos.x += 0.046875f;
 								currentSize.x -= 0.046875f;
@@ -1689,8 +1688,8 @@ public partial class Chunk : MonoBehaviour
 							// extraChecking widens the second rectangle to 0.25 when E matches. W
 							// is true when S matches, and then both rectangles start at drawY
 							// instead of inset by 0.046875.
-							bool extraChecking = (equalBits == (equalBits | Bitmask.BITMASK_E));
-							bool W = (equalBits == (equalBits | Bitmask.BITMASK_S));
+							bool extraChecking = (equalBits == (equalBits | Bitmask.E));
+							bool W = (equalBits == (equalBits | Bitmask.S));
 
 							startPos.x += 0.046875f;
 							currentSize.x = 0.203125f;
@@ -1724,8 +1723,8 @@ public partial class Chunk : MonoBehaviour
 							// For a single NE corner, when W matches the first rectangle starts at
 							// drawX and is 0.25 wide. The second then starts 0.25 further on and
 							// narrows by 0.046875.
-							bool extraChecking = (equalBits == (equalBits | Bitmask.BITMASK_W));
-							bool W = (equalBits == (equalBits | Bitmask.BITMASK_S));
+							bool extraChecking = (equalBits == (equalBits | Bitmask.W));
+							bool W = (equalBits == (equalBits | Bitmask.S));
 
 							if (extraChecking)
 								currentSize.x = 0.25f;
@@ -1764,8 +1763,8 @@ public partial class Chunk : MonoBehaviour
 						{
 							// For a single SW corner, the second rectangle drops by 0.203125 to
 							// start at drawY + 0.046875.
-							bool extraChecking = (equalBits == (equalBits | Bitmask.BITMASK_E));
-							bool W = (equalBits == (equalBits | Bitmask.BITMASK_N));
+							bool extraChecking = (equalBits == (equalBits | Bitmask.E));
+							bool W = (equalBits == (equalBits | Bitmask.N));
 
 							startPos.x += 0.046875f;
 							startPos.y += 0.25f;
@@ -1798,8 +1797,8 @@ public partial class Chunk : MonoBehaviour
 						{
 							// For a single SE corner, the second rectangle rises by 0.203125 above
 							// the first.
-							bool extraChecking = (equalBits == (equalBits | Bitmask.BITMASK_W));
-							bool E = (equalBits == (equalBits | Bitmask.BITMASK_N));
+							bool extraChecking = (equalBits == (equalBits | Bitmask.W));
+							bool E = (equalBits == (equalBits | Bitmask.N));
 
 							if (extraChecking)
 								currentSize.x = 0.25f;
@@ -1847,7 +1846,7 @@ public partial class Chunk : MonoBehaviour
 						// The border pass draws one strip per side whose neighbour differs, just
 						// outside the tile edge and shifted by the border offsets. Heights and
 						// widths come from the chosen UV.
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_N))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.N))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1863,7 +1862,7 @@ public partial class Chunk : MonoBehaviour
 						}
 
 						//South
-						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.BITMASK_S))
+						if (item.border.hasNorth && equalBits != (equalBits | Bitmask.S))
 						{
 							GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1881,7 +1880,7 @@ public partial class Chunk : MonoBehaviour
 						if (item.border.hasSides)
 						{
 							//West (left)
-							if (equalBits != (equalBits | Bitmask.BITMASK_W))
+							if (equalBits != (equalBits | Bitmask.W))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1897,7 +1896,7 @@ public partial class Chunk : MonoBehaviour
 							}
 
 							//East (right)
-							if (equalBits != (equalBits | Bitmask.BITMASK_E))
+							if (equalBits != (equalBits | Bitmask.E))
 							{
 								GetBorderRenderer(item, ref borderRenderer, GetBuilding(x, y), isBack);
 
@@ -1921,7 +1920,7 @@ public partial class Chunk : MonoBehaviour
 
 			// Coverage is drawn on the front layer only. It is skipped after any diagonal, since a
 			// diagonal draws its own coverage or none. It still runs after a three-side end.
-			if (!isBack && !ExternalCornersRendered && currentCoverageID != CoverageID.EMPTY)
+			if (!isBack && !ExternalCornersRendered && currentCoverageID != CoverageID.None)
 			{
 				if (diagonalComplementRenderer == null)
 					if (!chunkRenderers.TryGetValue((int)currentCoverageID, out diagonalComplementRenderer))
@@ -1938,12 +1937,12 @@ public partial class Chunk : MonoBehaviour
 				// side).
 				CoverageID coverageW = region.GetCoverage(this, x - 1, y);
 
-				if (coverageW == CoverageID.EMPTY && region.IsDiagonalNE(this, x - 1, y + 1, item, false))
+				if (coverageW == CoverageID.None && region.IsDiagonalNE(this, x - 1, y + 1, item, false))
 					coverageW = region.GetCoverage(this, x - 1, y + 1);
 
 				CoverageID coverageE = region.GetCoverage(this, x + 1, y);
 
-				if (coverageE == CoverageID.EMPTY && region.IsDiagonalNW(this, x + 1, y + 1, item, false))
+				if (coverageE == CoverageID.None && region.IsDiagonalNW(this, x + 1, y + 1, item, false))
 					coverageE = region.GetCoverage(this, x + 1, y + 1);
 
 				// Cap variants: both neighbours matching gives tN, only W gives rcN, only E gives
@@ -2140,7 +2139,7 @@ public partial class Chunk : MonoBehaviour
 			{
 				// As a fallback, one strip is drawn per side whose occlusion bit is clear. Each
 				// strip runs 0.25 into the tile and 0.28125 past its edge.
-				if (occlusionBits != (occlusionBits | Bitmask.BITMASK_N))
+				if (occlusionBits != (occlusionBits | Bitmask.N))
 				{
 					uv = ItemDatabase.Instance.shadowMask.tN[0];
 
@@ -2153,7 +2152,7 @@ public partial class Chunk : MonoBehaviour
 					AddTriangles(occlusionRenderer);
 				}
 
-				if (occlusionBits != (occlusionBits | Bitmask.BITMASK_S))
+				if (occlusionBits != (occlusionBits | Bitmask.S))
 				{
 					uv = ItemDatabase.Instance.shadowMask.tS[0];
 
@@ -2166,7 +2165,7 @@ public partial class Chunk : MonoBehaviour
 					AddTriangles(occlusionRenderer);
 				}
 
-				if (occlusionBits != (occlusionBits | Bitmask.BITMASK_W))
+				if (occlusionBits != (occlusionBits | Bitmask.W))
 				{
 					uv = ItemDatabase.Instance.shadowMask.tW[0];
 
@@ -2179,7 +2178,7 @@ public partial class Chunk : MonoBehaviour
 					AddTriangles(occlusionRenderer);
 				}
 
-				if (occlusionBits != (occlusionBits | Bitmask.BITMASK_E))
+				if (occlusionBits != (occlusionBits | Bitmask.E))
 				{
 					uv = ItemDatabase.Instance.shadowMask.tE[0];
 
@@ -2199,7 +2198,7 @@ public partial class Chunk : MonoBehaviour
 
 		OreID currentOreID = (OreID)ores[x, y];
 
-		if (!isBack && currentOreID != OreID.EMPTY)
+		if (!isBack && currentOreID != OreID.None)
 		{
 			// Ore renderers are keyed by the ore id in the shared dictionary. The borderRenderer
 			// variable is reused here for the ore quads.

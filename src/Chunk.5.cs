@@ -14,7 +14,7 @@ public partial class Chunk : MonoBehaviour
 		AddVertice(renderer, new Vector3(xx, yy + 0.5f));
 		AddVertice(renderer, new Vector3(xx + 0.5f, yy + 0.5f));
 		// region.map is dereferenced whenever the scene is MainMenu, so it must be non-null there.
-		AddColors(renderer, SceneDefinitions.Instance.scene == Scene.MainMenu || region.map != null ? region.map.GetLightColor(mapLight[x, y]) : GetLightColor(mapLight[x, y]));
+		AddColors(renderer, SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Menu || region.map != null ? region.map.GetLightColor(mapLight[x, y]) : GetLightColor(mapLight[x, y]));
 		renderer.uvs.Add(new Vector4(0, 0, 0, 0));
 		renderer.uvs.Add(new Vector4(1, 0, 0, 0));
 		renderer.uvs.Add(new Vector4(0, 1, 0, 0));
@@ -779,17 +779,17 @@ public partial class Chunk : MonoBehaviour
 				}
 				else if (isBuilding)
 				{
-					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.backBuild : ChunkRenderer.SortingLayer.build, block.orderId * 3 + 1, region.TerrainLayer, ChunkId);
+					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.BuildingBackgroundBorder : ChunkRenderer.SortingLayer.BuildingBorder, block.orderId * 3 + 1, region.TerrainLayer, ChunkId);
 				}
 				else if (block.platform)
 				{
 					// A front platform border goes on the down-passthrough layer; every other
 					// border goes on the terrain layer.
-					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.back : ChunkRenderer.SortingLayer.platform, block.orderId * 3 + 1, isBack ? region.TerrainLayer : region.DownPassthroughLayer, ChunkId);
+					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.TerrainBackgroundBorder : ChunkRenderer.SortingLayer.Platform, block.orderId * 3 + 1, isBack ? region.TerrainLayer : region.DownPassthroughLayer, ChunkId);
 				}
 				else
 				{
-					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.back : ChunkRenderer.SortingLayer.terrain, block.orderId * 3 + 1, region.TerrainLayer, ChunkId);
+					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.TerrainBackgroundBorder : ChunkRenderer.SortingLayer.TerrainBorder, block.orderId * 3 + 1, region.TerrainLayer, ChunkId);
 				}
 				// Only the insert is locked; the TryGetValue above runs outside the lock, so two
 				// concurrent callers can both miss and the second Add then throws on the duplicate

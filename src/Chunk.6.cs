@@ -157,8 +157,8 @@ public partial class Chunk : MonoBehaviour
                     BlockID bottomBlockID = region.GetBlock(this, x, y - 1);
                     // The state of the cells above and below is only used to choose slope shapes.
                     // A BlockID of 0 means air and is never looked up.
-                    bool topBlockPlatform = topBlockID > 0 ? ItemDatabase.Instance.GetItem<Block>(topBlockID).platform : false;
-                    bool bottomBlockPlatform = bottomBlockID > 0 ? ItemDatabase.Instance.GetItem<Block>(bottomBlockID).platform : false;
+                    bool topBlockPlatform = topBlockID > 0 ? ItemDatabase.Instance.GetItem<Block>((int)topBlockID).platform : false;
+                    bool bottomBlockPlatform = bottomBlockID > 0 ? ItemDatabase.Instance.GetItem<Block>((int)bottomBlockID).platform : false;
 
                     // Platform blocks only test the two top slope shapes. Bottom slopes and
                     // single-block colliders apply to non-platform blocks only.
@@ -480,7 +480,7 @@ public partial class Chunk : MonoBehaviour
                     BlockID blockDown = region.GetBlock(this, x, y - 1);
                     // Liquid can pass into air or into platform blocks, but not into other solid
                     // blocks.
-                    if (blockDown == 0 || (blockDown != BlockID.None && ItemDatabase.Instance.GetItem<Block>(blockDown).platform))
+                    if (blockDown == 0 || (blockDown != BlockID.None && ItemDatabase.Instance.GetItem<Block>((int)blockDown).platform))
                     {
                         // The amount moved is what exceeds the stable split of the combined mass.
                         // It is clamped to at most the per-frame cap and the mass present.
@@ -509,9 +509,9 @@ public partial class Chunk : MonoBehaviour
                         int massDiffRight = startY - region.GetLiquid(this, x + 1, y).mass;
 
                         BlockID blockLeft = region.GetBlock(this, x - 1, y);
-                        bool canFlowLeft = (blockLeft == 0 || (blockLeft != BlockID.None && ItemDatabase.Instance.GetItem<Block>(blockLeft).platform)) && massDiffLeft > 0;
+                        bool canFlowLeft = (blockLeft == 0 || (blockLeft != BlockID.None && ItemDatabase.Instance.GetItem<Block>((int)blockLeft).platform)) && massDiffLeft > 0;
                         BlockID blockRight = region.GetBlock(this, x + 1, y);
-                        bool canFlowRight = (blockRight == 0 || (blockRight != BlockID.None && ItemDatabase.Instance.GetItem<Block>(blockRight).platform)) && massDiffRight > 0;
+                        bool canFlowRight = (blockRight == 0 || (blockRight != BlockID.None && ItemDatabase.Instance.GetItem<Block>((int)blockRight).platform)) && massDiffRight > 0;
 
                         if (canFlowLeft)
                         {
@@ -550,7 +550,7 @@ public partial class Chunk : MonoBehaviour
 
                         /* Flow up */
                         BlockID blockUp = region.GetBlock(this, x, y + 1);
-                        if (!stable && (blockUp == 0 || (blockUp != BlockID.None && ItemDatabase.Instance.GetItem<Block>(blockUp).platform)))
+                        if (!stable && (blockUp == 0 || (blockUp != BlockID.None && ItemDatabase.Instance.GetItem<Block>((int)blockUp).platform)))
                         {
                             // Only mass above the stable Down split of the combined total is
                             // pushed upward.
@@ -566,7 +566,7 @@ public partial class Chunk : MonoBehaviour
                             continue;
 
                         /* Slowly drain outside */
-                        if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Main)
+                        if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Menu)
                         {
                             // In the Main scene, liquid more than 10 cells below the map origin's
                             // y is never drained. Anything above that with no back block loses up

@@ -6,15 +6,6 @@ public partial class Chunk : MonoBehaviour
 	List<ChunkCollider> colliders = new List<ChunkCollider>();
 
 	/// <summary>
-	/// Values for marking which side of a liquid cell is held in place; this file never reads them.
-	/// </summary>
-	enum StableLiquid
-	{
-		Up,
-		Down
-	}
-
-	/// <summary>
 	/// Emits the mesh for one liquid cell at chunk-local (x, y). A filled cell with support drawn
 	/// in a filled column returns early with a full quad. A cell whose top is open and that rests
 	/// on support gets a surface quad with a sloped top. Any other cell draws nothing and may emit

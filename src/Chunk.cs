@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Map;
+using static Map;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -628,7 +628,7 @@ public partial class Chunk : MonoBehaviour
         region.EnqueueLoad(this);
     }
 
-    public void LoadFromMap(Map.Map map)
+    public void LoadFromMap(Map map)
     {
         bool mapEditorScene = SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor;
 
@@ -906,7 +906,7 @@ public partial class Chunk : MonoBehaviour
         EntitiesLoaded = true;
     }
 
-    public void LoadItemsAndEntitiesFromMap(Map.Map map)
+    public void LoadItemsAndEntitiesFromMap(Map map)
     {
         for (int y = 0; y < chunkSize; y++)
         {

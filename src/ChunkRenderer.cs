@@ -139,7 +139,7 @@ public class ChunkRenderer : MonoBehaviour
         // in the pool.
         gameObject.SetActive(false);
         meshRendererShadow.enabled = false;
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             // Must use the same currentLayer that SetLayer added under, or the editor keeps a
             // stale reference to a pooled renderer.
@@ -174,7 +174,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Terrain;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -191,7 +191,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -206,7 +206,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Terrain;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -221,7 +221,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -235,7 +235,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Platform;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -249,7 +249,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = false;
                 currentLayer = SortingLayer.Ore;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -263,7 +263,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Coverage;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -278,7 +278,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = true;
                 useExtraValues = false;
                 currentLayer = SortingLayer.Water;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -293,7 +293,7 @@ public class ChunkRenderer : MonoBehaviour
                 useExtraValues = true;
 
                 currentLayer = SortingLayer.Blocked;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -307,7 +307,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.MusicMark;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -321,7 +321,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.ShowName;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -334,7 +334,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.NotSpawn;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -347,7 +347,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.BuildingMark;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -361,7 +361,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Terrain;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -375,7 +375,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -388,7 +388,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.Terrain;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -401,7 +401,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = true;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -417,7 +417,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = false;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -431,7 +431,7 @@ public class ChunkRenderer : MonoBehaviour
                 useColors = false;
                 useExtraValues = false;
                 currentLayer = SortingLayer.TerrainBackground;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -446,7 +446,7 @@ public class ChunkRenderer : MonoBehaviour
                 useExtraValues = false;
 
                 currentLayer = SortingLayer.MapLightMark;
-                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 {
                     MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                 }
@@ -476,7 +476,7 @@ public class ChunkRenderer : MonoBehaviour
                     useColors = false;
                     useExtraValues = true;
                     currentLayer = SortingLayer.AirBlock;
-                    if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+                    if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                     {
                         MapEditor.MapEditorManager.Instance.blockLayers[currentLayer].Add(this);
                     }
@@ -519,7 +519,7 @@ public class ChunkRenderer : MonoBehaviour
         if (useColors)
             meshFilter.mesh.SetColors(colors);
 
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditorScene)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             // In the editor a rebuilt chunk takes the visibility of its group, so hidden layers
             // stay hidden after updates.

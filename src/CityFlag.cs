@@ -32,7 +32,7 @@ public class CityFlag : MonoBehaviour, IInteractable, ICustomData, IInspectable
     {
         get
         {
-            if (worldItem.allowInteraction && MenuManager.Instance.CurrentTab == MenuManager.Tab.World && string.IsNullOrEmpty(City.cityName))
+            if (worldItem.allowInteraction && MenuManager.Instance.CurrentTab == MenuManager.Tab.None && string.IsNullOrEmpty(City.cityName))
             {
                 return true;
             }
@@ -123,7 +123,7 @@ public class CityFlag : MonoBehaviour, IInteractable, ICustomData, IInspectable
 
         // A load with an empty nation name leaves City null, so Start builds a fresh unnamed one;
         // MakeMap never resolves cities.
-        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MakeMap && !string.IsNullOrEmpty(nationName))
+        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor && !string.IsNullOrEmpty(nationName))
         {
             City = CityManager.Instance.GetCity(cityName);
         }

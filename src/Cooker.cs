@@ -621,7 +621,7 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
         }
 
         // Window contents are saved when it closes, except in an unloaded region.
-        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.UnloadedRegion)
+        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor)
         {
             if (Region.Instance.map != null)
                 worldItem.SaveInMapChanges();

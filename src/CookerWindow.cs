@@ -3,7 +3,6 @@ using System.Collections;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 
 /// <summary>
 /// Window that mirrors a Cooker's fuel, to-cook and cooked stacks into UI slots while open and

@@ -632,7 +632,7 @@ public class CraftWindow : Window
 
             for (float timer = 0; timer < craftTime; timer += Time.deltaTime)
             {
-                craftBar.value = Utility.Utils.NormalizeClamped(timer, 0f, craftTime);
+                craftBar.value = Utils.NormalizeClamped(timer, 0f, craftTime);
                 
                 yield return null;
             }

@@ -67,7 +67,7 @@ public class Dialogue
     public void Start(string dialogueName, IActor caller)
     {
         // The Menu tab stays open; any other open tab is closed for the dialogue.
-        if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Menu)
+        if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Quit)
             MenuManager.Instance.CurrentTab = MenuManager.Tab.None;
 
         dialogueZoom = true;
@@ -107,7 +107,7 @@ public class Dialogue
     /// </summary>
     public void Start(string dialogueName, string actorCaller, bool zoom, bool actorsLookAtPlayer)
     {
-        if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Menu)
+        if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Quit)
             MenuManager.Instance.CurrentTab = MenuManager.Tab.None;
 
         dialogueZoom = zoom;

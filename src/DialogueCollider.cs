@@ -54,7 +54,7 @@ public class DialogueCollider : MonoBehaviour, IPointerEnterHandler, IPointerExi
     {
         // Talking needs the game in Playing state, a normal and non-aggressive entity, and a
         // dialogue name; the hover check uses the same conditions.
-        if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == EntityManager.State.Normal && !ai.IsAggressive)
+        if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == EntityManager.Entity.State.Normal && !ai.IsAggressive)
         {
             if (controller.CanStartConversation)
             {
@@ -68,7 +68,7 @@ public class DialogueCollider : MonoBehaviour, IPointerEnterHandler, IPointerExi
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == EntityManager.State.Normal && !ai.IsAggressive)
+        if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == EntityManager.Entity.State.Normal && !ai.IsAggressive)
         {
             if (controller.CanStartConversation)
             {

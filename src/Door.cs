@@ -154,7 +154,7 @@ public class Door : MonoBehaviour, IInteractable, ICustomData, MapEditor.IInspec
         if (markToSave)
         {
             // In an unloaded region there are no loaded chunks, so the map is saved directly.
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.UnloadedRegion)
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 WorldItem.SaveInMap();
             else if (Region.Instance.map != null)
                 WorldItem.SaveInMapChanges();
@@ -178,7 +178,7 @@ public class Door : MonoBehaviour, IInteractable, ICustomData, MapEditor.IInspec
 
         if (markToSave)
         {
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.UnloadedRegion)
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
                 WorldItem.SaveInMap();
             else if (Region.Instance.map != null)
                 WorldItem.SaveInMapChanges();

@@ -361,7 +361,7 @@ public class Dryer : MonoBehaviour, IInteractable, ICustomData, ICustomActivatio
             skeleton.state.SetAnimation(0, l_closeAnim, false);
         }
 
-        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.UnloadedRegion)
+        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor)
         {
             if (Region.Instance.map != null)
                 worldItem.SaveInMapChanges();

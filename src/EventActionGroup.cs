@@ -130,7 +130,7 @@ public class EventActionGroup
                 case EventAction.ActionType.SetActive:
                     // Registered-block lookup: only blocks that carry a world item can be switched
                     // on or off.
-                    ChunkBlock cb = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked cb = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                     if(cb.worldItem != null)
                     {
                         if((bool)actions[i].value2)
@@ -394,21 +394,21 @@ public class EventActionGroup
                     GameManager.Instance.ScreenSetDark();
                     break;
                 case EventAction.ActionType.SetInteractable:
-                    ChunkBlock cb3 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked cb3 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                     if (cb3.worldItem != null)
                     {
                         cb3.worldItem.AllowInteraction = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetLocked:
-                    ChunkBlock cb4 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked cb4 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                     if (cb4.worldItem != null && cb4.worldItem.lockable != null)
                     {
                         cb4.worldItem.lockable.Locked = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetPermission:
-                    ChunkBlock cb6 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked cb6 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                     if (cb6.worldItem != null && cb6.worldItem.permissible != null)
                     {
                         cb6.worldItem.permissible.Permission = (bool)actions[i].value2;
@@ -418,7 +418,7 @@ public class EventActionGroup
                     var interactee = GameManager.Instance.GetEntity((string)actions[i].value1);
                     if (interactee != null)
                     {
-                        ChunkBlock cb5 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked cb5 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         // The object is only used when it currently allows interaction. A missing
                         // actor or object skips the action without logging.
                         if (cb5.worldItem != null && cb5.worldItem.IsInteractable)
@@ -623,7 +623,7 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        ChunkBlock cb9 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked cb9 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         if (cb9.worldItem != null && cb9.worldItem.IsContainer)
                         {
                             cb9.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
@@ -634,7 +634,7 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        ChunkBlock cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         if (cb10.worldItem != null && cb10.worldItem.IsContainer)
                         {
                             cb10.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
@@ -643,7 +643,7 @@ public class EventActionGroup
                     }
                 case EventAction.ActionType.ClearContainer:
                     {
-                        ChunkBlock cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         if (cb10.worldItem != null && cb10.worldItem.IsContainer)
                         {
                             cb10.worldItem.container.ClearContainer();

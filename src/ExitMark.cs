@@ -64,7 +64,7 @@ public class ExitMark : MonoBehaviour, MapEditor.IInspectable
         inspector.AddField(this, nameof(ID));
         inspector.AddField(this, nameof(scene));
         inspector.AddField(this, nameof(startID));
-        inspector.AddConditions("Open Condition", openCondition);
+        inspector.AddConditions("Open Condition", openCondition, null);
     }
 
     private void Delete()
@@ -110,7 +110,7 @@ public class ExitMark : MonoBehaviour, MapEditor.IInspectable
             {
                 color.a += Time.deltaTime;
                 sprite.color = color;
-                if (GameManager.Instance.State == GameManager.GameState.Game && GameManager.Instance.player.Entity.CurrentState != EntityManager.Entity.State.Dead && cInput.GetKeyDown("Up"))
+                if (GameManager.Instance.State == GameState.Playing && GameManager.Instance.player.Entity.CurrentState != EntityManager.Entity.State.Dead && cInput.GetKeyDown("Up"))
                 {
                     if (openCondition.Check())
                     {
@@ -150,7 +150,7 @@ public class ExitMark : MonoBehaviour, MapEditor.IInspectable
             {
                 color.a -= Time.deltaTime;
                 sprite.color = color;
-                if (GameManager.Instance.State == GameManager.GameState.Game && cInput.GetKeyDown("Up"))
+                if (GameManager.Instance.State == GameState.Playing && cInput.GetKeyDown("Up"))
                 {
                     if (openCondition.Check())
                     {

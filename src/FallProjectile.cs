@@ -29,8 +29,8 @@ public class FallProjectile : MonoBehaviour, ICustomActivation, IInspectable
 
         damageInfo = DamageInfoFactory.Create(0, DamageType.Physical, null, HitPower.Strong, hitSound);
 
-        // Physics stays off in MakeMap and for inactive items until Activate is called.
-        if (worldItem.active && SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MakeMap)
+        // Physics stays off in the map editor and for inactive items until Activate is called.
+        if (worldItem.active && SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor)
         {
             rb.simulated = true;
         }

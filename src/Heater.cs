@@ -336,7 +336,7 @@ public class Heater : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
             skeleton.state.SetAnimation(0, l_closeAnim, false);
         // Outside the Game scene the change is saved into the map when one is loaded, otherwise
         // the chunk is marked for saving.
-        if(SceneDefinitions.Instance.scene != SceneDefinitions.Scene.Game){
+        if(SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor){
             if(Region.Instance.map != null){
                 worldItem.SaveInMapChanges();
             }

@@ -52,7 +52,7 @@ public class HotkeyViewer : MonoBehaviour {
     }
 
     private void Update(){
-        if(GameManager.Instance.State != GameManager.GameState.SINGLEPLAYER) {
+        if(GameManager.Instance.State != GameState.Playing) {
             group.alpha = 0;
             return;
         }
@@ -79,7 +79,7 @@ public class HotkeyViewer : MonoBehaviour {
             chunkBlock.chunk &&
             !PointerOverCanvas.over &&
             GameManager.Instance.player.Entity.CheckAllowedDistance(6) &&
-            blockItem.type != BlockItemEnum.None
+            blockItem.type != MarkedType.None
         ) {
             if(blockItem.worldItem.IsInteractable && blockItem.worldItem.interactable.HaveInteraction){
                 // The text is rebuilt only when the prompt was hidden or the target changed, so it

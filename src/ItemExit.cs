@@ -121,7 +121,7 @@ public class ItemExit : MonoBehaviour, ICustomData, IInspectable, IPermission, I
 	IEnumerator ActiveEffect() {
 		// Runs once per frame while the player stays inside the trigger.
 		while (true) {
-			if (GameManager.Instance.State == MainStates.Game &&
+			if (GameManager.Instance.State == GameState.Playing &&
 				GameManager.Instance.player.Entity.CurrentState != EntityManager.Entity.State.Dead &&
 				cInput.GetKeyDown("Up")) {
 				// Lock is checked before permission. An exit with an empty scene or startID does

@@ -50,7 +50,7 @@ public class LightningStrike : MonoBehaviour
 		lightning.Calculate();
 		hitGlow.Play();
 		particles.Play();
-		AudioManager.Instance.SpawnAndPlay(lightningSound, position, randomPitch: false);
+		AudioManager.Instance.SpawnAndPlay(lightningSound, position);
 		StartCoroutine(Light());
 	}
 
@@ -62,7 +62,7 @@ public class LightningStrike : MonoBehaviour
 		lightning.Calculate();
 		hitGlow.Play();
 		particles.Play();
-		AudioManager.Instance.SpawnAndPlay(lightningSound, end, randomPitch: false);
+		AudioManager.Instance.SpawnAndPlay(lightningSound, end);
 		StartCoroutine(Light());
 	}
 

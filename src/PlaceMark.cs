@@ -828,22 +828,22 @@ public class PlaceMark : MonoBehaviour
                 bool located = false;
 
                 //isDiagonalNW
-                if (block.border.hasNorthDiagonals && mask != (mask | Bitmask.south) && mask != (mask | Bitmask.west) && mask != (mask | Bitmask.northWest))
+                if (block.border.hasNorthDiagonals && mask != (mask | Bitmask.S) && mask != (mask | Bitmask.W) && mask != (mask | Bitmask.NW))
                 {
                     // The same block below-left but not below-right, or a diagonal continuing
                     // up-right, makes this a NW slope piece.
-                    if (mask == (mask | Bitmask.southWest) && mask != (mask | Bitmask.southEast) || isNW && mask != (mask | Bitmask.east) && mask != (mask | Bitmask.north))
+                    if (mask == (mask | Bitmask.SW) && mask != (mask | Bitmask.SE) || isNW && mask != (mask | Bitmask.E) && mask != (mask | Bitmask.N))
                     {
                         bool left = false, right = false;
 
                         // Without a south-west neighbour the slope is capped on the left.
                         // Otherwise, with no diagonal and no east neighbour, it is capped on the
                         // right. Otherwise the plain slope tile is used.
-                        if (mask != (mask | Bitmask.southWest))
+                        if (mask != (mask | Bitmask.SW))
                         {
                             left = true;
                         }
-                        else if (!isNW && mask != (mask | Bitmask.east))
+                        else if (!isNW && mask != (mask | Bitmask.E))
                         {
                             right = true;
                         }
@@ -865,17 +865,17 @@ public class PlaceMark : MonoBehaviour
                 }
 
                 //isDiagonalNE
-                if (!located && block.border.hasNorthDiagonals && mask != (mask | Bitmask.south) && mask != (mask | Bitmask.east) && mask != (mask | Bitmask.northEast))
+                if (!located && block.border.hasNorthDiagonals && mask != (mask | Bitmask.S) && mask != (mask | Bitmask.E) && mask != (mask | Bitmask.NE))
                 {
-                    if (mask == (mask | Bitmask.southEast) && mask != (mask | Bitmask.southWest) || isNE && mask != (mask | Bitmask.west) && mask != (mask | Bitmask.north))
+                    if (mask == (mask | Bitmask.SE) && mask != (mask | Bitmask.SW) || isNE && mask != (mask | Bitmask.W) && mask != (mask | Bitmask.N))
                     {
                         bool left = false, right = false;
 
-                        if (mask != (mask | Bitmask.southEast))
+                        if (mask != (mask | Bitmask.SE))
                         {
                             right = true;
                         }
-                        else if (!isNE && mask != (mask | Bitmask.west))
+                        else if (!isNE && mask != (mask | Bitmask.W))
                         {
                             left = true;
                         }
@@ -902,22 +902,22 @@ public class PlaceMark : MonoBehaviour
                     // A middle tile is used when the strip continues on both sides, counting a
                     // diagonal neighbour as a continuation. Then come a left cap, a right cap, or
                     // caps on both ends.
-                    if (mask == (mask | Bitmask.west) && mask == (mask | Bitmask.east)
-                        || (mask == (mask | Bitmask.west) && mask == (mask | Bitmask.northEast)) && isNW
-                        || (mask == (mask | Bitmask.east) && mask == (mask | Bitmask.northWest)) && isNE
+                    if (mask == (mask | Bitmask.W) && mask == (mask | Bitmask.E)
+                        || (mask == (mask | Bitmask.W) && mask == (mask | Bitmask.NE)) && isNW
+                        || (mask == (mask | Bitmask.E) && mask == (mask | Bitmask.NW)) && isNE
                         || isNE && isNW)
                     {
                         uv = block.border.Random_tN(seed);
                     }
-                    else if (mask != (mask | Bitmask.west) && (mask == (mask | Bitmask.east) || isNW))
+                    else if (mask != (mask | Bitmask.W) && (mask == (mask | Bitmask.E) || isNW))
                     {
                         uv = block.border.Random_lcN(seed);
                     }
-                    else if (mask != (mask | Bitmask.east) && (mask == (mask | Bitmask.west) || isNE))
+                    else if (mask != (mask | Bitmask.E) && (mask == (mask | Bitmask.W) || isNE))
                     {
                         uv = block.border.Random_rcN(seed);
                     }
-                    else if (mask != (mask | Bitmask.west) && mask != (mask | Bitmask.east))
+                    else if (mask != (mask | Bitmask.W) && mask != (mask | Bitmask.E))
                     {
                         uv = block.border.Random_lrcN(seed);
                     }
@@ -1007,7 +1007,7 @@ public class PlaceMark : MonoBehaviour
                         if (block.border != null)
                         {
                             //North
-                            if (block.border.hasNorth && mask != (mask | Bitmask.north))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.N))
                             {
                                 uv = block.border.Random_tN(seed);
 
@@ -1023,7 +1023,7 @@ public class PlaceMark : MonoBehaviour
                             if (block.border.hasSides)
                             {
                                 //Sides
-                                if (mask != (mask | Bitmask.west))
+                                if (mask != (mask | Bitmask.W))
                                 {
                                     uv = block.border.Random_tW(seed);
 
@@ -1036,7 +1036,7 @@ public class PlaceMark : MonoBehaviour
 
                                     AddBorderUVs(uv, isBack);
                                 }
-                                if (mask != (mask | Bitmask.east))
+                                if (mask != (mask | Bitmask.E))
                                 {
                                     uv = block.border.Random_tE(seed);
 
@@ -1077,7 +1077,7 @@ public class PlaceMark : MonoBehaviour
                         if (block.border != null)
                         {
                             //South
-                            if (block.border.hasNorth && mask != (mask | Bitmask.south))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.S))
                             {
                                 uv = block.border.Random_tS(seed);
 
@@ -1095,7 +1095,7 @@ public class PlaceMark : MonoBehaviour
                             if (block.border.hasSides)
                             {
                                 //Sides
-                                if (mask != (mask | Bitmask.west))
+                                if (mask != (mask | Bitmask.W))
                                 {
                                     uv = block.border.Random_tW(seed);
 
@@ -1108,7 +1108,7 @@ public class PlaceMark : MonoBehaviour
 
                                     AddBorderUVs(uv, isBack);
                                 }
-                                if (mask != (mask | Bitmask.east))
+                                if (mask != (mask | Bitmask.E))
                                 {
                                     uv = block.border.Random_tE(seed);
 
@@ -1149,7 +1149,7 @@ public class PlaceMark : MonoBehaviour
                         if (block.border != null)
                         {
                             //North
-                            if (block.border.hasNorth && mask != (mask | Bitmask.north))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.N))
                             {
                                 uv = block.border.Random_tN(seed);
 
@@ -1162,7 +1162,7 @@ public class PlaceMark : MonoBehaviour
 
                                 AddBorderUVs(uv, isBack);
                             }
-                            if (block.border.hasNorth && mask != (mask | Bitmask.south))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.S))
                             {
                                 uv = block.border.Random_tS(seed);
 
@@ -1175,7 +1175,7 @@ public class PlaceMark : MonoBehaviour
 
                                 AddBorderUVs(uv, isBack);
                             }
-                            if (block.border.hasSides && mask != (mask | Bitmask.west))
+                            if (block.border.hasSides && mask != (mask | Bitmask.W))
                             {
                                 //West
                                 uv = block.border.Random_tW(seed);
@@ -1216,7 +1216,7 @@ public class PlaceMark : MonoBehaviour
                         if (block.border != null)
                         {
                             //North
-                            if (block.border.hasNorth && mask != (mask | Bitmask.north))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.N))
                             {
                                 uv = block.border.Random_tN(seed);
 
@@ -1229,7 +1229,7 @@ public class PlaceMark : MonoBehaviour
 
                                 AddBorderUVs(uv, isBack);
                             }
-                            if (block.border.hasNorth && mask != (mask | Bitmask.south))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.S))
                             {
                                 uv = block.border.Random_tS(seed);
 
@@ -1242,7 +1242,7 @@ public class PlaceMark : MonoBehaviour
 
                                 AddBorderUVs(uv, isBack);
                             }
-                            if (block.border.hasSides && mask != (mask | Bitmask.east))
+                            if (block.border.hasSides && mask != (mask | Bitmask.E))
                             {
                                 //East
                                 uv = block.border.Random_tE(seed);
@@ -1562,7 +1562,7 @@ public class PlaceMark : MonoBehaviour
                             else
                             {
                                 //North
-                                if(block.border.hasNorth && mask != (mask | Bitmask.north))
+                                if(block.border.hasNorth && mask != (mask | Bitmask.N))
                                 {
                                     uv = block.border.Random_tN(seed);
 
@@ -1575,7 +1575,7 @@ public class PlaceMark : MonoBehaviour
 
                                     AddBorderUVs(uv, isBack);
                                 }
-                                if (block.border.hasNorth && mask != (mask | Bitmask.south))
+                                if (block.border.hasNorth && mask != (mask | Bitmask.S))
                                 {
                                     uv = block.border.Random_tS(seed);
 
@@ -1591,7 +1591,7 @@ public class PlaceMark : MonoBehaviour
                                 if (block.border.hasSides)
                                 {
                                     //Sides
-                                    if (mask != (mask | Bitmask.west))
+                                    if (mask != (mask | Bitmask.W))
                                     {
                                         uv = block.border.Random_tW(seed);
 
@@ -1604,7 +1604,7 @@ public class PlaceMark : MonoBehaviour
 
                                         AddBorderUVs(uv, isBack);
                                     }
-                                    if (mask != (mask | Bitmask.east))
+                                    if (mask != (mask | Bitmask.E))
                                     {
                                         uv = block.border.Random_tE(seed);
 
@@ -1642,7 +1642,7 @@ public class PlaceMark : MonoBehaviour
                         //North
                         if (Bitmask.CheckN(mask))
                         {
-                            b |= BitmaskSides.north;
+                            b |= BitmaskSides.N;
 
                             uv = block.mask.Random_tN(seed);
 
@@ -1664,7 +1664,7 @@ public class PlaceMark : MonoBehaviour
                         //South
                         if (Bitmask.CheckS(mask))
                         {
-                            b |= BitmaskSides.south;
+                            b |= BitmaskSides.S;
 
                             uv = block.mask.Random_tS(seed);
 
@@ -1686,7 +1686,7 @@ public class PlaceMark : MonoBehaviour
                         //West
                         if (Bitmask.CheckW(mask))
                         {
-                            b |= BitmaskSides.west;
+                            b |= BitmaskSides.W;
 
                             uv = block.mask.Random_tW(seed);
 
@@ -1708,7 +1708,7 @@ public class PlaceMark : MonoBehaviour
                         //East
                         if (Bitmask.CheckE(mask))
                         {
-                            b |= BitmaskSides.east;
+                            b |= BitmaskSides.E;
 
                             uv = block.mask.Random_tE(seed);
 
@@ -1737,7 +1737,7 @@ public class PlaceMark : MonoBehaviour
                         {
                             if (Bitmask.CheckForbiddenNW(mask))
                             {
-                                b |= BitmaskSides.northWest;
+                                b |= BitmaskSides.ceNW;
 
                                 uv = block.mask.Random_ceNW(seed);
 
@@ -1758,7 +1758,7 @@ public class PlaceMark : MonoBehaviour
                             }
                             if (Bitmask.CheckForbiddenNE(mask))
                             {
-                                b |= BitmaskSides.northEast;
+                                b |= BitmaskSides.ceNE;
 
                                 uv = block.mask.Random_ceNE(seed);
 
@@ -1779,7 +1779,7 @@ public class PlaceMark : MonoBehaviour
                             }
                             if (Bitmask.CheckForbiddenSW(mask))
                             {
-                                b |= BitmaskSides.southWest;
+                                b |= BitmaskSides.ceSW;
 
                                 uv = block.mask.Random_ceSW(seed);
 
@@ -1800,7 +1800,7 @@ public class PlaceMark : MonoBehaviour
                             }
                             if (Bitmask.CheckForbiddenSE(mask))
                             {
-                                b |= BitmaskSides.southEast;
+                                b |= BitmaskSides.ceSE;
 
                                 uv = block.mask.Random_ceSE(seed);
 
@@ -1825,7 +1825,7 @@ public class PlaceMark : MonoBehaviour
 
                         //------------Start Checking Internal Corners-------------
 
-                        if (b != (b | BitmaskSides.southWest))
+                        if (b != (b | BitmaskSides.ceSW))
                         {
                             if (Bitmask.CheckInternalCornerNW(mask) && !IsDiagonalNW(x - 1, y - 1, block, toPlace, isBack))
                             {
@@ -1874,7 +1874,7 @@ public class PlaceMark : MonoBehaviour
                         }
                         // The NE and SW internal corners are skipped next to an external SE
                         // corner.
-                        if (b != (b | BitmaskSides.southEast))
+                        if (b != (b | BitmaskSides.ceSE))
                         {
                             if (Bitmask.CheckInternalCornerNE(mask) && !IsDiagonalNE(x + 1, y - 1, block, toPlace, isBack))
                             {
@@ -1924,16 +1924,16 @@ public class PlaceMark : MonoBehaviour
 
                         //-----------Start Checking Half Sides--------------
 
-                        if (b != (b | BitmaskSides.north))
+                        if (b != (b | BitmaskSides.N))
                         {
                             //Upper half of west side
                             bool diagonalSW = IsDiagonalSW(x - 1, y + 1, block, toPlace, isBack);
                             // The upper half of the west edge is needed when the west is open, no
                             // NW corner was drawn, and either the NW cell is open or the cell
                             // above-left is a SW slope.
-                            if (b != (b | BitmaskSides.northWest) && mask != (mask | Bitmask.west) && (mask != (mask | Bitmask.northWest) || diagonalSW))
+                            if (b != (b | BitmaskSides.ceNW) && mask != (mask | Bitmask.W) && (mask != (mask | Bitmask.NW) || diagonalSW))
                             {
-                                if (diagonalSW || b == (b | BitmaskSides.southWest) || b == (b | 256) || IsDiagonalNW(x - 1, y - 1, block, toPlace, isBack))
+                                if (diagonalSW || b == (b | BitmaskSides.ceSW) || b == (b | 256) || IsDiagonalNW(x - 1, y - 1, block, toPlace, isBack))
                                 {
                                     b |= 16384; // half west
 
@@ -1964,9 +1964,9 @@ public class PlaceMark : MonoBehaviour
 
                             //Upper half of east side
                             bool diagonalSE = IsDiagonalSE(x + 1, y + 1, block, toPlace, isBack);
-                            if (b != (b | BitmaskSides.northEast) && mask != (mask | Bitmask.east) && (mask != (mask | Bitmask.northEast) || diagonalSE))
+                            if (b != (b | BitmaskSides.ceNE) && mask != (mask | Bitmask.E) && (mask != (mask | Bitmask.NE) || diagonalSE))
                             {
-                                if (diagonalSE || b == (b | BitmaskSides.southEast) || b == (b | 512) || IsDiagonalNE(x + 1, y - 1, block, toPlace, isBack))
+                                if (diagonalSE || b == (b | BitmaskSides.ceSE) || b == (b | 512) || IsDiagonalNE(x + 1, y - 1, block, toPlace, isBack))
                                 {
                                     b |= 32768; // half east
 
@@ -1994,7 +1994,7 @@ public class PlaceMark : MonoBehaviour
                             }
 
                             //Left half of north side
-                            if (b != (b | BitmaskSides.northWest))
+                            if (b != (b | BitmaskSides.ceNW))
                             {
                                 // Which left-half test applies depends on whether the cell
                                 // above-left is a NE slope.
@@ -2026,7 +2026,7 @@ public class PlaceMark : MonoBehaviour
                             }
 
                             //Right half of north side
-                            if (b != (b | BitmaskSides.northEast))
+                            if (b != (b | BitmaskSides.ceNE))
                             {
                                 if (IsDiagonalNW(x + 1, y + 1, block, toPlace, isBack) ? Bitmask.CheckRightHalfN_diagonal(mask) : Bitmask.CheckRightHalfN(mask))
                                 {
@@ -2056,10 +2056,10 @@ public class PlaceMark : MonoBehaviour
                             }
                         }
 
-                        if (b != (b | BitmaskSides.south))
+                        if (b != (b | BitmaskSides.S))
                         {
                             //Lower half of west side
-                            if (b != (b | BitmaskSides.west) && b != (b | 256) && b != (b | BitmaskSides.southWest) && mask != (mask | Bitmask.west))
+                            if (b != (b | BitmaskSides.W) && b != (b | 256) && b != (b | BitmaskSides.ceSW) && mask != (mask | Bitmask.W))
                             {
                                 b |= 16384; // half west
 
@@ -2086,7 +2086,7 @@ public class PlaceMark : MonoBehaviour
                             }
 
                             //Lower half of east side
-                            if (b != (b | BitmaskSides.east) && b != (b | 512) && b != (b | BitmaskSides.southEast) && mask != (mask | Bitmask.east))
+                            if (b != (b | BitmaskSides.E) && b != (b | 512) && b != (b | BitmaskSides.ceSE) && mask != (mask | Bitmask.E))
                             {
                                 b |= 32768; // half east
 
@@ -2196,21 +2196,21 @@ public class PlaceMark : MonoBehaviour
                         // from 0 and size 0.453125 by 0.453125.
                         if (BitmaskSides.CheckNotExternalCorners(b))
                         {
-                            if (mask != (mask | Bitmask.north))
+                            if (mask != (mask | Bitmask.N))
                             {
                                 cySize -= 0.046875f;
                             }
-                            if (mask != (mask | Bitmask.south))
+                            if (mask != (mask | Bitmask.S))
                             {
                                 cy += 0.046875f;
                                 cySize -= 0.046875f;
                             }
-                            if (mask != (mask | Bitmask.west))
+                            if (mask != (mask | Bitmask.W))
                             {
                                 cx += 0.046875f;
                                 cxSize -= 0.046875f;
                             }
-                            if (mask != (mask | Bitmask.east))
+                            if (mask != (mask | Bitmask.E))
                             {
                                 cxSize -= 0.046875f;
                             }
@@ -2220,7 +2220,7 @@ public class PlaceMark : MonoBehaviour
                         else if (!BitmaskSides.CheckAllExternalCorners(b))
                         {
                             //Three external corners (northeast, southwest, southeast)
-                            if (b == (b | BitmaskSides.northEast | BitmaskSides.southWest | BitmaskSides.southEast))
+                            if (b == (b | BitmaskSides.ceNE | BitmaskSides.ceSW | BitmaskSides.ceSE))
                             {
                                 cx += 0.046875f;
                                 cy += 0.25f;
@@ -2230,7 +2230,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Three external corners (northwest, southwest, southeast)
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.southWest | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceSW | BitmaskSides.ceSE))
                             {
                                 cx += 0.25f;
                                 cy += 0.25f;
@@ -2240,7 +2240,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Three external corners (northwest, northeast, southeast)
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.northEast | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceNE | BitmaskSides.ceSE))
                             {
                                 cx += 0.046875f;
                                 cy += 0.046875f;
@@ -2250,7 +2250,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Three external corners (northwest, northeast, southwest)
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.northEast | BitmaskSides.southWest))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceNE | BitmaskSides.ceSW))
                             {
                                 cx += 0.25f;
                                 cy += 0.046875f;
@@ -2260,7 +2260,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northwest and northeast corners
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.northEast))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceNE))
                             {
                                 // With two corners along one side, a band is left between them. It
                                 // is 0.40625 wide, which is 0.5 - 2 * 0.046875, and 0.25 tall, and
@@ -2269,7 +2269,7 @@ public class PlaceMark : MonoBehaviour
                                 cxSize = 0.40625f;
                                 cySize = 0.25f;
 
-                                if (mask != (mask | Bitmask.south))
+                                if (mask != (mask | Bitmask.S))
                                 {
                                     cy += 0.046875f;
                                     cySize -= 0.046875f;
@@ -2278,14 +2278,14 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Southwest and southeast corners
-                            else if (b == (b | BitmaskSides.southWest | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceSW | BitmaskSides.ceSE))
                             {
                                 cx += 0.046875f;
                                 cy += 0.25f;
                                 cxSize = 0.40625f;
                                 cySize = 0.25f;
 
-                                if (mask != (mask | Bitmask.north))
+                                if (mask != (mask | Bitmask.N))
                                 {
                                     cySize -= 0.046875f;
                                 }
@@ -2293,14 +2293,14 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northwest and southwest corners
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.southWest))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceSW))
                             {
                                 cx += 0.25f;
                                 cy += 0.046875f;
                                 cxSize = 0.25f;
                                 cySize = 0.40625f;
 
-                                if (mask != (mask | Bitmask.east))
+                                if (mask != (mask | Bitmask.E))
                                 {
                                     cxSize -= 0.046875f;
                                 }
@@ -2308,13 +2308,13 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northeast and southeast corners
-                            else if (b == (b | BitmaskSides.northEast | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceNE | BitmaskSides.ceSE))
                             {
                                 cy += 0.046875f;
                                 cxSize = 0.25f;
                                 cySize = 0.40625f;
 
-                                if (mask != (mask | Bitmask.west))
+                                if (mask != (mask | Bitmask.W))
                                 {
                                     cx += 0.046875f;
                                     cxSize -= 0.046875f;
@@ -2323,7 +2323,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northwest and southeast corners
-                            else if (b == (b | BitmaskSides.northWest | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceNW | BitmaskSides.ceSE))
                             {
                                 // Corners on opposite diagonals leave two quarters, filled by two
                                 // 0.203125 squares offset along the other diagonal.
@@ -2340,7 +2340,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northeast and southwest corners
-                            else if (b == (b | BitmaskSides.northEast | BitmaskSides.southWest))
+                            else if (b == (b | BitmaskSides.ceNE | BitmaskSides.ceSW))
                             {
                                 cx += 0.046875f;
                                 cy += 0.25f;
@@ -2355,10 +2355,10 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northwest corner only
-                            else if (b == (b | BitmaskSides.northWest))
+                            else if (b == (b | BitmaskSides.ceNW))
                             {
-                                bool rr = mask == (mask | Bitmask.east);
-                                bool rl = mask == (mask | Bitmask.south);
+                                bool rr = mask == (mask | Bitmask.E);
+                                bool rl = mask == (mask | Bitmask.S);
 
                                 //Left
                                 cx += 0.046875f;
@@ -2383,10 +2383,10 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northeast corner only
-                            else if (b == (b | BitmaskSides.northEast))
+                            else if (b == (b | BitmaskSides.ceNE))
                             {
-                                bool rl = mask == (mask | Bitmask.west);
-                                bool rr = mask == (mask | Bitmask.south);
+                                bool rl = mask == (mask | Bitmask.W);
+                                bool rr = mask == (mask | Bitmask.S);
 
                                 //Left
                                 if (rl)
@@ -2425,10 +2425,10 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Southwest corner only
-                            else if (b == (b | BitmaskSides.southWest))
+                            else if (b == (b | BitmaskSides.ceSW))
                             {
-                                bool rr = mask == (mask | Bitmask.east);
-                                bool rl = mask == (mask | Bitmask.north);
+                                bool rr = mask == (mask | Bitmask.E);
+                                bool rl = mask == (mask | Bitmask.N);
 
                                 //Left
                                 cx += 0.046875f;
@@ -2447,10 +2447,10 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Southeast corner only
-                            else if (b == (b | BitmaskSides.southEast))
+                            else if (b == (b | BitmaskSides.ceSE))
                             {
-                                bool rl = mask == (mask | Bitmask.west);
-                                bool rr = mask == (mask | Bitmask.north);
+                                bool rl = mask == (mask | Bitmask.W);
+                                bool rr = mask == (mask | Bitmask.N);
 
                                 //Left
                                 if (rl)
@@ -2489,7 +2489,7 @@ public class PlaceMark : MonoBehaviour
                         if (block.border != null)
                         {
                             //North
-                            if (block.border.hasNorth && mask != (mask | Bitmask.north))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.N))
                             {
                                 uv = block.border.Random_tN(seed);
 
@@ -2502,7 +2502,7 @@ public class PlaceMark : MonoBehaviour
 
                                 AddBorderUVs(uv, isBack);
                             }
-                            if (block.border.hasNorth && mask != (mask | Bitmask.south))
+                            if (block.border.hasNorth && mask != (mask | Bitmask.S))
                             {
                                 uv = block.border.Random_tS(seed);
 
@@ -2518,7 +2518,7 @@ public class PlaceMark : MonoBehaviour
                             if (block.border.hasSides)
                             {
                                 //Sides
-                                if (mask != (mask | Bitmask.west))
+                                if (mask != (mask | Bitmask.W))
                                 {
                                     uv = block.border.Random_tW(seed);
 
@@ -2531,7 +2531,7 @@ public class PlaceMark : MonoBehaviour
 
                                     AddBorderUVs(uv, isBack);
                                 }
-                                if (mask != (mask | Bitmask.east))
+                                if (mask != (mask | Bitmask.E))
                                 {
                                     uv = block.border.Random_tE(seed);
 
@@ -3043,48 +3043,48 @@ public class PlaceMark : MonoBehaviour
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.north);
+                mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.south);
+                mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.west);
+                mask = (byte)(mask | Bitmask.W);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.east);
+                mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.northWest);
+                mask = (byte)(mask | Bitmask.NW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.northEast);
+                mask = (byte)(mask | Bitmask.NE);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.southWest);
+                mask = (byte)(mask | Bitmask.SW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
             if (bask.block == type)
             {
-                mask = (byte)(mask | Bitmask.southEast);
+                mask = (byte)(mask | Bitmask.SE);
             }
         }
 
@@ -3112,48 +3112,48 @@ public class PlaceMark : MonoBehaviour
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.north);
+                mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.south);
+                mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.west);
+                mask = (byte)(mask | Bitmask.W);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.east);
+                mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.northWest);
+                mask = (byte)(mask | Bitmask.NW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.northEast);
+                mask = (byte)(mask | Bitmask.NE);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.southWest);
+                mask = (byte)(mask | Bitmask.SW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
             if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.southEast);
+                mask = (byte)(mask | Bitmask.SE);
             }
         }
 
@@ -3181,48 +3181,48 @@ public class PlaceMark : MonoBehaviour
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.north);
+                mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.south);
+                mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.west);
+                mask = (byte)(mask | Bitmask.W);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.east);
+                mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.northWest);
+                mask = (byte)(mask | Bitmask.NW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.northEast);
+                mask = (byte)(mask | Bitmask.NE);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.southWest);
+                mask = (byte)(mask | Bitmask.SW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
             if (bask.backBlock == type)
             {
-                mask = (byte)(mask | Bitmask.southEast);
+                mask = (byte)(mask | Bitmask.SE);
             }
         }
 
@@ -3249,48 +3249,48 @@ public class PlaceMark : MonoBehaviour
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.north);
+                mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.south);
+                mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.west);
+                mask = (byte)(mask | Bitmask.W);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.east);
+                mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.northWest);
+                mask = (byte)(mask | Bitmask.NW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.northEast);
+                mask = (byte)(mask | Bitmask.NE);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.southWest);
+                mask = (byte)(mask | Bitmask.SW);
             }
             toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
             if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
             {
-                mask = (byte)(mask | Bitmask.southEast);
+                mask = (byte)(mask | Bitmask.SE);
             }
         }
 
@@ -3368,9 +3368,9 @@ public class PlaceMark : MonoBehaviour
             byte mask = isBack ? GetBackEqualBitmask(x, y, toPlace) : GetFrontEqualBitmask(x, y, toPlace);
 
             //isDiagonalNW
-            if (mask != (mask | Bitmask.south) && mask != (mask | Bitmask.west) && mask != (mask | Bitmask.northWest))
+            if (mask != (mask | Bitmask.S) && mask != (mask | Bitmask.W) && mask != (mask | Bitmask.NW))
             {
-                if (mask == (mask | Bitmask.southWest) && mask != (mask | Bitmask.southEast) || mask == (mask | Bitmask.northEast) && mask != (mask | Bitmask.east) && mask != (mask | Bitmask.north))
+                if (mask == (mask | Bitmask.SW) && mask != (mask | Bitmask.SE) || mask == (mask | Bitmask.NE) && mask != (mask | Bitmask.E) && mask != (mask | Bitmask.N))
                 {
                     return true;
                 }
@@ -3389,9 +3389,9 @@ public class PlaceMark : MonoBehaviour
             byte mask = isBack ? GetBackEqualBitmask(x, y, toPlace) : GetFrontEqualBitmask(x, y, toPlace);
 
             //isDiagonalNE
-            if (mask != (mask | Bitmask.south) && mask != (mask | Bitmask.east) && mask != (mask | Bitmask.northEast))
+            if (mask != (mask | Bitmask.S) && mask != (mask | Bitmask.E) && mask != (mask | Bitmask.NE))
             {
-                if (mask == (mask | Bitmask.southEast) && mask != (mask | Bitmask.southWest) || mask == (mask | Bitmask.northWest) && mask != (mask | Bitmask.west) && mask != (mask | Bitmask.north))
+                if (mask == (mask | Bitmask.SE) && mask != (mask | Bitmask.SW) || mask == (mask | Bitmask.NW) && mask != (mask | Bitmask.W) && mask != (mask | Bitmask.N))
                 {
                     return true;
                 }

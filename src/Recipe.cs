@@ -76,7 +76,7 @@ public class Recipe : MonoBehaviour
         }
 
         // Item 5319 can't be crafted while the player's swim depth is Shallow.
-        if (Item.id == 5319 && GameManager.Instance.player.Entity.SwimController.GetDeepness() == Deepness.Shallow)
+        if (Item.id == 5319 && GameManager.Instance.player.Entity.SwimController.GetDeepness() == EntityManager.LiquidDeepness.Feet)
         {
             icon.color = new Color(1, 1, 1, .3f);
             craftable = false;

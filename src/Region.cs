@@ -482,7 +482,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
     private void Awake()
     {
         instance = this;
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             map = new Map();
         }
@@ -507,13 +507,13 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
 
         activeThreads = true;
 
-        posReference = SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map ? Utils.CamMain.transform : GameManager.Instance.player.Entity.transform;
+        posReference = SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor ? Utils.CamMain.transform : GameManager.Instance.player.Entity.transform;
 
         // Half-window in chunks, as integer division. Region scene: x (9+2)/2=5 and y (5+2)/2=3,
         // which gives an 11x7 window. Map scene: x 7 and y 5. In map scenes Update recomputes both
         // values every frame from the camera.
-        xDif = (9 + (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map ? 6 : 2)) / 2;
-        yDif = (5 + (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map ? 6 : 2)) / 2;
+        xDif = (9 + (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor ? 6 : 2)) / 2;
+        yDif = (5 + (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor ? 6 : 2)) / 2;
 
         // No map means a procedurally stored region: the file-backed workers, grass spreading and
         // lightning are active only in this branch.
@@ -538,7 +538,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
             StartCoroutine(LoadChunkFromMap());
             // Map edits are autosaved by MapChangesCoroutine only in play mode, not inside the map
             // editor scene.
-            if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.Map)
+            if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor)
             {
                 StartCoroutine(MapChangesCoroutine());
             }
@@ -577,7 +577,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
     public void Refresh()
     {
         ChunkID playerChunk = CheckChunk();
-        if (playerChunk.x != lastChunk.x || playerChunk.y != lastChunk.y || (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map && Utils.CamMain.orthographicSize != MapEditor.MapEditorManager.Instance.LastCamOrthographicSize))
+        if (playerChunk.x != lastChunk.x || playerChunk.y != lastChunk.y || (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor && Utils.CamMain.orthographicSize != MapEditor.MapEditorManager.Instance.LastCamOrthographicSize))
         {
             ReloadChunks(playerChunk);
 
@@ -777,8 +777,9 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
     //Se encarga de generar las overflow positions en donde sobreescribir datos extra de los chunks que no entran en el espacio designado.
     private long GetNewOverflowPosition()
     {
-        // With cWidth=10 and cHeight=8, the scan starts at 80*1536 = 122880.
-        long newPos = cWidth * cHeight * 1536;
+        // With cWidth=10 and cHeight=8, the scan starts after the header and the chunk table, at
+        // 16384 + 80*1536 = 139264, where the generator puts its first overflow slot.
+        long newPos = 16384 + cWidth * cHeight * 1536;
         while (true)
         {
             if (newPos < regionFile.Length)
@@ -2499,12 +2500,12 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
             var marked = toChunk.registeredBlocks[toX, toY];
             if (marked.type != 0 && marked.worldItem.disableOnWater)
             {
-                marked.worldItem.Deactivate();
+                marked.worldItem.Deactivate(false);
             }
 
             // In the map editor every flow is mirrored into map, so the change is saved with the
             // map.
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map)
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
             {
                 map.SetLiquid(fromChunk.liquidType[fromX, fromY], fromChunk.newLiquidMass[fromX, fromY], GetPlanetPosition(fromChunk, fromX, fromY));
                 map.SetLiquid(toChunk.liquidType[toX, toY], toChunk.newLiquidMass[toX, toY], GetPlanetPosition(toChunk, toX, toY));
@@ -2589,7 +2590,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
         }
 
         // esto limpia los chunks
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Map)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
         {
             Vector3 worldMin = Utils.CamMain.ViewportToWorldPoint(new Vector3(0, 0));
             Vector3 worldMax = Utils.CamMain.ViewportToWorldPoint(new Vector3(1, 1));
@@ -2742,7 +2743,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
                     {
                         NeededBlock a = item.misc.neededBlocks[j].neededSet[k];
                         if ((isBack && (a.type == NeededType.BackNeeded || a.type == NeededType.BackNeededIndestructible)) ||
-                            (!isBack && (a.type == NeededType.FrontNeeded || a.type == NeededType.NeededIndestructible)))
+                            (!isBack && (a.type == NeededType.Needed || a.type == NeededType.NeededIndestructible)))
                         {
                             if (a.x + item.x == x && a.y + item.y == y)
                             {
@@ -4076,7 +4077,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
             checkLightning = CheckLightning(50);
             StartCoroutine(checkLightning);
         }
-        else if (args.CurrentWeather == Weather.Clear)
+        else if (args.CurrentWeather == Weather.Sunny)
         {
             if (checkLightning != null)
                 StopCoroutine(checkLightning);

@@ -415,7 +415,7 @@ public class RegionGenerator : MonoBehaviour {
 						// the map's own y.
 						BiomeID biome = GetBiome(x, surfaceLevel + 20);
 						if (map.biomeRestriction == BiomeID.None || map.biomeRestriction == biome) {
-							if (map.type == RegionMap.Type.fromSurface) {
+							if (map.type == RegionMap.MapType.Surface) {
 								if (map.forceHeight) {
 									y = map.height;
 								}

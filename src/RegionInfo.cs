@@ -103,8 +103,8 @@ public class RegionInfo : MonoBehaviour {
         AudioManager.Instance.Click();
         Region = region;
 
-        leftRight.gameObject.SetActive(region.entranceType == WorldMapRegion.EntranceType.leftRight);
-        unique.gameObject.SetActive(region.entranceType != WorldMapRegion.EntranceType.leftRight);
+        leftRight.gameObject.SetActive(region.entranceType == WorldMapRegion.EntranceType.LeftRigth);
+        unique.gameObject.SetActive(region.entranceType != WorldMapRegion.EntranceType.LeftRigth);
 
         demo.gameObject.SetActive(false);
         cities.gameObject.SetActive(false);

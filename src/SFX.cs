@@ -176,3 +176,9 @@ public class SFX : MonoBehaviour
     }
 
 }
+
+public enum Attenuation3D
+{
+    a2D,
+    a3D
+}

@@ -10,7 +10,9 @@ public class SceneDefinitions : UnityEngine.MonoBehaviour {
         Region,
         RegionGenerator,
         RiseTalk,
-        RiseQuest
+        RiseQuest,
+        IntroScene,
+        RiseArt
     }
 
     public Scene scene;

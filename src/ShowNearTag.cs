@@ -113,7 +113,7 @@ public class ShowNearTag : UnityEngine.MonoBehaviour {
     void OnTriggerEnter2D(UnityEngine.Collider2D collision) {
         if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region) {
             if (collision.gameObject.CompareTag(tagName)) {
-                if (entity.CurrentState == EntityManager.Entity.State.Alive && !ai.IsAggressive && dlgController.allowConversation && !string.IsNullOrEmpty(dlgController.dialogueName)) {
+                if (entity.CurrentState == EntityManager.Entity.State.Normal && !ai.IsAggressive && dlgController.allowConversation && !string.IsNullOrEmpty(dlgController.dialogueName)) {
                     // showing is set even when the game is not Playing, so StateChanged can reveal
                     // the prompt once play resumes.
                     showing = true;
@@ -139,7 +139,7 @@ public class ShowNearTag : UnityEngine.MonoBehaviour {
     void StateChanged(GameState state) {
         // Dead entities skip this entirely. Leaving Playing hides the prompt and markers but keeps
         // showing, so returning to Playing restores them.
-        if (entity.CurrentState == EntityManager.Entity.State.Alive) {
+        if (entity.CurrentState == EntityManager.Entity.State.Normal) {
             if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region) {
                 switch (state) {
                     case GameState.Playing:

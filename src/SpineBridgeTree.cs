@@ -24,7 +24,7 @@ public class SpineBridgeTree : MonoBehaviour
         skeleton = GetComponent<Spine.Unity.SkeletonAnimation>();
 
         // The garden scene always sways as if the wind were weak, whatever the game-wide wind is.
-        switch (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Garden ?
+        switch (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor ?
             WindForce.Weak :
             GameManager.Instance.Wind)
         {
@@ -43,7 +43,7 @@ public class SpineBridgeTree : MonoBehaviour
                 break;
         }
 
-        lastWind = currentWind = SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Garden ?
+        lastWind = currentWind = SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor ?
                                 WindForce.Weak :
                                 GameManager.Instance.Wind;
 

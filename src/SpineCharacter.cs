@@ -7,7 +7,6 @@ using UnityEngine;
 
 #pragma warning disable CS0618 // Type or member is obsolete
 #pragma warning disable CS0649 // Field is never assigned to, and will always have its default value null
-public enum Gender { Male, Female }
 
 /// <summary>
 /// Drives a Spine character's look: face, hair, facial hair, skin tone and equipped armour,

@@ -125,7 +125,7 @@ public class WorldItem : MonoBehaviour {
 
     void Start() {
         bool marked = false;
-        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.World) {
+        if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor) {
             if (IsContainer) {
                 if (itemsToSpawn != null) {
                     // The loot list is rolled once and then cleared, so it is generated only on
@@ -216,7 +216,7 @@ public class WorldItem : MonoBehaviour {
         if (markToSave) {
             // In the world scene the item is written straight into the map entry. In a region it
             // is either resaved in the map or its chunk is flagged for saving.
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.World) {
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor) {
                 SaveInMap();
             } else {
                 if (Region.Instance.map != null) {
@@ -234,7 +234,7 @@ public class WorldItem : MonoBehaviour {
         }
         active = false;
         if (markToSave) {
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.World) {
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor) {
                 SaveInMap();
             } else {
                 if (Region.Instance.map != null) {
@@ -460,7 +460,7 @@ public class WorldItem : MonoBehaviour {
                 // are used only when no biome match exists.
                 if (possibleItemToGrow.Count == 0) {
                     for (int i = 0; i < oldMisc.itemsToGrow.Count; i++) {
-                        if (oldMisc.itemsToGrow[i].biomeRestriction == BiomeID.none) {
+                        if (oldMisc.itemsToGrow[i].biomeRestriction == BiomeID.None) {
                             possibleItemToGrow.Add(oldMisc.itemsToGrow[i]);
                         }
                     }
@@ -860,7 +860,7 @@ public class WorldItem : MonoBehaviour {
                             string cityId = reader.ReadString();
                             reader.ReadString();
                             if (customData != null) {
-                                if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.World) {
+                                if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor) {
                                     (customData as CityFlag).City = CityManager.Instance.GetCity(cityId);
                                 }
                             }

@@ -130,7 +130,7 @@ namespace EntityManager
 
 			// direction is the facing sign, -1 for left and +1 for right; it flips only in the
 			// Flip state.
-			float direction = (this.entity.InitialSide == Entity.Side.Left) ? -1 : 1;
+			float direction = (this.entity.InitialSide == SideDirection.Left) ? -1 : 1;
 
 			// Orbs are locked for 8 s and jump attacks for 30 s; stomp and lightning are available
 			// at once.

@@ -50,7 +50,7 @@ namespace EntityManager
         if ( !entity.ReallyGrounded || Time.time <= timer )
           return false;
 
-        if ( ( entity.CompareTag( "Player" ) && ( PointerOverCanvas.over || MenuManager.Instance.CurrentTab != MenuTab.None ) ) ||
+        if ( ( entity.CompareTag( "Player" ) && ( PointerOverCanvas.over || MenuManager.Instance.CurrentTab != MenuManager.Tab.None ) ) ||
           entity.AnimationState == AnimationState.Knockback ||
           entity.AnimationState == AnimationState.KnockbackEnd )
         {

@@ -207,9 +207,9 @@ namespace EntityManager
 
       // If we are going underwater, calculate a jumpTime for descending based on deepness 
       ChunkBlock chunkBlock = Region.Instance.GetChunkBlock( path[pathIndex].x, path[pathIndex].y );
-      LiquidType liquidType = Region.Instance.GetLiquid( chunkBlock.chunk, chunkBlock.x, chunkBlock.y );
+      LiquidBlock liquidType = Region.Instance.GetLiquid( chunkBlock.chunk, chunkBlock.x, chunkBlock.y );
 
-      if ( entity.SwimController != null && entity.SwimController.GetDeepness() >= EntityLiquidChecker.WaterDeepness.Medium )
+      if ( entity.SwimController != null && entity.SwimController.GetDeepness() >= LiquidDeepness.Chest )
       {
         // Get the current deepness from the current node in the path to the entity.
         int currentdeepness = path[pathIndex].y - Region.Instance.GetPlanetPosition( transform.position - entity.Difference ).y + 1;

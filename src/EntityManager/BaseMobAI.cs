@@ -243,7 +243,7 @@ namespace EntityManager
 				}
 				if (canSwim)
 				{
-					if (entity.SwimController.GetDeepness() >= SwimController.Deepness.Deep && !entity.SwimController.SwimStrokeInCooldown && jumpTime  <= 0)
+					if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head && !entity.SwimController.SwimStrokeInCooldown && jumpTime  <= 0)
 					{
 						newJumpTime = GetJumpTime(false);
 					}

@@ -108,7 +108,7 @@ namespace EntityManager
 
             // A bat whose default behaviour is not Aggressive never starts flying, whatever the
             // hour.
-            if (tryFly && entity.Behavior == Entity.DefaultBehavior.Aggressive) currentState = State.Fly;
+            if (tryFly && entity.Behavior == AIBehavior.Normal) currentState = State.Fly;
             else currentState = State.SearchPlaceToSleep;
 
 

@@ -137,7 +137,7 @@ namespace EntityManager
                         // Only the Agressive behaviour actually wanders; Stay and StayWithFlip
                         // idle, and any other behaviour value leaves the bear with no coroutine in
                         // Wander.
-                        case AIBehavior.Agressive:
+                        case AIBehavior.Normal:
                             this.StartCoroutine(this.Wander());
                             break;
                         case AIBehavior.Stay:
@@ -173,7 +173,7 @@ namespace EntityManager
             this.ResetInputs();
             // Polls once a second until the state leaves Wander or the behaviour turns Agressive,
             // then lets FSM pick the matching coroutine.
-            while (this.currentState == State.Wander && this.entity.Behavior != AIBehavior.Agressive)
+            while (this.currentState == State.Wander && this.entity.Behavior != AIBehavior.Normal)
             {
                 yield return time;
             }

@@ -102,7 +102,7 @@ namespace EntityManager
             { // Day
                 this.sleepiness = 0;
             }
-            if (this.entity.Behavior != AIBehavior.Agressive)
+            if (this.entity.Behavior != AIBehavior.Normal)
             {
                 this.currentState = State.Wander;
             }
@@ -153,7 +153,7 @@ namespace EntityManager
                 case State.Wander:
                     switch (this.entity.Behavior)
                     {
-                        case AIBehavior.Agressive:
+                        case AIBehavior.Normal:
                             this.StartCoroutine(this.Wander());
                             // Sleepiness only builds while an Agressive-behaviour bison wanders;
                             // FSM's StopAllCoroutines halts it in every other state.
@@ -181,7 +181,7 @@ namespace EntityManager
         {
             WaitForSeconds time = new WaitForSeconds(1f);
             this.ResetInputs();
-            while (this.currentState == State.Wander && this.entity.Behavior != AIBehavior.Agressive)
+            while (this.currentState == State.Wander && this.entity.Behavior != AIBehavior.Normal)
             {
                 yield return time;
             }
@@ -288,27 +288,27 @@ namespace EntityManager
                 ChunkBlock chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
                 // Only the first probe checks the chunk reference; the deeper probes assume the
                 // neighbouring chunk exists.
-                if (chunkBlock.chunk && chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                if (chunkBlock.chunk && chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                 { // Left Wall
                     x -= 0.5f;
                     chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
-                    if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                    if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                     { // Far Left Wall
                         x -= 0.5f;
                         chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
-                        if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                        if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                         { // Super Far Left Wall
                             x = transform.position.x + 0.25f;
                             chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
-                            if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                            if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                             { // Right Wall
                                 x += 0.5f;
                                 chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
-                                if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                                if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                                 { // Far Right Wall
                                     x += 0.5f;
                                     chunkBlock = Region.Instance.GetChunkBlock(new Vector3(x, y));
-                                    if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > NormalBlock.Air)
+                                    if (chunkBlock.chunk.GetBlock(chunkBlock.x, chunkBlock.y) > (ushort)BlockID.None)
                                     { // Super Far Right Wall
                                         x = 0;
                                         currentState = State.Sleeping;
@@ -477,11 +477,11 @@ namespace EntityManager
             chunkBlock.y++;
             for (int y = 0; y <= 6; y++)
             {
-                if (Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x + distance, chunkBlock.y - y) <= NormalBlock.Air ||
+                if (Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x + distance, chunkBlock.y - y) <= BlockID.None ||
                     Region.Instance.GetBuilding(chunkBlock.chunk, chunkBlock.x + distance, chunkBlock.y - y))
                 {
                     LiquidBlock liquidBlock = Region.Instance.GetLiquid(chunkBlock.chunk, chunkBlock.x + distance, chunkBlock.y - y);
-                    if ((liquidBlock.id != LiquidID.Air && liquidBlock.id != LiquidID.Water) || liquidBlock.mass > 110)
+                    if ((liquidBlock.id != LiquidID.None && liquidBlock.id != LiquidID.Water) || liquidBlock.mass > 110)
                         return true;
                 }
             }

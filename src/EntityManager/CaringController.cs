@@ -61,7 +61,7 @@ namespace EntityManager
         {
             get
             {
-                if(humanAI.caring.direction != Caring.FacingDirection.BASEDONPLAYER)
+                if(humanAI.caring.direction != SideDirection.Left)
                 {
                     return 1;
                 } else

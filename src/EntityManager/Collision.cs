@@ -406,7 +406,7 @@ namespace EntityManager
                 Region.Instance.GetPlanetPosition(new Vector2(transform.position.x, transform.position.y + 0.5f));
             BlockID currentBlock = Region.Instance.GetBlock(currentCoord);
             bool blockIsBuilding = Region.Instance.GetBuilding(currentCoord.x, currentCoord.y);
-            if ((currentBlock != BlockID.Air)
+            if ((currentBlock != BlockID.None)
                 && !(blockIsBuilding || ItemDatabase.Instance.GetItem<Block>((int)currentBlock).platform))
             {
                 int x = 1;
@@ -490,11 +490,11 @@ namespace EntityManager
             }
             bool blockIsPlatform = false;
             BlockID block = Region.Instance.GetBlock(planetCoord.x + x, planetCoord.y + y);
-            if (block != BlockID.Air)
+            if (block != BlockID.None)
             {
                 blockIsPlatform = ItemDatabase.Instance.GetItem<Block>((int)block).platform;
             }
-            if (block == BlockID.Air || blockIsPlatform)
+            if (block == BlockID.None || blockIsPlatform)
             {
                 return true;
             }

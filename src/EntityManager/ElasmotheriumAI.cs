@@ -115,7 +115,7 @@ namespace EntityManager
                     sleepiness++;
                 }
 
-                currentState = entity.Behavior == AIBehavior.Undefined ? (sleepiness > 70 ? State.SearchPlaceToSleep : State.Wander) : State.Wander;
+                currentState = entity.Behavior == AIBehavior.Normal ? (sleepiness > 70 ? State.SearchPlaceToSleep : State.Wander) : State.Wander;
             }
             else
             {
@@ -177,11 +177,11 @@ namespace EntityManager
                     {
                         // Only undefined-behaviour beasts wander and grow sleepy. Wanderer and
                         // Stationary stand still in Stay.
-                        case AIBehavior.Undefined: StartCoroutine(Wander());
+                        case AIBehavior.Normal: StartCoroutine(Wander());
                             StartCoroutine(IncreaseSleepiness());
                             break;
-                        case AIBehavior.Wanderer:
-                        case AIBehavior.Stationary: StartCoroutine(Stay()); break;
+                        case AIBehavior.Stay:
+                        case AIBehavior.StayWithFlip: StartCoroutine(Stay()); break;
                     }
                     break;
                 case State.SearchPlaceToSleep: StartCoroutine(SearchPlaceToSleep()); break;
@@ -200,7 +200,7 @@ namespace EntityManager
         {
             WaitForSeconds time = new WaitForSeconds(1);
             ResetInputs();
-            while (currentState == State.Wander && entity.Behavior != AIBehavior.Undefined)
+            while (currentState == State.Wander && entity.Behavior != AIBehavior.Normal)
             {
                 yield return time;
             }

@@ -1063,7 +1063,7 @@ namespace EntityManager
 
             // Entities that do not start active are hidden until ActivateEntity; the Platform
             // scene always starts them.
-            if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.Platform && !startActive) 
+            if (SceneDefinitions.Instance.scene != SceneDefinitions.Scene.MapEditor && !startActive) 
             {
                 gameObject.SetActive(false);
                 if (spineBridge)
@@ -1125,7 +1125,7 @@ namespace EntityManager
         /// </summary>
         private void LateUpdate()
         {
-            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Platform)
+            if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
             {
                 return;
             }
@@ -1468,7 +1468,7 @@ namespace EntityManager
             if (Velocity.y > -speedToIgnoreCollision)
             {
                 doGroundCollision = true;
-                collision.DoCollisions(RaycastDirection.Up, ignoreUp: true);
+                collision.DoCollisions(RaycastDirection.Up, recheckUp: true);
             }
             
             ApplyGravity();
@@ -1528,13 +1528,13 @@ namespace EntityManager
                 // own block is air and no solid block is found in a 3-wide, 6-tall area starting
                 // half a block to its left. The loop has no upper bound, so it only ends when such
                 // a space exists above.
-                if (hitID > BlockID.Air)
+                if (hitID > BlockID.None)
                 {
                     do
                     {
                         hitID = Region.Instance.GetBlock(Region.Instance.GetPlanetPosition(new Vector2(transform.position.x, transform.position.y)));
 
-                        if (hitID > BlockID.Air)
+                        if (hitID > BlockID.None)
                         {
                             Vector3 pos = transform.position;
                             pos.y += 0.5f;
@@ -1550,7 +1550,7 @@ namespace EntityManager
                                 {
                                     BlockID id = Region.Instance.GetBlock(new Vector2i(tPos.x + i, tPos.y + j));
                                     
-                                    if (id > BlockID.Air)
+                                    if (id > BlockID.None)
                                     {
                                         hitID = id;
                                         Vector3 pos = transform.position;
@@ -1567,7 +1567,7 @@ namespace EntityManager
                                 }
                             }
                         }
-                    } while (hitID > BlockID.Air);
+                    } while (hitID > BlockID.None);
                 }
                 else
                 {
@@ -1576,7 +1576,7 @@ namespace EntityManager
                     // loop.
                     hitID = Region.Instance.GetBlock(Region.Instance.GetPlanetPosition(new Vector2(transform.position.x, transform.position.y - 0.25f)));
 
-                    while (hitID == BlockID.Air)
+                    while (hitID == BlockID.None)
                     {
                         Vector3 pos = transform.position;
                         pos.y -= 0.5f;
@@ -1597,11 +1597,11 @@ namespace EntityManager
                             for (int j = 0; j < entityData.height; j++)
                             {
                                 BlockID block = Region.Instance.GetBlock(new Vector2i(startCoords.x + i, startCoords.y + j));
-                                if (block > BlockID.Air)
+                                if (block > BlockID.None)
                                 {
                                     // Setting hitID here has no effect on either loop; only
                                     // doContinue decides whether to rise again.
-                                    hitID = BlockID.Air;
+                                    hitID = BlockID.None;
                                     Vector3 pos = transform.position;
                                     pos.y += 0.5f;
                                     transform.position = pos;
@@ -1688,7 +1688,7 @@ namespace EntityManager
             Vector2i pos = Region.Instance.GetPlanetPosition((Vector2)(transform.position - this.Difference));
             BlockID posIndex = Region.Instance.GetBlock(pos.x, pos.y);
 
-            if (posIndex > BlockID.Air && !(ItemDatabase.Instance.GetItem<Block>((int)posIndex).platform))
+            if (posIndex > BlockID.None && !(ItemDatabase.Instance.GetItem<Block>((int)posIndex).platform))
             {
                 pos.y++;
             }

@@ -309,7 +309,7 @@ namespace EntityManager
             }
 
             // oxygen
-            if (haveSwimController && Entity.SwimController.GetDeepness() >= Deepness.Deep)
+            if (haveSwimController && Entity.SwimController.GetDeepness() >= LiquidDeepness.Head)
             {
                 if (currentOxygen > 0)
                 {   
@@ -379,12 +379,12 @@ namespace EntityManager
                 tempTimer = Time.time + 1;
                 tempCounter++;
 
-                if (haveSwimController && Entity.SwimController.GetDeepness() >= Deepness.Medium)
+                if (haveSwimController && Entity.SwimController.GetDeepness() >= LiquidDeepness.Chest)
                 {
                     AddStatusEffect(StatusEffectID.Wet);
                     lastTimeWet = Time.time;
                 }
-                else if (haveSwimController && Entity.SwimController.GetDeepness() == Deepness.None && Time.time > lastTimeWet + 3)
+                else if (haveSwimController && Entity.SwimController.GetDeepness() == LiquidDeepness.None && Time.time > lastTimeWet + 3)
                 {
                     RemoveStatusEffect(StatusEffectID.Wet);
                 }
@@ -440,7 +440,7 @@ namespace EntityManager
                     }
 
                     // checking if the player is dehydrating inside water
-                    if (haveSwimController && Entity.SwimController.GetDeepness() >= Deepness.Deep)
+                    if (haveSwimController && Entity.SwimController.GetDeepness() >= LiquidDeepness.Head)
                     {
                         // Being deep with water at the mouth refills 10 thirst per second, up to
                         // the cap.

@@ -25,7 +25,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 					return GetAxis("Horizontal");
 
 				else if (GameManager.Instance.State == GameState.Dialogue || entity.CurrentState == Entity.State.Acting)
@@ -41,7 +41,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					if (GetKey("Left") && GetKey("Right"))
 						return 0;
@@ -68,7 +68,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 					return GetAxis("Vertical");
 
 				else if (GameManager.Instance.State == GameState.Dialogue || entity.CurrentState == Entity.State.Acting)
@@ -81,7 +81,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					if (GetKey("Down") && GetKey("Up"))
 						return 0;
@@ -108,7 +108,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					// With runAsDefault the run key inverts to walking.
 					if (RunAsDefault)
@@ -125,7 +125,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 					return GetKey("SpecialMove") && InputManager.Instance.SpecialMoveHeld();
 
 				else if (GameManager.Instance.State == GameState.Dialogue || entity.CurrentState == Entity.State.Acting)
@@ -138,7 +138,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					// Clicks over UI never reach the entity.
 					if (PointerOverCanvas.over)
@@ -154,7 +154,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					if (PointerOverCanvas.over)
 						return false;
@@ -169,7 +169,7 @@ namespace EntityManager
 		{
 			get
 			{
-				if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+				if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 				{
 					if (PointerOverCanvas.over)
 						return false;
@@ -184,7 +184,7 @@ namespace EntityManager
 
 		public override bool GetKey(string key)
 		{
-			if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+			if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 			{
 				// Typing into an input field must not move the player.
 				if (GameManager.Instance.IsInputFieldSelected())
@@ -205,7 +205,7 @@ namespace EntityManager
 		/// </summary>
 		public override bool GetKeyDown(string key)
 		{
-			if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+			if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 			{
 				if (GameManager.Instance.IsInputFieldSelected())
 					return false;
@@ -221,7 +221,7 @@ namespace EntityManager
 		}
 		public override bool GetKeyUp(string key)
 		{
-			if (GameManager.Instance.State == GameState.Game && entity.CurrentState == Entity.State.Normal)
+			if (GameManager.Instance.State == GameState.Playing && entity.CurrentState == Entity.State.Normal)
 			{
 				if (GameManager.Instance.IsInputFieldSelected())
 					return false;
@@ -241,7 +241,7 @@ namespace EntityManager
 		/// </summary>
 		public virtual float GetAxis(string key)
 		{
-			if (GameManager.Instance.State == GameState.Game)
+			if (GameManager.Instance.State == GameState.Playing)
 			{
 				if (GameManager.Instance.IsInputFieldSelected())
 					return 0;

@@ -205,7 +205,7 @@ namespace EntityManager
       float maxSpeed;
 
       float horAcceleration = this.acceleration;
-      if (this.SwimController != null && this.SwimController.GetDeepness() >= DeepnessType.Swimming)
+      if (this.SwimController != null && this.SwimController.GetDeepness() >= LiquidDeepness.Chest)
       {
         horAcceleration = this.SwimController.Acceleration;
         if (entity.Input.RunButton && !(entity.Hands && entity.Hands.Plowing))

@@ -875,7 +875,7 @@ namespace EntityManager
         /// </summary>
         public void Refresh()
         {
-            if (MenuManager.Instance.CurrentTab != MenuTab.Inventory)
+            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
             {
                 GameManager.Instance.SetCursor(GameManager.CursorType.Default);
                 PlaceMark.Hide();
@@ -905,7 +905,7 @@ namespace EntityManager
                     // The marker is hidden, not drawn red, while the pointer is over the UI,
                     // outside the Jumping game state, or out of reach. Red is kept for spots that
                     // are in reach but not valid.
-                    if (PointerOverCanvas.over || GameManager.Instance.State != GameManager.GameState.Jumping || !AllowedDistanceFromHands())
+                    if (PointerOverCanvas.over || GameManager.Instance.State != GameState.Playing || !AllowedDistanceFromHands())
                     {
                         PlaceMark.Hide();
                         return;
@@ -978,7 +978,7 @@ namespace EntityManager
                     GameManager.Instance.SetCursor(GameManager.CursorType.Default);
                     ChunkBlock cb = Region.Instance.GetChunkBlock();
 
-                    if (PointerOverCanvas.over || GameManager.Instance.State != GameManager.GameState.Jumping || !AllowedDistanceFromHands())
+                    if (PointerOverCanvas.over || GameManager.Instance.State != GameState.Playing || !AllowedDistanceFromHands())
                     {
                         PlaceMark.Hide();
                         return;
@@ -1055,7 +1055,7 @@ namespace EntityManager
                                 checkBK = false;
                             }
 
-                            if (PointerOverCanvas.over || GameManager.Instance.State != GameManager.GameState.Jumping || !AllowedMiningDistanceFromHands())
+                            if (PointerOverCanvas.over || GameManager.Instance.State != GameState.Playing || !AllowedMiningDistanceFromHands())
                             {
                                 PlaceMark.Hide();
                                 return;
@@ -1121,7 +1121,7 @@ namespace EntityManager
                                 PlaceMark.FlagAsVisible();
                             }
 
-                            if (PointerOverCanvas.over || GameManager.Instance.State != GameManager.GameState.Jumping || !AllowedMiningDistanceFromHands())
+                            if (PointerOverCanvas.over || GameManager.Instance.State != GameState.Playing || !AllowedMiningDistanceFromHands())
                             {
                                 PlaceMark.Hide();
                                 return;
@@ -1367,7 +1367,7 @@ namespace EntityManager
             {
                 return;
             }
-            if(MenuManager.Instance.CurrentTab != MenuTab.Inventory)
+            if(MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
             {
                 return;
             }
@@ -1420,7 +1420,7 @@ namespace EntityManager
             {
                 return;
             }
-            if (MenuManager.Instance.CurrentTab != MenuTab.Inventory)
+            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
             {
                 return;
             }
@@ -2230,7 +2230,7 @@ namespace EntityManager
         /// </summary>
         public override float CurrentGravity {
             get {
-                if (entity.SwimController.GetDeepness() < SwimDeepness.Halfway)
+                if (entity.SwimController.GetDeepness() < LiquidDeepness.Chest)
                 {
                     return entity.DefaultGravity;
                 }
@@ -2247,7 +2247,7 @@ namespace EntityManager
         {
             get
             { 
-                if(UsingItem || MenuManager.Instance.CurrentTab != MenuTab.Inventory)
+                if(UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
                 {
                     return false;
                 }
@@ -2306,7 +2306,7 @@ namespace EntityManager
                             {
                                 case ToolType.WateringCan:
                                     BlockItemMarked registeredBlock = Region.Instance.GetRegisteredBlock(test.chunk, test.x, test.y);
-                                    if (registeredBlock.type != BlockItemMarked.Type.None && registeredBlock.worldItem.IsWaterable)
+                                    if (registeredBlock.type != MarkedType.None && registeredBlock.worldItem.IsWaterable)
                                         return true;
                                     return false;
                                 default:
@@ -2329,7 +2329,7 @@ namespace EntityManager
         {
             get
             {
-                if (UsingItem || MenuManager.Instance.CurrentTab != MenuTab.Inventory || (entity.GetBedController && entity.GetBedController.IsSleeping) || (entity.GetSitController && entity.GetSitController.IsSitting))
+                if (UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory || (entity.GetBedController && entity.GetBedController.IsSleeping) || (entity.GetSitController && entity.GetSitController.IsSitting))
                 {
                     return false;
                 }

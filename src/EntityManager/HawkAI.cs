@@ -130,7 +130,7 @@ namespace EntityManager
                             StartCoroutine(Fly());
                             break;
                         case AIBehavior.Stay:
-                        case AIBehavior.Sleep:
+                        case AIBehavior.StayWithFlip:
                             StartCoroutine(Stay());
                             break;
                     }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Instantiator;
 
 namespace EntityManager
 {
@@ -197,7 +196,7 @@ namespace EntityManager
                 {
                     // When in deep water with oxygen below 3, the entity keeps jumping to reach
                     // the surface until oxygen is back to 6, and only then plans a walk.
-                    if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                    if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                         entity.EntityInfo.CurrentOxygen < 3)
                     {
                         jump = true;
@@ -241,7 +240,7 @@ namespace EntityManager
                 while (true)
                 {
                     ResetInputs();
-                    if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                    if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                         entity.EntityInfo.CurrentOxygen < 3)
                     {
                         jump = true;
@@ -418,7 +417,7 @@ namespace EntityManager
                 while (true)
                 {
                     ResetInputs();
-                    if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                    if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                         entity.EntityInfo.CurrentOxygen < 3)
                     {
                         jump = true;
@@ -583,7 +582,7 @@ namespace EntityManager
                             int pathCounter = 0;
                             do
                             {
-                                if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                                if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                                     entity.EntityInfo.CurrentOxygen < 3)
                                 {
                                     jump = true;
@@ -630,7 +629,7 @@ namespace EntityManager
                             while (true)
                             {
                                 ResetInputs();
-                                if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                                if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                                     entity.EntityInfo.CurrentOxygen < 3)
                                 {
                                     jump = true;
@@ -861,7 +860,7 @@ namespace EntityManager
                         while (true)
                         {
                             ResetInputs();
-                            if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                            if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                                         entity.EntityInfo.CurrentOxygen < 3)
                             {
                                 jump = true;
@@ -950,7 +949,7 @@ namespace EntityManager
                             tracing = true;
                         }
                     }
-                    if (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Deep &&
+                    if (entity.SwimController.GetDeepness() >= LiquidDeepness.Head &&
                         entity.EntityInfo.CurrentOxygen < 3)
                     {
                         jump = true;
@@ -958,7 +957,7 @@ namespace EntityManager
                         jump = false;
                         // Surfacing here stops once oxygen reaches 5 or the water is shallower
                         // than neck-deep. The other states wait for oxygen 6.
-                        while (entity.SwimController.GetDeepness() >= SwimmingDeepNess.Neck &&
+                        while (entity.SwimController.GetDeepness() >= LiquidDeepness.Chest &&
                             entity.EntityInfo.CurrentOxygen < 5)
                         {
                             jump = true;

@@ -115,7 +115,7 @@ namespace EntityManager
             rightCoordinates.x++; // Get left and right coordinate immediately instead of translating
 
             // shift left until we meet a wall
-            while (Region.Instance.GetBlock(coordinates) == BlockID.Air
+            while (Region.Instance.GetBlock(coordinates) == BlockID.None
                 || Region.Instance.GetBuilding(coordinates.x, coordinates.y))
             {
                 coordinates.x--;
@@ -123,7 +123,7 @@ namespace EntityManager
             result.x = coordinates.x * 0.5f;
 
             // shift right until we meet a wall
-            while (Region.Instance.GetBlock(rightCoordinates) == BlockID.Air
+            while (Region.Instance.GetBlock(rightCoordinates) == BlockID.None
                 || Region.Instance.GetBuilding(rightCoordinates.x, rightCoordinates.y))
             {
                 rightCoordinates.x++;

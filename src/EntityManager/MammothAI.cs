@@ -134,11 +134,11 @@ namespace EntityManager
                 case State.Wander:
                     switch (entity.Behavior)
                     {
-                        case AIBehavior.None:
+                        case AIBehavior.Normal:
                             StartCoroutine(Wander());
                             break;
-                        case AIBehavior.Peaceful:
-                        case AIBehavior.Ferocious:
+                        case AIBehavior.Stay:
+                        case AIBehavior.StayWithFlip:
                             StartCoroutine(Stay());
                             break;
                         default:
@@ -173,7 +173,7 @@ namespace EntityManager
             ResetInputs();
             // Polls once per second until the state or the behaviour setting changes, then lets
             // FSM choose again.
-            while (currentState == State.Wander && entity.Behavior != AIBehavior.None)
+            while (currentState == State.Wander && entity.Behavior != AIBehavior.Normal)
             {
                 yield return time;
             }

@@ -1,8 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UI;
-using Pathfinding;
-using UserInput;
 
 namespace EntityManager
 {
@@ -111,7 +108,7 @@ namespace EntityManager
                 canFly = hour > 6f && hour < 22f;
             }
 
-            if (canFly && entity.Behavior == BehaviorType.Passive)
+            if (canFly && entity.Behavior == AIBehavior.Normal)
             {
                 currentState = State.Fly;
             }

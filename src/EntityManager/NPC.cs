@@ -186,7 +186,7 @@ namespace EntityManager
             spineChar.SetFace(npcData.face);
             spineChar.SetHair(npcData.hair, npcData.hairColor);
             // Facial hair is applied only to male characters.
-            if(spineChar.gender == PaperDollGender.Male)
+            if(spineChar.gender == Gender.Male)
             {
                 spineChar.SetFacialHair(npcData.facialHair, npcData.facialHairColor);
             }

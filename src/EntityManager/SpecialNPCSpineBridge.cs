@@ -270,12 +270,12 @@ namespace EntityManager
                     // so it checks 0.25 and then 0.5 below.
                     pos.y -= 0.25f;
                     ChunkBlock block = Region.Instance.GetChunkBlock(pos);
-                    item = Region.Instance.GetCoverage(block.chunk, block.x, block.y);
+                    item = (ushort)Region.Instance.GetCoverage(block.chunk, block.x, block.y);
 
                     // Coverage takes priority, and the block underneath is only read when that
                     // cell has no coverage.
                     if (item <= 0)
-                        item = Region.Instance.GetBlock(block.chunk, block.x, block.y);
+                        item = (ushort)Region.Instance.GetBlock(block.chunk, block.x, block.y);
 
                     iterations++;
                 }

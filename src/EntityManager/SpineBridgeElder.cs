@@ -117,7 +117,7 @@ namespace EntityManager
 			base.skeleton.state.Event += OnEvent;
 			// Applies whatever secondary animation the hands already carry, since the change event
 			// may have fired before this subscription.
-			SecondaryAnim(this, new ActionEventArgs(hands.SecondaryAnim));
+			SecondaryAnim(this, new ActionEventArgs(hands.SecondaryAnim, 1f));
 			animationEventArgs = new AnimationEventArgs(AnimationState.Idle, AnimationState.Idle);
 			arms = base.skeleton.skeleton.FindBone("arm rotation");
 			rightArm = base.skeleton.skeleton.FindBone("right arm");

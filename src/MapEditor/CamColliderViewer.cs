@@ -47,7 +47,7 @@ namespace MapEditor
 
         public void SetPlace()
         {
-            Vector2 mouse_pos_world = MapEditor.BlockRaycast.GetWorldCoordinates();
+            Vector2 mouse_pos_world = BlockRaycast.GetWorldCoordinates();
 
             // Fixed z of -5 keeps the marker in front of the level layers.
             transform.position = new Vector3(mouse_pos_world.x - mouseOffset.x, mouse_pos_world.y - mouseOffset.y, -5);
@@ -70,7 +70,7 @@ namespace MapEditor
         {
             if (eventData.button == PointerEventData.InputButton.Left)
             {
-                Vector2 mouse_pos_world = MapEditor.BlockRaycast.GetWorldCoordinates();
+                Vector2 mouse_pos_world = BlockRaycast.GetWorldCoordinates();
 
                 mouseOffset = mouse_pos_world - (Vector2)transform.position;
 
@@ -82,7 +82,7 @@ namespace MapEditor
         {
             // Marks the map unsaved on any drag end, even a right-button drag that never moved the
             // marker.
-            MapEditor.Region.Instance.map.Saved = false;
+            Region.Instance.map.Saved = false;
 
             dragging = false;
         }
@@ -98,7 +98,7 @@ namespace MapEditor
         /// </summary>
         public Vector2 GetPosition()
         {
-            Vector2 worldOrigin = MapEditor.Region.Instance.map.worldOrigin;
+            Vector2 worldOrigin = Region.Instance.map.worldOrigin;
 
             return new Vector2(transform.position.x - worldOrigin.x, transform.position.y - worldOrigin.y);
         }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Steamworks;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -209,7 +209,7 @@ namespace MapEditor {
         /// selection, which takes priority over the brush shape.
         /// </summary>
         public override void UpdatePlaceMark() {
-            if (MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.Null) {
+            if (MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.None) {
                 return;
             }
 
@@ -223,9 +223,9 @@ namespace MapEditor {
             } else if (MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.Decoration) {
                 MapEditorManager.Instance.placemark.SetSprite(
                     (MapEditorManager.Instance.SelectedItem as Misc).placeMark,
-                    (MapEditorManager.Instance.SelectedItem as Misc).placeMarkPosition, SideDirection.Left);
+                    (MapEditorManager.Instance.SelectedItem as Misc).placeMarkPosition, SideDirection.Left, false);
             } else if (MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.Liquid) {
-                MapEditorManager.Instance.placemark.SetSprite(MapEditorManager.Instance.SelectedLiquid.icon, Vector2.zero, SideDirection.Left);
+                MapEditorManager.Instance.placemark.SetSprite(MapEditorManager.Instance.SelectedLiquid.icon, Vector2.zero, SideDirection.Left, false);
             } else if (MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.Entity) {
                 MapEditorManager.Instance.placemark.SetEntity(MapEditorManager.Instance.SelectedEntity);
 			}
@@ -235,7 +235,7 @@ namespace MapEditor {
         /// The placemark is shown whenever any type is selected, even when placement is not
         /// allowed.
         /// </summary>
-        public override bool ShouldShowPlaceMark => MapEditorManager.Instance.SelectedType != MapEditorManager.TypeSelected.Null;
+        public override bool ShouldShowPlaceMark => MapEditorManager.Instance.SelectedType != MapEditorManager.TypeSelected.None;
 
         public override bool IsPlaceMarkAllowed {
             get {

@@ -7,11 +7,8 @@ using Light2D;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Notification;
 using U3D.Threading;
 using Newtonsoft.Json;
-using DialogueEditor;
-using U3DNetwork.Map;
 
 namespace MapEditor
 {
@@ -592,7 +589,7 @@ namespace MapEditor
                             BlockItemMarked registeredBlock = chunkBlock.chunk.registeredBlocks[chunkBlock.x, chunkBlock.y];
                             // Only cells with a registered item are interacted with. Type None
                             // means the cell is empty.
-                            if (registeredBlock.type != BlockItemMarked.Type.None)
+                            if (registeredBlock.type != MarkedType.None)
                                 registeredBlock.worldItem.Interact();
 
                         }

@@ -14,7 +14,7 @@ public class SelectedItemView : MonoBehaviour
 	}
 
 	public void UpdateSelectedItem(){
-		if(MapEditorManager.Instance.SelectedType != MapEditorManager.TypeSelected.Nothing){
+		if(MapEditorManager.Instance.SelectedType != MapEditorManager.TypeSelected.None){
 			if(MapEditorManager.Instance.SelectedType == MapEditorManager.TypeSelected.Liquid){
 				icon.sprite = (MapEditorManager.Instance.SelectedLiquid).icon;
 			}

@@ -120,8 +120,8 @@ namespace MapEditor
             inspector.AddField(this, nameof(onlyPlayer));
             inspector.AddField(this, nameof(Constant));
             inspector.AddField(this, nameof(Size));
-            inspector.AddConditions("Activation Condition", activationCondition);
-            inspector.AddActions("Actions", actions);
+            inspector.AddConditions("Activation Condition", activationCondition, null);
+            inspector.AddActions("Actions", actions, null);
         }
 
         public void ApplyColor()

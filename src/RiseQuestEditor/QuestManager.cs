@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Ricimi;
 using UnityEngine.UI;
 using TMPro;
 using Newtonsoft.Json.Linq;

@@ -12,7 +12,6 @@ namespace RiseQuestEditor
 
     using TMPro;
     using RiseUtils;
-    using RiseUtils.JSON;
 
     /// <summary>
     /// Objective of a quest stage, with a display name per language and the fields one objective

@@ -10,7 +10,6 @@ namespace RiseQuestEditor
 
     using TMPro;
     using RiseUtils;
-    using RiseUtils.JSON;
 
     /// <summary>
     /// Reward granted by a quest stage; the binary layout is the same for runtime and editor saves.

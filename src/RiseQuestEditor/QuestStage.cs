@@ -12,7 +12,6 @@ namespace RiseQuestEditor
 
     using TMPro;
     using RiseUtils;
-    using RiseUtils.JSON;
 
     /// <summary>
     /// Quest stage with per-language description, objectives, variables and rewards; shown in

@@ -9,7 +9,6 @@ namespace RiseQuestEditor
 
     using TMPro;
     using RiseUtils;
-    using RiseUtils.JSON;
 
     /// <summary>
     /// List entry for one stage; clicking it selects the stage in the QuestViewer.

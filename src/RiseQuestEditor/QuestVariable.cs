@@ -11,7 +11,6 @@ namespace RiseQuestEditor
 
     using TMPro;
     using RiseUtils;
-    using RiseUtils.JSON;
 
     /// <summary>
     /// Named value on a stage, stored as type, name and string value.

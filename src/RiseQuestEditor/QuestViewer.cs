@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using RiseQuest;
 using RiseUtils;
-using RiseUtils.JSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AK;
 
 using System.IO;
 using System.Linq;

@@ -65,10 +65,10 @@ namespace RiseTalkEditor
             initialized = true;
 
             // Option order matters: index 1 means True, which SerializeRTBD writes as a bool.
-            boolDropdown.SetOptions("False", "True");
+            boolDropdown.SetOptions(new string[] { "False", "True" });
             // These indexes are what SerializeRTD stores, so reordering them changes the meaning
             // of saved files.
-            operationDropdown.SetOptions("=", "+", "-", "*", "/");
+            operationDropdown.SetOptions(new string[] { "=", "+", "-", "*", "/" });
 
             varDropdown.onValueChanged.AddListener(OnVariableChanged);
 
@@ -122,7 +122,7 @@ namespace RiseTalkEditor
 
                     // Bool and String variables allow only assignment, so the operation list
                     // shrinks to "=".
-                    operationDropdown.SetOptions("=");
+                    operationDropdown.SetOptions(new string[] { "=" });
                     if (valueField)
                     {
                         valueContainer.gameObject.SetActive(true);
@@ -136,7 +136,7 @@ namespace RiseTalkEditor
                     headerText.SetText();
                     image.color = color;
 
-                    operationDropdown.SetOptions("=", "+", "-", "*", "/");
+                    operationDropdown.SetOptions(new string[] { "=", "+", "-", "*", "/" });
                     if (valueField)
                     {
                         valueContainer.gameObject.SetActive(true);
@@ -158,7 +158,7 @@ namespace RiseTalkEditor
                     headerText.SetText();
                     image.color = color;
 
-                    operationDropdown.SetOptions("=", "+", "-", "*", "/");
+                    operationDropdown.SetOptions(new string[] { "=", "+", "-", "*", "/" });
                     if (valueField)
                     {
                         valueContainer.gameObject.SetActive(true);
@@ -178,7 +178,7 @@ namespace RiseTalkEditor
                     headerText.SetText();
                     image.color = color;
 
-                    operationDropdown.SetOptions("=");
+                    operationDropdown.SetOptions(new string[] { "=" });
                     valueContainer.gameObject.SetActive(true);
                     if (boolDropdown)
                     {
@@ -201,7 +201,7 @@ namespace RiseTalkEditor
                     image.color = eventColor;
 
                     valueContainer.gameObject.SetActive(false);
-                    operationDropdown.SetOptions("=");
+                    operationDropdown.SetOptions(new string[] { "=" });
                     if (boolDropdown)
                     {
                         boolDropdown.gameObject.SetActive(false);
@@ -218,7 +218,7 @@ namespace RiseTalkEditor
                     image.color = color;
 
                     // Time variables allow only "=", "+" and "-".
-                    operationDropdown.SetOptions("=", "+", "-");
+                    operationDropdown.SetOptions(new string[] { "=", "+", "-" });
                     if (valueField)
                     {
                         valueContainer.gameObject.SetActive(true);

@@ -123,7 +123,7 @@ namespace RiseUtils
                     {
                         // Each equip filter needs an Armor of one armorType, e.g. HeadEquip shows
                         // only Helmet pieces.
-                        if (items[i].Item is Armor && (items[i].Item as Armor).armorType == ArmorType.Helmet)
+                        if (items[i].Item is Armor && (items[i].Item as Armor).armorType == ArmorType.Head)
                         {
                             items[i].gameObject.SetActive(true);
                         }

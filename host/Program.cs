@@ -1,0 +1,23 @@
+// Entry point: Host.exe [Scene] — starts at the scene (default Start, which holds TestShader), then reads commands from standard input.
+using System;
+
+namespace GameHostProgram
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			GameHost host = new GameHost();
+			Console.WriteLine(host.Start(args.Length > 0 ? args[0] : null));
+			host.Frames(1);
+			Console.WriteLine("Type 'help' for the commands.");
+			string line;
+			while (!host.Quit && (line = Console.ReadLine()) != null)
+			{
+				string output = host.Execute(line);
+				if (!string.IsNullOrEmpty(output)) Console.WriteLine(output);
+			}
+			return 0;
+		}
+	}
+}

@@ -1,0 +1,236 @@
+// Scene "Region" (gameplay): Region, the player, GameManager (loads the stored save and region), MenuManager with its
+// windows, CommandLine, MessageManager, camera (CameraTrack, OrthographicZoom), dialogue bubbles, tooltip, hotkeys,
+// in-game options and controls.
+namespace GameHostProgram
+{
+	static class RegionScene
+	{
+		[Scene("Region")]
+		public static void Build(SceneBuilder b)
+		{
+			b.Root("SceneDefinitions", "SceneDefinitions").Set("SceneDefinitions", "scene", "Region");
+			b.Root("EventSystem", "EventSystem");
+			MenuParts.AudioManager(b, null);
+
+			// Camera: the shaker holds the tracking camera, which follows the player.
+			SceneObject shaker = b.Root("CameraShaker", "CameraShaker");
+			SceneObject cam = shaker.Child("Main Camera", "Camera", "AudioListener", "OrthographicZoom", "CameraTrack").Tag("MainCamera").At(0, 0, -10);
+			cam.Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
+			cam.Set("OrthographicZoom", "size", new UnityEngine.Vector2(4f, 9f)).Set("OrthographicZoom", "sizeDialogue", 4f)
+				.Set("OrthographicZoom", "wheelSensitivity", 1f);
+			cam.Set("CameraTrack", "zoom", cam).Set("CameraTrack", "shaker", shaker)
+				.Set("CameraTrack", "cameraCollision", (UnityEngine.LayerMask)UnityEngine.LayerMask.GetMask("CameraCollider"));
+
+			SceneObject region = b.Root("Region", "Region");
+			region.Set("Region", "biomeInterpolation", 40);
+			object lightTransitions = UnityEngine.Resources.Load("LightTransitions", b.Type("LightTransitions"));
+			if (lightTransitions != null)
+			{
+				region.Set("Region", "lightTransitions", lightTransitions);
+				SceneObject background = b.Root("Background", "Background").Set("Background", "backgroundCamera", cam.Transform);
+				b.Root("Sky", "MeshRenderer", "DayNightCicle").Set("DayNightCicle", "background", background);
+			}
+
+			// The player's body comes with the entity prefabs; the "up to enter" mark is PlayerCharacter's.
+			SceneObject player = EntityPrefabs.Player(b);
+			player.Set("PlayerCharacter", "upToEnterMark", player.Child("UpToEnter", "SpriteRenderer").At(0f, 2.2f));
+			SceneObject placeMark = PlaceMark(b);
+
+			b.Root("MessageManager", "MessageManager").Set("MessageManager", "maxVisibleMessages", 5).Set("MessageManager", "minTime", 3f)
+				.Set("MessageManager", "questTime", 4f).Set("MessageManager", "questUpdatedTime", 4f).Set("MessageManager", "placeTime", 3f)
+				.Set("MessageManager", "technologyTime", 4f).Set("MessageManager", "cityFoundedTime", 4f).Set("MessageManager", "transitionSpeed", 5f)
+				.Set("MessageManager", "warningMessage", Message(b, "WarningMessage", "Warning"))
+				.Set("MessageManager", "messagePrefab", Message(b, "Message", "Objective"))
+				.Set("MessageManager", "questStartedPrefab", Message(b, "QuestStarted", "QuestStarted"))
+				.Set("MessageManager", "questUpdatedPrefab", Message(b, "QuestUpdated", "QuestUpdated"))
+				.Set("MessageManager", "questCompletedPrefab", Message(b, "QuestCompleted", "QuestCompleted"))
+				.Set("MessageManager", "technologyPrefab", Message(b, "TechnologyMessage", "Technology"))
+				.Set("MessageManager", "placePrefab", Message(b, "PlaceMessage", "Place"))
+				.Set("MessageManager", "cityFoundedPrefab", Message(b, "CityFoundedMessage", "CityFounded"));
+
+			// Interface
+			SceneObject canvas = b.Root("Canvas", "Canvas", "CanvasScaler", "GraphicRaycaster");
+			SceneObject hud = canvas.Child("Hud", "Canvas");
+			SceneObject hotkey = hud.Child("HotkeyViewer", "HotkeyViewer", "CanvasGroup");
+			hotkey.Set("HotkeyViewer", "group", hotkey).Set("HotkeyViewer", "text", MenuParts.Text(hotkey, "Text"));
+			SceneObject tooltip = canvas.Child("Tooltip", "Tooltip", "Animator", "VerticalLayoutGroup");
+			tooltip.Set("Tooltip", "text", MenuParts.Text(tooltip, "Text")).Set("Tooltip", "background", tooltip.Child("Background", "Image"))
+				.Set("Tooltip", "layoutGroup", tooltip);
+
+			SceneObject menu = canvas.Child("MenuManager", "MenuManager");
+			SceneObject menus = canvas.Child("Menus", "Canvas");
+			SceneObject menuBar = Window(menus, "MenuBar", "Window");
+			menu.Set("MenuManager", "menuBar", menuBar).Set("MenuManager", "tooltip", tooltip)
+				.Set("MenuManager", "uiBackground", canvas.Child("UIBackground", "Canvas", "Image"))
+				.Set("MenuManager", "dragItemParent", canvas.Child("DragItems"));
+			string[] tabs = { "inventory", "character", "craft", "quests", "technologies", "dna" };
+			string[] opens = { "OpenInventoryFromMenu", "OpenCharacterFromMenu", "OpenCraftFromMenu", "OpenQuestsFromMenu", "OpenTechnologiesFromMenu", "OpenDNAFromMenu" };
+			string[] labels = { "ui.Inventory", "ui.Character", "ui.Craft", "ui.Quests", "ui.Technologies", "ui.DNA" };
+			for (int i = 0; i < tabs.Length; i++)
+			{
+				SceneObject tab = menuBar.Child(tabs[i] + "Tab", "MainTab", "Animator", "Image", "Button");
+				tab.Set("MainTab", "anim", tab).Set("MainTab", "icon", tab);
+				MenuParts.Label(tab, "Text", labels[i]);
+				tab.Listen("Button", "onClick", menu, "MenuManager", opens[i]);
+				menu.Set("MenuManager", tabs[i] + "Tab", tab);
+			}
+
+			SceneObject inventory = Inventory(b, menus, menu);
+			menu.Set("MenuManager", "inventory", inventory).Set("MenuManager", "inventoryTransform", inventory.Transform);
+			menu.Set("MenuManager", "craft", Window(menus, "Craft", "CraftWindow"))
+				.Set("MenuManager", "character", Window(menus, "Character", "Window"))
+				.Set("MenuManager", "technologies", Window(menus, "Technologies", "Window"))
+				.Set("MenuManager", "dna", Window(menus, "DNA", "Window"))
+				.Set("MenuManager", "chest", Window(menus, "Chest", "ChestWindow"))
+				.Set("MenuManager", "quests", Window(menus, "Quests", "QuestWindow"))
+				.Set("MenuManager", "npc", Window(menus, "NPC", "NPCWindow"))
+				.Set("MenuManager", "stockpile", Window(menus, "Stockpile", "StockpileWindow"))
+				.Set("MenuManager", "heater", Window(menus, "Heater", "HeaterWindow"))
+				.Set("MenuManager", "cooker", Window(menus, "Cooker", "CookerWindow"))
+				.Set("MenuManager", "dryer", Window(menus, "Dryer", "DryerWindow"))
+				.Set("MenuManager", "assignWorker", Window(menus, "AssignWorker", "AssignWorkerWindow"))
+				.Set("MenuManager", "createCity", Window(menus, "CreateCity", "CreateCityWindow"))
+				.Set("MenuManager", "selectCity", menus.Child("SelectCity", "SelectCity", "Animator"))
+				.Set("MenuManager", "selectJob", menus.Child("SelectJob", "SelectJob", "Animator"))
+				.Set("MenuManager", "selectWorker", menus.Child("SelectWorker", "SelectWorker", "Animator"));
+
+			// Quit menu: resume, options, controls, exit to map, save and quit.
+			SceneObject quit = Window(menus, "Quit", "Window");
+			MenuParts.Button(quit, "Resume", "ui.Resume", menu, "MenuManager", "CloseAll");
+			MenuParts.Button(quit, "Options", "ui.Options", menu, "MenuManager", "OpenOptions");
+			MenuParts.Button(quit, "Controls", "ui.Controls", menu, "MenuManager", "OpenControls");
+			SceneObject exitToMap = MenuParts.Button(quit, "ExitToMap", "ui.ExitToMap", null, null, null);
+			SceneObject saveAndQuit = MenuParts.Button(quit, "SaveAndQuit", "ui.SaveAndQuit", null, null, null);
+			SceneObject options = Window(menus, "Options", "Window");
+			MenuParts.Options(options, menu, "MenuManager");
+			SceneObject controls = Window(menus, "Controls", "Window");
+			MenuParts.Controls(controls);
+			menu.Set("MenuManager", "quit", quit).Set("MenuManager", "options", options).Set("MenuManager", "controls", controls)
+				.Set("MenuManager", "exitToMap", exitToMap);
+
+			// Console
+			SceneObject console = canvas.Child("CommandLine", "Canvas", "CommandLine");
+			SceneObject input = console.Child("Input", "Image", "TMP_InputField");
+			console.Set("CommandLine", "inputField", input).Set("CommandLine", "canvas", console).Set("Canvas", "enabled", false);
+
+			// Dialogue
+			SceneObject bubbles = canvas.Child("SpeechBubbles");
+			SceneObject subtitle = SpeechBubble(bubbles, "SpeechSubtitle", "SpeechSubtitle");
+			SceneObject bubble = SpeechBubble(b.Template("SpeechBubble"), "Bubble", "SpeechBubble");
+			SceneObject choice = b.Template("SpeechChoice", "SpeechChoice", "Animator", "Image");
+			choice.Set("SpeechChoice", "anim", choice).Set("SpeechChoice", "text", MenuParts.Text(choice, "Text")).Set("SpeechChoice", "background", choice);
+
+			SceneObject commandUi = canvas.Child("Info");
+			SceneObject fps = commandUi.Child("Fps", "TextMeshProUGUI").Active(false);
+			SceneObject extra = commandUi.Child("ExtraInfo", "TextMeshProUGUI").Active(false);
+			SceneObject temperature = commandUi.Child("Temperature", "TemperatureViewer").Active(false);
+			temperature.Set("TemperatureViewer", "ambient", MenuParts.Text(temperature, "Ambient")).Set("TemperatureViewer", "current", MenuParts.Text(temperature, "Current"));
+			SceneObject inspector = commandUi.Child("BlockInspector", "TextMeshProUGUI").Active(false);
+
+			b.Root("SaveScreen", "SaveScreen");
+			MenuParts.Confirmation(canvas);
+			SceneObject fade = MenuParts.ScreenFade(canvas);
+
+			// Pooled objects and prefabs
+			SceneObject pickup = b.Template("Pickup", "SpriteRenderer", "Rigidbody2D", "BoxCollider2D", "Pickup");
+			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup);
+			SceneObject floatBar = b.Template("FloatBar", "FloatBar");
+			floatBar.Set("FloatBar", "bar", floatBar.Child("Bar", "AttributeFloatBar"));
+			SceneObject damagePopup = b.Template("DamagePopup", "Animator", "DamagePopup");
+			damagePopup.Child("Text", "TextMeshPro");
+			SceneObject crack = b.Template("BlockCrack", "SpriteRenderer", "BlockCrack");
+
+			// GameManager last: its Awake loads the region and the player into the objects above.
+			SceneObject gameManagerObject = b.Root("GameManager", "GameManager");
+			gameManagerObject.Set("GameManager", "region", region).Set("GameManager", "player", player)
+				.Set("GameManager", "CamTrack", cam).Set("GameManager", "Zoom", cam).Set("GameManager", "screenFade", fade)
+				.Set("GameManager", "commandLine", console).Set("GameManager", "speechSubtitle", subtitle)
+				.Set("GameManager", "speechBubbleContainer", bubbles.Transform)
+				.Set("GameManager", "uiCanvases", new object[] { canvas })
+				.Set("GameManager", "hudCanvases", new object[] { hud })
+				.Set("GameManager", "fpsCounter", fps).Set("GameManager", "extraInfo", extra)
+				.Set("GameManager", "temperatureInfo", temperature).Set("GameManager", "blockInspector", inspector)
+				.Set("GameManager", "pickup", pickup).Set("GameManager", "pickupSpecial", pickup)
+				.Set("GameManager", "bloodPrefab", b.Template("Blood", "ParticleSystem"))
+				.Set("GameManager", "placeMark", placeMark)
+				.Set("GameManager", "speechBubblePrefab", bubble).Set("GameManager", "speechChoicePrefab", choice)
+				.Set("GameManager", "floatBarPrefab", floatBar).Set("GameManager", "damagePopupPrefab", damagePopup)
+				.Set("GameManager", "blockCrackPrefab", crack);
+			exitToMap.Listen("Button", "onClick", gameManagerObject, "GameManager", "ExitToMap");
+			saveAndQuit.Listen("Button", "onClick", gameManagerObject, "GameManager", "QuitToMenu");
+		}
+
+		/// <summary>A menu window: the component, an Animator (the window's open flag) and its own canvas.</summary>
+		static SceneObject Window(SceneObject parent, string name, string component)
+		{
+			SceneObject window = parent.Child(name, component, "Animator", "Canvas");
+			window.Set(component, "canvas", window).Set(component, "windowName", name);
+			return window;
+		}
+
+		static SceneObject Message(SceneBuilder b, string name, string type)
+		{
+			SceneObject message = b.Template(name, "Animator", "Message");
+			message.Set("Message", "type", type).Set("Message", "messageText", MenuParts.Text(message, "Text"))
+				.Set("Message", "icon", message.Child("Icon", "Image"));
+			return message;
+		}
+
+		static SceneObject SpeechBubble(SceneObject parent, string name, string component)
+		{
+			SceneObject bubble = parent.Child(name, component, "Animator");
+			SceneObject back = bubble.Child("Back", "Image");
+			SceneObject content = back.Child("Content");
+			bubble.Set(component, "animator", bubble).Set(component, "text", MenuParts.Text(content, "Text"))
+				.Set(component, "continueIcon", content.Child("Continue", "Image")).Set(component, "backTransform", back)
+				.Set(component, "contentTransform", content).Set(component, "choicesTransform", content.Child("Choices", "VerticalLayoutGroup"))
+				.Set(component, "background", back).Set(component, "border", bubble.Child("Border", "Image"))
+				.Set(component, "shadow", bubble.Child("Shadow", "Image"));
+			return bubble;
+		}
+
+		/// <summary>
+		/// The inventory window: 8 equipment slots, 10 + 10 hotbar slots and 36 + 36 bag and quest slots (the counts
+		/// Inventory.SaveDefaultInventory writes), and the item stack template its slots fill.
+		/// </summary>
+		static SceneObject Inventory(SceneBuilder b, SceneObject parent, SceneObject menu)
+		{
+			SceneObject inventory = Window(parent, "Inventory", "Inventory");
+			SceneObject stack = b.Template("ItemStack", "Image", "ItemStack");
+			stack.Set("ItemStack", "icon", stack).Set("ItemStack", "stackNumber", MenuParts.Text(stack, "Number"));
+			inventory.Set("Inventory", "itemPrefab", stack).Set("Inventory", "charName", MenuParts.Text(inventory, "CharName"));
+			string[] equipment = { "headEquip", "headVisual", "chestEquip", "chestVisual", "backEquip", "backVisual", "pantsEquip", "pantsVisual" };
+			foreach (string slot in equipment)
+				inventory.Set("Inventory", slot, inventory.Child(slot, "Image", "ItemSlot").Set("ItemSlot", "slotOrigin", "Inventory"));
+			SceneObject hotbar = parent.Child("Hotbar", "HorizontalLayoutGroup");
+			inventory.Set("Inventory", "hotbarSlots", Slots(hotbar, "Hotbar", 10, "HotbarSlot", "Hotbar"));
+			inventory.Set("Inventory", "secondaryHotbarSlots", Slots(hotbar, "SecondaryHotbar", 10, "HotbarSlot", "Hotbar"));
+			inventory.Set("Inventory", "slots", Slots(inventory.Child("Bag", "GridLayoutGroup"), "Slot", 36, "ItemSlot", "Inventory"));
+			inventory.Set("Inventory", "questSlots", Slots(inventory.Child("QuestBag", "GridLayoutGroup"), "QuestSlot", 36, "ItemSlot", "Quest"));
+			return inventory;
+		}
+
+		static object[] Slots(SceneObject parent, string name, int count, string component, string origin)
+		{
+			object[] slots = new object[count];
+			for (int i = 0; i < count; i++)
+			{
+				SceneObject slot = parent.Child(name + (i + 1), "Image", component).Set(component, "slotOrigin", origin);
+				if (component == "HotbarSlot")
+					slot.Set("HotbarSlot", "hotbarNumber", i + 1).Set("HotbarSlot", "type", name == "Hotbar" ? "MainSlot" : "SecondarySlot");
+				slots[i] = slot;
+			}
+			return slots;
+		}
+
+		/// <summary>The block placement mark the hands show: six meshes and a sprite.</summary>
+		static SceneObject PlaceMark(SceneBuilder b)
+		{
+			SceneObject mark = b.Root("PlaceMark", "PlaceMark");
+			foreach (string mesh in new[] { "meshRendererBlock", "meshRendererBack", "meshRendererCoverage", "meshRendererOre", "meshRendererFrontBorder", "meshRendererBackBorder" })
+				mark.Set("PlaceMark", mesh, mark.Child(mesh, "MeshFilter", "MeshRenderer"));
+			mark.Set("PlaceMark", "spriteRenderer", mark.Child("Sprite", "SpriteRenderer"));
+			return mark;
+		}
+	}
+}

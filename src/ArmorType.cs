@@ -1,0 +1,10 @@
+/// <summary>
+/// The body slot an armour piece is worn in.
+/// </summary>
+public enum ArmorType
+{
+    Head,
+    Back,
+    Chest,
+    Pants
+}

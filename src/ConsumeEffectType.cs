@@ -1,0 +1,10 @@
+/// <summary>
+/// What one effect of a consumable does (ConsumableEffects.Use).
+/// </summary>
+public enum ConsumeEffectType
+{
+    Heal,
+    IncreaseFood,
+    IncreaseWater,
+    StatusEffect
+}

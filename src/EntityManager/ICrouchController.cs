@@ -1,0 +1,8 @@
+namespace EntityManager
+{
+    public interface ICrouchController
+    {
+        bool WantsCrouch { get; }
+        void Crouch();
+    }
+}

@@ -1,0 +1,7 @@
+namespace EntityManager
+{
+    public interface IDeathController
+    {
+        void Die();
+    }
+}

@@ -1,0 +1,4 @@
+public interface IFlammable
+{
+    void SetFire();
+}

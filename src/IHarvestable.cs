@@ -1,0 +1,4 @@
+public interface IHarvestable
+{
+    void Harvest(byte level);
+}

@@ -1,0 +1,4 @@
+public interface ILocked
+{
+    bool Locked { get; set; }
+}

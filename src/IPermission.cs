@@ -1,0 +1,4 @@
+public interface IPermission
+{
+    bool Permission { get; set; }
+}

@@ -1,0 +1,4 @@
+public interface IWaterable
+{
+    void Init(WorldItem worldItem);
+}

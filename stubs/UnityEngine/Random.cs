@@ -1,0 +1,41 @@
+// Stands in for UnityEngine.Random (seedable; max exclusive for ints, inclusive for floats, as in the engine).
+namespace UnityEngine
+{
+	public static class Random
+	{
+		static System.Random rng = new System.Random();
+
+		public static void InitState(int seed) { rng = new System.Random(seed); }
+		public static int seed { set { InitState(value); } }
+
+		public static float value { get { return (float)(rng.Next(0, 16777217) / 16777216.0); } }
+
+		public static float Range(float min, float max) { return min + (max - min) * value; }
+		public static int Range(int min, int max)
+		{
+			if (min == max) return min;
+			if (max < min) return max + 1 + rng.Next(min - max);
+			return rng.Next(min, max);
+		}
+
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value);
+				return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
+			}
+		}
+		public static Vector3 onUnitSphere
+		{
+			get
+			{
+				float z = Range(-1f, 1f), a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - z * z);
+				return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z);
+			}
+		}
+		public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
+		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+		public static Color ColorHSV() { return Color.HSVToRGB(value, value, value); }
+	}
+}

@@ -1,0 +1,56 @@
+// Stands in for UnityEngine.Screen, Resolution, Cursor and SystemInfo: a fixed 1920x1080 window the host can resize.
+using System;
+
+namespace UnityEngine
+{
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+	}
+
+	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
+		public static float dpi { get { return 96f; } }
+		public static bool fullScreen { get; set; } = true;
+		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution[] resolutions
+		{
+			get
+			{
+				return new[] {
+					new Resolution { width = 1280, height = 720, refreshRate = 60 },
+					new Resolution { width = 1600, height = 900, refreshRate = 60 },
+					new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
+			}
+		}
+		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
+		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
+		public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
+	}
+
+	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+	public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+	public static class Cursor
+	{
+		public static bool visible { get; set; } = true;
+		public static CursorLockMode lockState { get; set; }
+		public static Texture2D texture { get; private set; }
+		public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode cursorMode) { texture = tex; }
+	}
+
+	public static class SystemInfo
+	{
+		public static int graphicsShaderLevel { get { return 50; } }
+		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
+		public static int processorCount { get { return Environment.ProcessorCount; } }
+	}
+}
