@@ -60,21 +60,23 @@ namespace GameHostProgram
 			try { m.Invoke(null, new object[] { b }); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 			b.FillReferences();
+			b.ObjectCount = b.Created.Sum(g => g.GetComponentsInChildren<Transform>(true).Length);
 			built[name] = b;
 			Console.WriteLine(Report(b));
 		}
 
 		static string Report(SceneBuilder b)
 		{
-			int objects = b.Created.Sum(g => g.GetComponentsInChildren<Transform>(true).Length);
-			string s = "Scene '" + b.SceneName + "' built: " + objects + " objects";
+			string s = "Scene '" + b.SceneName + "' built: " + b.ObjectCount + " objects";
 			if (b.Missing.Count > 0) s += "; not in the build: " + string.Join(", ", b.Missing);
 			return s;
 		}
 
+		// Runs a definition only to list its classes not in the build; everything it made is removed before any Awake.
 		string DryRun(string name)
 		{
 			SceneBuilder b = new SceneBuilder(name, Game, true);
+			HashSet<GameObject> before = new HashSet<GameObject>(Host.AllObjects());
 			Host.BeginBuild();
 			try
 			{
@@ -83,7 +85,8 @@ namespace GameHostProgram
 			}
 			finally
 			{
-				foreach (GameObject go in b.Created) Object.DestroyImmediate(go);
+				foreach (GameObject go in Host.AllObjects())
+					if (!before.Contains(go) && go.transform.parent == null) Object.DestroyImmediate(go);
 				Host.EndBuild();
 			}
 			return "Scene '" + name + "' not built yet" + (b.Missing.Count > 0 ? "; not in the build: " + string.Join(", ", b.Missing) : "; all its classes are in the build");

@@ -160,7 +160,7 @@ public class AnnukiduLightningCloud : MonoBehaviour
                 {
                     // Calculamos el suelo de abajo
                     Vector2i floorPos = Region.Instance.GetPlanetPosition(transform.position);
-                    BlockID id = BlockID.Air;
+                    BlockID id = BlockID.None;
 
                     // Walks down one block at a time from the cloud until it hits a non-air block;
                     // this loop only ends when a solid block exists below.
@@ -169,7 +169,7 @@ public class AnnukiduLightningCloud : MonoBehaviour
                         floorPos.y--;
                         id = Region.Instance.GetBlock(floorPos, false);
                     }
-                    while (id == BlockID.Air);
+                    while (id == BlockID.None);
 
                     // Step back up one block so the strike ends on the air cell resting on the
                     // ground.

@@ -52,7 +52,7 @@ public class ChunkB
     }
 
     /// <summary>
-    /// Fills the blocks. A cell inside a placed map takes the map's cell as it is. Any other cell
+    /// Fills the blocks. A cell inside a placed map takes the map's cell. Any other cell
     /// is solid below the column's ground line (the higher of the surface and low layers): stone
     /// below the low layer, the biome's block above it, and caves (BiomeGeneration.IsCave) hollow
     /// out the front block. Every cell under the ground line keeps a back block of the same kind.
@@ -71,7 +71,9 @@ public class ChunkB
 
                 if (rg.TryGetMapData(new Vector2i(gx, gy), out MapBlockData data, out MapLocation location))
                 {
-                    blocks[x, y] = data.block;
+                    // As in Chunk.LoadFromMap outside the map editor, the editor's air block
+                    // (2801) becomes empty.
+                    blocks[x, y] = data.block == (ushort)BlockID.AirBlock ? (ushort)BlockID.None : data.block;
                     backBlocks[x, y] = data.backBlock;
                     coverages[x, y] = data.coverage;
                     ores[x, y] = data.ore;

@@ -12,7 +12,7 @@ public class DialogueCollider : MonoBehaviour, IPointerEnterHandler, IPointerExi
 
     void Awake()
     {
-        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.IntroScene)
+        if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
             gameObject.SetActive(false);
     }
 

@@ -85,10 +85,10 @@ public class Map
     public LightType lightType;
     public Color backgroundLightColor = Color.black;
     public Color32 lightColor1 = new Color32(255, 255, 255, 255);
-    public Color32 lightColor2 = new Color32(255, 200, 120, 255);
-    public Color32 lightColor3 = new Color32(120, 180, 255, 255);
-    public Color32 lightColor4 = new Color32(255, 90, 60, 255);
-    public Color32 lightColor5 = new Color32(120, 255, 140, 255);
+    public Color32 lightColor2 = new Color32(255, 255, 255, 255);
+    public Color32 lightColor3 = new Color32(255, 255, 255, 255);
+    public Color32 lightColor4 = new Color32(255, 255, 255, 255);
+    public Color32 lightColor5 = new Color32(255, 255, 255, 255);
     public TemperatureType temperatureType;
     public float temperature = 20f;
     public RainType rainType;

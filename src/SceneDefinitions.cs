@@ -10,9 +10,7 @@ public class SceneDefinitions : UnityEngine.MonoBehaviour {
         Region,
         RegionGenerator,
         RiseTalk,
-        RiseQuest,
-        IntroScene,
-        RiseArt
+        RiseQuest
     }
 
     public Scene scene;

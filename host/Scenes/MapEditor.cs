@@ -208,7 +208,9 @@ namespace GameHostProgram
 		static SceneObject Tabs(SceneBuilder b, SceneObject canvas)
 		{
 			SceneObject tabs = canvas.Child("Tabs", E + "MapEditorTab");
-			SceneObject itemsPanel = canvas.Child("ItemsPanel", "VerticalLayoutGroup");
+			// The items panel starts closed so the tabs' first toggle opens it; the other two start open so their
+			// managers wake, and that toggle closes them.
+			SceneObject itemsPanel = canvas.Child("ItemsPanel", "VerticalLayoutGroup").Active(false);
 			SceneObject inspectorPanel = canvas.Child("InspectorPanel", "VerticalLayoutGroup");
 			SceneObject eventsPanel = canvas.Child("EventsPanel", "VerticalLayoutGroup");
 			SceneObject items = EditorParts.Button(tabs, "Items", "Items", tabs, E + "MapEditorTab", "SelectItems", false);
@@ -235,7 +237,8 @@ namespace GameHostProgram
 
 			SceneObject eventsManager = eventsPanel.Child("DialogueEvents", E + "DialogueEventsManager");
 			SceneObject eventsContent = eventsManager.Child("Content", "VerticalLayoutGroup");
-			SceneObject add = eventsManager.Child("AddEvent");
+			// The add button's container is the content's last child; the events' viewers go before it.
+			SceneObject add = eventsContent.Child("AddEvent");
 			EditorParts.Button(add, "Add", "Add Event", eventsManager, E + "DialogueEventsManager", "AddEvent");
 			eventsManager.Set(E + "DialogueEventsManager", "content", eventsContent).Set(E + "DialogueEventsManager", "addEventContainer", add)
 				.Set(E + "DialogueEventsManager", "viewerPrefab", EventViewer(b));
@@ -257,7 +260,7 @@ namespace GameHostProgram
 			SceneObject inspector = panel.Child("Inspector", I, "SizeFitter");
 			SceneObject title = EditorParts.Text(inspector, "Title");
 			SceneObject content = inspector.Child("Content", "VerticalLayoutGroup");
-			SceneObject delete = EditorParts.Button(inspector, "Delete", "Delete", null, null, null);
+			SceneObject delete = EditorParts.Button(inspector, "Delete", "Delete", null, null, null).Active(false);
 			inspector.Set(I, "title", title).Set(I, "content", content).Set(I, "tab", tabs).Set(I, "deleteButton", delete)
 				.Set(I, "contentSizeFitter", inspector);
 
@@ -330,8 +333,9 @@ namespace GameHostProgram
 			SceneObject title = EditorParts.Text(group, "Title");
 			group.Add("Button").Listen("Button", "onClick", group, c, "ToogleContent");
 			SceneObject content = group.Child("Content", "VerticalLayoutGroup");
+			// The rows' container holds the add button as its first child; the rows follow it.
 			SceneObject rows = content.Child("Rows", "VerticalLayoutGroup");
-			EditorParts.Button(content, "Add", "+", group, c, add);
+			EditorParts.Button(rows, "Add", "+", group, c, add);
 			return group.Set(c, "title", title).Set(c, "foldArrow", group.Child("FoldArrow", "Image")).Set(c, "content", content).Set(c, rowsMember, rows);
 		}
 
@@ -343,7 +347,7 @@ namespace GameHostProgram
 			SceneObject name = EditorParts.Input(viewer, "Name", viewer, C, "ChangeEventName");
 			SceneObject content = viewer.Child("Content", "VerticalLayoutGroup");
 			SceneObject rows = content.Child("Rows", "VerticalLayoutGroup");
-			EditorParts.Button(content, "Add", "+", viewer, C, "AddAction");
+			EditorParts.Button(rows, "Add", "+", viewer, C, "AddAction");
 			EditorParts.Button(viewer, "Delete", "X", viewer, C, "Delete");
 			viewer.Add("Button").Listen("Button", "onClick", viewer, C, "ToogleContent");
 			return viewer.Set(C, "eventName", name).Set(C, "title", EditorParts.Text(viewer, "Title")).Set(C, "content", content)
@@ -356,12 +360,16 @@ namespace GameHostProgram
 			const string C = E + "ConditionViewer";
 			SceneObject v = Drawer(b, "ConditionViewer");
 			SceneObject type = EditorParts.Button(v, "Type", "", v, C, "ToggleTypeOptions");
-			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup");
+			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup").Active(false);
+			// The options are labelled as ChangeType reads them: QuestOjective's label is "QuestObjective".
 			foreach (string t in Enum("Condition+ConditionType", b))
-				EditorParts.Button(typeOptions, t, t, v, C, "ChangeType", t);
+			{
+				string label = t == "QuestOjective" ? "QuestObjective" : t;
+				EditorParts.Button(typeOptions, label, label, v, C, "ChangeType", label);
+			}
 			SceneObject operatorContainer = v.Child("Operator");
 			SceneObject op = EditorParts.Button(operatorContainer, "Field", "", v, C, "ToggleOperatorOptions");
-			SceneObject operatorOptions = operatorContainer.Child("Options", "VerticalLayoutGroup");
+			SceneObject operatorOptions = operatorContainer.Child("Options", "VerticalLayoutGroup").Active(false);
 			object numberOperators = new System.Collections.Generic.List<object>();
 			foreach (string o in new[] { "=", "!=", ">", "<", ">=", "<=" })
 			{
@@ -371,7 +379,7 @@ namespace GameHostProgram
 			v.Set(C, "numberOperators", numberOperators);
 			SceneObject boolContainer = v.Child("Bool");
 			SceneObject boolField = EditorParts.Button(boolContainer, "Field", "", v, C, "ToggleBoolOptions");
-			SceneObject boolOptions = boolContainer.Child("Options", "VerticalLayoutGroup");
+			SceneObject boolOptions = boolContainer.Child("Options", "VerticalLayoutGroup").Active(false);
 			foreach (string o in new[] { "True", "False" })
 				EditorParts.Button(boolOptions, o, o, v, C, "ChangeValue", o);
 			SceneObject name = EditorParts.Input(v, "Name", v, C, "ChangeName");
@@ -397,12 +405,12 @@ namespace GameHostProgram
 			const string C = E + "ActionViewer";
 			SceneObject v = Drawer(b, "ActionViewer");
 			SceneObject type = EditorParts.Button(v, "Type", "", v, C, "ToggleTypeOptions");
-			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup");
+			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup").Active(false);
 			foreach (string t in Enum("EventAction+ActionType", b))
 				EditorParts.Button(typeOptions, t, t, v, C, "ChangeType", t);
 			SceneObject opContainer = v.Child("Operator");
 			SceneObject op = EditorParts.Button(opContainer, "Field", "", v, C, "ToggleOperatorOptions");
-			SceneObject opOptions = opContainer.Child("Options", "VerticalLayoutGroup");
+			SceneObject opOptions = opContainer.Child("Options", "VerticalLayoutGroup").Active(false);
 			System.Collections.Generic.List<object> mulDiv = new System.Collections.Generic.List<object>();
 			foreach (string o in new[] { "=", "+", "-", "*", "/" })
 			{

@@ -31,7 +31,16 @@ namespace GameHostProgram
 			SceneObject audio = b.Root("AudioManager", "AudioManager");
 			object audioSettings = UnityEngine.Resources.Load("AudioSettings", b.Type("AudioSettings"));
 			if (audioSettings != null)
+			{
 				audio.Set("AudioManager", "audioSettings", audioSettings);
+				// The settings name their sounds by prefab path (Audio/SFX/<Name>): each is a sound prefab with its clip.
+				foreach (System.Reflection.FieldInfo f in audioSettings.GetType().GetFields())
+				{
+					if (f.FieldType.Name != "SFX" || (UnityEngine.Object)f.GetValue(audioSettings) != null)
+						continue;
+					f.SetValue(audioSettings, Sound(b, char.ToUpperInvariant(f.Name[0]) + f.Name.Substring(1)));
+				}
+			}
 			if (musicField != null)
 			{
 				SceneObject music = audio.Child("Music", "Music", "AudioSource");
@@ -39,6 +48,20 @@ namespace GameHostProgram
 				audio.Set("AudioManager", musicField, music);
 			}
 			return audio;
+		}
+
+		/// <summary>The sound prefab Audio/SFX/name (SFX with its source and clip), registered once.</summary>
+		public static UnityEngine.Component Sound(SceneBuilder b, string name)
+		{
+			string path = "Audio/SFX/" + name;
+			UnityEngine.GameObject prefab;
+			if (!UnityEngine.Host.Prefabs.TryGetValue(path, out prefab))
+			{
+				SceneObject sound = b.Prefab(path, "AudioSource", "SFX");
+				sound.Set("SFX", "source", sound).Set("SFX", "clips", new object[] { UnityEngine.Resources.Load(path, typeof(UnityEngine.AudioClip)) });
+				prefab = sound.GameObject;
+			}
+			return prefab.GetComponent(b.Type("SFX"));
 		}
 
 		/// <summary>The Yes/No/Ok popup (RiseUtils.Confirmation); it hides itself on Awake.</summary>
@@ -241,6 +264,7 @@ namespace GameHostProgram
 		{
 			SceneObject preview = parent.Child(name, "SkeletonGraphic", "SpineCharacter");
 			preview.Set("SpineCharacter", "gender", gender).Set("SpineCharacter", "useDefaultArmor", true);
+			EntityPrefabs.Look(preview);
 			return preview;
 		}
 

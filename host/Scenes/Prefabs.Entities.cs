@@ -151,7 +151,7 @@ namespace GameHostProgram
 		/// The character's looks as SpineCharacter indexes them: two faces, one skin per SkinColor, and per HairColor two
 		/// hair styles and a facial hair choice (none or a beard).
 		/// </summary>
-		static void Look(SceneObject spine)
+		internal static void Look(SceneObject spine)
 		{
 			Assembly game = spine.Get("SpineCharacter").GetType().Assembly;
 			string[] colors = Enum.GetNames(game.GetType("SpineCharacter+HairColor"));

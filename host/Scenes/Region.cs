@@ -21,14 +21,20 @@ namespace GameHostProgram
 			cam.Set("CameraTrack", "zoom", cam).Set("CameraTrack", "shaker", shaker)
 				.Set("CameraTrack", "cameraCollision", (UnityEngine.LayerMask)UnityEngine.LayerMask.GetMask("CameraCollider"));
 
-			SceneObject region = b.Root("Region", "Region");
-			region.Set("Region", "biomeInterpolation", 40);
+			SceneObject pickup = b.Template("Pickup", "SpriteRenderer", "Rigidbody2D", "BoxCollider2D", "Pickup");
+			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup);
+			SceneObject region = WorldParts.Region(b, pickup);
 			object lightTransitions = UnityEngine.Resources.Load("LightTransitions", b.Type("LightTransitions"));
 			if (lightTransitions != null)
 			{
+				// Sky and sun follow the hour and the weather through the light transitions.
 				region.Set("Region", "lightTransitions", lightTransitions);
-				SceneObject background = b.Root("Background", "Background").Set("Background", "backgroundCamera", cam.Transform);
-				b.Root("Sky", "MeshRenderer", "DayNightCicle").Set("DayNightCicle", "background", background);
+				SceneObject background = WorldParts.Background(b, cam.Transform);
+				SceneObject sun = b.Root("Sunlight", "MeshFilter", "MeshRenderer", "SunlightController");
+				sun.Set("SunlightController", "cam", cam).Set("MeshRenderer", "sharedMaterial", new UnityEngine.Material());
+				b.Root("Sky", "MeshFilter", "MeshRenderer", "DayNightCicle").Set("MeshRenderer", "sharedMaterial", new UnityEngine.Material())
+					.Set("DayNightCicle", "background", background).Set("DayNightCicle", "sunlight", sun)
+					.Set("DayNightCicle", "ambientLightMat", new UnityEngine.Material());
 			}
 
 			// The player's body comes with the entity prefabs; the "up to enter" mark is PlayerCharacter's.
@@ -77,7 +83,9 @@ namespace GameHostProgram
 
 			SceneObject inventory = Inventory(b, menus, menu);
 			menu.Set("MenuManager", "inventory", inventory).Set("MenuManager", "inventoryTransform", inventory.Transform);
-			menu.Set("MenuManager", "craft", Window(menus, "Craft", "CraftWindow"))
+			SceneObject craft = Window(menus, "Craft", "CraftWindow");
+			craft.Set("CraftWindow", "craftStart", MenuParts.Sound(b, "CraftStart")).Set("CraftWindow", "craftEnd", MenuParts.Sound(b, "CraftEnd"));
+			menu.Set("MenuManager", "craft", craft)
 				.Set("MenuManager", "character", Window(menus, "Character", "Window"))
 				.Set("MenuManager", "technologies", Window(menus, "Technologies", "Window"))
 				.Set("MenuManager", "dna", Window(menus, "DNA", "Window"))
@@ -132,8 +140,6 @@ namespace GameHostProgram
 			SceneObject fade = MenuParts.ScreenFade(canvas);
 
 			// Pooled objects and prefabs
-			SceneObject pickup = b.Template("Pickup", "SpriteRenderer", "Rigidbody2D", "BoxCollider2D", "Pickup");
-			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup);
 			SceneObject floatBar = b.Template("FloatBar", "FloatBar");
 			floatBar.Set("FloatBar", "bar", floatBar.Child("Bar", "AttributeFloatBar"));
 			SceneObject damagePopup = b.Template("DamagePopup", "Animator", "DamagePopup");
@@ -202,11 +208,11 @@ namespace GameHostProgram
 			string[] equipment = { "headEquip", "headVisual", "chestEquip", "chestVisual", "backEquip", "backVisual", "pantsEquip", "pantsVisual" };
 			foreach (string slot in equipment)
 				inventory.Set("Inventory", slot, inventory.Child(slot, "Image", "ItemSlot").Set("ItemSlot", "slotOrigin", "Inventory"));
-			SceneObject hotbar = parent.Child("Hotbar", "HorizontalLayoutGroup");
+			SceneObject hotbar = parent.Child("Hotbar", "VerticalLayoutGroup");
 			inventory.Set("Inventory", "hotbarSlots", Slots(hotbar, "Hotbar", 10, "HotbarSlot", "Hotbar"));
 			inventory.Set("Inventory", "secondaryHotbarSlots", Slots(hotbar, "SecondaryHotbar", 10, "HotbarSlot", "Hotbar"));
-			inventory.Set("Inventory", "slots", Slots(inventory.Child("Bag", "GridLayoutGroup"), "Slot", 36, "ItemSlot", "Inventory"));
-			inventory.Set("Inventory", "questSlots", Slots(inventory.Child("QuestBag", "GridLayoutGroup"), "QuestSlot", 36, "ItemSlot", "Quest"));
+			inventory.Set("Inventory", "slots", Slots(inventory.Child("Bag", "VerticalLayoutGroup"), "Slot", 36, "ItemSlot", "Inventory"));
+			inventory.Set("Inventory", "questSlots", Slots(inventory.Child("QuestBag", "VerticalLayoutGroup"), "QuestSlot", 36, "ItemSlot", "Quest"));
 			return inventory;
 		}
 

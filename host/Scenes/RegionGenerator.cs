@@ -45,9 +45,31 @@ namespace GameHostProgram
 					.Set("RegionGenerator", "gravity", -9.81f)
 					.Set("RegionGenerator", "biomeDefault", "Grasslands")
 					.Set("RegionGenerator", "biomeInterpolation", 40)
+					.Set("RegionGenerator", "maps", new object[]
+					{
+						EdgeMap(b, "RegionLeft", "Left"),
+						EdgeMap(b, "RegionRight", "Right")
+					})
 					.GameObject;
 			}
 			return new object[] { grasslands.GetComponent(b.Type("RegionGenerator")) };
+		}
+
+		/// <summary>
+		/// A RegionMap placing the named map (StreamingAssets/Maps) on the surface 24 blocks in from a region edge; the
+		/// edge maps hold the start positions "reg-left" and "reg-right" the world map enters by.
+		/// </summary>
+		static object EdgeMap(SceneBuilder b, string mapName, string pivot)
+		{
+			System.Type type = b.Type("RegionMap");
+			object regionMap = System.Activator.CreateInstance(type);
+			SceneObject.SetMember(regionMap, "pivotX", pivot);
+			SceneObject.SetMember(regionMap, "minX", 24);
+			SceneObject.SetMember(regionMap, "maxX", 24);
+			SceneObject.SetMember(regionMap, "type", "Surface");
+			SceneObject.SetMember(regionMap, "ignoreIntersection", true);
+			SceneObject.SetMember(regionMap, "mapNames", new object[] { mapName });
+			return regionMap;
 		}
 	}
 }

@@ -54,7 +54,7 @@ namespace RiseUtils {
 
 		/// <summary>
 		/// Places the menu at the pointer offset by mouseOffset; in any scene other than RiseTalk
-		/// or RiseArt the last position is kept.
+		/// or MapEditor the last position is kept.
 		/// </summary>
 		public void Show() {
 			// Stops a close watcher left over from an earlier Show so only one runs at a time.
@@ -63,7 +63,7 @@ namespace RiseUtils {
 				RiseTalkEditor.DialogueManager.Instance.UpdateContextMousePosition();
 				transform.position = RiseTalkEditor.DialogueManager.Instance.GetUIMousePosition() + (Vector3)mouseOffset;
 			}
-			else if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.RiseArt) {
+			else if(SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor) {
 				transform.position = Input.mousePosition + (Vector3)mouseOffset;
 			}
 			gameObject.SetActive(true);

@@ -4,8 +4,8 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-	public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
+	public enum SystemLanguage { Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15, Greek = 16, Hebrew = 17, Hungarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36, Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+
 
 	public static class Application
 	{
@@ -35,18 +35,8 @@ namespace UnityEngine
 			}
 		}
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isFocused { get { return true; } }
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static string version { get { return "1.0"; } }
-		public static string productName { get { return "Game"; } }
-		public static string unityVersion { get { return "2019.4"; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
 		public static event Func<bool> wantsToQuit;
-		public static event Action quitting;
 
 		public static void Quit()
 		{
@@ -55,10 +45,8 @@ namespace UnityEngine
 					if (!f()) return;
 			Host.SendQuit();
 			PlayerPrefs.Save();
-			if (quitting != null) quitting();
 			Host.QuitRequested = true;
 		}
-		public static void Quit(int exitCode) { Quit(); }
 
 		public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
 	}

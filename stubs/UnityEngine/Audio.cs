@@ -14,7 +14,8 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
-		public float volume { get; set; } = 1f;
+		float m_Volume = 1f;
+		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public bool loop { get; set; }
 		public float spatialBlend { get; set; }
 		public float spread { get; set; }

@@ -27,7 +27,7 @@ namespace UnityEngine
 				if (original is ScriptableObject)
 				{
 					copy = (Object)Activator.CreateInstance(original.GetType(), true);
-					CopyFields(original, copy, new Dictionary<object, object>(new RefEq()), true);
+					CopyFields(original, copy, new Dictionary<object, object>(new RefEq()));
 					copy.name = original.name + "(Clone)";
 					Host.CallMethod(copy, "Awake", null, false);
 					Host.CallMethod(copy, "OnEnable", null, false);
@@ -47,8 +47,7 @@ namespace UnityEngine
 			try
 			{
 				root = CloneTree(srcGo, map, comps);
-				foreach (var p in comps) CopyFields(p.Key, p.Value, map, false);
-				foreach (var p in comps) CopyPersistent(p.Key, p.Value, map);
+				foreach (var p in comps) CopyFields(p.Key, p.Value, map);
 				root.name = srcGo.name + "(Clone)";
 				Transform rt = root.m_Transform, st = srcGo.m_Transform;
 				if (setPose)
@@ -160,8 +159,11 @@ namespace UnityEngine
 			return Serializable(t);
 		}
 
-		internal static void CopyFields(object src, object dst, Dictionary<object, object> map, bool topLevelAsset)
+		// The engine copies by serializing: the source hears OnBeforeSerialize, the copy OnAfterDeserialize.
+		internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
 		{
+			ISerializationCallbackReceiver cb = src as ISerializationCallbackReceiver;
+			if (cb != null) cb.OnBeforeSerialize();
 			foreach (FieldInfo f in Fields(src.GetType()))
 			{
 				object v = f.GetValue(src);
@@ -169,6 +171,8 @@ namespace UnityEngine
 				if (nv == Skip) continue;
 				f.SetValue(dst, nv);
 			}
+			cb = dst as ISerializationCallbackReceiver;
+			if (cb != null) cb.OnAfterDeserialize();
 		}
 
 		static readonly object Skip = new object();
@@ -219,30 +223,6 @@ namespace UnityEngine
 				f.SetValue(copy, fv);
 			}
 			return copy;
-		}
-
-		// Listeners set the way a scene file sets them (Host.AddPersistentListener) are copied, bound to the copy's objects.
-		static readonly ConditionalWeakTable<Component, List<KeyValuePair<string, Delegate>>> s_Persistent = new ConditionalWeakTable<Component, List<KeyValuePair<string, Delegate>>>();
-
-		internal static void AddPersistent(Component owner, string eventMember, Delegate listener)
-		{
-			s_Persistent.GetOrCreateValue(owner).Add(new KeyValuePair<string, Delegate>(eventMember, listener));
-			object ev = null;
-			for (Type t = owner.GetType(); t != null && ev == null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(eventMember, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				PropertyInfo pr = f == null ? t.GetProperty(eventMember, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) : null;
-				ev = f != null ? f.GetValue(owner) : pr != null ? pr.GetValue(owner, null) : null;
-			}
-			if (ev == null) throw new MissingMemberException(owner.GetType().Name, eventMember);
-			ev.GetType().GetMethod("AddListener").Invoke(ev, new object[] { listener });
-		}
-
-		static void CopyPersistent(Component src, Component dst, Dictionary<object, object> map)
-		{
-			List<KeyValuePair<string, Delegate>> list;
-			if (!s_Persistent.TryGetValue(src, out list)) return;
-			foreach (var p in list.ToArray()) AddPersistent(dst, p.Key, CloneDelegate(p.Value, map, 0));
 		}
 
 		// A listener bound to an object inside the clone (or to a stand-in call record) is bound to its copy.

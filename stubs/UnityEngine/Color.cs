@@ -20,11 +20,6 @@ namespace UnityEngine
 		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
 		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
-		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
 		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
 		public float this[int index]
@@ -33,28 +28,10 @@ namespace UnityEngine
 			set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index!"); } }
 		}
 
-		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-		public float maxColorComponent { get { return Mathf.Max(Mathf.Max(r, g), b); } }
 
 		public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(a, b, t); }
 		public static Color LerpUnclamped(Color a, Color b, float t) { return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
 
-		public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-		{
-			float max = Mathf.Max(rgbColor.r, Mathf.Max(rgbColor.g, rgbColor.b));
-			float min = Mathf.Min(rgbColor.r, Mathf.Min(rgbColor.g, rgbColor.b));
-			float d = max - min;
-			V = max;
-			S = max > 0f ? d / max : 0f;
-			if (d <= 0f) { H = 0f; return; }
-			float h;
-			if (max == rgbColor.r) h = (rgbColor.g - rgbColor.b) / d;
-			else if (max == rgbColor.g) h = 2f + (rgbColor.b - rgbColor.r) / d;
-			else h = 4f + (rgbColor.r - rgbColor.g) / d;
-			h /= 6f;
-			if (h < 0f) h += 1f;
-			H = h;
-		}
 		public static Color HSVToRGB(float H, float S, float V) { return HSVToRGB(H, S, V, true); }
 		public static Color HSVToRGB(float H, float S, float V, bool hdr)
 		{

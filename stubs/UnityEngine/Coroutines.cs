@@ -75,9 +75,7 @@ namespace UnityEngine
 		internal Action m_OnActivate;
 		public bool isDone { get { return m_IsDone; } }
 		public float progress { get { return m_Progress; } }
-		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed;
-		internal void Complete() { m_IsDone = true; m_Progress = 1f; if (completed != null) completed(this); }
+		internal void Complete() { m_IsDone = true; m_Progress = 1f; }
 	}
 }

@@ -11,13 +11,10 @@ namespace UnityEngine
 
 		public static void Log(object message) { Host.Log(LogType.Log, message); }
 		public static void Log(object message, Object context) { Host.Log(LogType.Log, message); }
-		public static void LogFormat(string format, params object[] args) { Host.Log(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Host.Log(LogType.Warning, message); }
 		public static void LogWarning(object message, Object context) { Host.Log(LogType.Warning, message); }
-		public static void LogWarningFormat(string format, params object[] args) { Host.Log(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Host.Log(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Host.Log(LogType.Error, message); }
-		public static void LogErrorFormat(string format, params object[] args) { Host.Log(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Host.Log(LogType.Exception, exception); }
 		public static void LogException(Exception exception, Object context) { Host.Log(LogType.Exception, exception); }
 		public static void Assert(bool condition) { if (!condition) Host.Log(LogType.Assert, "Assertion failed"); }
@@ -27,8 +24,5 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
 	}
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public sealed class GameObject : Object
 	{
@@ -202,12 +201,6 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Host.SceneObjects()) if (go.m_Tag == tag && go.activeInHierarchy) return go;
 			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> l = new List<GameObject>();
-			foreach (GameObject go in Host.SceneObjects()) if (go.m_Tag == tag && go.activeInHierarchy) l.Add(go);
-			return l.ToArray();
 		}
 	}
 }

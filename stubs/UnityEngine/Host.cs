@@ -57,8 +57,6 @@ namespace UnityEngine
 			while (MainThread.TryDequeue(out a)) Guard(a);
 
 			Time.s_FrameCount++;
-			Time.s_UnscaledDeltaTime = dt;
-			Time.s_UnscaledTime += dt;
 			Time.s_DeltaTime = Mathf.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
 			Time.s_Time += Time.s_DeltaTime;
 
@@ -144,6 +142,9 @@ namespace UnityEngine
 			while (t.m_Parent != null) t = t.m_Parent;
 			return t.m_GameObject.m_IsTemplate;
 		}
+
+		/// <summary>Every live GameObject, prefab templates included.</summary>
+		public static List<GameObject> AllObjects() { return s_Objects.FindAll(g => !g.m_Destroyed); }
 
 		/// <summary>The scene's root objects, in creation order (templates excluded).</summary>
 		public static List<GameObject> Roots()
@@ -357,7 +358,7 @@ namespace UnityEngine
 				for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (m.Name == name && !m.IsGenericMethodDefinition && sigs.Add(m.GetParameters().Length.ToString()))
-							list.Add(m.GetBaseDefinition() == m || !m.IsVirtual ? m : m);
+							list.Add(m);
 				found = list.ToArray();
 				byName[name] = found;
 				return found;
@@ -600,10 +601,6 @@ namespace UnityEngine
 				if (!mb.m_Destroyed) CallMethod(mb, "OnApplicationQuit", null, false);
 		}
 
-		/// <summary>Adds a listener to the UnityEvent in owner's eventMember the way a scene file stores one: Instantiate copies it,
-		/// bound to the copy's objects (runtime AddListener calls are not copied, as in the engine).</summary>
-		public static void AddPersistentListener(Component owner, string eventMember, Delegate listener) { Cloner.AddPersistent(owner, eventMember, listener); }
-
 		/// <summary>Drops every object and queue: a clean engine for the next test.</summary>
 		public static void Reset()
 		{
@@ -613,7 +610,7 @@ namespace UnityEngine
 			Prefabs.Clear(); Errors.Clear(); QuitRequested = false;
 			Input.s_Held.Clear(); Input.EndFrame();
 			Action a; while (MainThread.TryDequeue(out a)) { }
-			Time.s_Time = Time.s_DeltaTime = Time.s_UnscaledTime = Time.s_UnscaledDeltaTime = Time.s_FixedTime = Time.s_LevelLoadTime = 0f;
+			Time.s_Time = Time.s_DeltaTime = Time.s_FixedTime = Time.s_LevelLoadTime = 0f;
 			Time.s_FrameCount = 0; Time.timeScale = 1f;
 		}
 	}

@@ -33,7 +33,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(KeyCode.Mouse0 + button); }
 
-		public static bool anyKey { get { return s_Held.Count > 0; } }
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 		public static string inputString { get { return s_InputString; } }
 		public static Vector3 mousePosition { get { return s_MousePosition; } }

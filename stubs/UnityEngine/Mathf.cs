@@ -17,7 +17,6 @@ namespace UnityEngine
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Asin(float f) { return (float)Math.Asin(f); }
 		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
@@ -34,7 +33,6 @@ namespace UnityEngine
 		public static float Exp(float power) { return (float)Math.Exp(power); }
 		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
 		public static float Log(float f) { return (float)Math.Log(f); }
-		public static float Log10(float f) { return (float)Math.Log10(f); }
 		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
 		public static float Round(float f) { return (float)Math.Round(f); }
@@ -57,13 +55,6 @@ namespace UnityEngine
 		{
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
-		}
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float deltaAngle = DeltaAngle(current, target);
-			if (-maxDelta < deltaAngle && deltaAngle < maxDelta) return target;
-			target = current + deltaAngle;
-			return MoveTowards(current, target, maxDelta);
 		}
 		public static float SmoothStep(float from, float to, float t)
 		{
@@ -100,14 +91,8 @@ namespace UnityEngine
 			}
 			return output;
 		}
-		public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime)
-		{
-			target = current + DeltaAngle(current, target);
-			return SmoothDamp(current, target, ref currentVelocity, smoothTime);
-		}
 		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
-		public static float InverseLerp(float a, float b, float value) { if (a != b) return Clamp01((value - a) / (b - a)); return 0f; }
 		public static float DeltaAngle(float current, float target)
 		{
 			float delta = Repeat(target - current, 360f);
@@ -117,34 +102,6 @@ namespace UnityEngine
 		public static bool Approximately(float a, float b)
 		{
 			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-		}
-		public static bool IsPowerOfTwo(int value) { return value > 0 && (value & (value - 1)) == 0; }
-		public static int NextPowerOfTwo(int value) { int p = 1; while (p < value) p <<= 1; return p; }
-		public static int ClosestPowerOfTwo(int value) { int n = NextPowerOfTwo(value); int l = n >> 1; return (value - l < n - value) ? l : n; }
-		public static float PerlinNoise(float x, float y) { return Perlin.Noise(x, y); }
-
-		// Improved Perlin noise in 2D, mapped to 0..1 like the engine's.
-		static class Perlin
-		{
-			static readonly int[] p = Build();
-			static int[] Build()
-			{
-				int[] perm = { 151,160,137,91,90,15,131,13,201,95,96,53,194,233,7,225,140,36,103,30,69,142,8,99,37,240,21,10,23,190,6,148,247,120,234,75,0,26,197,62,94,252,219,203,117,35,11,32,57,177,33,88,237,149,56,87,174,20,125,136,171,168,68,175,74,165,71,134,139,48,27,166,77,146,158,231,83,111,229,122,60,211,133,230,220,105,92,41,55,46,245,40,244,102,143,54,65,25,63,161,1,216,80,73,209,76,132,187,208,89,18,169,200,196,135,130,116,188,159,86,164,100,109,198,173,186,3,64,52,217,226,250,124,123,5,202,38,147,118,126,255,82,85,212,207,206,59,227,47,16,58,17,182,189,28,42,223,183,170,213,119,248,152,2,44,154,163,70,221,153,101,155,167,43,172,9,129,22,39,253,19,98,108,110,79,113,224,232,178,185,112,104,218,246,97,228,251,34,242,193,238,210,144,12,191,179,162,241,81,51,145,235,249,14,239,107,49,192,214,31,181,199,106,157,184,84,204,176,115,121,50,45,127,4,150,254,138,236,205,93,222,114,67,29,24,72,243,141,128,195,78,66,215,61,156,180 };
-				int[] r = new int[512];
-				for (int i = 0; i < 512; i++) r[i] = perm[i & 255];
-				return r;
-			}
-			static float Fade(float t) { return t * t * t * (t * (t * 6 - 15) + 10); }
-			static float Grad(int hash, float x, float y) { int h = hash & 7; float u = h < 4 ? x : y; float v = h < 4 ? y : x; return ((h & 1) != 0 ? -u : u) + ((h & 2) != 0 ? -2f * v : 2f * v); }
-			public static float Noise(float x, float y)
-			{
-				int X = FloorToInt(x) & 255, Y = FloorToInt(y) & 255;
-				x -= Floor(x); y -= Floor(y);
-				float u = Fade(x), v = Fade(y);
-				int A = p[X] + Y, B = p[X + 1] + Y;
-				float res = LerpUnclamped(LerpUnclamped(Grad(p[A], x, y), Grad(p[B], x - 1, y), u), LerpUnclamped(Grad(p[A + 1], x, y - 1), Grad(p[B + 1], x - 1, y - 1), u), v);
-				return Clamp01((res + 1f) * 0.5f);
-			}
 		}
 	}
 }

@@ -47,28 +47,8 @@ namespace UnityEngine
 		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 
 		public Matrix4x4 inverse { get { return Inverse(this); } }
-		public Matrix4x4 transpose
-		{
-			get { Matrix4x4 r = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i]; return r; }
-		}
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-		public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			Vector3 r;
-			r.x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-			r.y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-			r.z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-			w = 1f / w;
-			r.x *= w; r.y *= w; r.z *= w;
-			return r;
-		}
 		public Vector3 MultiplyPoint3x4(Vector3 p)
 		{
 			Vector3 r;
@@ -101,13 +81,6 @@ namespace UnityEngine
 		}
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return Translate(pos) * Rotate(q) * Scale(s); }
 
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left); m.m11 = 2f / (top - bottom); m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
 		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
 		{
 			float f = 1f / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f);

@@ -8,8 +8,6 @@ namespace UnityEngine
 	{
 		internal bool m_Awoken, m_EnabledCalled, m_Started, m_StartQueued;
 
-		public bool useGUILayout { get; set; }
-		public bool runInEditMode { get; set; }
 
 		public static void print(object message) { Debug.Log(message); }
 

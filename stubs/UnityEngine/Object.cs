@@ -5,7 +5,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
 	public class Object
 	{
@@ -15,7 +14,6 @@ namespace UnityEngine
 		string m_Name = "";
 
 		public virtual string name { get { return m_Name; } set { m_Name = value; } }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return m_InstanceID; }
 		public override int GetHashCode() { return m_InstanceID; }

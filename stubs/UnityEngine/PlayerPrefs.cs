@@ -36,7 +36,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) { object v; return Prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static void DeleteKey(string key) { Prefs.Remove(key); }
-		public static void DeleteAll() { Prefs.Clear(); }
 		public static void Save() { File.WriteAllText(s_Path ?? Path.Combine(Application.persistentDataPath, "playerprefs.json"), JsonConvert.SerializeObject(Prefs, Formatting.Indented)); }
 	}
 }

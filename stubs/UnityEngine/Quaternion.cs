@@ -72,13 +72,6 @@ namespace UnityEngine
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, Mathf.Cos(h));
 		}
 
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			angle = 2f * Mathf.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			float s = Mathf.Sqrt(1f - q.w * q.w);
-			axis = s < 0.0001f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
-		}
 
 		public static Quaternion Inverse(Quaternion q)
 		{

@@ -26,16 +26,5 @@ namespace UnityEngine
 				return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
 			}
 		}
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f), a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - z * z);
-				return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z);
-			}
-		}
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
-		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
-		public static Color ColorHSV() { return Color.HSVToRGB(value, value, value); }
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public Rect(Rect source) { this = source; }
 
 		public static Rect zero { get { return new Rect(0f, 0f, 0f, 0f); } }
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
 
 		public float x { get { return m_XMin; } set { m_XMin = value; } }
 		public float y { get { return m_YMin; } set { m_YMin = value; } }
@@ -37,7 +36,6 @@ namespace UnityEngine
 		public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
 		public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
 		public bool Contains(Vector3 point) { return Contains((Vector2)point); }
-		public bool Overlaps(Rect other) { return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax; }
 
 		public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
 		public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }

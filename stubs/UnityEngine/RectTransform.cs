@@ -6,7 +6,6 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
 		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -40,7 +39,6 @@ namespace UnityEngine
 		public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
 		public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
 		public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
-		public Vector3 anchoredPosition3D { get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); } set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; } }
 		public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 
 		public Rect rect
@@ -53,26 +51,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-			set
-			{
-				Vector2 offset = value - (m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
-				m_SizeDelta -= offset;
-				m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get { return m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-			set
-			{
-				Vector2 offset = value - (m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
-				m_SizeDelta += offset;
-				m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
-			}
-		}
 
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
@@ -82,19 +60,6 @@ namespace UnityEngine
 			Vector2 sd = m_SizeDelta;
 			sd[i] = size - parentSize * (m_AnchorMax[i] - m_AnchorMin[i]);
 			m_SizeDelta = sd;
-		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchorValue = end ? 1f : 0f;
-			Vector2 amin = m_AnchorMin, amax = m_AnchorMax;
-			amin[axis] = anchorValue; amax[axis] = anchorValue;
-			m_AnchorMin = amin; m_AnchorMax = amax;
-			Vector2 sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-			Vector2 ap = m_AnchoredPosition;
-			ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-			m_AnchoredPosition = ap;
 		}
 		public void GetLocalCorners(Vector3[] fourCornersArray)
 		{
@@ -110,6 +75,5 @@ namespace UnityEngine
 			Matrix4x4 m = localToWorldMatrix;
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
 		}
-		public void ForceUpdateRectTransforms() { }
 	}
 }

@@ -11,15 +11,12 @@ namespace UnityEngine
 		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
-	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
 	public static class Screen
 	{
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static float dpi { get { return 96f; } }
 		public static bool fullScreen { get; set; } = true;
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 		public static Resolution[] resolutions
 		{
@@ -33,7 +30,6 @@ namespace UnityEngine
 		}
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
 		public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
-		public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
 	}
 
 	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -50,7 +46,5 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static int graphicsShaderLevel { get { return 50; } }
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-		public static int processorCount { get { return Environment.ProcessorCount; } }
 	}
 }

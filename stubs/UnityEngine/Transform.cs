@@ -86,7 +86,6 @@ namespace UnityEngine
 			hasChanged = true;
 			Host.ActiveChanged(m_GameObject, was);
 		}
-		public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
 
 		public int GetSiblingIndex() { return m_Parent == null ? Host.RootIndex(this) : m_Parent.m_Children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
@@ -114,8 +113,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true; return false; }
 
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
@@ -123,9 +120,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-		public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo)
@@ -155,12 +149,6 @@ namespace UnityEngine
 		{
 			if (relativeTo == Space.Self) axis = TransformDirection(axis);
 			rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 		public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
