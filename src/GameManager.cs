@@ -33,6 +33,7 @@ public class GameManager : MonoBehaviour
 
     [Header("Scene")]
     public Region region;
+    public Background background;
     public PlayerCharacter player;
     public CameraTrack CamTrack;
     public OrthographicZoom Zoom;
@@ -235,7 +236,7 @@ public class GameManager : MonoBehaviour
         else
         {
             region.map = new Map();
-            region.map.Load(Application.streamingAssetsPath + "/Maps/" + regionName + ".roam", Vector2i.zero);
+            region.map.Load(Application.streamingAssetsPath + "/Maps/" + regionName + ".roam");
         }
 
         string playerPath = LevelPrefs.SavePath + SaveName + "/playerData.bin";
@@ -256,6 +257,9 @@ public class GameManager : MonoBehaviour
         Weather = region.map != null && (region.map.rainType == Map.RainType.AlwaysRain || region.map.rainType == Map.RainType.Cloudy) ? Weather.Rainy : Weather.Sunny;
         nextWeatherCheck = TimeManager.Instance.CurrentTime + weatherCheckInterval;
         nextWindCheck = TimeManager.Instance.CurrentTime + windCheckInterval;
+
+        if (background)
+            background.Init();
     }
 
     /// <summary>A start ID names a start position, checkpoint or exit; "x,y" is a block position (a city entered from the map).</summary>
@@ -301,19 +305,19 @@ public class GameManager : MonoBehaviour
         if (state == GameState.Loading)
             return;
 
-        region.Refresh();
+        // The slash key opens the console with the command slash typed.
+        if (commandLine && state == GameState.Playing && !IsInputFieldSelected() &&
+            (Input.GetKeyDown(KeyCode.Slash) || Input.GetKeyDown(KeyCode.KeypadDivide)))
+        {
+            commandLine.Activate("/");
+        }
 
         UpdateWeather();
         CheckOpenWindows();
 
-        // Return opens the console, the slash key opens it with the command slash typed.
-        if (commandLine && state == GameState.Playing && !IsInputFieldSelected())
-        {
-            if (cInput.GetKeyDown("MenuSubmit"))
-                commandLine.Activate();
-            else if (Input.GetKeyDown(KeyCode.Slash) || Input.GetKeyDown(KeyCode.KeypadDivide))
-                commandLine.Activate("/");
-        }
+        region.Refresh();
+        if (background)
+            background.Refresh();
     }
 
     void UpdateWeather()

@@ -578,7 +578,7 @@ public class Map
 
         if (string.IsNullOrEmpty(path))
         {
-            RiseUtils.SaveWindow.Instance.Popup(RiseUtils.SaveWindow.Type.Save, ".roam", file => Save(file));
+            RiseUtils.SaveWindow.Instance.Popup(RiseUtils.SaveWindow.Type.Save, "roam", file => Save(file));
             return false;
         }
 

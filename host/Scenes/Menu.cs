@@ -88,11 +88,11 @@ namespace GameHostProgram
 		}
 
 		/// <summary>Options window: display, resolution, textures, language popups, volume sliders and defaults.</summary>
-		public static SceneObject Options(SceneObject parent, SceneObject defaultsTarget, string defaultsComponent)
+		public static SceneObject Options(SceneBuilder b, SceneObject parent, SceneObject defaultsTarget, string defaultsComponent)
 		{
 			SceneObject options = parent.Child("Options", "Options", "Animator");
 			options.Set("Options", "anim", options);
-			SceneObject popupOption = PopupOptionTemplate(parent);
+			SceneObject popupOption = PopupOptionTemplate(b);
 			TextPopup(options, "Display", "ui.Display", popupOption, true);
 			TextPopup(options, "Resolution", "ui.Resolution", popupOption, false);
 			TextPopup(options, "Textures", "ui.Textures", popupOption, true);
@@ -104,9 +104,9 @@ namespace GameHostProgram
 			return options;
 		}
 
-		static SceneObject PopupOptionTemplate(SceneObject parent)
+		static SceneObject PopupOptionTemplate(SceneBuilder b)
 		{
-			SceneObject option = parent.Child("PopupOption", "Button", "TextMeshProUGUI", "LanguageTextPro", "PopupOption").Active(false);
+			SceneObject option = b.Template("PopupOption", "Button", "TextMeshProUGUI", "LanguageTextPro", "PopupOption");
 			option.Set("PopupOption", "text", option).Set("PopupOption", "langText", option);
 			option.Listen("Button", "onClick", option, "PopupOption", "Select");
 			return option;
@@ -238,7 +238,7 @@ namespace GameHostProgram
 				.Set("CharCreation", "genderSelect", genderSelect).Set("CharCreation", "inputName", nameInput).Set("CharCreation", "anim", charCreation);
 
 			// Options and controls
-			SceneObject optionsWindow = MenuParts.Options(canvas, manager, "MainMenuManager");
+			SceneObject optionsWindow = MenuParts.Options(b, canvas, manager, "MainMenuManager");
 			MenuParts.Button(optionsWindow, "Controls", "ui.Controls", manager, "MainMenuManager", "ShowControls");
 			SceneObject controls = MenuParts.Controls(canvas);
 
@@ -250,7 +250,7 @@ namespace GameHostProgram
 			marketing.Child("Store", "Image", "Button").Listen("Button", "onClick", marketing, "Marketing", "OpenSteam");
 			canvas.Child("EnableOnDemo", "EnableOnDemo");
 
-			MenuParts.Confirmation(canvas);
+			MenuParts.Confirmation(canvas).Set("Confirmation", "openSound", MenuParts.Sound(b, "Popup"));
 			SceneObject fade = MenuParts.ScreenFade(canvas);
 
 			manager.Set("MainMenuManager", "menuOption", mainMenu).Set("MainMenuManager", "back", back)

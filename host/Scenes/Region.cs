@@ -14,7 +14,7 @@ namespace GameHostProgram
 
 			// Camera: the shaker holds the tracking camera, which follows the player.
 			SceneObject shaker = b.Root("CameraShaker", "CameraShaker");
-			SceneObject cam = shaker.Child("Main Camera", "Camera", "AudioListener", "OrthographicZoom", "CameraTrack").Tag("MainCamera").At(0, 0, -10);
+			SceneObject cam = shaker.Child("Main Camera", "Camera", "AudioListener", "LightingSystem", "OrthographicZoom", "CameraTrack").Tag("MainCamera").At(0, 0, -10);
 			cam.Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
 			cam.Set("OrthographicZoom", "size", new UnityEngine.Vector2(4f, 9f)).Set("OrthographicZoom", "sizeDialogue", 4f)
 				.Set("OrthographicZoom", "wheelSensitivity", 1f);
@@ -23,13 +23,15 @@ namespace GameHostProgram
 
 			SceneObject pickup = b.Template("Pickup", "SpriteRenderer", "Rigidbody2D", "BoxCollider2D", "Pickup");
 			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup);
-			SceneObject region = WorldParts.Region(b, pickup);
+			// A map region (StreamingAssets/Maps) lies in the map editor's 1024 x 1024 area; a generated region's file sets its size.
+			SceneObject region = WorldParts.Region(b, pickup).Set("Region", "width", 1024).Set("Region", "height", 1024);
+			SceneObject background = null;
 			object lightTransitions = UnityEngine.Resources.Load("LightTransitions", b.Type("LightTransitions"));
 			if (lightTransitions != null)
 			{
 				// Sky and sun follow the hour and the weather through the light transitions.
 				region.Set("Region", "lightTransitions", lightTransitions);
-				SceneObject background = WorldParts.Background(b, cam.Transform);
+				background = WorldParts.Background(b, cam.Transform);
 				SceneObject sun = b.Root("Sunlight", "MeshFilter", "MeshRenderer", "SunlightController");
 				sun.Set("SunlightController", "cam", cam).Set("MeshRenderer", "sharedMaterial", new UnityEngine.Material());
 				b.Root("Sky", "MeshFilter", "MeshRenderer", "DayNightCicle").Set("MeshRenderer", "sharedMaterial", new UnityEngine.Material())
@@ -42,7 +44,11 @@ namespace GameHostProgram
 			player.Set("PlayerCharacter", "upToEnterMark", player.Child("UpToEnter", "SpriteRenderer").At(0f, 2.2f));
 			SceneObject placeMark = PlaceMark(b);
 
-			b.Root("MessageManager", "MessageManager").Set("MessageManager", "maxVisibleMessages", 5).Set("MessageManager", "minTime", 3f)
+
+			// Interface
+			SceneObject canvas = b.Root("Canvas", "Canvas", "CanvasScaler", "GraphicRaycaster");
+			SceneObject hud = canvas.Child("Hud", "Canvas");
+			canvas.Child("MessageManager", "MessageManager").Set("MessageManager", "maxVisibleMessages", 5).Set("MessageManager", "minTime", 3f)
 				.Set("MessageManager", "questTime", 4f).Set("MessageManager", "questUpdatedTime", 4f).Set("MessageManager", "placeTime", 3f)
 				.Set("MessageManager", "technologyTime", 4f).Set("MessageManager", "cityFoundedTime", 4f).Set("MessageManager", "transitionSpeed", 5f)
 				.Set("MessageManager", "warningMessage", Message(b, "WarningMessage", "Warning"))
@@ -53,12 +59,18 @@ namespace GameHostProgram
 				.Set("MessageManager", "technologyPrefab", Message(b, "TechnologyMessage", "Technology"))
 				.Set("MessageManager", "placePrefab", Message(b, "PlaceMessage", "Place"))
 				.Set("MessageManager", "cityFoundedPrefab", Message(b, "CityFoundedMessage", "CityFounded"));
-
-			// Interface
-			SceneObject canvas = b.Root("Canvas", "Canvas", "CanvasScaler", "GraphicRaycaster");
-			SceneObject hud = canvas.Child("Hud", "Canvas");
 			SceneObject hotkey = hud.Child("HotkeyViewer", "HotkeyViewer", "CanvasGroup");
 			hotkey.Set("HotkeyViewer", "group", hotkey).Set("HotkeyViewer", "text", MenuParts.Text(hotkey, "Text"));
+			SceneObject hotbarView = hud.Child("HotbarView", "VerticalLayoutGroup");
+			for (int i = 1; i <= 10; i++)
+			{
+				SceneObject viewer = hotbarView.Child("HotbarSlotViewer" + i, "HotbarSlotViewer");
+				SceneObject item = viewer.Child("Item", "Image", "Button", "HotbarItem");
+				viewer.Set("HotbarSlotViewer", "hotbarNumber", i).Set("HotbarSlotViewer", "hotbarItem", item)
+					.Set("HotbarSlotViewer", "sprite", viewer.Child("Sprite", "Image")).Set("HotbarSlotViewer", "secSprite", viewer.Child("SecSprite", "Image"))
+					.Set("HotbarSlotViewer", "ammoQuantity", MenuParts.Text(viewer, "Ammo"));
+				item.Set("HotbarItem", "button", item).Set("HotbarItem", "image", item);
+			}
 			SceneObject tooltip = canvas.Child("Tooltip", "Tooltip", "Animator", "VerticalLayoutGroup");
 			tooltip.Set("Tooltip", "text", MenuParts.Text(tooltip, "Text")).Set("Tooltip", "background", tooltip.Child("Background", "Image"))
 				.Set("Tooltip", "layoutGroup", tooltip);
@@ -110,7 +122,7 @@ namespace GameHostProgram
 			SceneObject exitToMap = MenuParts.Button(quit, "ExitToMap", "ui.ExitToMap", null, null, null);
 			SceneObject saveAndQuit = MenuParts.Button(quit, "SaveAndQuit", "ui.SaveAndQuit", null, null, null);
 			SceneObject options = Window(menus, "Options", "Window");
-			MenuParts.Options(options, menu, "MenuManager");
+			MenuParts.Options(b, options, menu, "MenuManager");
 			SceneObject controls = Window(menus, "Controls", "Window");
 			MenuParts.Controls(controls);
 			menu.Set("MenuManager", "quit", quit).Set("MenuManager", "options", options).Set("MenuManager", "controls", controls)
@@ -136,7 +148,7 @@ namespace GameHostProgram
 			SceneObject inspector = commandUi.Child("BlockInspector", "TextMeshProUGUI").Active(false);
 
 			b.Root("SaveScreen", "SaveScreen");
-			MenuParts.Confirmation(canvas);
+			MenuParts.Confirmation(canvas).Set("Confirmation", "openSound", MenuParts.Sound(b, "Popup"));
 			SceneObject fade = MenuParts.ScreenFade(canvas);
 
 			// Pooled objects and prefabs
@@ -148,7 +160,7 @@ namespace GameHostProgram
 
 			// GameManager last: its Awake loads the region and the player into the objects above.
 			SceneObject gameManagerObject = b.Root("GameManager", "GameManager");
-			gameManagerObject.Set("GameManager", "region", region).Set("GameManager", "player", player)
+			gameManagerObject.Set("GameManager", "region", region).Set("GameManager", "background", background).Set("GameManager", "player", player)
 				.Set("GameManager", "CamTrack", cam).Set("GameManager", "Zoom", cam).Set("GameManager", "screenFade", fade)
 				.Set("GameManager", "commandLine", console).Set("GameManager", "speechSubtitle", subtitle)
 				.Set("GameManager", "speechBubbleContainer", bubbles.Transform)
@@ -176,8 +188,8 @@ namespace GameHostProgram
 
 		static SceneObject Message(SceneBuilder b, string name, string type)
 		{
-			SceneObject message = b.Template(name, "Animator", "Message");
-			message.Set("Message", "type", type).Set("Message", "messageText", MenuParts.Text(message, "Text"))
+			SceneObject message = b.Template(name, "RectTransform", "Animator", "Message");
+			message.Set("Message", "type", type).Set("Message", "messageText", MenuParts.Text(message, "Text")).Set("Message", "sound", MenuParts.Sound(b, "Message"))
 				.Set("Message", "icon", message.Child("Icon", "Image"));
 			return message;
 		}
@@ -201,6 +213,10 @@ namespace GameHostProgram
 		/// </summary>
 		static SceneObject Inventory(SceneBuilder b, SceneObject parent, SceneObject menu)
 		{
+			// The hotbar slots register with MenuManager in their Start, which must come before the inventory's.
+			SceneObject hotbar = parent.Child("Hotbar", "VerticalLayoutGroup");
+			object[] hotbarSlots = Slots(hotbar, "Hotbar", 10, "HotbarSlot", "Hotbar");
+			object[] secondaryHotbarSlots = Slots(hotbar, "SecondaryHotbar", 10, "HotbarSlot", "Hotbar");
 			SceneObject inventory = Window(parent, "Inventory", "Inventory");
 			SceneObject stack = b.Template("ItemStack", "Image", "ItemStack");
 			stack.Set("ItemStack", "icon", stack).Set("ItemStack", "stackNumber", MenuParts.Text(stack, "Number"));
@@ -208,9 +224,7 @@ namespace GameHostProgram
 			string[] equipment = { "headEquip", "headVisual", "chestEquip", "chestVisual", "backEquip", "backVisual", "pantsEquip", "pantsVisual" };
 			foreach (string slot in equipment)
 				inventory.Set("Inventory", slot, inventory.Child(slot, "Image", "ItemSlot").Set("ItemSlot", "slotOrigin", "Inventory"));
-			SceneObject hotbar = parent.Child("Hotbar", "VerticalLayoutGroup");
-			inventory.Set("Inventory", "hotbarSlots", Slots(hotbar, "Hotbar", 10, "HotbarSlot", "Hotbar"));
-			inventory.Set("Inventory", "secondaryHotbarSlots", Slots(hotbar, "SecondaryHotbar", 10, "HotbarSlot", "Hotbar"));
+			inventory.Set("Inventory", "hotbarSlots", hotbarSlots).Set("Inventory", "secondaryHotbarSlots", secondaryHotbarSlots);
 			inventory.Set("Inventory", "slots", Slots(inventory.Child("Bag", "VerticalLayoutGroup"), "Slot", 36, "ItemSlot", "Inventory"));
 			inventory.Set("Inventory", "questSlots", Slots(inventory.Child("QuestBag", "VerticalLayoutGroup"), "QuestSlot", 36, "ItemSlot", "Quest"));
 			return inventory;

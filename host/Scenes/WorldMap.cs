@@ -52,7 +52,7 @@ namespace GameHostProgram
 				.Set("RegionInfo", "unique", unique).Set("RegionInfo", "leftRight", leftRight).Set("RegionInfo", "cities", cities)
 				.Set("RegionInfo", "demo", demo).Set("RegionInfo", "cityName", cityName).Set("RegionInfo", "enterCityButton", enterCity);
 
-			MenuParts.Confirmation(canvas);
+			MenuParts.Confirmation(canvas).Set("Confirmation", "openSound", MenuParts.Sound(b, "Popup"));
 			SceneObject fade = MenuParts.ScreenFade(canvas);
 
 			b.Root("WorldMapManager", "WorldMapManager").Set("WorldMapManager", "player", player).Set("WorldMapManager", "regionInfo", info)

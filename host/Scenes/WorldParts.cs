@@ -63,9 +63,11 @@ namespace GameHostProgram
 			SceneObject background = b.Root("Background", "Background").Set("Background", "backgroundCamera", camera);
 			object[] fields = new object[4];
 			for (int i = 0; i < fields.Length; i++)
-				fields[i] = background.Child("Field" + i, "SpriteRenderer").At(0f, 0f, 90f - i * 10f);
-			background.Set("Background", "fieldLayers", fields)
-				.Set("Background", "cloudLayers", new object[] { background.Child("Clouds", "SpriteRenderer").At(0f, 6f, 95f) });
+				fields[i] = background.Child("Field" + i, "SpriteRenderer").At(0f, 0f, 90f - i * 10f)
+					.Set("SpriteRenderer", "sprite", UnityEngine.Resources.Load<UnityEngine.Sprite>("Backgrounds/Field" + i));
+			SceneObject clouds = background.Child("Clouds", "SpriteRenderer").At(0f, 6f, 95f)
+				.Set("SpriteRenderer", "sprite", UnityEngine.Resources.Load<UnityEngine.Sprite>("Backgrounds/Clouds"));
+			background.Set("Background", "fieldLayers", fields).Set("Background", "cloudLayers", new object[] { clouds });
 			return background;
 		}
 

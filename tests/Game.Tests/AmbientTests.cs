@@ -1,0 +1,394 @@
+using System.IO;
+using GameHostProgram;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class AmbientTests
+	{
+		// ---- helpers ----
+
+		static void AssertColor(Color expected, Color actual, float tolerance = 1e-4f)
+		{
+			Assert.True(Mathf.Abs(expected.r - actual.r) < tolerance && Mathf.Abs(expected.g - actual.g) < tolerance
+				&& Mathf.Abs(expected.b - actual.b) < tolerance && Mathf.Abs(expected.a - actual.a) < tolerance,
+				"expected " + expected + " but was " + actual);
+		}
+
+		/// <summary>A save whose gameData.bin says the given game time and sun time, as GameManager.SaveGameData writes it.</summary>
+		static void WriteSave(string saveName, double time, double sunTime)
+		{
+			string dir = LevelPrefs.SavePath + saveName;
+			Directory.CreateDirectory(dir);
+			using (BinaryWriter w = new BinaryWriter(File.Open(dir + "/gameData.bin", FileMode.Create)))
+			{
+				w.Write(1);
+				w.Write(time);
+				w.Write(sunTime);
+				w.Write(1234);
+			}
+			PlayerPrefs.SetString("saveName", saveName);
+		}
+
+		/// <summary>A prefab-like template (Awake waits for the copy) with an AudioSource and the given sound component.</summary>
+		static T SoundTemplate<T>(string name) where T : Component
+		{
+			GameObject go = new GameObject(name);
+			Host.MakeTemplate(go);
+			AudioSource source = go.AddComponent<AudioSource>();
+			T sound = go.AddComponent<T>();
+			typeof(T).GetField("source").SetValue(sound, source);
+			return sound;
+		}
+
+		static LightTransitions Transitions()
+		{
+			return (LightTransitions)Resources.Load("LightTransitions", typeof(LightTransitions));
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void WorldMapSunTakesTheColourOfTheSavedHour()
+		{
+			var host = TestHost.Start("Menu");
+			// Half past six in the evening: inside the dusk keyframe's own period (18–19).
+			WriteSave("Dusk", 500, 18.5 * 60);
+			SceneManager.LoadScene("WorldMap");
+			host.Frames(3);
+
+			Assert.Equal(1234, TimeManager.Instance.Seed);
+			Assert.InRange(TimeManager.Instance.Hour, 18.5f, 18.6f);
+			Light sun = GameHost.FindObject("Sun").GetComponent<Light>();
+			LightTransitions lt = Transitions();
+			AssertColor(Color.Lerp(lt.transitions[1].worldMapLight, lt.transitions[2].worldMapLight, 0.5f), sun.color, 0.01f);
+
+			// The clock runs on the map: one game hour is a real minute, and the light follows into the night.
+			host.FrameTime = 0.25f;
+			host.Seconds(90);
+			Assert.InRange(TimeManager.Instance.Hour, 20f, 20.1f);
+			Assert.Equal(TimeManager.DayPeriods.Night, TimeManager.Instance.DayPeriod);
+			Assert.Equal(TimeManager.SunPeriods.Night, TimeManager.Instance.SunPeriod);
+			AssertColor(Color.Lerp(lt.transitions[2].worldMapLight, lt.transitions[3].worldMapLight, 2f / 3f), sun.color, 0.01f);
+		}
+
+		[Fact]
+		public void MenuPlaysItsMusicAndThrottlesRepeatedSounds()
+		{
+			var host = TestHost.Start("Menu");
+			host.Frames(10);
+			AudioManager audio = AudioManager.Instance;
+			Music playing = null;
+			foreach (Music m in audio.GetComponentsInChildren<Music>())
+				if (m.prefab == audio.menuMusic) playing = m;
+			Assert.True(playing != null && playing.IsPlaying, "the menu music plays a copy of menuMusic");
+
+			SFX click = audio.audioSettings.click;
+			SFX first = audio.Spawn(click, Vector3.zero);
+			Assert.NotNull(first);
+			Assert.Null(audio.Spawn(click, Vector3.zero));             // again within sfxSpawnDelay
+			Assert.NotNull(audio.Spawn(click, Vector3.zero, true));    // ignoreDelay
+			Assert.NotNull(audio.Spawn(audio.audioSettings.craft, Vector3.zero)); // another sound has its own clock
+			host.Frames(4);                                            // > 0.05 s later
+			SFX later = audio.Spawn(click, new Vector3(3, 4, 9));
+			Assert.NotNull(later);
+			Assert.Equal(new Vector3(3, 4, 0), later.transform.position);
+
+			// A played sound goes back to the pool when its clip ends, and the next spawn reuses it.
+			SFX played = audio.SpawnAndPlay(audio.audioSettings.dialogOpen, Vector3.zero, true);
+			host.Frames(2);
+			Assert.Same(played, audio.Spawn(audio.audioSettings.dialogOpen, Vector3.zero, true));
+		}
+
+		[Fact]
+		public void AmbientCompositePlaysItsTimelineWithPartsOfItsOwn()
+		{
+			var host = TestHost.Start("Menu");
+			Ambient wind = SoundTemplate<Ambient>("Wind");
+			Ambient birds = SoundTemplate<Ambient>("Birds");
+			GameObject template = new GameObject("Forest");
+			Host.MakeTemplate(template);
+			AmbientComposite forest = template.AddComponent<AmbientComposite>();
+			forest.parts.Add(new AmbientPart { startTime = 0f, ambientPrefab = wind });
+			forest.parts.Add(new AmbientPart { startTime = 1f, stop = true, stopTime = 2f, ambientPrefab = birds });
+
+			AmbientComposite a = Object.Instantiate(forest);
+			AmbientComposite b = Object.Instantiate(forest);
+			a.Play();
+			host.Seconds(0.5f);
+			Assert.True(a.parts[0].ambientInstance.IsPlaying);
+			Assert.Null(a.parts[1].ambientInstance);
+			Assert.Same(a.transform, a.parts[0].ambientInstance.transform.parent);
+			Assert.Null(b.parts[0].ambientInstance);                  // the copy not played has no part instances
+
+			host.Seconds(1f);                                          // t = 1.5
+			Assert.True(a.parts[1].ambientInstance.IsPlaying);
+			b.Play();
+			host.Frames(1);
+			Assert.NotSame(a.parts[0].ambientInstance, b.parts[0].ambientInstance);
+
+			host.Seconds(1f);                                          // t = 2.5: the birds part has stopped
+			Assert.False(a.parts[1].ambientInstance.IsPlaying);
+			Assert.True(a.parts[0].ambientInstance.IsPlaying);
+
+			a.Stop();
+			host.Frames(1);
+			Assert.True(a == null, "destroyOnStop removes the composite");
+			Assert.True(b.IsPlaying);
+		}
+
+		[Theory]
+		// AudioSettings: dawn 4.5–7.5, day 6.5–20, night 18.5–5.5.
+		[InlineData(5.0f, 0.5f, 0f)]    // dawn fading in from 4.5 to 5.5 (night's end)
+		[InlineData(6.0f, 1f, 0f)]      // dawn held until the day starts
+		[InlineData(7.0f, 0.5f, 0.5f)]  // dawn fades out as the day fades in (6.5–7.5)
+		[InlineData(12.0f, 0f, 1f)]     // only the day
+		[InlineData(19.25f, 0f, 0.5f)]  // day fading out into the night (18.5–20)
+		public void AmbientDaytimeFadesDawnAndDayByTheHour(float hour, float dawnVolume, float dayVolume)
+		{
+			var host = TestHost.Start("Menu");
+			TimeManager.Instance.SetSunTime(hour * TimeManager.hourSeconds);
+			GameObject template = new GameObject("Outdoors");
+			Host.MakeTemplate(template);
+			AmbientDaytime daytime = template.AddComponent<AmbientDaytime>();
+			daytime.dawn = SoundTemplate<Ambient>("Dawn");
+			daytime.day = SoundTemplate<Ambient>("Day");
+			daytime.night = SoundTemplate<Ambient>("Night");
+
+			AmbientDaytime a = Object.Instantiate(daytime);
+			a.Play();
+			host.Seconds(1f);                                          // past the half second start-up fade
+			Ambient[] sounds = a.GetComponentsInChildren<Ambient>();
+			float dawn = 0f, day = 0f;
+			foreach (Ambient s in sounds)
+			{
+				if (s.name.StartsWith("Dawn") && s.IsPlaying) dawn = s.Volume;
+				if (s.name.StartsWith("Day") && s.IsPlaying) day = s.Volume;
+			}
+			Assert.Equal(dawnVolume, dawn, 3);
+			Assert.Equal(dayVolume, day, 3);
+		}
+
+		[Fact]
+		public void EditorNoticesQueueShowAndExpire()
+		{
+			var host = TestHost.Start("RiseQuest");
+			host.Click("Export");                                      // no quest yet: the editor says so
+			Assert.Contains("No Quest to export", host.Screen("Messages"));
+			host.Click("Export");                                      // the same notice is refreshed, not repeated
+			string shown = host.Screen("Messages");
+			Assert.Equal(shown.IndexOf("No Quest to export"), shown.LastIndexOf("No Quest to export"));
+			host.Seconds(3f);                                          // minTime 2 s, then 0.5 s out
+			Assert.DoesNotContain("No Quest to export", host.Screen("Messages"));
+		}
+
+		[Fact]
+		public void DraggedWindowKeepsItsPositionInPlayerPrefs()
+		{
+			var host = TestHost.Start("Menu");
+			GameObject managerObject = new GameObject("MenuManager");
+			managerObject.SetActive(false);
+			MenuManager manager = managerObject.AddComponent<MenuManager>();
+			manager.uiBackground = managerObject.AddComponent<Canvas>();
+			manager.enabled = false;                                   // only its drag state is used here
+			managerObject.SetActive(true);
+
+			Transform canvas = GameHost.FindObject("Canvas").transform;
+			GameObject windowObject = new GameObject("Inventory", typeof(RectTransform), typeof(Animator));
+			windowObject.transform.SetParent(canvas, false);
+			Window window = windowObject.AddComponent<Window>();
+			window.windowName = "Inventory";
+			window.tabs = new System.Collections.Generic.List<Tab>();
+			GameObject title = new GameObject("Title", typeof(RectTransform));
+			title.transform.SetParent(windowObject.transform, false);
+			((RectTransform)title.transform).sizeDelta = new Vector2(200, 30);
+			title.AddComponent<UnityEngine.UI.Image>();
+			title.AddComponent<DragWindow>().window = window;
+			host.Frames(2);
+
+			Vector3[] corners = new Vector3[4];
+			((RectTransform)title.transform).GetWorldCorners(corners);
+			Vector3 grab = (corners[0] + corners[2]) * 0.5f;
+			Vector3 start = window.transform.position;
+			Host.MousePosition = grab;
+			host.Frames(1);
+			Host.SetMouseButton(0, true);
+			host.Frames(1);
+			Host.MousePosition = grab + new Vector3(30, 20);
+			host.Frames(1);
+			Assert.True(manager.Dragging);
+			Host.MousePosition = grab + new Vector3(60, 40);
+			host.Frames(1);
+			Host.SetMouseButton(0, false);
+			host.Frames(1);
+
+			Assert.False(manager.Dragging);
+			Assert.Equal(start + new Vector3(60, 40), window.transform.position);
+			Assert.Equal(start.x + 60, PlayerPrefs.GetFloat("InventoryPositionX"), 3);
+			Assert.Equal(start.y + 40, PlayerPrefs.GetFloat("InventoryPositionY"), 3);
+		}
+
+		[Fact]
+		public void BossLifeBarFollowsTheBossHealth()
+		{
+			var host = TestHost.Start("Menu");
+			GameObject bossObject = new GameObject("Mammoth");
+			Host.MakeTemplate(bossObject);                              // only its data and health are used
+			EntityManager.Entity boss = bossObject.AddComponent<EntityManager.Entity>();
+			EntityManager.EntityInfo info = bossObject.AddComponent<EntityManager.EntityInfo>();
+			boss.entityData = ScriptableObject.CreateInstance<EntityManager.EntityData>();
+			boss.entityData.entityName = "Mammoth";
+			boss.entityData.hp = 200;
+			info.Init(boss);
+
+			GameObject hud = new GameObject("BossLifeBar", typeof(RectTransform));
+			hud.SetActive(false);
+			BossLifeBar lifeBar = hud.AddComponent<BossLifeBar>();
+			lifeBar.group = hud.AddComponent<CanvasGroup>();
+			lifeBar.bossName = new GameObject("Name", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+			lifeBar.bossName.transform.SetParent(hud.transform, false);
+			GameObject barObject = new GameObject("Bar", typeof(RectTransform));
+			barObject.transform.SetParent(hud.transform, false);
+			AttributeBar bar = barObject.AddComponent<AttributeBar>();
+			bar.autoInit = false;
+			bar.type = AttributeBar.Type.Image;
+			bar.image = barObject.AddComponent<UnityEngine.UI.Image>();
+			bar.attentionBright = new GameObject("Attention", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>();
+			bar.attentionBright.color = new Color(1, 1, 1, 0);
+			lifeBar.bar = bar;
+			hud.SetActive(true);
+			host.Frames(1);
+			Assert.Equal(0f, lifeBar.group.alpha);
+
+			lifeBar.Register(info);
+			host.Seconds(1.2f);
+			Assert.Equal("Mammoth", lifeBar.bossName.text);
+			Assert.Equal(1f, lifeBar.group.alpha, 3);
+			Assert.Equal(1f, bar.image.fillAmount);
+
+			info.CurrentHp = 50;                                       // a quarter left: the bar flashes
+			host.Seconds(0.25f);
+			Assert.Equal(0.25f, bar.image.fillAmount, 4);
+			Assert.True(bar.attentionBright.color.a > 0f);
+			info.CurrentHp = 150;
+			Assert.Equal(0.75f, bar.image.fillAmount, 4);
+			Assert.Equal(0f, bar.attentionBright.color.a);
+
+			lifeBar.Release();                                         // shown a second more, then fades
+			info.CurrentHp = 10;
+			Assert.Equal(0.75f, bar.image.fillAmount, 4);
+			host.Seconds(0.5f);
+			Assert.Equal(1f, lifeBar.group.alpha, 3);
+			host.Seconds(2f);
+			Assert.Equal(0f, lifeBar.group.alpha, 3);
+		}
+
+		// ---- rules ----
+
+		[Theory]
+		// hour, expected day period, sun period
+		[InlineData(0f, TimeManager.DayPeriods.Dawn, TimeManager.SunPeriods.Night)]
+		[InlineData(5.5f, TimeManager.DayPeriods.Dawn, TimeManager.SunPeriods.Day)]
+		[InlineData(6f, TimeManager.DayPeriods.Morning, TimeManager.SunPeriods.Day)]
+		[InlineData(12f, TimeManager.DayPeriods.Afternoon, TimeManager.SunPeriods.Day)]
+		[InlineData(18f, TimeManager.DayPeriods.Night, TimeManager.SunPeriods.Day)]
+		[InlineData(19f, TimeManager.DayPeriods.Night, TimeManager.SunPeriods.Night)]
+		[InlineData(47f, TimeManager.DayPeriods.Night, TimeManager.SunPeriods.Night)] // the second day's 23:00
+		public void TimeManagerPeriodsFollowTheSunClock(float hour, TimeManager.DayPeriods day, TimeManager.SunPeriods sun)
+		{
+			TestHost.Start("Menu");
+			TimeManager tm = TimeManager.Instance;
+			tm.SetSunTime(hour * TimeManager.hourSeconds);
+			Assert.Equal(hour % 24f, tm.Hour, 3);
+			Assert.Equal(day, tm.DayPeriod);
+			Assert.Equal(sun, tm.SunPeriod);
+		}
+
+		[Fact]
+		public void TimeManagerRaisesEachPeriodChangeOnceAndFormatsTheClock()
+		{
+			TestHost.Start("Menu");
+			TimeManager tm = TimeManager.Instance;
+			tm.SetSunTime(3, 0);
+			var days = new System.Collections.Generic.List<TimeManager.DayPeriods>();
+			var suns = new System.Collections.Generic.List<TimeManager.SunPeriods>();
+			tm.DayPeriodChanged += p => days.Add(p);
+			tm.SunPeriodChanged += p => suns.Add(p);
+			tm.SetSunTime(5, 45);
+			tm.SetSunTime(6, 30);
+			tm.SetSunTime(6, 40);
+			tm.SetTime(99999);                                         // game time alone changes no period
+			Assert.Equal(new System.Collections.Generic.List<TimeManager.DayPeriods> { TimeManager.DayPeriods.Morning }, days);
+			Assert.Equal(new System.Collections.Generic.List<TimeManager.SunPeriods> { TimeManager.SunPeriods.Day }, suns);
+			Assert.Equal("6:40", tm.GetTimeString());
+			tm.SetSunTime(21, 5);
+			Assert.Equal("21:05", tm.GetTimeString());
+		}
+
+		[Fact]
+		public void NewGameStartsAtMidnightWithoutASave()
+		{
+			var host = TestHost.Start("Menu");
+			PlayerPrefs.SetString("saveName", "Missing");
+			SceneManager.LoadScene("WorldMap");
+			host.Frames(1);
+			TimeManager tm = TimeManager.Instance;
+			Assert.InRange(tm.CurrentTime, 0.0, 0.1);
+			Assert.InRange(tm.Hour, 0f, 0.01f);
+			Assert.Equal(TimeManager.DayPeriods.Dawn, tm.DayPeriod);
+		}
+
+		[Theory]
+		// Keyframes: dawn 5–6.5, day 6.5–8, dusk 18–19, night 19–20.5.
+		[InlineData(3f, 3, 3, 0, 0f)]       // before the first keyframe: the night holds (wrap-around)
+		[InlineData(22f, 3, 3, 0, 0f)]      // after the last keyframe: the night
+		[InlineData(12f, 1, 1, 2, 0f)]      // a gap holds the earlier keyframe, sky towards the next
+		[InlineData(5.75f, 3, 0, 0, 0.5f)]  // first keyframe blends in from the last one
+		[InlineData(7.25f, 0, 1, 1, 0.5f)]  // inside a period: from the previous keyframe into this one
+		[InlineData(19.75f, 2, 3, 3, 0.5f)]
+		public void LightTransitionsBlendKeyframesByHour(float hour, int from, int to, int toSky, float blend)
+		{
+			TestHost.Start("Menu");
+			LightTransitions lt = Transitions();
+			AmbientTransition a = lt.transitions[from], b = lt.transitions[to];
+			BlendedTransition t = lt.GetTransition(hour, false, -100);
+			Assert.Equal(blend, t.blend, 4);
+			Assert.Same(lt.transitions[toSky].skyTexture, t.toSkyTexture);
+			Assert.Equal(Mathf.Lerp(a.sunlightAngle, b.sunlightAngle, blend), t.sunlightAngle, 4);
+			AssertColor(Color.Lerp(a.worldMapLight, b.worldMapLight, blend), t.worldMapLight);
+			AssertColor(Color.Lerp(a.sunlight, b.sunlight, blend), t.sunlight);
+			AssertColor(Color.Lerp(a.backgroundColor, b.backgroundColor, blend), t.backgroundColor);
+			AssertColor(Color.Lerp(a.ambientInternalLight, b.ambientInternalLight, blend), t.ambientInternalLight);
+		}
+
+		[Theory]
+		// now = game time 1000; rain = raining?; timer = when the weather last changed; expected rain blend
+		[InlineData(true, 1000.0 - 45, 1f)]     // full rain 45 s after it began (25 s wait + 20 s fade)
+		[InlineData(true, 1000.0 - 35, 0.5f)]   // half way through the fade in
+		[InlineData(true, 1000.0 - 10, 0f)]     // still waiting
+		[InlineData(false, 1000.0 - 2.5, 0.5f)] // stopped 2.5 s ago: half way through the 5 s fade out
+		[InlineData(false, 1000.0 - 6, 0f)]     // dry again
+		public void LightTransitionsMixInTheRainByItsTimer(bool raining, double rainTimer, float rain)
+		{
+			TestHost.Start("Menu");
+			TimeManager.Instance.SetTime(1000);
+			LightTransitions lt = Transitions();
+			foreach (float hour in new[] { 12f, 7.25f })   // a held keyframe and a blend
+			{
+				BlendedTransition t = lt.GetTransition(hour, raining, rainTimer);
+				AmbientTransition a = lt.transitions[hour == 12f ? 1 : 0], b = lt.transitions[1];
+				float blend = hour == 12f ? 0f : 0.5f;
+				Color sun = Color.Lerp(Color.Lerp(a.sunlight, a.rainySunlight, rain), Color.Lerp(b.sunlight, b.rainySunlight, rain), blend);
+				Color ambient = Color.Lerp(Color.Lerp(a.ambientLight, a.rainyAmbientLight, rain), Color.Lerp(b.ambientLight, b.rainyAmbientLight, rain), blend);
+				Color background = Color.Lerp(Color.Lerp(a.backgroundColor, a.rainyBackgroundColor, rain), Color.Lerp(b.backgroundColor, b.rainyBackgroundColor, rain), blend);
+				AssertColor(sun, t.sunlight);
+				AssertColor(ambient, t.ambientLight);
+				AssertColor(background, t.backgroundColor);
+				// Rain never changes the internal light.
+				AssertColor(Color.Lerp(a.ambientInternalLight, b.ambientInternalLight, blend), t.ambientInternalLight);
+			}
+		}
+	}
+}
