@@ -842,8 +842,10 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
         // the last 952 bytes and ends with -1.
         if (partSize > 1524)
         {
-            // The new slot is found before the link is written. The freshly written link is
-            // non-zero, so the search cannot return overflowPos itself.
+            // The slot is marked taken before the next one is searched for, so the search cannot
+            // return overflowPos itself.
+            regionFile.Position = overflowPos;
+            Writer.Write((long)-1);
             long newPos = GetNewOverflowPosition();
             regionFile.Position = overflowPos;
             Writer.Write(newPos);

@@ -57,8 +57,10 @@ namespace GameHostProgram
 			UnityEngine.GameObject prefab;
 			if (!UnityEngine.Host.Prefabs.TryGetValue(path, out prefab))
 			{
+				// The clip is loaded before the prefab takes the same path (Resources.Load would then give the prefab).
+				object clip = UnityEngine.Resources.Load(path, typeof(UnityEngine.AudioClip));
 				SceneObject sound = b.Prefab(path, "AudioSource", "SFX");
-				sound.Set("SFX", "source", sound).Set("SFX", "clips", new object[] { UnityEngine.Resources.Load(path, typeof(UnityEngine.AudioClip)) });
+				sound.Set("SFX", "source", sound).Set("SFX", "clips", new object[] { clip });
 				prefab = sound.GameObject;
 			}
 			return prefab.GetComponent(b.Type("SFX"));

@@ -1,4 +1,4 @@
-// World objects shared by the scenes that show a region (Region, MapEditor): the Region with its chunk prefab, the
+// World objects shared by the scenes that show a region (Region, MapEditor): the Region with its chunk prefab and the world item prefabs (WorldPrefabs), the
 // chunk renderer and collider pools, the water particles and the marker prefabs the region creates.
 namespace GameHostProgram
 {
@@ -9,6 +9,8 @@ namespace GameHostProgram
 		/// </summary>
 		public static SceneObject Region(SceneBuilder b, SceneObject pickup = null)
 		{
+			WorldPrefabs.Register(b);
+
 			// Chunk prefab: the editor grid (hidden) and the ambient light mesh.
 			SceneObject chunk = b.Template("Chunk", "Chunk");
 			chunk.Set("Chunk", "grid", chunk.Child("Grid", "SpriteRenderer").Active(false).Transform)

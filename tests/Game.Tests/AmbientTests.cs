@@ -98,6 +98,7 @@ namespace Game.Tests
 
 			// A played sound goes back to the pool when its clip ends, and the next spawn reuses it.
 			SFX played = audio.SpawnAndPlay(audio.audioSettings.dialogOpen, Vector3.zero, true);
+			Assert.True(played.IsPlaying);
 			host.Frames(2);
 			Assert.Same(played, audio.Spawn(audio.audioSettings.dialogOpen, Vector3.zero, true));
 		}
@@ -143,9 +144,9 @@ namespace Game.Tests
 		// AudioSettings: dawn 4.5–7.5, day 6.5–20, night 18.5–5.5.
 		[InlineData(5.0f, 0.5f, 0f)]    // dawn fading in from 4.5 to 5.5 (night's end)
 		[InlineData(6.0f, 1f, 0f)]      // dawn held until the day starts
-		[InlineData(7.0f, 0.5f, 0.5f)]  // dawn fades out as the day fades in (6.5–7.5)
+		[InlineData(6.75f, 0.75f, 0.25f)] // dawn fades out as the day fades in (6.5–7.5)
 		[InlineData(12.0f, 0f, 1f)]     // only the day
-		[InlineData(19.25f, 0f, 0.5f)]  // day fading out into the night (18.5–20)
+		[InlineData(19f, 0f, 0.6667f)]  // day fading out into the night (18.5–20)
 		public void AmbientDaytimeFadesDawnAndDayByTheHour(float hour, float dawnVolume, float dayVolume)
 		{
 			var host = TestHost.Start("Menu");
@@ -285,6 +286,50 @@ namespace Game.Tests
 			Assert.Equal(0f, lifeBar.group.alpha, 3);
 		}
 
+		[Fact]
+		public void PickupLogCountsPickupsAndQueuesBeyondItsRows()
+		{
+			var host = TestHost.Start("Menu");
+			GameObject row = new GameObject("PickupLog", typeof(RectTransform), typeof(Animator));
+			Host.MakeTemplate(row);
+			((RectTransform)row.transform).sizeDelta = new Vector2(200, 20);
+			PickupLog log = row.AddComponent<PickupLog>();
+			GameObject label = new GameObject("Name", typeof(RectTransform));
+			label.transform.SetParent(row.transform, false);
+			log.itemName = label.AddComponent<TMPro.TextMeshProUGUI>();
+			GameObject icon = new GameObject("Icon", typeof(RectTransform));
+			icon.transform.SetParent(row.transform, false);
+			log.icon = icon.AddComponent<UnityEngine.UI.Image>();
+
+			GameObject managerObject = new GameObject("PickupLogManager", typeof(RectTransform));
+			managerObject.transform.SetParent(GameHost.FindObject("Canvas").transform, false);
+			PickupLogManager manager = managerObject.AddComponent<PickupLogManager>();
+			manager.logPrefab = log;
+			manager.maxVisibleLogs = 2;
+			manager.timeOnLog = 2f;
+			manager.transitionSpeed = 5f;
+			host.Frames(1);
+
+			Item stone = ItemDatabase.Instance.GetItem("Stone"), meat = ItemDatabase.Instance.GetItem("RawMeat"), campfire = ItemDatabase.Instance.GetItem("Campfire");
+			manager.AddLog(stone, 2);
+			manager.AddLog(stone, 3);                                  // the same item adds to its row
+			manager.AddLog(meat, 1);
+			manager.AddLog(campfire, 1);                               // both rows taken: it waits
+			manager.AddLog(campfire, 1);
+			host.Frames(1);
+			string shown = host.Screen("PickupLogManager");
+			Assert.Equal(2, managerObject.transform.childCount);
+			Assert.Contains("(5)", shown);
+			Assert.Contains("(1)", shown);
+			Assert.DoesNotContain("(2)", shown);
+
+			host.Seconds(3.2f);                                        // rows expire after 2 s; the next shows 1 s later
+			shown = host.Screen("PickupLogManager");
+			Assert.Equal(1, managerObject.transform.childCount);
+			Assert.Contains("(2)", shown);
+			Assert.Same(campfire, managerObject.GetComponentInChildren<PickupLog>().item);
+		}
+
 		// ---- rules ----
 
 		[Theory]
@@ -368,7 +413,7 @@ namespace Game.Tests
 		[InlineData(true, 1000.0 - 45, 1f)]     // full rain 45 s after it began (25 s wait + 20 s fade)
 		[InlineData(true, 1000.0 - 35, 0.5f)]   // half way through the fade in
 		[InlineData(true, 1000.0 - 10, 0f)]     // still waiting
-		[InlineData(false, 1000.0 - 2.5, 0.5f)] // stopped 2.5 s ago: half way through the 5 s fade out
+		[InlineData(false, 1000.0 - 1, 0.8f)]   // stopped 1 s ago: a fifth into the 5 s fade out
 		[InlineData(false, 1000.0 - 6, 0f)]     // dry again
 		public void LightTransitionsMixInTheRainByItsTimer(bool raining, double rainTimer, float rain)
 		{
