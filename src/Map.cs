@@ -395,6 +395,8 @@ public class Map
         entity.guid = Guid.NewGuid();
         entity.chunk = cb.chunk;
         EntityManager.EntitySerializer entitySerializer = entity.GetComponent<EntityManager.EntitySerializer>();
+        // Its Start comes next frame: the record written below needs the serializer set up now.
+        entitySerializer.Init();
         entitySerializer.planetPosition = planetCoord;
         entity.SetPosition((Vector3)(planetCoord * 0.5f));
 

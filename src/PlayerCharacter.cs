@@ -3,6 +3,7 @@ using System.IO;
 using EntityManager;
 using RiseQuest;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// The player's own data on top of its Entity: identity, the variables dialogues, quests and
@@ -86,6 +87,37 @@ public class PlayerCharacter : MonoBehaviour
         entityInfo = GetComponent<EntityInfo>();
         if (upToEnterMark)
             upToEnterMark.SetActive(false);
+    }
+
+    /// <summary>
+    /// The interact and assign keys act on what HotkeyViewer offers: while a hovered NPC's DialogueCollider keeps the
+    /// prompt forced on, Interact talks to it; otherwise they act on the world item under the pointer within distance 6.
+    /// Late, so MenuManager's Update has seen the key before a window it opens is there.
+    /// </summary>
+    void LateUpdate()
+    {
+        bool interact = cInput.GetKeyDown("Interact"), assign = cInput.GetKeyDown("Assign");
+        if ((!interact && !assign) || GameManager.Instance.State != GameState.Playing)
+            return;
+        if (HotkeyViewer.Instance.IsForceEnabled)
+        {
+            List<RaycastResult> hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = Input.mousePosition }, hits);
+            DialogueCollider dialogue = hits.Count > 0 ? hits[0].gameObject.GetComponentInParent<DialogueCollider>() : null;
+            if (interact && dialogue != null)
+                dialogue.StartDialogue();
+            return;
+        }
+        ChunkBlock chunkBlock = Region.Instance.GetChunkBlock();
+        if (!chunkBlock.chunk || PointerOverCanvas.over || !Entity.CheckAllowedDistance(6))
+            return;
+        BlockItemMarked blockItem = chunkBlock.chunk.registeredBlocks[chunkBlock.x, chunkBlock.y];
+        if (blockItem.type == MarkedType.None)
+            return;
+        if (interact && blockItem.worldItem.IsInteractable && blockItem.worldItem.interactable.HaveInteraction)
+            blockItem.worldItem.Interact();
+        if (assign && blockItem.worldItem.IsAssignable && blockItem.worldItem.assignable.CanAssign)
+            blockItem.worldItem.Assign();
     }
 
     #region Load and save

@@ -62,19 +62,27 @@ namespace GameHostProgram
 			SceneObject human = b.Prefab("Entities/Human").Layer("NPC");
 			HumanBody(human, "HumanAI", "SpineBridgeElder");
 			human.Add("NPC");
+			// A prefab carries its data's faction: entities made from it without a spawner (the /spawn command) keep it.
+			human.Set("Entity", "faction", "Wildling");
 			human.Set("NPC", "entity", human).Set("NPC", "ai", human).Set("NPC", "dlgController", human)
 				.Set("HumanAI", "npc", human).Set("HumanAI", "bedController", human)
 				.Set("DialogueController", "npc", human)
 				.Set("DeathController", "npc", human).Set("HurtBox", "npc", human)
 				.Set("Hands", "ai", human).Set("DamageController", "ai", human);
 			Vision(human, 6f);
+			// What the pointer hovers to talk: a kinematic trigger over the body on layer NPC (the camera's Raycaster2D).
+			SceneObject talk = human.Child("DialogueCollider", "DialogueCollider", "Rigidbody2D", "BoxCollider2D").Layer("NPC").At(0f, 1f);
+			talk.Set("Rigidbody2D", "isKinematic", true).Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 2f))
+				.Set("DialogueCollider", "rb", talk).Set("DialogueCollider", "controller", human).Set("DialogueCollider", "entity", human)
+				.Set("DialogueCollider", "ai", human).Set("DialogueCollider", "spineBridge", new SceneObject(b, human.Transform.Find("Spine").gameObject));
 			return human;
 		}
 
 		static SceneObject Bear(SceneBuilder b)
 		{
 			SceneObject bear = b.Prefab("Entities/Bear").Layer("NPC");
-			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController");
+			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController", "EntityDropper");
+			bear.Set("Entity", "faction", "Wildlife");
 			SceneObject spine = Spine(bear, "SpineBridgeBear");
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)
@@ -88,7 +96,8 @@ namespace GameHostProgram
 		static SceneObject Bison(SceneBuilder b)
 		{
 			SceneObject bison = b.Prefab("Entities/Bison").Layer("NPC");
-			Body(bison, 4, 3, "BisonAI", "GroundController", "AirController", "DamageController", "DeathController", "GrazingController");
+			Body(bison, 4, 3, "BisonAI", "GroundController", "AirController", "DamageController", "DeathController", "GrazingController", "EntityDropper");
+			bison.Set("Entity", "faction", "Wildlife");
 			SceneObject spine = Spine(bison, "SpineBridgeBison");
 			SceneObject hit = bison.Child("HitBox", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger");
 			hit.Set("HitBox", "entity", bison).Set("Rigidbody2D", "simulated", false).Set("BoxCollider2D", "isTrigger", true)
@@ -215,6 +224,14 @@ namespace GameHostProgram
 		{
 			root.Add("Entity", "Gravity", "Collision", "EntityInfo", "EntitySerializer", "CharacterBounds").Add(components);
 			root.Set("Gravity", "gravityType", "FromPlanet");
+			// Walking and jumping speeds (units a second; gravity -9.81): a jump of 5 clears about 2.5 blocks.
+			root.Set("GroundController", "acceleration", 30f).Set("GroundController", "walkMaxSpeed", 3f)
+				.Set("GroundController", "walkMaxSpeedBoosted", 4f).Set("GroundController", "runMaxSpeed", 5f)
+				.Set("GroundController", "sprintMaxSpeed", 7f).Set("GroundController", "friction", 10f)
+				.Set("GroundController", "ignoreSpeed", 0.1f);
+			root.Set("AirController", "jumpVelocity", 5f).Set("AirController", "consecutiveJumpVelocity", 4f)
+				.Set("AirController", "maxJumps", 1).Set("AirController", "acceleration", 20f)
+				.Set("AirController", "maxSpeed", 3f).Set("AirController", "drag", 2f);
 
 			float halfWidth = width * 0.25f, top = height * 0.5f;
 			Type rayType = root.Get("Collision").GetType().Assembly.GetType("EntityManager.EntityRaycast");

@@ -16,13 +16,26 @@ namespace GameHostProgram
 			SceneObject shaker = b.Root("CameraShaker", "CameraShaker");
 			SceneObject cam = shaker.Child("Main Camera", "Camera", "AudioListener", "LightingSystem", "OrthographicZoom", "CameraTrack").Tag("MainCamera").At(0, 0, -10);
 			cam.Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
+			// Pointer events reach the NPCs' dialogue colliders through the 2D raycaster.
+			cam.Add("Raycaster2D").Set("Raycaster2D", "eventMask", (UnityEngine.LayerMask)UnityEngine.LayerMask.GetMask("NPC"));
 			cam.Set("OrthographicZoom", "size", new UnityEngine.Vector2(4f, 9f)).Set("OrthographicZoom", "sizeDialogue", 4f)
 				.Set("OrthographicZoom", "wheelSensitivity", 1f);
 			cam.Set("CameraTrack", "zoom", cam).Set("CameraTrack", "shaker", shaker)
 				.Set("CameraTrack", "cameraCollision", (UnityEngine.LayerMask)UnityEngine.LayerMask.GetMask("CameraCollider"));
 
-			SceneObject pickup = b.Template("Pickup", "SpriteRenderer", "Rigidbody2D", "BoxCollider2D", "Pickup");
-			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup);
+			// The building prefabs (before the region's plain world item prefabs); the recipes the craft window offers
+			// without a table, and the workbench.
+			System.Collections.Generic.List<Item> recipes = new System.Collections.Generic.List<Item>();
+			if (!b.DryRun)
+				foreach (Item item in ItemDatabase.Instance.items.Values)
+					if (item.recipe != null && item.recipe.Count > 0)
+						recipes.Add(item);
+			ItemPrefabs.Register(b, recipes);
+
+			// The pickup's sprite is a child: setting Pickup.Item puts it back at the pickup's centre.
+			SceneObject pickup = b.Template("Pickup", "Rigidbody2D", "BoxCollider2D", "Pickup").Layer("Pickup");
+			pickup.Set("Pickup", "col", pickup).Set("Pickup", "rb", pickup).Set("Pickup", "spriteRenderer", pickup.Child("Sprite", "SpriteRenderer"))
+				.Set("Pickup", "acceleration", 20f).Set("Pickup", "rotationSpeed", 10f).Set("BoxCollider2D", "size", new UnityEngine.Vector2(0.3f, 0.3f));
 			// A map region (StreamingAssets/Maps) lies in the map editor's 1024 x 1024 area; a generated region's file sets its size.
 			SceneObject region = WorldParts.Region(b, pickup).Set("Region", "width", 1024).Set("Region", "height", 1024);
 			SceneObject background = null;
@@ -42,6 +55,12 @@ namespace GameHostProgram
 			// The player's body comes with the entity prefabs; the "up to enter" mark is PlayerCharacter's.
 			SceneObject player = EntityPrefabs.Player(b);
 			player.Set("PlayerCharacter", "upToEnterMark", player.Child("UpToEnter", "SpriteRenderer").At(0f, 2.2f));
+			Moves(player);
+			// Pickups within two units seek the player; one touching the body is collected.
+			player.Child("PickupAttractor", "PickupAttractor", "Rigidbody2D", "CircleCollider2D").Layer("Trigger").At(0f, 1f)
+				.Set("Rigidbody2D", "isKinematic", true).Set("CircleCollider2D", "isTrigger", true).Set("CircleCollider2D", "radius", 2f);
+			player.Child("PickupCatcher", "PickupCatcher", "Rigidbody2D", "CircleCollider2D").Layer("Trigger").At(0f, 1f)
+				.Set("Rigidbody2D", "isKinematic", true).Set("CircleCollider2D", "isTrigger", true).Set("CircleCollider2D", "radius", 0.5f);
 			SceneObject placeMark = PlaceMark(b);
 
 
@@ -59,6 +78,7 @@ namespace GameHostProgram
 				.Set("MessageManager", "technologyPrefab", Message(b, "TechnologyMessage", "Technology"))
 				.Set("MessageManager", "placePrefab", Message(b, "PlaceMessage", "Place"))
 				.Set("MessageManager", "cityFoundedPrefab", Message(b, "CityFoundedMessage", "CityFounded"));
+			canvas.Child("QuestMessages", "QuestMessages");
 			SceneObject hotkey = hud.Child("HotkeyViewer", "HotkeyViewer", "CanvasGroup");
 			hotkey.Set("HotkeyViewer", "group", hotkey).Set("HotkeyViewer", "text", MenuParts.Text(hotkey, "Text"));
 			SceneObject hotbarView = hud.Child("HotbarView", "VerticalLayoutGroup");
@@ -71,6 +91,10 @@ namespace GameHostProgram
 					.Set("HotbarSlotViewer", "ammoQuantity", MenuParts.Text(viewer, "Ammo"));
 				item.Set("HotbarItem", "button", item).Set("HotbarItem", "image", item);
 			}
+			SceneObject pickupLog = b.Template("PickupLog", "RectTransform", "Animator", "PickupLog").Rect(0f, 0f, 0f, 0f, 0f, 0f, 200f, 30f);
+			pickupLog.Set("PickupLog", "itemName", MenuParts.Text(pickupLog, "Name")).Set("PickupLog", "icon", pickupLog.Child("Icon", "Image"));
+			hud.Child("PickupLogs", "PickupLogManager").Set("PickupLogManager", "logPrefab", pickupLog).Set("PickupLogManager", "maxVisibleLogs", 5)
+				.Set("PickupLogManager", "timeOnLog", 3f).Set("PickupLogManager", "transitionSpeed", 5f);
 			SceneObject tooltip = canvas.Child("Tooltip", "Tooltip", "Animator", "VerticalLayoutGroup");
 			tooltip.Set("Tooltip", "text", MenuParts.Text(tooltip, "Text")).Set("Tooltip", "background", tooltip.Child("Background", "Image"))
 				.Set("Tooltip", "layoutGroup", tooltip);
@@ -94,20 +118,22 @@ namespace GameHostProgram
 			}
 
 			SceneObject inventory = Inventory(b, menus, menu);
+			// What a full inventory cannot take falls at the player's feet as a pickup.
+			inventory.Set("Inventory", "pickupBlock", pickup);
 			menu.Set("MenuManager", "inventory", inventory).Set("MenuManager", "inventoryTransform", inventory.Transform);
-			SceneObject craft = Window(menus, "Craft", "CraftWindow");
-			craft.Set("CraftWindow", "craftStart", MenuParts.Sound(b, "CraftStart")).Set("CraftWindow", "craftEnd", MenuParts.Sound(b, "CraftEnd"));
+			SceneObject craft = Craft(b, menus);
+			craft.Set("CraftWindow", "craftStart", MenuParts.Sound(b, "CraftStart")).Set("CraftWindow", "craftEnd", MenuParts.Sound(b, "CraftEnd"))
+				.Set("CraftWindow", "defaultItems", new System.Collections.Generic.List<Item>(recipes));
 			menu.Set("MenuManager", "craft", craft)
 				.Set("MenuManager", "character", Window(menus, "Character", "Window"))
 				.Set("MenuManager", "technologies", Window(menus, "Technologies", "Window"))
 				.Set("MenuManager", "dna", Window(menus, "DNA", "Window"))
-				.Set("MenuManager", "chest", Window(menus, "Chest", "ChestWindow"))
-				.Set("MenuManager", "quests", Window(menus, "Quests", "QuestWindow"))
+				.Set("MenuManager", "chest", Chest(b, menus, inventory))
+				.Set("MenuManager", "quests", Quests(b, menus))
 				.Set("MenuManager", "npc", Window(menus, "NPC", "NPCWindow"))
 				.Set("MenuManager", "stockpile", Window(menus, "Stockpile", "StockpileWindow"))
 				.Set("MenuManager", "heater", Window(menus, "Heater", "HeaterWindow"))
-				.Set("MenuManager", "cooker", Window(menus, "Cooker", "CookerWindow"))
-				.Set("MenuManager", "dryer", Window(menus, "Dryer", "DryerWindow"))
+				.Set("MenuManager", "cooker", Cooker(menus)).Set("MenuManager", "dryer", Dryer(menus))
 				.Set("MenuManager", "assignWorker", Window(menus, "AssignWorker", "AssignWorkerWindow"))
 				.Set("MenuManager", "createCity", Window(menus, "CreateCity", "CreateCityWindow"))
 				.Set("MenuManager", "selectCity", menus.Child("SelectCity", "SelectCity", "Animator"))
@@ -157,6 +183,11 @@ namespace GameHostProgram
 			SceneObject damagePopup = b.Template("DamagePopup", "Animator", "DamagePopup");
 			damagePopup.Child("Text", "TextMeshPro");
 			SceneObject crack = b.Template("BlockCrack", "SpriteRenderer", "BlockCrack");
+			// One crack sprite per quarter of the damage (BlockCrack.UpdateCrack).
+			object[] crackSprites = new object[4];
+			for (int i = 0; i < crackSprites.Length; i++)
+				crackSprites[i] = UnityEngine.Resources.Load<UnityEngine.Sprite>("Cracks/Crack" + (i + 1));
+			crack.Set("BlockCrack", "sprites", crackSprites);
 
 			// GameManager last: its Awake loads the region and the player into the objects above.
 			SceneObject gameManagerObject = b.Root("GameManager", "GameManager");
@@ -184,6 +215,122 @@ namespace GameHostProgram
 			SceneObject window = parent.Child(name, component, "Animator", "Canvas");
 			window.Set(component, "canvas", window).Set(component, "windowName", name);
 			return window;
+		}
+
+		/// <summary>
+		/// The player's swimming (units per second, blocks are half a unit) and reach of 6 blocks for mining and placing;
+		/// walking and jumping come with the body.
+		/// </summary>
+		static void Moves(SceneObject player)
+		{
+			player.Set("SwimController", "acceleration", 10f).Set("SwimController", "maxSpeed", 2f).Set("SwimController", "drag", 2f)
+				.Set("SwimController", "swimGravity", -2f).Set("SwimController", "gravityDrag", 2f).Set("SwimController", "terminalVelocity", -2f)
+				.Set("SwimController", "groundedJumpVelocity", 5f).Set("SwimController", "jumpOutLiquidVelocity", 5f)
+				.Set("SwimController", "jumpOutLiquidGroundedVelocity", 5.5f).Set("SwimController", "swimStrokeDelay", 0.5f)
+				.Set("Hands", "maxBlocksToMine", 6).Set("Hands", "maxBlocksToPlace", 6).Set("Hands", "acceleration", 10f).Set("Hands", "maxSpeed", 1.5f);
+		}
+
+		/// <summary>
+		/// The craft window: search box, the list of recipe slots (slot and recipe templates), the selected recipe's
+		/// details with four ingredient rows, the quantity field with its buttons, the craft button and bar.
+		/// </summary>
+		static SceneObject Craft(SceneBuilder b, SceneObject parent)
+		{
+			SceneObject craft = Window(parent, "Craft", "CraftWindow");
+			SceneObject slot = b.Template("CraftSlot", "RectTransform", "Image", "CraftSlot");
+			slot.Set("CraftSlot", "image", slot);
+			SceneObject recipe = b.Template("Recipe", "RectTransform", "Recipe", "ItemDescriptionCaller");
+			recipe.Set("Recipe", "icon", recipe.Child("Icon", "Image")).Set("Recipe", "nameField", MenuParts.Text(recipe, "Name")).Set("Recipe", "caller", recipe);
+			SceneObject search = craft.Child("Search", "Image", "TMP_InputField");
+			search.Listen("TMP_InputField", "onValueChanged", craft, "CraftWindow", "SetRecipes");
+			SceneObject scroll = craft.Child("Scroll", "ScrollRect");
+			SceneObject slots = scroll.Child("Slots", "VerticalLayoutGroup");
+			SceneObject ingredientsPanel = craft.Child("Ingredients", "VerticalLayoutGroup");
+			object[] ingredients = new object[4];
+			for (int i = 0; i < ingredients.Length; i++)
+			{
+				SceneObject ingredient = ingredientsPanel.Child("Ingredient" + (i + 1), "Ingredient", "ItemDescriptionCaller");
+				ingredients[i] = ingredient.Set("Ingredient", "icon", ingredient.Child("Icon", "Image")).Set("Ingredient", "quantity", MenuParts.Text(ingredient, "Quantity"));
+			}
+			SceneObject quantity = craft.Child("Quantity", "Image", "TMP_InputField");
+			quantity.Listen("TMP_InputField", "onEndEdit", craft, "CraftWindow", "InputQuantityChanged");
+			SceneObject techContainer = craft.Child("RequiredTech");
+			return craft.Set("CraftWindow", "headerText", MenuParts.Text(craft, "Header")).Set("CraftWindow", "noTableText", "ui.Craft")
+				.Set("CraftWindow", "searchBox", search).Set("CraftWindow", "searchClose", MenuParts.Button(search, "Clear", "ui.Clear", craft, "CraftWindow", "ClearSearch"))
+				.Set("CraftWindow", "slotPrefab", slot).Set("CraftWindow", "recipePrefab", recipe).Set("CraftWindow", "minSlots", 20)
+				.Set("CraftWindow", "slotArea", slots).Set("CraftWindow", "scrollRect", scroll)
+				.Set("CraftWindow", "itemIcon", craft.Child("ItemIcon", "Image")).Set("CraftWindow", "itemName", MenuParts.Text(craft, "ItemName"))
+				.Set("CraftWindow", "itemClass", MenuParts.Text(craft, "ItemClass")).Set("CraftWindow", "description", MenuParts.Text(craft, "Description"))
+				.Set("CraftWindow", "qtdCrafted", MenuParts.Text(craft, "QuantityCrafted"))
+				.Set("CraftWindow", "ingredientsPanel", ingredientsPanel).Set("CraftWindow", "ingredients", ingredients)
+				.Set("CraftWindow", "craftBar", craft.Child("CraftBar", "Slider")).Set("CraftWindow", "craftQuantity", quantity)
+				.Set("CraftWindow", "minusButton", MenuParts.Button(craft, "Minus", "ui.Minus", craft, "CraftWindow", "MinusQuantity"))
+				.Set("CraftWindow", "plusButton", MenuParts.Button(craft, "Plus", "ui.Plus", craft, "CraftWindow", "PlusQuantity"))
+				.Set("CraftWindow", "plusTenButton", MenuParts.Button(craft, "PlusTen", "ui.PlusTen", craft, "CraftWindow", "PlusTenQuantity"))
+				.Set("CraftWindow", "craftButton", MenuParts.Button(craft, "CraftButton", "ui.Craft", craft, "CraftWindow", "Craft"))
+				.Set("CraftWindow", "requiredTechContainer", techContainer).Set("CraftWindow", "requiredTechName", MenuParts.Text(techContainer, "Name"));
+		}
+
+		/// <summary>The chest window: its slots (template) in a list, filled with the inventory's item stacks.</summary>
+		static SceneObject Chest(SceneBuilder b, SceneObject parent, SceneObject inventory)
+		{
+			SceneObject chest = Window(parent, "Chest", "ChestWindow");
+			SceneObject slot = b.Template("ChestSlot", "RectTransform", "Image", "ItemSlot");
+			return chest.Set("ChestWindow", "slotPrefab", slot).Set("ChestWindow", "itemPrefab", SceneObject.GetMember(inventory.Get("Inventory"), "itemPrefab"))
+				.Set("ChestWindow", "slots", new object[0])
+				.Set("ChestWindow", "content", chest.Child("Slots", "VerticalLayoutGroup")).Set("ChestWindow", "icon", chest.Child("Icon", "Image"))
+				.Set("ChestWindow", "headerText", MenuParts.Text(chest, "Header"));
+		}
+
+		/// <summary>
+		/// The cooker window: fuel slot (fuel only), to-cook slot (food with a cooked form), cooked slot, remaining fuel
+		/// time, cook progress and the light/put out button. A click on a slot hands its contents to the cooker.
+		/// </summary>
+		static SceneObject Cooker(SceneObject parent)
+		{
+			SceneObject cooker = Window(parent, "Cooker", "CookerWindow");
+			SceneObject button = cooker.Child("LightButton", "Image", "Button");
+			button.Listen("Button", "onClick", cooker, "CookerWindow", "ToogleActive");
+			SceneObject fuel = Slot(cooker, "FuelSlot", "FuelRestriction", cooker, "CookerWindow", "SetFuelSlotToCooker");
+			fuel.Listen("Button", "onClick", cooker, "CookerWindow", "UpdateButton");
+			return cooker.Set("CookerWindow", "fuelSlot", fuel)
+				.Set("CookerWindow", "toCookSlot", Slot(cooker, "ToCookSlot", "CookRestriction", cooker, "CookerWindow", "ToCookChanged"))
+				.Set("CookerWindow", "cookedSlot", Slot(cooker, "CookedSlot", null, cooker, "CookerWindow", "SetCookedSlotToCooker"))
+				.Set("CookerWindow", "timeLabel", MenuParts.Text(cooker, "Time")).Set("CookerWindow", "button", button)
+				.Set("CookerWindow", "buttonLabel", MenuParts.Text(button, "Text")).Set("CookerWindow", "cookProgress", cooker.Child("CookProgress", "Slider"))
+				.Set("CookerWindow", "icon", cooker.Child("Icon", "Image"));
+		}
+
+		/// <summary>The drying rack's window: to-dry slot (dryable items only), dried slot and progress.</summary>
+		static SceneObject Dryer(SceneObject parent)
+		{
+			SceneObject dryer = Window(parent, "Dryer", "DryerWindow");
+			return dryer.Set("DryerWindow", "toDrySlot", Slot(dryer, "ToDrySlot", "DryRestriction", dryer, "DryerWindow", "ToDryChanged"))
+				.Set("DryerWindow", "dryedSlot", Slot(dryer, "DryedSlot", null, dryer, "DryerWindow", "SetDryedSlotToDryer"))
+				.Set("DryerWindow", "dryProgress", dryer.Child("DryProgress", "Slider")).Set("DryerWindow", "icon", dryer.Child("Icon", "Image"));
+		}
+
+		/// <summary>A window's item slot with its restriction (if any); after the slot has taken its click, the window's method runs.</summary>
+		static SceneObject Slot(SceneObject parent, string name, string restriction, SceneObject window, string component, string method)
+		{
+			SceneObject slot = parent.Child(name, "Image", "ItemSlot");
+			if (restriction != null)
+				slot.Add(restriction).Set("ItemSlot", "restriction", slot.Get(restriction));
+			return slot.Add("Button").Listen("Button", "onClick", window, component, method);
+		}
+
+		/// <summary>The quest window: the quest list with its row template, the selected quest's name, description and objectives.</summary>
+		static SceneObject Quests(SceneBuilder b, SceneObject parent)
+		{
+			SceneObject quests = Window(parent, "Quests", "QuestWindow");
+			SceneObject row = b.Template("QuestListItem", "RectTransform", "Image", "Button", "QuestListItem");
+			row.Set("QuestListItem", "questName", MenuParts.Text(row, "Name")).Set("QuestListItem", "background", row)
+				.Listen("Button", "onClick", row, "QuestListItem", "Select");
+			SceneObject objective = b.Template("QuestListObjective", "RectTransform", "QuestListObjective");
+			objective.Set("QuestListObjective", "text", MenuParts.Text(objective, "Text")).Set("QuestListObjective", "checkIcon", objective.Child("Check", "Image"));
+			return quests.Set("QuestWindow", "questItemPrefab", row).Set("QuestWindow", "questList", quests.Child("QuestList", "RectTransform", "VerticalLayoutGroup"))
+				.Set("QuestWindow", "questName", MenuParts.Text(quests, "QuestName")).Set("QuestWindow", "questDescription", MenuParts.Text(quests, "QuestDescription"))
+				.Set("QuestWindow", "objectivePrefab", objective).Set("QuestWindow", "objectiveList", quests.Child("Objectives", "RectTransform", "VerticalLayoutGroup"));
 		}
 
 		static SceneObject Message(SceneBuilder b, string name, string type)

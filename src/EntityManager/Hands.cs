@@ -870,12 +870,12 @@ namespace EntityManager
         }
         /// <summary>
         /// Runs every visible frame for the player. It updates the cursor and the placement or
-        /// mining marker for whatever is in the main hand. Any tab other than Inventory hides the
+        /// mining marker for whatever is in the main hand. Any open menu tab hides the
         /// marker and resets the cursor.
         /// </summary>
         public void Refresh()
         {
-            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
+            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.None)
             {
                 GameManager.Instance.SetCursor(GameManager.CursorType.Default);
                 PlaceMark.Hide();
@@ -1367,7 +1367,7 @@ namespace EntityManager
             {
                 return;
             }
-            if(MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
+            if(MenuManager.Instance.CurrentTab != MenuManager.Tab.None)
             {
                 return;
             }
@@ -1420,7 +1420,7 @@ namespace EntityManager
             {
                 return;
             }
-            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
+            if (MenuManager.Instance.CurrentTab != MenuManager.Tab.None)
             {
                 return;
             }
@@ -2241,13 +2241,13 @@ namespace EntityManager
         /// <summary>
         /// True when the main-button action should lock movement: a melee weapon that is not
         /// cooling down, or a watering can aimed at a waterable registered block. Bows never lock
-        /// movement. Nothing is locked during item use or outside the Inventory tab.
+        /// movement. Nothing is locked during item use or while a menu tab is open.
         /// </summary>
         public bool WantsRestritiveMovement
         {
             get
             { 
-                if(UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory)
+                if(UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.None)
                 {
                     return false;
                 }
@@ -2323,13 +2323,13 @@ namespace EntityManager
         /// True when an action should start without locking movement. The checks run in this order,
         /// and the first match decides: a queued item use, a Misc placement on button press, then
         /// held-button actions for bow, consumable, block and tool, and finally secondary-button
-        /// back-layer actions. Sleeping, sitting, item use and non-Inventory tabs always block.
+        /// back-layer actions. Sleeping, sitting, item use and open menu tabs always block.
         /// </summary>
         public bool WantsFreeMovement
         {
             get
             {
-                if (UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.Inventory || (entity.GetBedController && entity.GetBedController.IsSleeping) || (entity.GetSitController && entity.GetSitController.IsSitting))
+                if (UsingItem || MenuManager.Instance.CurrentTab != MenuManager.Tab.None || (entity.GetBedController && entity.GetBedController.IsSleeping) || (entity.GetSitController && entity.GetSitController.IsSitting))
                 {
                     return false;
                 }

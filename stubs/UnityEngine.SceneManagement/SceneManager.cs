@@ -41,6 +41,8 @@ namespace UnityEngine.SceneManagement
 
 		internal static void SetActive(string name) { s_Active = new Scene(name, Host.SceneNames.IndexOf(name)); }
 		internal static void RaiseLoaded() { if (sceneLoaded != null) sceneLoaded(s_Active, LoadSceneMode.Single); }
+		// A reset engine forgets the handlers of the objects it destroyed.
+		internal static void ClearHandlers() { sceneLoaded = null; }
 
 		static string NameOf(int buildIndex)
 		{

@@ -604,9 +604,11 @@ namespace UnityEngine
 		/// <summary>Drops every object and queue: a clean engine for the next test.</summary>
 		public static void Reset()
 		{
+			// The previous run ends as a quitting program does: its behaviours get OnDestroy.
+			foreach (MonoBehaviour mb in s_Behaviours.ToArray()) if (mb.m_Awoken && !mb.m_Destroyed) CallMethod(mb, "OnDestroy", null, false);
 			foreach (GameObject go in s_Objects.ToArray()) if (!go.m_Destroyed) { go.m_Destroyed = true; go.m_Transform.m_Destroyed = true; foreach (Component c in go.m_Components) c.m_Destroyed = true; }
 			s_Objects.Clear(); s_Behaviours.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
-			s_DestroyQueue.Clear(); s_Deferred.Clear(); s_AsyncOps.Clear(); s_PendingScene = null; s_Suspend = 0; Resources.s_Cache.Clear();
+			s_DestroyQueue.Clear(); s_Deferred.Clear(); s_AsyncOps.Clear(); s_PendingScene = null; s_Suspend = 0; Resources.s_Cache.Clear(); UnityEngine.SceneManagement.SceneManager.ClearHandlers();
 			Prefabs.Clear(); Errors.Clear(); QuitRequested = false;
 			Input.s_Held.Clear(); Input.EndFrame();
 			Action a; while (MainThread.TryDequeue(out a)) { }

@@ -26,7 +26,7 @@ namespace UnityEngine
 		static Object LoadAny(string path, Type type)
 		{
 			GameObject prefab;
-			if (Host.Prefabs.TryGetValue(path, out prefab))
+			if (Host.Prefabs.TryGetValue(path, out prefab) && (typeof(Component).IsAssignableFrom(type) || type.IsAssignableFrom(typeof(GameObject))))
 			{
 				if (typeof(Component).IsAssignableFrom(type)) return prefab.GetComponent(type);
 				return prefab;

@@ -6,8 +6,29 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class AmbientTests
+	public class AmbientTests : System.IDisposable
 	{
+		// Host.Reset drops objects without OnDestroy, so a region's chunk threads would outlive its test and set the
+		// thread flags of the next test's GameManager (GameManager.Instance): Region.OnDestroy ends them.
+		public AmbientTests() { StopRegionThreads(); }
+
+		public void Dispose()
+		{
+			StopRegionThreads();
+			// LevelPrefs.SavePath is not under the test's HOME: the saves made here are removed.
+			foreach (string save in saves)
+				try { Directory.Delete(LevelPrefs.SavePath + save, true); } catch (IOException) { } catch (System.UnauthorizedAccessException) { }
+		}
+
+		readonly System.Collections.Generic.List<string> saves = new System.Collections.Generic.List<string>();
+
+		static void StopRegionThreads()
+		{
+			Region region = Region.Instance;
+			if (!ReferenceEquals(region, null))
+				region.OnDestroy();
+		}
+
 		// ---- helpers ----
 
 		static void AssertColor(Color expected, Color actual, float tolerance = 1e-4f)
@@ -17,9 +38,10 @@ namespace Game.Tests
 				"expected " + expected + " but was " + actual);
 		}
 
-		/// <summary>A save whose gameData.bin says the given game time and sun time, as GameManager.SaveGameData writes it.</summary>
-		static void WriteSave(string saveName, double time, double sunTime)
+		/// <summary>A save whose gameData.bin says the given game time and sun time, as GameManager.SaveGameData writes it; returns its folder.</summary>
+		static string WriteSave(double time, double sunTime)
 		{
+			string saveName = "ambient-" + System.Guid.NewGuid().ToString("N");
 			string dir = LevelPrefs.SavePath + saveName;
 			Directory.CreateDirectory(dir);
 			using (BinaryWriter w = new BinaryWriter(File.Open(dir + "/gameData.bin", FileMode.Create)))
@@ -30,6 +52,7 @@ namespace Game.Tests
 				w.Write(1234);
 			}
 			PlayerPrefs.SetString("saveName", saveName);
+			return dir;
 		}
 
 		/// <summary>A prefab-like template (Awake waits for the copy) with an AudioSource and the given sound component.</summary>
@@ -48,6 +71,22 @@ namespace Game.Tests
 			return (LightTransitions)Resources.Load("LightTransitions", typeof(LightTransitions));
 		}
 
+		/// <summary>A new character on the small map RegionLeft, opened in the Region scene through the menu's LoadGame.</summary>
+		GameHost EnterRegion(out string save)
+		{
+			var host = TestHost.Start("Menu");
+			MainMenuManager menu = MainMenuManager.Instance;
+			menu.initialRegion = "RegionLeft";
+			menu.startID = "reg-left";
+			menu.charCreation.inputName.text = "am" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+			save = menu.SaveChar();
+			saves.Add(save);
+			menu.LoadGame(save, "RegionLeft");
+			host.Seconds(1.5f);
+			Assert.Equal(GameState.Playing, GameManager.Instance.State);
+			return host;
+		}
+
 		// ---- jobs ----
 
 		[Fact]
@@ -55,9 +94,10 @@ namespace Game.Tests
 		{
 			var host = TestHost.Start("Menu");
 			// Half past six in the evening: inside the dusk keyframe's own period (18–19).
-			WriteSave("Dusk", 500, 18.5 * 60);
+			string save = WriteSave(500, 18.5 * 60);
 			SceneManager.LoadScene("WorldMap");
 			host.Frames(3);
+			Directory.Delete(save, true);
 
 			Assert.Equal(1234, TimeManager.Instance.Seed);
 			Assert.InRange(TimeManager.Instance.Hour, 18.5f, 18.6f);
@@ -330,6 +370,116 @@ namespace Game.Tests
 			Assert.Same(campfire, managerObject.GetComponentInChildren<PickupLog>().item);
 		}
 
+		[Fact]
+		public void RegionSkyAndAmbientFollowTheHour()
+		{
+			var host = EnterRegion(out _);
+			Assert.Equal(Weather.Sunny, GameManager.Instance.Weather);
+			LightTransitions lt = Region.Instance.lightTransitions;
+			Background background = Object.FindObjectOfType<Background>();
+			Material sky = GameHost.FindObject("Sky").GetComponent<MeshRenderer>().material;
+
+			TimeManager.Instance.SetSunTime(12, 0);                    // the day keyframe holds
+			host.Frames(1);
+			AssertColor(lt.transitions[1].ambientLightBack, RenderSettings.ambientLight, 0.01f);
+			AssertColor(lt.transitions[1].backgroundColor, background.BackgroundColor, 0.01f);
+			Assert.Same(lt.transitions[1].skyTexture, sky.mainTexture);
+
+			TimeManager.Instance.SetSunTime(19, 45);                   // half way from dusk into night
+			host.Frames(1);
+			AssertColor(Color.Lerp(lt.transitions[2].ambientLightBack, lt.transitions[3].ambientLightBack, 0.5f), RenderSettings.ambientLight, 0.01f);
+			AssertColor(Color.Lerp(lt.transitions[2].backgroundColor, lt.transitions[3].backgroundColor, 0.5f), background.BackgroundColor, 0.01f);
+			Assert.Same(lt.transitions[2].skyTexture, sky.mainTexture);
+		}
+
+		[Fact]
+		public void SavingTheGameKeepsTheClock()
+		{
+			var host = EnterRegion(out string save);
+			TimeManager.Instance.SetSunTime(15, 30);
+			double time = TimeManager.Instance.CurrentTime;
+			GameManager.Instance.SaveAndQuit("Menu");
+			for (int i = 0; i < 600 && SceneManager.GetActiveScene().name != "Menu"; i++) host.Frames(1);
+			Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+			host.Frames(2);
+
+			MainMenuManager.Instance.LoadGame(save, "RegionLeft");
+			for (int i = 0; i < 600 && (SceneManager.GetActiveScene().name != "Region" || GameManager.Instance.State != GameState.Playing); i++) host.Frames(1);
+			Assert.Equal(GameState.Playing, GameManager.Instance.State);
+			Assert.InRange(TimeManager.Instance.Hour, 15.5f, 15.6f);
+			Assert.InRange(TimeManager.Instance.CurrentTime, time, time + 5);
+			Assert.Equal(TimeManager.DayPeriods.Afternoon, TimeManager.Instance.DayPeriod);
+		}
+
+		[Fact]
+		public void CutsceneCameraGoesToASpotAndBackToThePlayer()
+		{
+			var host = EnterRegion(out _);
+			Transform cam = Camera.main.transform;
+			Transform player = GameManager.Instance.player.transform;
+			Vector2i at = Region.Instance.GetPlanetPosition(player.position);
+			Vector2i spot = new Vector2i(at.x + 24, at.y);
+			Vector2 target = Region.Instance.GetWorldCoordinates(spot.x, spot.y);
+			GameManager.Instance.CamTrack.MoveTo(spot, 100f);
+			host.Seconds(3f);
+			Assert.InRange(cam.position.x, target.x - 0.5f, target.x + 0.5f);
+
+			GameManager.Instance.CamTrack.FreeCam();
+			host.Seconds(3f);
+			Assert.InRange(cam.position.x - player.position.x, -2.5f, 2.5f);
+		}
+
+		[Fact]
+		public void ControlAndWheelZoomTheRegionCamera()
+		{
+			var host = EnterRegion(out _);
+			Camera cam = Camera.main;
+			Assert.Equal(6f, cam.orthographicSize, 2);
+			Host.MousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+			host.Execute("scroll 1");                                  // without Control the wheel does not zoom
+			host.Seconds(1f);
+			Assert.Equal(6f, cam.orthographicSize, 2);
+
+			Host.SetKey(KeyCode.LeftControl, true);
+			host.Execute("scroll 1");                                  // one step in
+			host.Seconds(1f);
+			Assert.Equal(5f, cam.orthographicSize, 2);
+			host.Execute("scroll -1");                                 // quick steps out double: 1 then 2
+			host.Execute("scroll -1");
+			host.Seconds(1.5f);
+			Assert.Equal(8f, cam.orthographicSize, 2);
+			host.Execute("scroll -1");                                 // a quick third step (4) stops at the largest size
+			host.Execute("scroll -1");
+			host.Seconds(1.5f);
+			Assert.Equal(9f, cam.orthographicSize, 2);
+			Host.SetKey(KeyCode.LeftControl, false);
+		}
+
+		[Fact]
+		public void HazardHurtsThePlayerOnContact()
+		{
+			var host = EnterRegion(out _);
+			EntityManager.EntityInfo info = GameManager.Instance.player.Entity.EntityInfo;
+			EntityManager.HurtBox hurtBox = System.Array.Find(Object.FindObjectsOfType<EntityManager.HurtBox>(), h => h.entity == GameManager.Instance.player.Entity);
+			GameObject spikes = new GameObject("Spikes");
+			spikes.SetActive(false);
+			spikes.transform.position = hurtBox.transform.position;
+			spikes.AddComponent<Rigidbody2D>().isKinematic = true;
+			BoxCollider2D box = spikes.AddComponent<BoxCollider2D>();
+			box.isTrigger = true;
+			box.size = new Vector2(2f, 3f);
+			spikes.AddComponent<EntityManager.HitBox>().isHazard = true;
+			Hazard hazard = spikes.AddComponent<Hazard>();
+			hazard.damage = 10;
+			hazard.damageDelay = 0.2f;
+			spikes.SetActive(true);
+
+			int full = info.CurrentHp;
+			host.Seconds(0.5f);
+			Assert.True(info.CurrentHp < full, "the hazard hurts on contact");
+			Assert.InRange(hurtBox.lastHazardTime, Time.time - 0.5f, Time.time);
+		}
+
 		// ---- rules ----
 
 		[Theory]
@@ -376,7 +526,7 @@ namespace Game.Tests
 		public void NewGameStartsAtMidnightWithoutASave()
 		{
 			var host = TestHost.Start("Menu");
-			PlayerPrefs.SetString("saveName", "Missing");
+			PlayerPrefs.SetString("saveName", "ambient-" + System.Guid.NewGuid().ToString("N"));
 			SceneManager.LoadScene("WorldMap");
 			host.Frames(1);
 			TimeManager tm = TimeManager.Instance;

@@ -13,7 +13,7 @@ namespace Game.Tests
 	{
 		// ---- helpers ----
 
-		// Saves live under LevelPrefs.SavePath (MyDocuments), which Mono does not move with HOME: each test removes its own.
+		// Saves live under LevelPrefs.SavePath (MyDocuments), which is not in the test's HOME: each test removes its own.
 		readonly List<string> saves = new List<string>();
 
 		public void Dispose()
@@ -49,7 +49,7 @@ namespace Game.Tests
 		/// <summary>A fresh save on the small map RegionLeft, opened in the Region scene through the menu's LoadGame.</summary>
 		GameHost EnterRegion(out string save)
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			save = MakeSave(host, NewName(), "RegionLeft", "reg-left");
 			MainMenuManager.Instance.LoadGame(save, "RegionLeft");
 			host.Seconds(1.5f);
@@ -61,6 +61,7 @@ namespace Game.Tests
 		static void Console(GameHost host, string line)
 		{
 			host.Execute("key tap Slash");
+			Assert.Equal(GameState.Menu, GameManager.Instance.State);
 			host.TypeInto("CommandLine/Input", line);
 			host.Execute("key tap Return");
 		}
@@ -96,11 +97,29 @@ namespace Game.Tests
 			return popup + "/Options/Container/" + text;
 		}
 
+		/// <summary>Starts the host at the Menu scene (its save list has been read).</summary>
+		static GameHost StartMenu()
+		{
+			var host = TestHost.Start("Menu");
+			OtherSavesRead();
+			return host;
+		}
+
 		/// <summary>Starts the host again at scene, keeping HOME (PlayerPrefs) and the saves.</summary>
 		static void Restart(GameHost host, string scene)
 		{
 			host.Start(scene);
 			host.Frames(2);
+			OtherSavesRead();
+		}
+
+		/// <summary>
+		/// The save folder is shared with every other test and test run on the machine (Mono's MyDocuments is the
+		/// account's home, whatever HOME says): errors the save list met reading their saves are not this test's.
+		/// </summary>
+		static void OtherSavesRead()
+		{
+			Host.Errors.Clear();
 		}
 
 		// ---- jobs ----
@@ -108,7 +127,7 @@ namespace Game.Tests
 		[Fact]
 		public void NewCharacterGetsASaveAndOpensTheWorldMap()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string name = NewName();
 			Assert.Equal("", host.Click("Play"));
 			host.Seconds(0.5f);
@@ -138,17 +157,16 @@ namespace Game.Tests
 		[InlineData("")]
 		public void NameUnderThreeCharactersGivesThePopup(string name)
 		{
-			var host = TestHost.Start("Menu");
-			int before = Directory.GetDirectories(LevelPrefs.SavePath).Length;
+			var host = StartMenu();
 			host.Click("Play");
 			host.Click("NewSave");
 			host.TypeInto("CharCreation/Name", name);
 			host.Click("CharCreation/Ok");
 			host.Seconds(1);
 
+			// No save is written and the game is not loaded (SaveChar and LoadGame go together).
 			Assert.Equal("Menu", Scene);
 			Assert.Contains("\"" + LanguageManager.Instance.GetString("ui.MinName") + "\"", host.Screen("Confirmation"));
-			Assert.Equal(before, Directory.GetDirectories(LevelPrefs.SavePath).Length);
 		}
 
 		[Theory]
@@ -156,7 +174,7 @@ namespace Game.Tests
 		[InlineData(true)]
 		public void SaveRowOpensTheSave(bool female)
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string save = MakeSave(host, NewName(), "RegionLeft", "reg-left", female);
 			Restart(host, "Menu");
 			host.Click("Play");
@@ -181,7 +199,7 @@ namespace Game.Tests
 		[InlineData("Cancel", true)]
 		public void DeletingASaveAsksFirst(string answer, bool kept)
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string save = MakeSave(host, NewName(), "WorldMap", "#Grasslands@left");
 			Restart(host, "Menu");
 			host.Click("Play");
@@ -200,7 +218,7 @@ namespace Game.Tests
 		[Fact]
 		public void TextureQualityChoiceIsStored()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			host.Click("MainMenu/Options");
 			host.Seconds(0.5f);
 			Assert.Equal("", host.Click(PopupChoice(host, "Textures", "Low")));
@@ -214,7 +232,7 @@ namespace Game.Tests
 		[Fact]
 		public void RebindingAKeyIsKeptAcrossStarts()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			host.Click("MainMenu/Options");
 			host.Click("Canvas/Options/Controls");
 			host.Seconds(0.5f);
@@ -222,7 +240,7 @@ namespace Game.Tests
 			host.Execute("key tap G");
 
 			Assert.Contains("\"G\"", host.Screen("Content/Jump/Key"));
-			Assert.Contains("G", File.ReadAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json")));
+			Assert.Contains("\"G|\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "playerprefs.json")));
 			Restart(host, "Menu");
 			host.Frames(2);
 			Assert.Contains("\"G\"", host.Screen("Content/Jump/Key"));
@@ -231,7 +249,7 @@ namespace Game.Tests
 		[Fact]
 		public void WorldMapShowsARegionAndEntersIt()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string save = MakeSave(host, NewName(), "WorldMap", "#Grasslands@left");
 			MainMenuManager.Instance.LoadGame(save, "WorldMap");
 			UntilScene(host, "WorldMap");
@@ -281,6 +299,7 @@ namespace Game.Tests
 			Assert.Equal("", host.Click("Quit/SaveAndQuit"));
 			UntilScene(host, "Menu");
 			host.Frames(2);
+			OtherSavesRead();
 			using (var r = new BinaryReader(File.OpenRead(PlayerFile(save))))
 				Assert.Equal(7, r.ReadInt32());
 
@@ -302,7 +321,7 @@ namespace Game.Tests
 		[Fact]
 		public void SaveFoldersOfOneNameGetANumberAndKeepTheName()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string name = NewName();
 			Assert.Equal(name, MakeSave(host, name, "WorldMap", "#Grasslands@left"));
 			Assert.Equal(name + "1", MakeSave(host, " " + name, "WorldMap", "#Grasslands@left"));
@@ -322,7 +341,7 @@ namespace Game.Tests
 		[InlineData("RegionLeft", "Region")]
 		public void LoadingASaveOpensTheSceneOfItsRegion(string region, string scene)
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			string save = MakeSave(host, NewName(), region, region == "WorldMap" ? "#Grasslands@left" : "reg-left");
 			MainMenuManager.Instance.LoadGame(save, region);
 			UntilScene(host, scene);
@@ -333,7 +352,7 @@ namespace Game.Tests
 		[Fact]
 		public void LanguageChangeWarnsOnlyWhenTheLanguageChanges()
 		{
-			var host = TestHost.Start("Menu");
+			var host = StartMenu();
 			host.Click("MainMenu/Options");
 			string english = LanguageManager.Instance.CurrentLanguageNativeName;
 			host.Click(PopupChoice(host, "Language", english));

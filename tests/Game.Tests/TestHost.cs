@@ -8,10 +8,17 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Starts the game through the host with HOME (saves, PlayerPrefs) in a fresh temporary folder.
+	/// Starts the game through the host with HOME (PlayerPrefs) in a fresh temporary folder. Saves go under the
+	/// documents folder, fixed for the run by test.runsettings and emptied once when the run starts.
 	/// </summary>
 	public static class TestHost
 	{
+		static TestHost()
+		{
+			string saves = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "My Games");
+			if (saves.StartsWith(Path.GetTempPath()) && Directory.Exists(saves)) Directory.Delete(saves, true);
+		}
+
 		public static GameHost Start(string scene = null)
 		{
 			string home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));

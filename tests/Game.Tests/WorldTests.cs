@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using GameHostProgram;
@@ -10,8 +11,27 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class WorldTests
+	public class WorldTests : IDisposable
 	{
+		// The region's chunk load and save workers and the generator's passes run on the thread pool: room for them
+		// even when sessions before left workers behind.
+		public WorldTests()
+		{
+			ThreadPool.SetMinThreads(64, 64);
+		}
+
+		string save;
+
+		// Closing the region, as leaving its scene does, ends its workers and closes its file; the save goes (saves
+		// are kept under the documents folder, the same for every test).
+		public void Dispose()
+		{
+			if (Region.Instance != null)
+				UnityEngine.Object.DestroyImmediate(Region.Instance.gameObject);
+			if (save != null && Directory.Exists(LevelPrefs.SavePath + save))
+				Directory.Delete(LevelPrefs.SavePath + save, true);
+		}
+
 		static void Run(GameHost host, params string[] commands)
 		{
 			foreach (string c in commands)
@@ -34,12 +54,13 @@ namespace Game.Tests
 			return true;
 		}
 
-		/// <summary>A new game through the menu (save "Alice", on the world map).</summary>
-		static GameHost NewGame()
+		/// <summary>A new game through the menu (a save of "Alice"), on the world map.</summary>
+		GameHost NewGame()
 		{
 			GameHost host = TestHost.Start();
 			Run(host, "click Play", "click NewSave", "type CharCreation/Name Alice", "click CharCreation/Ok", "wait 1");
 			Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
+			save = PlayerPrefs.GetString("saveName");
 			return host;
 		}
 
@@ -71,18 +92,26 @@ namespace Game.Tests
 			return Region.Instance;
 		}
 
+		/// <summary>A new game in a freshly generated Grasslands, its chunks around the left start loaded; returns that start.</summary>
+		StartPos PlayGrasslands(out GameHost host)
+		{
+			host = NewGame();
+			StartPos left = GenerateGrasslands(host).startPositions.Find(s => s.ID == "reg-left");
+			Region region = EnterRegion(host);
+			Assert.True(FramesUntil(host, () => { Chunk c = region.GetChunk(left.x / 32 + 3, left.y / 32 + 1); return c != null && c.Loaded; }, 10));
+			return left;
+		}
+
 		[Fact]
 		public void GeneratedRegionIsSavedAndPlayedFromItsLeftStart()
 		{
 			GameHost host = NewGame();
 			RegionGenerator generator = GenerateGrasslands(host);
-			string file = LevelPrefs.SavePath + "Alice/Regions/Grasslands.rf";
-			Assert.True(File.Exists(file));
+			Assert.True(File.Exists(LevelPrefs.SavePath + save + "/Regions/Grasslands.rf"));
 			StartPos left = generator.startPositions.Find(s => s.ID == "reg-left");
 			ChunkB generated = generator.GetChunk(left.x / 32, (left.y - 1) / 32);
 
-			EnterRegion(host);
-			Region region = Region.Instance;
+			Region region = EnterRegion(host);
 			Assert.Equal(512, region.width);
 			Vector3 player = GameManager.Instance.player.transform.position;
 			Assert.Equal(left.x * 0.5f, player.x, 1);
@@ -96,6 +125,74 @@ namespace Game.Tests
 					Assert.Equal(generated.backBlocks[x, y], chunk.GetBackBlock(x, y));
 					Assert.Equal(generated.coverages[x, y], chunk.GetCoverage(x, y));
 				}
+		}
+
+		[Fact]
+		public void BreakingABlockDropsIt()
+		{
+			StartPos left = PlayGrasslands(out GameHost host);
+			Region region = Region.Instance;
+			int y = left.y;
+			while (region.GetBlock(left.x, y) == BlockID.None) y--;
+			ChunkBlock cb = region.GetChunkBlock(new Vector2i(left.x, y));
+			ushort id = cb.chunk.GetBlock(cb.x, cb.y);
+			Assert.Equal(0, cb.chunk.GetOre(cb.x, cb.y));
+
+			// As a tool does (Hands): a weak hit cracks the block, hits adding up to its resistance break it.
+			Block block = ItemDatabase.Instance.GetItem<Block>(id);
+			Assert.False(cb.chunk.DamageBlock(1, cb.x, cb.y, 1));
+			Assert.Single(cb.chunk.cracks);
+			Assert.True(cb.chunk.DamageBlock((byte)(block.resistance - 1), cb.x, cb.y, 1));
+			Assert.Equal(BlockID.None, region.GetBlock(left.x, y));
+			Assert.Empty(cb.chunk.cracks);
+			Pickup pickup = Assert.Single(UnityEngine.Object.FindObjectsOfType<Pickup>(), p => p.Item != null);
+			Assert.Equal(id, pickup.Item.id);
+			Assert.Equal(left.x * 0.5f + 0.25f, pickup.transform.position.x, 2);
+		}
+
+		/// <summary>
+		/// A stone basin 10 cells wide 50 blocks above the region's surface level (with back blocks behind the water or
+		/// not), and 300 of water poured at its top.
+		/// </summary>
+		static int PourIntoBasin(GameHost host, int x0, int y0, bool backWall)
+		{
+			Region region = Region.Instance;
+			for (int x = x0; x <= x0 + 11; x++)
+				region.SetBlock(x, y0, BlockID.Stone, false, true);
+			for (int y = y0 + 1; y <= y0 + 6; y++)
+			{
+				region.SetBlock(x0, y, BlockID.Stone, false, true);
+				region.SetBlock(x0 + 11, y, BlockID.Stone, false, true);
+				for (int x = x0 + 1; x <= x0 + 10; x++)
+				{
+					region.RemoveBlock(x, y, false, false);
+					region.SetLiquid(x, y, LiquidID.None, 0);
+					if (backWall) region.SetBlock(x, y, BlockID.Stone, true, true);
+				}
+			}
+			for (int x = x0 + 4; x <= x0 + 6; x++)
+				Assert.True(region.SetLiquid(x, y0 + 6, LiquidID.Water, 100));
+			host.Seconds(5);
+			return Enumerable.Range(x0 + 1, 10).Sum(x => Enumerable.Range(y0 + 1, 6).Sum(y => Mass(x, y)));
+		}
+
+		static int Mass(int x, int y)
+		{
+			ChunkBlock cb = Region.Instance.GetChunkBlock(new Vector2i(x, y));
+			return cb.chunk.liquidMass[cb.x, cb.y];
+		}
+
+		[Fact]
+		public void PouredWaterFlowsDownAndSpreadsOverTheFloor()
+		{
+			StartPos left = PlayGrasslands(out GameHost host);
+			int x0 = left.x + 60, y0 = Region.Instance.surfaceLevel + 50;
+			Assert.Equal(300, PourIntoBasin(host, x0, y0, true));
+			for (int x = x0 + 1; x <= x0 + 10; x++)
+			{
+				Assert.InRange(Mass(x, y0 + 1), 20, 40);
+				Assert.Equal(0, Mass(x, y0 + 6));
+			}
 		}
 
 		/// <summary>Points the game (GAME_ASSETS) at a copy of Assets in a temporary folder; returns its StreamingAssets/Maps.</summary>
@@ -149,7 +246,12 @@ namespace Game.Tests
 				ChunkBlock lit = Region.Instance.GetChunkBlock(o + new Vector2i(1, 1));
 				Assert.Equal(new Color32(10, 20, 30, 255), played.GetLightColor(lit.chunk.GetMapLight(lit.x, lit.y)));
 			}
-			finally { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+			finally
+			{
+				string copy = Environment.GetEnvironmentVariable("GAME_ASSETS");
+				Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+				if (copy != null) Directory.Delete(copy, true);
+			}
 		}
 
 		// ---- Rules the jobs rest on ----
@@ -250,6 +352,111 @@ namespace Game.Tests
 			Assert.Equal("Cave", chunk.musicName);
 			Assert.Equal("Wind", chunk.ambientName);
 			Assert.Equal(Map.AudioSnapshot.Boss, chunk.audioSnapshot);
+		}
+
+		[Fact]
+		public void WaterInTheOpenAboveTheSurfaceDrainsAway()
+		{
+			StartPos left = PlayGrasslands(out GameHost host);
+			Assert.Equal(0, PourIntoBasin(host, left.x + 60, Region.Instance.surfaceLevel + 50, false));
+		}
+
+		/// <summary>An empty chunk of a new map in the map editor.</summary>
+		static Chunk EmptyChunk()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			Chunk chunk = null;
+			Assert.True(FramesUntil(host, () => (chunk = Region.Instance.GetChunk(16, 16)) != null && chunk.Loaded, 10));
+			return chunk;
+		}
+
+		/// <summary>Fills cells around (10, 10): "stone|dirt|back|grass|building dx dy; ...".</summary>
+		static void Build(Chunk chunk, string cells)
+		{
+			foreach (string cell in cells.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] p = cell.Trim().Split(' ');
+				int x = 10 + int.Parse(p[1]), y = 10 + int.Parse(p[2]);
+				switch (p[0])
+				{
+					case "stone": chunk.SetBlock(x, y, BlockID.Stone, false, true); break;
+					case "dirt": chunk.SetBlock(x, y, BlockID.Dirt, false, true); break;
+					case "back": chunk.SetBlock(x, y, BlockID.Stone, true, true); break;
+					case "grass": chunk.SetCoverage(x, y, CoverageID.GreenGrass); break;
+					case "building": chunk.SetBuilding(x, y, true); break;
+				}
+			}
+		}
+
+		[Theory]
+		[InlineData("", false, false)]
+		[InlineData("stone 0 -1", false, true)]
+		[InlineData("stone 1 1", false, true)]
+		[InlineData("back 0 0", false, true)]
+		[InlineData("back 1 0", false, false)]
+		[InlineData("stone 0 0", false, false)]
+		[InlineData("", true, false)]
+		[InlineData("stone 1 0", true, true)]
+		[InlineData("back -1 -1", true, true)]
+		[InlineData("back 0 0", true, false)]
+		public void BlockIsPlacedOnlyOnAFreeCellTouchingAnother(string cells, bool isBack, bool expected)
+		{
+			Chunk chunk = EmptyChunk();
+			Build(chunk, cells);
+			Assert.Equal(expected, chunk.CanPlaceBlock(10, 10, isBack));
+		}
+
+		[Theory]
+		[InlineData("stone 1 -1", false, 0)]
+		[InlineData("stone -1 -1", true, 0)]
+		[InlineData("stone -1 -1", false, -1)]
+		[InlineData("dirt 1 -1", false, -1)]
+		[InlineData("dirt 0 -1; grass 0 -1", false, 1)]
+		[InlineData("dirt 0 -1", false, -1)]
+		[InlineData("back 0 0", false, 2)]
+		[InlineData("dirt 0 0", false, -1)]
+		[InlineData("dirt 0 0; building 0 0", false, 2)]
+		public void NeededBlocksPickTheFirstSetWhoseCellsAllHold(string cells, bool flip, int expected)
+		{
+			Chunk chunk = EmptyChunk();
+			Build(chunk, cells);
+			NeededSet stoneRight = ScriptableObject.CreateInstance<NeededSet>();
+			stoneRight.allowedBlocks.Add(BlockID.Stone);
+			stoneRight.neededSet.Add(new NeededBlock(1, -1, NeededType.Needed));
+			NeededSet grassBelow = ScriptableObject.CreateInstance<NeededSet>();
+			grassBelow.neededCoverage = CoverageID.GreenGrass;
+			grassBelow.neededSet.Add(new NeededBlock(0, -1, NeededType.Needed));
+			NeededSet wallBehind = ScriptableObject.CreateInstance<NeededSet>();
+			wallBehind.neededSet.Add(new NeededBlock(0, 0, NeededType.BackNeeded));
+			Assert.Equal(expected, chunk.CheckNeededBlocks(new System.Collections.Generic.List<NeededSet> { stoneRight, grassBelow, wallBehind }, 10, 10, flip));
+		}
+
+		[Theory]
+		[InlineData("", true)]
+		[InlineData("back 1 0", true)]
+		[InlineData("dirt 1 0", false)]
+		[InlineData("dirt 1 0; building 1 0", true)]
+		public void MarkedCellsMustBeFreeOfSolidBlocksOutsideBuildings(string cells, bool expected)
+		{
+			Chunk chunk = EmptyChunk();
+			Build(chunk, cells);
+			var marked = new System.Collections.Generic.List<MarkedBlock> { new MarkedBlock(0, 0, MarkedType.Normal), new MarkedBlock(1, 0, MarkedType.Normal), new MarkedBlock(0, 1, MarkedType.Normal) };
+			Assert.Equal(expected, chunk.CheckMarkedBlocks(marked, 10, 10, false));
+		}
+
+		[Theory]
+		[InlineData("dirt 1 0", true)]
+		[InlineData("dirt 1 0; stone 1 1", false)]
+		[InlineData("dirt 1 0; stone 1 1; building 1 1", true)]
+		[InlineData("stone 1 0", false)]
+		[InlineData("dirt 1 0; grass 1 0", false)]
+		public void GrassSpreadsToUncoveredDirtOpenAbove(string cells, bool spreads)
+		{
+			Chunk chunk = EmptyChunk();
+			Build(chunk, "dirt 0 0; grass 0 0; " + cells);
+			bool wasGrass = chunk.GetCoverage(11, 10) != 0;
+			Assert.Equal(spreads, chunk.SpreadGrass());
+			Assert.Equal(spreads || wasGrass, chunk.GetCoverage(11, 10) == (ushort)CoverageID.GreenGrass);
 		}
 	}
 }

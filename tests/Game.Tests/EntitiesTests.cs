@@ -1,0 +1,268 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using EntityManager;
+using GameHostProgram;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class EntitiesTests : IDisposable
+	{
+		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+
+		static void Run(GameHost host, params string[] commands)
+		{
+			foreach (string c in commands)
+			{
+				string output = host.Execute(c);
+				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
+			}
+		}
+
+		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
+		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
+
+		/// <summary>
+		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
+		/// a floor on map row 0 from x -30 to 29, the given blocks, and the start "Start" at (0, 1).
+		/// </summary>
+		static GameHost Play(params Vector2i[] blocks)
+		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+			string source = Application.dataPath;
+			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = assets + file.Substring(source.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+
+			Map map = new Map();
+			for (int x = -30; x < 30; x++)
+				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
+			foreach (Vector2i b in blocks)
+				map.map[Utils.ConvertToKeySigned(b)] = new MapBlockData((ushort)BlockID.Stone);
+			map.startPositions = new[] { new StartPos("Start", 0, 1) };
+			GameHost host = TestHost.Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(1);
+			Assert.Equal("Region", SceneManager.GetActiveScene().name);
+			Assert.True(GameManager.Instance.player.Entity.Grounded);
+			return host;
+		}
+
+		static Entity Player { get { return GameManager.Instance.player.Entity; } }
+
+		/// <summary>Spawns an entity with the console's /spawn at the mouse, put on the given world point.</summary>
+		static Entity Spawn(GameHost host, string name, Vector3 at)
+		{
+			Vector3 screen = Camera.main.WorldToScreenPoint(at);
+			Run(host, "mouse move " + screen.x.ToString(CultureInfo.InvariantCulture) + " " + screen.y.ToString(CultureInfo.InvariantCulture),
+				"key tap Slash", "type CommandLine/Input \"/admin on\"", "key tap Return",
+				"key tap Slash", "type CommandLine/Input \"/spawn " + name + "\"", "key tap Return");
+			Entity entity = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == name);
+			host.Frames(10);
+			return entity;
+		}
+
+		/// <summary>Swings the player's melee hit box once (on for a few frames) with the given damage.</summary>
+		static void Swing(GameHost host, int damage)
+		{
+			HitBox hitBox = Player.transform.Find("MeleeHitBox").GetComponent<HitBox>();
+			hitBox.Activate(DamageInfoFactory.Create(damage, DamageType.Physical, Player, HitPower.Weak));
+			host.Frames(5);
+			hitBox.Deactivate();
+			host.Frames(30);
+		}
+
+		// ---- Jobs ----
+
+		[Fact]
+		public void PlayerWalksAndJumpsOnTheGroundWithTheKeys()
+		{
+			GameHost host = Play();
+			Vector3 start = Player.transform.position;
+
+			Run(host, "key down D", "wait 0.5", "key up D", "wait 0.5");
+			Vector3 right = Player.transform.position;
+			Assert.InRange(right.x - start.x, 1f, 3f);
+			Assert.Equal(start.y, right.y, 2);
+			Assert.True(Player.Grounded);
+
+			Run(host, "key down A", "wait 0.5", "key up A", "wait 0.5");
+			Assert.True(Player.transform.position.x < right.x - 1f);
+
+			float top = start.y;
+			host.Execute("key down Space");
+			for (int i = 0; i < 60; i++) { host.Frames(1); top = Mathf.Max(top, Player.transform.position.y); }
+			Run(host, "key up Space", "wait 1");
+			// Higher than a block (0.5 units), then back on the floor.
+			Assert.True(top > start.y + 0.5f, "jump top " + top);
+			Assert.Equal(start.y, Player.transform.position.y, 2);
+			Assert.True(Player.Grounded);
+		}
+
+		[Fact]
+		public void BearHitByThePlayersHitBoxLosesHpAndDiesDroppingItsMeat()
+		{
+			GameHost host = Play();
+			Entity bear = Spawn(host, "Bear", Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			Assert.Equal(150, bear.EntityInfo.CurrentHp);
+
+			Swing(host, 60);
+			Assert.InRange(bear.EntityInfo.CurrentHp, 1, 149);
+			Assert.Equal(Entity.State.Normal, bear.CurrentState);
+
+			for (int i = 0; i < 5 && bear.CurrentState != Entity.State.Dead; i++)
+				Swing(host, 60);
+			Assert.Equal(Entity.State.Dead, bear.CurrentState);
+			Assert.Equal(0, bear.EntityInfo.CurrentHp);
+			// Its data drops 2 to 4 raw meat: pickups on the ground, or already caught by the player standing by.
+			Item meat = ItemDatabase.Instance.GetItem("RawMeat");
+			int dropped = UnityEngine.Object.FindObjectsOfType<Pickup>().Where(p => p.Item == meat).Sum(p => p.Quantity)
+				+ MenuManager.Instance.inventory.GetItemQuantity(meat);
+			Assert.InRange(dropped, 2, 4);
+		}
+
+		[Fact]
+		public void EntityPlacedInAMapIsSavedAndLoadsBackWithItsState()
+		{
+			GameHost host = Play();
+			Map map = Region.Instance.map;
+			map.SetEntity(EntityDatabase.Instance.Get("Bear"), P(8, 1), true);
+			Entity bear = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == "Bear");
+			EntitySerializer serializer = bear.GetComponent<EntitySerializer>();
+			bear.id = "Bruno";
+			bear.faction = Faction.Faction5;
+			bear.protection = true;
+			serializer.overrideHp = true;
+			serializer.hp = 77;
+			map.ResaveEntity(serializer);
+			Assert.True(map.Save(Path.Combine(Application.streamingAssetsPath, "Maps", "Den.roam")));
+
+			PlayerPrefs.SetString("region", "Den");
+			SceneManager.LoadScene("Region");
+			host.Seconds(1);
+			Entity loaded = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == "Bear");
+			Assert.NotSame(bear, loaded);
+			Assert.Equal("Bruno", loaded.id);
+			Assert.Equal(bear.guid, loaded.guid);
+			Assert.Equal(Faction.Faction5, loaded.faction);
+			Assert.True(loaded.protection);
+			Assert.Equal(77, loaded.EntityInfo.MaxHp);
+			Assert.Equal(P(8, 1), loaded.GetComponent<EntitySerializer>().planetPosition);
+			Assert.Equal(P(8, 1).x * 0.5f, loaded.transform.position.x, 2);
+		}
+
+		[Fact]
+		public void PathFinderFindsARouteOverAStepAndNoneIntoAClosedBox()
+		{
+			// A step one block high at x 5..6; a closed stone box around x 12..15, y 1..6 (inside 13..14, 2..5).
+			var blocks = new System.Collections.Generic.List<Vector2i> { new Vector2i(5, 1), new Vector2i(6, 1) };
+			for (int x = 12; x <= 15; x++) { blocks.Add(new Vector2i(x, 1)); blocks.Add(new Vector2i(x, 6)); }
+			for (int y = 2; y <= 5; y++) { blocks.Add(new Vector2i(12, y)); blocks.Add(new Vector2i(15, y)); }
+			Play(blocks.ToArray());
+
+			PathFinderRequest request = new PathFinderRequest();
+			request.DoRequest(P(0, 1), P(5, 2), 2, 4, 2);
+			Assert.True(request.isDone);
+			Assert.NotNull(request.path);
+			Assert.Equal(P(0, 1), request.path[0]);
+			Assert.Equal(P(5, 2), request.path[request.path.Count - 1]);
+			for (int i = 1; i < request.path.Count; i++)
+				Assert.True(Math.Abs(request.path[i].x - request.path[i - 1].x) <= 1, "a step of more than one block sideways");
+
+			request.DoRequest(P(0, 1), P(13, 2), 2, 4, 2);
+			Assert.True(request.isDone);
+			Assert.Null(request.path);
+		}
+
+		// ---- Rules the jobs rest on ----
+
+		/// <summary>The faction matrix: the player's hit box hurts wildlife (a bear), not wildlings (a villager), nor the player.</summary>
+		[Theory]
+		[InlineData("Bear", true)]
+		[InlineData("Human", false)]
+		public void PlayersHitBoxHurtsOnlyWhomTheFactionMatrixMakesHostile(string name, bool hurt)
+		{
+			GameHost host = Play();
+			Entity entity = Spawn(host, name, Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			int hp = entity.EntityInfo.CurrentHp;
+			Swing(host, 20);
+			Assert.Equal(hurt, entity.EntityInfo.CurrentHp < hp);
+			// The hit box overlaps the player's own hurt box too.
+			Assert.Equal(Player.EntityInfo.MaxHp, Player.EntityInfo.CurrentHp);
+		}
+
+		/// <summary>A wall is climbed when it is no higher than the jump height.</summary>
+		[Theory]
+		[InlineData(2, 2, true)]
+		[InlineData(3, 2, false)]
+		[InlineData(3, 3, true)]
+		public void PathFinderClimbsWallsUpToItsJumpHeight(int wall, int jumpHeight, bool found)
+		{
+			var blocks = new System.Collections.Generic.List<Vector2i>();
+			for (int y = 1; y <= wall; y++) blocks.Add(new Vector2i(5, y));
+			Play(blocks.ToArray());
+			PathFinderRequest request = new PathFinderRequest();
+			request.DoRequest(P(0, 1), P(5, wall + 1), 1, 2, jumpHeight);
+			Assert.Equal(found, request.path != null);
+		}
+
+		[Fact]
+		public void ApproximateRequestIntoAClosedBoxEndsAtTheNearestReachableCell()
+		{
+			var blocks = new System.Collections.Generic.List<Vector2i>();
+			for (int x = 12; x <= 15; x++) { blocks.Add(new Vector2i(x, 1)); blocks.Add(new Vector2i(x, 6)); }
+			for (int y = 2; y <= 5; y++) { blocks.Add(new Vector2i(12, y)); blocks.Add(new Vector2i(15, y)); }
+			Play(blocks.ToArray());
+			PathFinderRequest request = new PathFinderRequest();
+			request.DoRequest(P(0, 1), P(13, 2), 1, 2, 2, true);
+			Assert.NotNull(request.path);
+			Assert.Equal(P(0, 1), request.path[0]);
+			// Beside the box's wall, at the goal's height: two blocks from it.
+			Assert.Equal(P(11, 2), request.path[request.path.Count - 1]);
+		}
+
+		/// <summary>
+		/// A chunk keeps entity records it does not spawn as bytes (LoadToBytes) or skips them (DiscardStream): both must
+		/// stop exactly where the record SaveToStream wrote ends, or every following record is read wrong.
+		/// </summary>
+		[Fact]
+		public void SkippedEntityRecordsEndWhereTheNextRecordStarts()
+		{
+			Play();
+			Region.Instance.map.SetEntity(EntityDatabase.Instance.Get("Human"), P(4, 1), true);
+			Region.Instance.map.SetEntity(EntityDatabase.Instance.Get("Bear"), P(8, 1), true);
+			EntitySerializer[] serializers = UnityEngine.Object.FindObjectsOfType<EntitySerializer>().Where(s => s.Entity.entityData != null).OrderBy(s => s.planetPosition.x).ToArray();
+			MemoryStream stream = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(stream);
+			foreach (EntitySerializer s in serializers) s.SaveToStream(writer);
+			foreach (EntitySerializer s in serializers) s.SaveToStream(writer);
+			writer.Write("end");
+			writer.Flush();
+			stream.Position = 0;
+
+			BinaryReader reader = new BinaryReader(stream);
+			for (int pass = 0; pass < 2; pass++)
+				foreach (EntitySerializer s in serializers)
+				{
+					Assert.Equal(s.Entity.entityData.id, reader.ReadUInt16());
+					ushort version = reader.ReadUInt16();
+					Assert.Equal(s.Entity.guid, new Guid(reader.ReadBytes(16)));
+					ConditionGroup.LoadFromStream(reader);
+					if (pass == 0) EntitySerializer.LoadToBytes(reader, version);
+					else EntitySerializer.DiscardStream(reader, version);
+				}
+			Assert.Equal("end", reader.ReadString());
+		}
+	}
+}

@@ -1,0 +1,225 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameHostProgram;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ItemsTests : IDisposable
+	{
+		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+
+		static void Run(GameHost host, params string[] commands)
+		{
+			foreach (string c in commands)
+			{
+				string output = host.Execute(c);
+				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
+			}
+		}
+
+		static Item I(string name) { return ItemDatabase.Instance.GetItem(name); }
+
+		static Inventory Inventory { get { return MenuManager.Instance.inventory; } }
+
+		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
+		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
+
+		/// <summary>
+		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
+		/// a floor on map row 0 from x -30 to 29 and the start "Start" at (0, 1).
+		/// </summary>
+		static GameHost Play()
+		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+			string source = Application.dataPath;
+			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = assets + file.Substring(source.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+
+			GameHost host = TestHost.Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			Map map = new Map();
+			for (int x = -30; x < 30; x++)
+				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
+			map.startPositions = new[] { new StartPos("Start", 0, 1) };
+			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(1);
+			Assert.Equal("Region", SceneManager.GetActiveScene().name);
+			return host;
+		}
+
+		static void Console(GameHost host, string line)
+		{
+			Run(host, "key tap Slash", "type CommandLine/Input \"" + line + "\"", "key tap Return");
+		}
+
+		/// <summary>Puts a building down on the floor as the player's placing does in a map, and returns its component.</summary>
+		static T Place<T>(string item, int x) where T : Component
+		{
+			ChunkBlock cb = Region.Instance.GetChunkBlock(P(x, 1));
+			Assert.True(Region.Instance.map.SetItem(ItemDatabase.Instance.GetItem<Misc>(item), cb.chunk, cb.x, cb.y, SideDirection.Right));
+			WorldItem placed = Region.Instance.map.GetItem(P(x, 1));
+			Assert.NotNull(placed);
+			return placed.GetComponent<T>();
+		}
+
+		static string Slot(ItemSlot slot)
+		{
+			return slot.ItemStack == null ? "" : slot.ItemStack.Item.itemName + " " + slot.ItemStack.Quantity;
+		}
+
+		// ---- Jobs ----
+
+		[Fact]
+		public void ItemsAddedWithTheConsoleStackIntoTheInventorySlots()
+		{
+			GameHost host = Play();
+			Console(host, "/admin on");
+			Console(host, "/additem Wood 1000");
+			Console(host, "/additem Wood 5");
+			Console(host, "/additem StoneAxe 3");
+			// Wood stacks to 999; a tool does not stack, and the console gives one.
+			Assert.Equal(new[] { "Wood 999", "Wood 6", "StoneAxe 1", "" }, Inventory.hotbarSlots.Take(4).Select(Slot).ToArray());
+			Assert.Equal(1005, Inventory.GetItemQuantity(I("Wood")));
+			Assert.True(Inventory.HasItem(I("StoneAxe"), 1));
+		}
+
+		[Fact]
+		public void CraftingAStoneAxeFromItsRecipeConsumesTheIngredients()
+		{
+			GameHost host = Play();
+			Inventory.AddItem(I("Wood"), 5);
+			Inventory.AddItem(I("Stone"), 3);
+			Run(host, "key tap C");
+			CraftSlot slot = UnityEngine.Object.FindObjectsOfType<CraftSlot>().Single(s => s.Recipe != null && s.Recipe.Item.itemName == "StoneAxe");
+			Run(host, "click " + GameHost.Path(slot.gameObject), "click CraftButton", "wait 1.5");
+			Assert.Equal(1, Inventory.GetItemQuantity(I("StoneAxe")));
+			Assert.Equal(3, Inventory.GetItemQuantity(I("Wood")));
+			Assert.Equal(2, Inventory.GetItemQuantity(I("Stone")));
+		}
+
+		[Fact]
+		public void CampfireCooksRawMeatIntoCookedMeatOverTime()
+		{
+			GameHost host = Play();
+			Cooker campfire = Place<Cooker>("Campfire", 3);
+			campfire.fuel = new ItemQuantity(I("Wood"), 1);
+			campfire.toCook = new ItemQuantity(I("RawMeat"), 2);
+			Assert.True(campfire.ToggleActive());
+			Assert.True(campfire.Active);
+			Assert.Null(campfire.fuel.item);
+
+			host.Seconds(6f);
+			Assert.Equal(I("CookedMeat"), campfire.cooked.item);
+			Assert.Equal(1, campfire.cooked.quantity);
+			Assert.Equal(1, campfire.toCook.quantity);
+			host.Seconds(5f);
+			Assert.Equal(2, campfire.cooked.quantity);
+			Assert.Null(campfire.toCook.item);
+		}
+
+		[Fact]
+		public void ChestContentsSurviveLeavingAndReenteringTheRegion()
+		{
+			GameHost host = Play();
+			Chest chest = Place<Chest>("WoodenChest", 3);
+			Inventory.AddItem(I("Wood"), 5);
+			Inventory.AddItem(I("Stone"), 3);
+			chest.InteractAction();
+			Assert.True(MenuManager.Instance.chest.isOpen);
+			// Shift-clicks move the two stacks from the hotbar into the chest; Escape closes it.
+			Run(host, "key down LeftShift", "click " + GameHost.Path(Inventory.hotbarSlots[0].gameObject),
+				"click " + GameHost.Path(Inventory.hotbarSlots[1].gameObject), "key up LeftShift", "key tap Escape");
+			Assert.False(MenuManager.Instance.chest.isOpen);
+			Assert.Equal(0, Inventory.GetItemQuantity(I("Wood")));
+
+			Run(host, "key tap Escape", "click Quit/ExitToMap", "wait 1");
+			Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(1);
+			Chest loaded = Region.Instance.map.GetItem(P(3, 1)).GetComponent<Chest>();
+			Assert.NotSame(chest, loaded);
+			Assert.Equal(new[] { "Wood 5", "Stone 3" }, loaded.slots.Where(s => s != null && s.item != null).Select(s => s.item.itemName + " " + s.quantity).ToArray());
+		}
+
+		/// <summary>The drop's roll: min and max both come up, a failed chance drops none, a max under min gives min.</summary>
+		[Theory]
+		[InlineData(2, 4, 1f, 2, 4)]
+		[InlineData(2, 4, 0f, 0, 0)]
+		[InlineData(3, 1, 1f, 3, 3)]
+		public void DropRollsItsQuantityWithinItsRangeByItsChance(int min, int max, float chance, int low, int high)
+		{
+			Drop drop = new Drop { item = ScriptableObject.CreateInstance<Misc>(), min = min, max = max, chance = chance };
+			int[] rolls = Enumerable.Range(0, 300).Select(i => drop.GenerateDrop()).Select(q => { Assert.Same(drop.item, q.item); return q.quantity; }).ToArray();
+			Assert.Equal(low, rolls.Min());
+			Assert.Equal(high, rolls.Max());
+		}
+
+		// ---- Rules the jobs rest on ----
+
+		[Fact]
+		public void RemovingMoreThanOneStackHoldsTakesFromTheNextStacks()
+		{
+			Play();
+			Inventory.AddItem(I("Wood"), 1000);
+			Inventory.AddItem(I("Wood"), 10);
+			Inventory.RemoveItem(I("Wood"), 1005);
+			Assert.Equal(5, Inventory.GetItemQuantity(I("Wood")));
+			Assert.False(Inventory.HasItem(I("Wood"), 6));
+		}
+
+		[Fact]
+		public void WhatAFullInventoryCannotHoldFallsToTheGroundAsOnePickup()
+		{
+			GameHost host = Play();
+			Item axe = I("StoneAxe");
+			int free = Inventory.hotbarSlots.Concat(Inventory.slots).Count(s => s.ItemStack == null);
+			Inventory.AddItem(axe, free);
+			Inventory.AddItem(I("Stone"), 7);
+			Assert.Equal(free, Inventory.GetItemQuantity(axe));
+			Assert.Equal(0, Inventory.GetItemQuantity(I("Stone")));
+			Pickup pickup = UnityEngine.Object.FindObjectsOfType<Pickup>().Single();
+			Assert.Equal(I("Stone"), pickup.Item);
+			Assert.Equal(7, pickup.Quantity);
+		}
+
+		[Fact]
+		public void ChestFillsItsStacksThenEmptySlotsAndSaysWhenItRunsOutOfRoom()
+		{
+			Play();
+			Chest chest = Place<Chest>("WoodenChest", 3);
+			Assert.True(chest.AddItem(I("Wood"), 990));
+			Assert.True(chest.AddItem(I("Wood"), 20));
+			Assert.Equal(new[] { 999, 11 }, chest.slots.Where(s => s != null).Select(s => s.quantity).ToArray());
+			Assert.False(chest.AddItem(I("Stone"), 999 * chest.size));
+			Assert.All(chest.slots, s => Assert.NotNull(s));
+			Assert.True(chest.RemoveItem(I("Wood"), 1000));
+			Assert.Equal(10, chest.slots.Where(s => s != null && s.item == I("Wood")).Sum(s => s.quantity));
+		}
+
+		[Fact]
+		public void CampfireWithoutFuelDoesNotLightAndGoesOutWhenItsFuelIsBurnt()
+		{
+			GameHost host = Play();
+			Cooker campfire = Place<Cooker>("Campfire", 3);
+			campfire.toCook = new ItemQuantity(I("RawMeat"), 1);
+			Assert.False(campfire.ToggleActive());
+			Assert.False(campfire.Active);
+
+			campfire.fuel = new ItemQuantity(I("Wood"), 1);
+			Assert.True(campfire.ToggleActive());
+			host.Seconds(((IFuel)I("Wood")).FuelTime + 2f);
+			Assert.False(campfire.Active);
+		}
+	}
+}
