@@ -13,7 +13,7 @@ namespace Game.Tests
 	{
 		// ---- helpers ----
 
-		// Saves live under LevelPrefs.SavePath (MyDocuments), which is not in the test's HOME: each test removes its own.
+		// Saves live under LevelPrefs.SavePath (MyDocuments, fixed for the whole run): each test removes its own.
 		readonly List<string> saves = new List<string>();
 
 		public void Dispose()
@@ -114,8 +114,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The save folder is shared with every other test and test run on the machine (Mono's MyDocuments is the
-		/// account's home, whatever HOME says): errors the save list met reading their saves are not this test's.
+		/// The save folder is shared with every other test of the run (MyDocuments does not follow the HOME each test
+		/// sets): errors the save list met reading their saves are not this test's.
 		/// </summary>
 		static void OtherSavesRead()
 		{

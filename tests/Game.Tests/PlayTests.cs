@@ -1,0 +1,156 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using EntityManager;
+using GameHostProgram;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class PlayTests : IDisposable
+	{
+		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+
+		static void Run(GameHost host, params string[] commands)
+		{
+			foreach (string c in commands)
+			{
+				string output = host.Execute(c);
+				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
+			}
+		}
+
+		static Inventory Inventory { get { return MenuManager.Instance.inventory; } }
+
+		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
+		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
+
+		/// <summary>
+		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
+		/// a floor on map row 0 from x -30 to 29, dirt blocks at the given map cells, and the start "Start" at (0, 1).
+		/// </summary>
+		static GameHost Play(params Vector2i[] blocks)
+		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+			string source = Application.dataPath;
+			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
+			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				string target = assets + file.Substring(source.Length);
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+
+			GameHost host = TestHost.Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			Map map = new Map();
+			for (int x = -30; x < 30; x++)
+				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
+			foreach (Vector2i b in blocks)
+				map.map[Utils.ConvertToKeySigned(b)] = new MapBlockData((ushort)BlockID.Dirt);
+			map.startPositions = new[] { new StartPos("Start", 0, 1) };
+			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(1);
+			Assert.Equal("Region", SceneManager.GetActiveScene().name);
+			return host;
+		}
+
+		static void Console(GameHost host, string line)
+		{
+			Run(host, "key tap Slash", "type CommandLine/Input \"" + line + "\"", "key tap Return");
+		}
+
+		/// <summary>Moves the mouse onto a world point (the camera has settled on the player after the first seconds).</summary>
+		static void Aim(GameHost host, Vector3 world)
+		{
+			Vector3 s = Camera.main.WorldToScreenPoint(world);
+			Run(host, "mouse move " + s.x.ToString(CultureInfo.InvariantCulture) + " " + s.y.ToString(CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>The world centre of a planet block.</summary>
+		static Vector3 Centre(Vector2i block) { return new Vector3(block.x * 0.5f + 0.25f, block.y * 0.5f + 0.25f, 0f); }
+
+		static ushort Block(Vector2i at)
+		{
+			ChunkBlock cb = Region.Instance.GetChunkBlock(at);
+			return cb.chunk.GetBlock(cb.x, cb.y);
+		}
+
+		// ---- Jobs ----
+
+		[Fact]
+		public void PickaxeMinesTheBlockBesideThePlayerAndItsDirtIsPlacedBackWithNoMenuOpen()
+		{
+			GameHost host = Play(new Vector2i(3, 1));
+			Vector2i beside = P(3, 1);
+			Console(host, "/admin on");
+			Console(host, "/additem StonePickaxe");
+			Run(host, "key tap Alpha1", "wait 3");
+			Assert.Equal(MenuManager.Tab.None, MenuManager.Instance.CurrentTab);
+			Assert.Equal((ushort)BlockID.Dirt, Block(beside));
+
+			Aim(host, Centre(beside));
+			Run(host, "mouse down 0", "wait 7", "mouse up 0", "wait 1");
+			Assert.Equal((ushort)BlockID.None, Block(beside));
+			Assert.Equal(1, Inventory.GetItemQuantity(ItemDatabase.Instance.GetItem("Dirt")));
+
+			Run(host, "key tap Alpha2");
+			Aim(host, Centre(beside));
+			Run(host, "mouse click 0", "wait 1");
+			Assert.Equal((ushort)BlockID.Dirt, Block(beside));
+			Assert.Equal(0, Inventory.GetItemQuantity(ItemDatabase.Instance.GetItem("Dirt")));
+		}
+
+		[Fact]
+		public void VillagerPlacedInTheMapWithADialogueTalksWhenHoveredAndTheInteractKeyIsPressed()
+		{
+			GameHost host = Play();
+			// The dialogue "greet" in the editor's export format (version 2): actor Villager (the Human's actor name);
+			// start -> text 9 -> choice 7, whose one choice ends the dialogue.
+			string folder = Application.streamingAssetsPath;
+			using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "greet.rtbd"))))
+			{
+				w.Write(2);
+				w.Write(1); w.Write("Villager");
+				w.Write(3);
+				w.Write("StartNode"); w.Write(4); w.Write(1); w.Write(9); w.Write(0);
+				w.Write("TextNode"); w.Write(9); w.Write(1); w.Write(7); w.Write(0); w.Write("Villager");
+				w.Write("ChoiceNode"); w.Write(7); w.Write("Villager"); w.Write(1); w.Write(false); w.Write(0);
+			}
+			Directory.CreateDirectory(Path.Combine(folder, "Lang", "en"));
+			File.WriteAllText(Path.Combine(folder, "Lang", "en", "greet.json"), "{ \"node9\": \"Hello, traveller\", \"node7\": { \"choice0\": \"Goodbye\" } }");
+
+			// A villager put in the map as the map editor does, given the dialogue; the map saved and entered again.
+			Map map = Region.Instance.map;
+			map.SetEntity(EntityDatabase.Instance.Get("Human"), P(4, 1), false);
+			EntitySerializer placed = UnityEngine.Object.FindObjectsOfType<EntitySerializer>().Single(e => e.GetComponent<NPC>() != null);
+			placed.GetComponent<DialogueController>().dialogueName = "greet";
+			map.ResaveEntity(placed);
+			Assert.True(map.Save(Path.Combine(folder, "Maps", "Flat.roam")));
+			Run(host, "key tap Escape", "click Quit/ExitToMap", "wait 1");
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(3);
+			Entity villager = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.GetComponent<NPC>() != null);
+			Assert.Equal("greet", villager.GetComponent<DialogueController>().dialogueName);
+
+			Aim(host, villager.transform.position + new Vector3(0f, 1f, 0f));
+			Run(host, "wait 0.5");
+			Assert.Contains("R: Talk", host.Texts());
+			Run(host, "key tap R", "wait 2");
+			Assert.Equal(GameState.Dialogue, GameManager.Instance.State);
+			Assert.Contains("Hello, traveller", host.Texts());
+			// The first press shows the rest of the line at once, the second moves on to the choice.
+			Run(host, "key tap R", "key tap R", "wait 1");
+			SpeechChoice choice = UnityEngine.Object.FindObjectsOfType<SpeechChoice>().Single(c => c.isActiveAndEnabled);
+			Assert.Equal("Goodbye", choice.text.text);
+			Run(host, "click " + GameHost.Path(choice.gameObject), "wait 1");
+			Assert.Equal(GameState.Playing, GameManager.Instance.State);
+			Assert.DoesNotContain("Goodbye", host.Texts());
+		}
+	}
+}
