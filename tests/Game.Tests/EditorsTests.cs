@@ -6,6 +6,7 @@ using RiseQuest;
 using RiseTalk;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
@@ -31,14 +32,6 @@ namespace Game.Tests
 			return TestHost.Start(scene);
 		}
 
-		static void Run(GameHost host, params string[] commands)
-		{
-			foreach (string c in commands)
-			{
-				string output = host.Execute(c);
-				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
-			}
-		}
 
 		[Fact]
 		public void QuestEditorExportIsReadByTheGamesQuestManager()

@@ -7,6 +7,7 @@ using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
@@ -14,50 +15,9 @@ namespace Game.Tests
 	{
 		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 
-		static void Run(GameHost host, params string[] commands)
-		{
-			foreach (string c in commands)
-			{
-				string output = host.Execute(c);
-				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
-			}
-		}
 
-		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
-		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
 
-		/// <summary>
-		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
-		/// a floor on map row 0 from x -30 to 29, the given blocks, and the start "Start" at (0, 1).
-		/// </summary>
-		static GameHost Play(params Vector2i[] blocks)
-		{
-			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
-			string source = Application.dataPath;
-			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
-			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-			{
-				string target = assets + file.Substring(source.Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target);
-			}
-			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
-
-			Map map = new Map();
-			for (int x = -30; x < 30; x++)
-				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
-			foreach (Vector2i b in blocks)
-				map.map[Utils.ConvertToKeySigned(b)] = new MapBlockData((ushort)BlockID.Stone);
-			map.startPositions = new[] { new StartPos("Start", 0, 1) };
-			GameHost host = TestHost.Start();
-			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
-			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
-			WorldMapManager.Instance.LoadRegion("Flat", "Start");
-			host.Seconds(1);
-			Assert.Equal("Region", SceneManager.GetActiveScene().name);
-			Assert.True(GameManager.Instance.player.Entity.Grounded);
-			return host;
-		}
+		static GameHost Play(params Vector2i[] blocks) { return PlayFlat(BlockID.Stone, blocks); }
 
 		static Entity Player { get { return GameManager.Instance.player.Entity; } }
 

@@ -5,6 +5,7 @@ using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
@@ -12,56 +13,14 @@ namespace Game.Tests
 	{
 		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 
-		static void Run(GameHost host, params string[] commands)
-		{
-			foreach (string c in commands)
-			{
-				string output = host.Execute(c);
-				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
-			}
-		}
 
 		static Item I(string name) { return ItemDatabase.Instance.GetItem(name); }
 
 		static Inventory Inventory { get { return MenuManager.Instance.inventory; } }
 
-		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
-		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
 
-		/// <summary>
-		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
-		/// a floor on map row 0 from x -30 to 29 and the start "Start" at (0, 1).
-		/// </summary>
-		static GameHost Play()
-		{
-			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
-			string source = Application.dataPath;
-			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
-			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-			{
-				string target = assets + file.Substring(source.Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target);
-			}
-			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+		static GameHost Play() { return PlayFlat(BlockID.Dirt); }
 
-			GameHost host = TestHost.Start();
-			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
-			Map map = new Map();
-			for (int x = -30; x < 30; x++)
-				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
-			map.startPositions = new[] { new StartPos("Start", 0, 1) };
-			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
-			WorldMapManager.Instance.LoadRegion("Flat", "Start");
-			host.Seconds(1);
-			Assert.Equal("Region", SceneManager.GetActiveScene().name);
-			return host;
-		}
-
-		static void Console(GameHost host, string line)
-		{
-			Run(host, "key tap Slash", "type CommandLine/Input \"" + line + "\"", "key tap Return");
-		}
 
 		/// <summary>Puts a building down on the floor as the player's placing does in a map, and returns its component.</summary>
 		static T Place<T>(string item, int x) where T : Component
@@ -84,10 +43,10 @@ namespace Game.Tests
 		public void ItemsAddedWithTheConsoleStackIntoTheInventorySlots()
 		{
 			GameHost host = Play();
-			Console(host, "/admin on");
-			Console(host, "/additem Wood 1000");
-			Console(host, "/additem Wood 5");
-			Console(host, "/additem StoneAxe 3");
+			Command(host, "/admin on");
+			Command(host, "/additem Wood 1000");
+			Command(host, "/additem Wood 5");
+			Command(host, "/additem StoneAxe 3");
 			// Wood stacks to 999; a tool does not stack, and the console gives one.
 			Assert.Equal(new[] { "Wood 999", "Wood 6", "StoneAxe 1", "" }, Inventory.hotbarSlots.Take(4).Select(Slot).ToArray());
 			Assert.Equal(1005, Inventory.GetItemQuantity(I("Wood")));

@@ -7,6 +7,7 @@ using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
@@ -14,56 +15,12 @@ namespace Game.Tests
 	{
 		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 
-		static void Run(GameHost host, params string[] commands)
-		{
-			foreach (string c in commands)
-			{
-				string output = host.Execute(c);
-				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
-			}
-		}
 
 		static Inventory Inventory { get { return MenuManager.Instance.inventory; } }
 
-		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
-		static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
 
-		/// <summary>
-		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
-		/// a floor on map row 0 from x -30 to 29, dirt blocks at the given map cells, and the start "Start" at (0, 1).
-		/// </summary>
-		static GameHost Play(params Vector2i[] blocks)
-		{
-			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
-			string source = Application.dataPath;
-			string assets = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
-			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-			{
-				string target = assets + file.Substring(source.Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(file, target);
-			}
-			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+		static GameHost Play(params Vector2i[] blocks) { return PlayFlat(BlockID.Dirt, blocks); }
 
-			GameHost host = TestHost.Start();
-			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
-			Map map = new Map();
-			for (int x = -30; x < 30; x++)
-				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
-			foreach (Vector2i b in blocks)
-				map.map[Utils.ConvertToKeySigned(b)] = new MapBlockData((ushort)BlockID.Dirt);
-			map.startPositions = new[] { new StartPos("Start", 0, 1) };
-			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
-			WorldMapManager.Instance.LoadRegion("Flat", "Start");
-			host.Seconds(1);
-			Assert.Equal("Region", SceneManager.GetActiveScene().name);
-			return host;
-		}
-
-		static void Console(GameHost host, string line)
-		{
-			Run(host, "key tap Slash", "type CommandLine/Input \"" + line + "\"", "key tap Return");
-		}
 
 		/// <summary>Moves the mouse onto a world point (the camera has settled on the player after the first seconds).</summary>
 		static void Aim(GameHost host, Vector3 world)
@@ -88,8 +45,8 @@ namespace Game.Tests
 		{
 			GameHost host = Play(new Vector2i(3, 1));
 			Vector2i beside = P(3, 1);
-			Console(host, "/admin on");
-			Console(host, "/additem StonePickaxe");
+			Command(host, "/admin on");
+			Command(host, "/additem StonePickaxe");
 			Run(host, "key tap Alpha1", "wait 3");
 			Assert.Equal(MenuManager.Tab.None, MenuManager.Instance.CurrentTab);
 			Assert.Equal((ushort)BlockID.Dirt, Block(beside));

@@ -8,6 +8,7 @@ using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestHost;
 
 namespace Game.Tests
 {
@@ -32,14 +33,6 @@ namespace Game.Tests
 				Directory.Delete(LevelPrefs.SavePath + save, true);
 		}
 
-		static void Run(GameHost host, params string[] commands)
-		{
-			foreach (string c in commands)
-			{
-				string output = host.Execute(c);
-				Assert.True(string.IsNullOrEmpty(output), c + ": " + output);
-			}
-		}
 
 		/// <summary>Runs frames (letting worker threads go on) until the condition holds or the seconds pass.</summary>
 		static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
