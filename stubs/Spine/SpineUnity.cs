@@ -88,30 +88,8 @@ namespace Spine.Unity
 	}
 
 	/// <summary>A skeleton drawn in the UI; it holds its skeleton only.</summary>
-	public class SkeletonGraphic : MonoBehaviour
+	public class SkeletonGraphic : SkeletonRenderer
 	{
-		public SkeletonDataAsset skeletonDataAsset;
-		[NonSerialized] private Skeleton skeletonInstance;
-
-		public SkeletonDataAsset SkeletonDataAsset
-		{
-			get
-			{
-				if (skeletonDataAsset == null)
-					skeletonDataAsset = ScriptableObject.CreateInstance(typeof(SkeletonDataAsset)) as SkeletonDataAsset;
-				return skeletonDataAsset;
-			}
-		}
-
-		public Skeleton Skeleton
-		{
-			get
-			{
-				if (skeletonInstance == null)
-					skeletonInstance = new Skeleton(SkeletonDataAsset.GetSkeletonData(false));
-				return skeletonInstance;
-			}
-		}
 	}
 
 	/// <summary>Follows a bone of a skeleton; the game only uses its transform as an anchor.</summary>
