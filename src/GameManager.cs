@@ -312,6 +312,14 @@ public class GameManager : MonoBehaviour
             commandLine.Activate("/");
         }
 
+        // The console readouts: frames per second, the player's coordinates, the block under the pointer.
+        if (fpsCounter && fpsCounter.activeSelf)
+            fpsCounter.GetComponent<TMPro.TextMeshProUGUI>().text = Mathf.RoundToInt(1f / Time.deltaTime) + " FPS";
+        if (extraInfo && extraInfo.activeSelf)
+            extraInfo.GetComponent<TMPro.TextMeshProUGUI>().text = PlayerPlanetPosition().ToString();
+        if (blockInspector && blockInspector.activeSelf)
+            blockInspector.GetComponent<TMPro.TextMeshProUGUI>().text = region.GetBlock(region.GetPlanetPosition(BlockRaycast.GetWorldCoordinates())).ToString();
+
         UpdateWeather();
         CheckOpenWindows();
 
@@ -481,7 +489,7 @@ public class GameManager : MonoBehaviour
     public SpeechBubble SpeechBubblePool
     {
         get { return Take(speechBubblePool, speechBubblePrefab, speechBubbleContainer); }
-        set { speechBubblePool.Push(value); }
+        set { value.gameObject.SetActive(false); speechBubblePool.Push(value); }
     }
 
     public SpeechChoice SpeechChoicePool

@@ -55,6 +55,9 @@ public class Message : MonoBehaviour {
 			// The sound is spawned at the origin, so placement in the world plays no part for UI
 			// notices.
 			SFX snd = AudioManager.Instance.Spawn(sound, Vector3.zero);
+			// None comes back when the same sound was spawned within sfxSpawnDelay: it is already playing.
+			if(snd == null)
+				return;
 			if(soundDelay > 0){
 				snd.PlayDelayed(soundDelay);
 			} else {

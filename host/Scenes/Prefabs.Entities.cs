@@ -50,6 +50,13 @@ namespace GameHostProgram
 			// Mobs' vision tells the player from other creatures by the tag of the collider it sees.
 			HumanBody(player, "EntityInput", "SpineBridgePlayer").Tag("isPlayer");
 			player.Add("FlyCheatController", "CameraModeController");
+			// Hunger and thirst fall per second (100 food lasts about half an hour); stamina pays for sprints and strokes.
+			player.Set("EntityInfo", "hungerSpeed", 0.05f).Set("EntityInfo", "thirstSpeed", 0.06f).Set("EntityInfo", "initialStamina", 100)
+				.Set("EntityInfo", "initialStaminaRegen", 20).Set("EntityInfo", "staminaRegenCooldown", 1f).Set("EntityInfo", "staminaRegenCooldownZero", 2f)
+				.Set("EntityInfo", "haveSwimController", true);
+			// The depth probes up the 2-unit body: feet, chest, mouth and just above the head.
+			player.Set("SwimController", "feetChecker", new Vector2(0f, 0.1f)).Set("SwimController", "chestChecker", new Vector2(0f, 1f))
+				.Set("SwimController", "headChecker", new Vector2(0f, 1.7f)).Set("SwimController", "aboveHeadChecker", new Vector2(0f, 2.2f));
 			if (!b.DryRun)
 				player.Set("Entity", "entityData", Resources.Load("Database/Entities/Player", typeof(EntityManager.EntityData)));
 			Defaults(own, b);
@@ -75,6 +82,15 @@ namespace GameHostProgram
 			talk.Set("Rigidbody2D", "isKinematic", true).Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 2f))
 				.Set("DialogueCollider", "rb", talk).Set("DialogueCollider", "controller", human).Set("DialogueCollider", "entity", human)
 				.Set("DialogueCollider", "ai", human).Set("DialogueCollider", "spineBridge", new SceneObject(b, human.Transform.Find("Spine").gameObject));
+			// The talk prompt and the quest marks over the head, shown while the player's hurt box (tag isPlayer) is near.
+			SceneObject near = human.Child("NearTag", "ShowNearTag", "Rigidbody2D", "CircleCollider2D").Layer("Trigger").At(0f, 1f);
+			SceneObject marks = human.Child("QuestMarks").At(0f, 2.6f);
+			near.Set("Rigidbody2D", "isKinematic", true).Set("CircleCollider2D", "isTrigger", true).Set("CircleCollider2D", "radius", 3f)
+				.Set("ShowNearTag", "tagName", "isPlayer").Set("ShowNearTag", "objToShow", human.Child("TalkMark", "SpriteRenderer").At(0f, 2.4f))
+				.Set("ShowNearTag", "entity", human).Set("ShowNearTag", "ai", human).Set("ShowNearTag", "dlgController", human)
+				.Set("ShowNearTag", "spineBridge", new SceneObject(b, human.Transform.Find("Spine").gameObject)).Set("ShowNearTag", "rb", near)
+				.Set("ShowNearTag", "newQuestIcon", marks.Child("NewQuest", "SpriteRenderer"))
+				.Set("ShowNearTag", "ongoingQuestIcon", marks.Child("OngoingQuest", "SpriteRenderer"));
 			return human;
 		}
 

@@ -91,6 +91,23 @@ namespace GameHostProgram
 					.Set("HotbarSlotViewer", "ammoQuantity", MenuParts.Text(viewer, "Ammo"));
 				item.Set("HotbarItem", "button", item).Set("HotbarItem", "image", item);
 			}
+			// Health, food, water and stamina bars (each wires itself to the player in its Start) and the status effect icons.
+			SceneObject bars = hud.Child("Bars", "VerticalLayoutGroup");
+			foreach (string attribute in new[] { "HP", "Food", "Water", "Stamina" })
+			{
+				SceneObject bar = bars.Child(attribute + "Bar", "Slider", "AttributeBar", "TooltipCaller");
+				SceneObject delay = bar.Child("Delay", "Slider", "AttributeBarDelay");
+				delay.Set("AttributeBarDelay", "bar", bar).Set("AttributeBarDelay", "slider", delay).Set("AttributeBarDelay", "handle", delay.Child("Handle", "Image"))
+					.Set("AttributeBarDelay", "initialDelay", 0.5f);
+				bar.Set("AttributeBar", "attribute", attribute).Set("AttributeBar", "type", "Slider").Set("AttributeBar", "slider", bar)
+					.Set("AttributeBar", "image", bar.Child("Fill", "Image")).Set("AttributeBar", "attentionBright", bar.Child("Attention", "Image"))
+					.Set("AttributeBar", "delayBar", delay).Set("AttributeBar", "caller", bar).Set("TooltipCaller", "langCode", "ui." + attribute);
+			}
+			SceneObject effect = b.Template("StatusEffectViewer", "RectTransform", "Image", "Animator", "TooltipCaller", "StatusEffectViewer");
+			effect.Set("StatusEffectViewer", "image", effect).Set("StatusEffectViewer", "anim", effect).Set("StatusEffectViewer", "caller", effect);
+			hud.Child("StatusEffects", "StatusEffectsPanel").Rect(0f, 1f, 0f, 1f, 10f, -90f, 200f, 40f)
+				.Set("StatusEffectsPanel", "prefab", effect).Set("StatusEffectsPanel", "transitionSpeed", 10f)
+				.Set("StatusEffectsPanel", "cellSize", 32f).Set("StatusEffectsPanel", "spacing", 4f);
 			SceneObject pickupLog = b.Template("PickupLog", "RectTransform", "Animator", "PickupLog").Rect(0f, 0f, 0f, 0f, 0f, 0f, 200f, 30f);
 			pickupLog.Set("PickupLog", "itemName", MenuParts.Text(pickupLog, "Name")).Set("PickupLog", "icon", pickupLog.Child("Icon", "Image"));
 			hud.Child("PickupLogs", "PickupLogManager").Set("PickupLogManager", "logPrefab", pickupLog).Set("PickupLogManager", "maxVisibleLogs", 5)
@@ -98,11 +115,12 @@ namespace GameHostProgram
 			SceneObject tooltip = canvas.Child("Tooltip", "Tooltip", "Animator", "VerticalLayoutGroup");
 			tooltip.Set("Tooltip", "text", MenuParts.Text(tooltip, "Text")).Set("Tooltip", "background", tooltip.Child("Background", "Image"))
 				.Set("Tooltip", "layoutGroup", tooltip);
+			NoRaycast(tooltip);
 
 			SceneObject menu = canvas.Child("MenuManager", "MenuManager");
 			SceneObject menus = canvas.Child("Menus", "Canvas");
 			SceneObject menuBar = Window(menus, "MenuBar", "Window");
-			menu.Set("MenuManager", "menuBar", menuBar).Set("MenuManager", "tooltip", tooltip)
+			menu.Set("MenuManager", "menuBar", menuBar).Set("MenuManager", "tooltip", tooltip).Set("MenuManager", "hands", player)
 				.Set("MenuManager", "uiBackground", canvas.Child("UIBackground", "Canvas", "Image"))
 				.Set("MenuManager", "dragItemParent", canvas.Child("DragItems"));
 			string[] tabs = { "inventory", "character", "craft", "quests", "technologies", "dna" };
@@ -125,20 +143,20 @@ namespace GameHostProgram
 			craft.Set("CraftWindow", "craftStart", MenuParts.Sound(b, "CraftStart")).Set("CraftWindow", "craftEnd", MenuParts.Sound(b, "CraftEnd"))
 				.Set("CraftWindow", "defaultItems", new System.Collections.Generic.List<Item>(recipes));
 			menu.Set("MenuManager", "craft", craft)
-				.Set("MenuManager", "character", Window(menus, "Character", "Window"))
-				.Set("MenuManager", "technologies", Window(menus, "Technologies", "Window"))
+				.Set("MenuManager", "character", Character(menus))
+				.Set("MenuManager", "technologies", Technologies(b, menus))
 				.Set("MenuManager", "dna", Window(menus, "DNA", "Window"))
 				.Set("MenuManager", "chest", Chest(b, menus, inventory))
 				.Set("MenuManager", "quests", Quests(b, menus))
-				.Set("MenuManager", "npc", Window(menus, "NPC", "NPCWindow"))
-				.Set("MenuManager", "stockpile", Window(menus, "Stockpile", "StockpileWindow"))
-				.Set("MenuManager", "heater", Window(menus, "Heater", "HeaterWindow"))
+				.Set("MenuManager", "npc", Npc(b, menus))
+				.Set("MenuManager", "stockpile", Stockpile(b, menus))
+				.Set("MenuManager", "heater", FireWindow(menus, "Heater", "HeaterWindow", "SetSlotToHeater"))
 				.Set("MenuManager", "cooker", Cooker(menus)).Set("MenuManager", "dryer", Dryer(menus))
-				.Set("MenuManager", "assignWorker", Window(menus, "AssignWorker", "AssignWorkerWindow"))
-				.Set("MenuManager", "createCity", Window(menus, "CreateCity", "CreateCityWindow"))
-				.Set("MenuManager", "selectCity", menus.Child("SelectCity", "SelectCity", "Animator"))
-				.Set("MenuManager", "selectJob", menus.Child("SelectJob", "SelectJob", "Animator"))
-				.Set("MenuManager", "selectWorker", menus.Child("SelectWorker", "SelectWorker", "Animator"));
+				.Set("MenuManager", "assignWorker", AssignWorker(menus, canvas))
+				.Set("MenuManager", "createCity", CreateCity(menus))
+				.Set("MenuManager", "selectCity", Picker(b, menus, "SelectCity", "cityChoicePrefab", "citiesList", "CityChoice", "cityName", "population"))
+				.Set("MenuManager", "selectJob", Picker(b, menus, "SelectJob", "jobChoicePrefab", "content", "JobChoice", "jobName", "level"))
+				.Set("MenuManager", "selectWorker", Picker(b, menus, "SelectWorker", "workerChoicePrefab", "content", "WorkerChoice", "workerName", "jobName", "level"));
 
 			// Quit menu: resume, options, controls, exit to map, save and quit.
 			SceneObject quit = Window(menus, "Quit", "Window");
@@ -161,8 +179,9 @@ namespace GameHostProgram
 
 			// Dialogue
 			SceneObject bubbles = canvas.Child("SpeechBubbles");
-			SceneObject subtitle = SpeechBubble(bubbles, "SpeechSubtitle", "SpeechSubtitle");
-			SceneObject bubble = SpeechBubble(b.Template("SpeechBubble"), "Bubble", "SpeechBubble");
+			SceneObject subtitle = SpeechBubble(bubbles.Child("SpeechSubtitle", "SpeechSubtitle", "Animator"), "SpeechSubtitle");
+			NoRaycast(subtitle);
+			SceneObject bubble = SpeechBubble(b.Template("SpeechBubble", "RectTransform", "SpeechBubble", "Animator"), "SpeechBubble");
 			SceneObject choice = b.Template("SpeechChoice", "SpeechChoice", "Animator", "Image");
 			choice.Set("SpeechChoice", "anim", choice).Set("SpeechChoice", "text", MenuParts.Text(choice, "Text")).Set("SpeechChoice", "background", choice);
 
@@ -224,9 +243,10 @@ namespace GameHostProgram
 		static void Moves(SceneObject player)
 		{
 			player.Set("SwimController", "acceleration", 10f).Set("SwimController", "maxSpeed", 2f).Set("SwimController", "drag", 2f)
-				.Set("SwimController", "swimGravity", -2f).Set("SwimController", "gravityDrag", 2f).Set("SwimController", "terminalVelocity", -2f)
+				.Set("SwimController", "swimGravity", 0.3f).Set("SwimController", "gravityDrag", 2f).Set("SwimController", "terminalVelocity", -2f)
 				.Set("SwimController", "groundedJumpVelocity", 5f).Set("SwimController", "jumpOutLiquidVelocity", 5f)
 				.Set("SwimController", "jumpOutLiquidGroundedVelocity", 5.5f).Set("SwimController", "swimStrokeDelay", 0.5f)
+				.Set("SwimController", "swimStrokeVelocity", new UnityEngine.Vector2(1f, 3f)).Set("SwimController", "staminaCost", 5)
 				.Set("Hands", "maxBlocksToMine", 6).Set("Hands", "maxBlocksToPlace", 6).Set("Hands", "acceleration", 10f).Set("Hands", "maxSpeed", 1.5f);
 		}
 
@@ -288,26 +308,160 @@ namespace GameHostProgram
 		/// </summary>
 		static SceneObject Cooker(SceneObject parent)
 		{
-			SceneObject cooker = Window(parent, "Cooker", "CookerWindow");
-			SceneObject button = cooker.Child("LightButton", "Image", "Button");
-			button.Listen("Button", "onClick", cooker, "CookerWindow", "ToogleActive");
-			SceneObject fuel = Slot(cooker, "FuelSlot", "FuelRestriction", cooker, "CookerWindow", "SetFuelSlotToCooker");
-			fuel.Listen("Button", "onClick", cooker, "CookerWindow", "UpdateButton");
-			return cooker.Set("CookerWindow", "fuelSlot", fuel)
-				.Set("CookerWindow", "toCookSlot", Slot(cooker, "ToCookSlot", "CookRestriction", cooker, "CookerWindow", "ToCookChanged"))
+			SceneObject cooker = FireWindow(parent, "Cooker", "CookerWindow", "SetFuelSlotToCooker");
+			return cooker.Set("CookerWindow", "toCookSlot", Slot(cooker, "ToCookSlot", "CookRestriction", cooker, "CookerWindow", "ToCookChanged"))
 				.Set("CookerWindow", "cookedSlot", Slot(cooker, "CookedSlot", null, cooker, "CookerWindow", "SetCookedSlotToCooker"))
-				.Set("CookerWindow", "timeLabel", MenuParts.Text(cooker, "Time")).Set("CookerWindow", "button", button)
-				.Set("CookerWindow", "buttonLabel", MenuParts.Text(button, "Text")).Set("CookerWindow", "cookProgress", cooker.Child("CookProgress", "Slider"))
-				.Set("CookerWindow", "icon", cooker.Child("Icon", "Image"));
+				.Set("CookerWindow", "cookProgress", cooker.Child("CookProgress", "Slider"));
 		}
 
-		/// <summary>The drying rack's window: to-dry slot (dryable items only), dried slot and progress.</summary>
+		/// <summary>
+		/// A fire's window (cooker, heater): the light/put out button, the fuel slot (fuel only; after a click the slot's
+		/// contents go to the fire and the button follows), the remaining fuel time and the icon.
+		/// </summary>
+		static SceneObject FireWindow(SceneObject parent, string name, string component, string setFuel)
+		{
+			SceneObject window = Window(parent, name, component);
+			SceneObject button = window.Child("LightButton", "Image", "Button");
+			button.Listen("Button", "onClick", window, component, "ToogleActive");
+			SceneObject fuel = Slot(window, "FuelSlot", "FuelRestriction", window, component, setFuel);
+			fuel.Listen("Button", "onClick", window, component, "UpdateButton");
+			return window.Set(component, "fuelSlot", fuel).Set(component, "timeLabel", MenuParts.Text(window, "Time")).Set(component, "button", button)
+				.Set(component, "buttonLabel", MenuParts.Text(button, "Text")).Set(component, "icon", window.Child("Icon", "Image"));
+		}
+
+		/// <summary>The drying rack's window: to-dry slot (dryable items only), dried slot, progress and the start/stop button.</summary>
 		static SceneObject Dryer(SceneObject parent)
 		{
 			SceneObject dryer = Window(parent, "Dryer", "DryerWindow");
+			MenuParts.Button(dryer, "DryButton", "ui.Dry", dryer, "DryerWindow", "ToogleActive");
 			return dryer.Set("DryerWindow", "toDrySlot", Slot(dryer, "ToDrySlot", "DryRestriction", dryer, "DryerWindow", "ToDryChanged"))
 				.Set("DryerWindow", "dryedSlot", Slot(dryer, "DryedSlot", null, dryer, "DryerWindow", "SetDryedSlotToDryer"))
 				.Set("DryerWindow", "dryProgress", dryer.Child("DryProgress", "Slider")).Set("DryerWindow", "icon", dryer.Child("Icon", "Image"));
+		}
+
+		/// <summary>The character window: the player's health, stamina, food, water, attack, defence and resistances.</summary>
+		static SceneObject Character(SceneObject parent)
+		{
+			SceneObject character = Window(parent, "Character", "Window");
+			foreach (string attribute in new[] { "HP", "Stamina", "Food", "Water", "Attack", "Defense", "Cold", "Heat" })
+			{
+				SceneObject stat = character.Child(attribute, "StatViewer");
+				MenuParts.Label(stat, "Label", "ui." + attribute);
+				stat.Set("StatViewer", "attribute", attribute).Set("StatViewer", "text", MenuParts.Text(stat, "Value"));
+			}
+			return character;
+		}
+
+		/// <summary>The technologies window: one viewer per technology of the database (icon, frame, name, description).</summary>
+		static SceneObject Technologies(SceneBuilder b, SceneObject parent)
+		{
+			SceneObject window = Window(parent, "Technologies", "TechnologyWindow");
+			SceneObject list = window.Child("List", "VerticalLayoutGroup");
+			System.Collections.Generic.List<object> viewers = new System.Collections.Generic.List<object>();
+			if (!b.DryRun)
+				foreach (Technology technology in TechnologyDatabase.Instance.technologies.Values)
+				{
+					SceneObject viewer = list.Child(technology.techName, "TechnologyViewer");
+					viewers.Add(viewer.Set("TechnologyViewer", "technology", technology).Set("TechnologyViewer", "icon", viewer.Child("Icon", "Image"))
+						.Set("TechnologyViewer", "frame", viewer.Child("Frame", "Image"))
+						.Set("TechnologyViewer", "inactiveFrame", UnityEngine.Resources.Load<UnityEngine.Sprite>("UI/TechnologyFrame"))
+						.Set("TechnologyViewer", "activeFrame", UnityEngine.Resources.Load<UnityEngine.Sprite>("UI/TechnologyFrameActive"))
+						.Set("TechnologyViewer", "nameLabel", MenuParts.Text(viewer, "Name")).Set("TechnologyViewer", "description", MenuParts.Text(viewer, "Description")));
+				}
+			return window.Set("TechnologyWindow", "viewers", viewers);
+		}
+
+		/// <summary>The flag's window founding a city: city and nation name fields, Create and Close.</summary>
+		static SceneObject CreateCity(SceneObject parent)
+		{
+			SceneObject window = Window(parent, "CreateCity", "CreateCityWindow");
+			MenuParts.Button(window, "Create", "ui.Create", window, "CreateCityWindow", "CreateCity");
+			MenuParts.Button(window, "Close", "ui.Close", window, "CreateCityWindow", "Close");
+			return window.Set("CreateCityWindow", "cityNameInput", window.Child("CityName", "Image", "TMP_InputField"))
+				.Set("CreateCityWindow", "nationNameInput", window.Child("NationName", "Image", "TMP_InputField"));
+		}
+
+		/// <summary>
+		/// A picker (SelectCity, SelectJob, SelectWorker): its list in a scroll view, a Cancel button and the choice template
+		/// (labels, button calling the choice's Select, animator).
+		/// </summary>
+		static SceneObject Picker(SceneBuilder b, SceneObject parent, string component, string prefabField, string listField, string choice, params string[] labels)
+		{
+			SceneObject template = b.Template(choice, "RectTransform", "Image", "Button", "Animator", choice);
+			template.Set(choice, "anim", template).Listen("Button", "onClick", template, choice, "Select");
+			if (choice != "JobChoice")
+				template.Set(choice, "button", template);
+			foreach (string label in labels)
+				template.Set(choice, label, MenuParts.Text(template, label));
+			SceneObject picker = parent.Child(component, component, "Animator");
+			SceneObject scroll = picker.Child("Scroll", "ScrollRect");
+			MenuParts.Button(picker, "Cancel", "ui.Cancel", picker, component, "Cancel");
+			return picker.Set(component, "scrollRect", scroll).Set(component, listField, scroll.Child("List", "VerticalLayoutGroup"))
+				.Set(component, prefabField, template).Set(component, "showDelay", 0.05f).Set(component, "showStartDelay", 0.1f).Set(component, "hideDelay", 0.05f);
+		}
+
+		/// <summary>The work spot's window: the assigned worker's name, level and job, and the assign button.</summary>
+		static SceneObject AssignWorker(SceneObject parent, SceneObject canvas)
+		{
+			SceneObject window = Window(parent, "AssignWorker", "AssignWorkerWindow");
+			SceneObject worker = window.Child("Worker", "VerticalLayoutGroup");
+			MenuParts.Button(worker, "Remove", "ui.Remove", window, "AssignWorkerWindow", "RemoveWorker");
+			SceneObject assign = window.Child("Assign", "Image", "Button", "Animator").Listen("Button", "onClick", window, "AssignWorkerWindow", "SelectWorker");
+			return window.Set("AssignWorkerWindow", "assignButton", assign).Set("AssignWorkerWindow", "buttonText", MenuParts.Label(assign, "Text", "Assign Worker"))
+				.Set("AssignWorkerWindow", "workerContainer", worker).Set("AssignWorkerWindow", "workerName", MenuParts.Text(worker, "Name"))
+				.Set("AssignWorkerWindow", "workerLvl", MenuParts.Text(worker, "Level")).Set("AssignWorkerWindow", "workerJob", MenuParts.Text(worker, "Job"))
+				.Set("AssignWorkerWindow", "withWorkerSize", new UnityEngine.Vector2(200f, 120f)).Set("AssignWorkerWindow", "withoutWorkerSize", new UnityEngine.Vector2(200f, 50f))
+				.Set("AssignWorkerWindow", "refCanvas", canvas);
+		}
+
+		/// <summary>
+		/// A villager's window: name field, work points, job (with the select button), male and female previews, the
+		/// equipment slots, the bed status and the list of work stations (row template).
+		/// </summary>
+		static SceneObject Npc(SceneBuilder b, SceneObject parent)
+		{
+			SceneObject npc = Window(parent, "NPC", "NPCWindow");
+			SceneObject row = b.Template("WorkStationViewer", "RectTransform", "WorkStationViewer");
+			row.Set("WorkStationViewer", "icon", row.Child("Icon", "Image")).Set("WorkStationViewer", "itemName", MenuParts.Text(row, "Name"))
+				.Set("WorkStationViewer", "wp", MenuParts.Text(row, "WP"));
+			MenuParts.Button(row, "Remove", "ui.Remove", row, "WorkStationViewer", "Remove");
+			SceneObject name = npc.Child("Name", "Image", "TMP_InputField");
+			name.Listen("TMP_InputField", "onEndEdit", npc, "NPCWindow", "ValidateNPCName");
+			SceneObject job = npc.Child("Job");
+			MenuParts.Button(job, "RemoveJob", "ui.Remove", npc, "NPCWindow", "RemoveJob");
+			SceneObject male = npc.Child("Male", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Male");
+			SceneObject female = npc.Child("Female", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Female");
+			EntityPrefabs.Look(male);
+			EntityPrefabs.Look(female);
+			foreach (string slot in new[] { "headEquip", "chestEquip", "backEquip", "pantsEquip", "weaponEquip", "ammoEquip" })
+				npc.Set("NPCWindow", slot, npc.Child(slot, "Image", "ItemSlot").Set("ItemSlot", "slotOrigin", "Normal"));
+			return npc.Set("NPCWindow", "npcName", name).Set("NPCWindow", "wpLabel", MenuParts.Text(npc, "WP")).Set("NPCWindow", "jobShow", job)
+				.Set("NPCWindow", "jobLevelLabel", MenuParts.Text(job, "Level")).Set("NPCWindow", "jobNameLabel", MenuParts.Text(job, "Name"))
+				.Set("NPCWindow", "selectJobButton", MenuParts.Button(npc, "SelectJob", "ui.SelectJob", npc, "NPCWindow", "SelectJob"))
+				.Set("NPCWindow", "maleSpineChar", male).Set("NPCWindow", "femaleSpineChar", female)
+				.Set("NPCWindow", "workStationPrefab", row).Set("NPCWindow", "workStationContent", npc.Child("WorkStations", "VerticalLayoutGroup"))
+				.Set("NPCWindow", "bedStatus", npc.Child("Bed", "Image"))
+				.Set("NPCWindow", "bedNotAssignedSprite", UnityEngine.Resources.Load<UnityEngine.Sprite>("UI/BedNotAssigned"))
+				.Set("NPCWindow", "bedAssignedSprite", UnityEngine.Resources.Load<UnityEngine.Sprite>("UI/BedAssigned"))
+				.Set("NPCWindow", "bedNotAssignedColor", new UnityEngine.Color(0.5f, 0.5f, 0.5f)).Set("NPCWindow", "bedAssignedColor", UnityEngine.Color.white);
+		}
+
+		/// <summary>The city's stockpile window: its icon and the stock slots (template: icon, quantity, description) in a list.</summary>
+		static SceneObject Stockpile(SceneBuilder b, SceneObject parent)
+		{
+			SceneObject stockpile = Window(parent, "Stockpile", "StockpileWindow");
+			SceneObject slot = b.Template("StockSlot", "RectTransform", "Image", "ItemDescriptionCaller", "StockSlot");
+			slot.Set("StockSlot", "icon", slot.Child("Icon", "Image")).Set("StockSlot", "quantityLabel", MenuParts.Text(slot, "Quantity"))
+				.Set("StockSlot", "caller", slot);
+			return stockpile.Set("StockpileWindow", "slotPrefab", slot).Set("StockpileWindow", "icon", stockpile.Child("Icon", "Image"))
+				.Set("StockpileWindow", "content", stockpile.Child("Slots", "VerticalLayoutGroup"));
+		}
+
+		/// <summary>Texts and images that only show: the pointer passes through them to what lies behind.</summary>
+		static void NoRaycast(SceneObject o)
+		{
+			foreach (UnityEngine.UI.Graphic graphic in o.GameObject.GetComponentsInChildren<UnityEngine.UI.Graphic>(true))
+				graphic.raycastTarget = false;
 		}
 
 		/// <summary>A window's item slot with its restriction (if any); after the slot has taken its click, the window's method runs.</summary>
@@ -341,9 +495,8 @@ namespace GameHostProgram
 			return message;
 		}
 
-		static SceneObject SpeechBubble(SceneObject parent, string name, string component)
+		static SceneObject SpeechBubble(SceneObject bubble, string component)
 		{
-			SceneObject bubble = parent.Child(name, component, "Animator");
 			SceneObject back = bubble.Child("Back", "Image");
 			SceneObject content = back.Child("Content");
 			bubble.Set(component, "animator", bubble).Set(component, "text", MenuParts.Text(content, "Text"))
@@ -368,9 +521,11 @@ namespace GameHostProgram
 			SceneObject stack = b.Template("ItemStack", "Image", "ItemStack");
 			stack.Set("ItemStack", "icon", stack).Set("ItemStack", "stackNumber", MenuParts.Text(stack, "Number"));
 			inventory.Set("Inventory", "itemPrefab", stack).Set("Inventory", "charName", MenuParts.Text(inventory, "CharName"));
-			string[] equipment = { "headEquip", "headVisual", "chestEquip", "chestVisual", "backEquip", "backVisual", "pantsEquip", "pantsVisual" };
-			foreach (string slot in equipment)
-				inventory.Set("Inventory", slot, inventory.Child(slot, "Image", "ItemSlot").Set("ItemSlot", "slotOrigin", "Inventory"));
+			// Each armour slot (worn and shown) takes only armour of its type.
+			foreach (string type in new[] { "Head", "Chest", "Back", "Pants" })
+				foreach (string slot in new[] { type.ToLowerInvariant() + "Equip", type.ToLowerInvariant() + "Visual" })
+					inventory.Set("Inventory", slot, inventory.Child(slot, "Image", "ArmorSlot").Set("ArmorSlot", "slotOrigin", "Inventory").Set("ArmorSlot", "type", type));
+			inventory.Child("Trash", "Image", "TrashSlot").Set("TrashSlot", "slotOrigin", "Inventory");
 			inventory.Set("Inventory", "hotbarSlots", hotbarSlots).Set("Inventory", "secondaryHotbarSlots", secondaryHotbarSlots);
 			inventory.Set("Inventory", "slots", Slots(inventory.Child("Bag", "VerticalLayoutGroup"), "Slot", 36, "ItemSlot", "Inventory"));
 			inventory.Set("Inventory", "questSlots", Slots(inventory.Child("QuestBag", "VerticalLayoutGroup"), "QuestSlot", 36, "ItemSlot", "Quest"));

@@ -45,7 +45,9 @@ namespace GameHostProgram
 			triggerStay.Set("BoxCollider2D", "isTrigger", true);
 			SceneObject checkpoint = b.Template("Checkpoint", "BoxCollider2D", "Checkpoint");
 			checkpoint.Set("BoxCollider2D", "isTrigger", true);
-			SceneObject camCollider = b.Template("CamCollider", "BoxCollider2D", "CamCollider");
+			// What the camera's view stays out of (CameraTrack's collision mask).
+			SceneObject camCollider = b.Template("CamCollider", "BoxCollider2D", "CamCollider").Layer("CameraCollider");
+			camCollider.Set("CamCollider", "col", camCollider);
 
 			return b.Root("Region", "Region")
 				.Set("Region", "chunkPrefab", chunk)

@@ -15,7 +15,7 @@ namespace UnityEngine
 			n[0] = "Default"; n[1] = "TransparentFX"; n[2] = "Ignore Raycast"; n[4] = "Water"; n[5] = "UI";
 			n[8] = "Terrain"; n[9] = "Down Passthrough"; n[10] = "Trigger"; n[11] = "Hurt"; n[12] = "Pickup";
 			n[13] = "Effect"; n[14] = "ProjectileDefense"; n[15] = "Overlay"; n[16] = "AmbientLight"; n[17] = "TerrainBackground";
-			n[18] = "Player"; n[19] = "NPC";
+			n[18] = "Player"; n[19] = "NPC"; n[20] = "CameraCollider";
 			return n;
 		}
 

@@ -145,6 +145,65 @@ namespace Game.Tests
 			Assert.Null(request.path);
 		}
 
+		[Fact]
+		public void HungerAndThirstFallWithTimeAndTheHudBarsShowIt()
+		{
+			GameHost host = Play();
+			EntityInfo info = Player.EntityInfo;
+			Run(host, "wait 3");
+			Assert.InRange(info.HungerPercentage, 0.9f, 0.999f);
+			Assert.InRange(info.ThirstPercentage, 0.9f, 0.999f);
+			AttributeBar[] bars = UnityEngine.Object.FindObjectsOfType<AttributeBar>();
+			Assert.Equal(info.HungerPercentage, bars.Single(b => b.attribute == CharAttribute.Food).Percentage);
+			Assert.Equal(info.ThirstPercentage, bars.Single(b => b.attribute == CharAttribute.Water).Percentage);
+		}
+
+		[Fact]
+		public void PlayerSprintsFasterThanHeRunsAndSpendsStamina()
+		{
+			GameHost host = Play();
+			Vector3 ahead = Camera.main.WorldToScreenPoint(Player.transform.position + new Vector3(8f, 1f, 0f));
+			Run(host, "mouse move " + ahead.x.ToString(CultureInfo.InvariantCulture) + " " + ahead.y.ToString(CultureInfo.InvariantCulture),
+				"key down Z", "key down LeftShift", "key down D", "frame");
+			// The special move key counts as held after 0.3 s of real time.
+			System.Threading.Thread.Sleep(400);
+			Run(host, "wait 1.5");
+			Assert.True(Player.Velocity.x > 6f, "speed " + Player.Velocity.x + " " + Player.transform.position + " " + Player.Grounded + " " + Player.CurrentState + " " + GameManager.Instance.State + " " + Player.EntityInfo.CurrentStamina);
+			Run(host, "key up D", "key up LeftShift", "key up Z");
+			Assert.InRange(Player.EntityInfo.StaminaPercentage, 0.8f, 0.95f);
+		}
+
+		[Fact]
+		public void PlayerInDeepWaterSinksLosesOxygenDrinksAndSwimsUpWithStrokes()
+		{
+			GameHost host = Play();
+			// A basin of water 10 blocks wide and 10 deep (with a back wall, so it stays) right of the start.
+			Region region = Region.Instance;
+			for (int y = 1; y <= 10; y++)
+			{
+				region.SetBlock(P(4, y).x, P(4, y).y, BlockID.Stone, false, true);
+				region.SetBlock(P(15, y).x, P(15, y).y, BlockID.Stone, false, true);
+				for (int x = 5; x <= 14; x++)
+				{
+					region.SetBlock(P(x, y).x, P(x, y).y, BlockID.Stone, true, true);
+					region.SetLiquid(P(x, y).x, P(x, y).y, LiquidID.Water, 100);
+				}
+			}
+			Run(host, "wait 1");
+			Player.EntityInfo.CurrentThirst = 40;
+			Player.SetPosition(new Vector3(P(10, 6).x * 0.5f, P(10, 6).y * 0.5f, 0f));
+			float top = Player.transform.position.y;
+			Run(host, "wait 3");
+			Assert.Equal(LiquidDeepness.AboveHead, Player.SwimController.GetDeepness());
+			Assert.True(Player.transform.position.y < top - 0.5f, "sank to " + Player.transform.position.y);
+			Assert.True(Player.EntityInfo.CurrentOxygen < Player.EntityInfo.MaxOxygen);
+			Assert.True(Player.EntityInfo.CurrentThirst > 40);
+
+			float bottom = Player.transform.position.y;
+			for (int i = 0; i < 4; i++) Run(host, "key tap Space", "wait 0.5");
+			Assert.True(Player.transform.position.y > bottom + 1f, "swam to " + Player.transform.position.y);
+		}
+
 		// ---- Rules the jobs rest on ----
 
 		/// <summary>The faction matrix: the player's hit box hurts wildlife (a bear), not wildlings (a villager), nor the player.</summary>
