@@ -22,6 +22,7 @@ namespace GameHostProgram
 			overlay.Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
 
 			SceneObject manager = b.Root("MapEditorManager", M);
+			ItemPrefabs.Register(b, new System.Collections.Generic.List<Item>());
 			// The editable area: 1024 x 1024 blocks around the maps' default origin (512, 512).
 			SceneObject region = WorldParts.Region(b).Set("Region", "width", 1024).Set("Region", "height", 1024);
 			SceneObject background = null;

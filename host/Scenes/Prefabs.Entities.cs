@@ -50,6 +50,9 @@ namespace GameHostProgram
 			// Mobs' vision tells the player from other creatures by the tag of the collider it sees.
 			HumanBody(player, "EntityInput", "SpineBridgePlayer").Tag("isPlayer");
 			player.Add("FlyCheatController", "CameraModeController");
+			// A bite or a sip takes effect part-way through its action.
+			player.Set("Hands", "eatDuration", 1.5f).Set("Hands", "eatActionTime", 0.6f)
+				.Set("Hands", "drinkDuration", 1.2f).Set("Hands", "drinkActionTime", 0.6f);
 			if (!b.DryRun)
 				player.Set("Entity", "entityData", Resources.Load("Database/Entities/Player", typeof(EntityManager.EntityData)));
 			Defaults(own, b);

@@ -16,11 +16,16 @@ namespace GameHostProgram
 		// Item name, building component.
 		static readonly string[,] Buildings = {
 			{ "Campfire", "Cooker" }, { "DryingRack", "Dryer" }, { "WoodenChest", "Chest" },
-			{ "Workbench", "CraftingTable" }, { "CityFlag", "CityFlag" }, { "Stockpile", "Stockpile" } };
+			{ "Workbench", "CraftingTable" }, { "CityFlag", "CityFlag" }, { "Stockpile", "Stockpile" }, { "Bed", "Bed" },
+			{ "Chair", "Chair" }, { "Heater", "Heater" }, { "Clock", "Clock" }, { "WorkSpot", "AssignSpot" }, { "Door", "Door" } };
+
+		// What the workbench crafts: made only there, not by hand.
+		static readonly string[] WorkbenchRecipes = { "StoneSpear", "WoodenChest", "Bed", "Chair", "Heater", "Clock", "WorkSpot", "Door" };
 
 		/// <summary>
 		/// Registers the prefabs (once, in place of any plain world item prefab made for these items before) and points
-		/// each building's item and prefab at each other. The workbench crafts the given recipes.
+		/// each building's item and prefab at each other. The workbench's own recipes move from the given recipes (the
+		/// hand-craft list) to the workbench.
 		/// </summary>
 		public static void Register(SceneBuilder b, List<Item> recipes)
 		{
@@ -32,9 +37,20 @@ namespace GameHostProgram
 				{
 					SceneObject prefab = own.Prefab("Prefabs/Items/" + Buildings[i, 0], "WorldItem", Buildings[i, 1]);
 					prefab.Child("Sprite", "SpriteRenderer");
-					if (Buildings[i, 1] == "Cooker" || Buildings[i, 1] == "Dryer")
+					if (Buildings[i, 1] == "Cooker" || Buildings[i, 1] == "Dryer" || Buildings[i, 1] == "Heater")
 						prefab.Set(Buildings[i, 1], "worldItem", prefab);
 					prefab.Set("Chest", "size", 16);
+					// The sitter sits half a block in from the side it faces; the bed takes a worker's home.
+					prefab.Set("Chair", "leftSitPosition", new Vector2(0.5f, 0.25f)).Set("Chair", "rightSitPosition", new Vector2(0f, 0.25f));
+					if (Buildings[i, 1] == "AssignSpot")
+						prefab.Set("AssignSpot", "assignIcon", prefab.Child("AssignIcon", "SpriteRenderer").At(0.25f, 1f))
+							.Set("AssignSpot", "villagerAssigned", Resources.Load<Sprite>("Icons/VillagerAssigned"))
+							.Set("AssignSpot", "villagerNotAssigned", Resources.Load<Sprite>("Icons/VillagerNotAssigned"))
+							.Set("AssignSpot", "windowOffset", new Vector2(0f, 2f));
+					// A closed door is a wall of terrain four blocks high, its shadow drawn on it.
+					if (Buildings[i, 1] == "Door")
+						prefab.Set("Door", "col", prefab.Child("Collider", "BoxCollider2D").Layer("Terrain").At(0.25f, 1f).Set("BoxCollider2D", "size", new Vector2(0.5f, 2f)))
+							.Set("Door", "shadowRenderer", prefab.Child("Shadow", "MeshRenderer")).Child("Skeleton", "SkeletonAnimation");
 				}
 				foreach (GameObject root in own.Created)
 					foreach (Component c in root.GetComponents<Component>())
@@ -51,7 +67,11 @@ namespace GameHostProgram
 				if (misc != null)
 					misc.prefab = worldItem;
 			}
-			Host.Prefabs["Prefabs/Items/Workbench"].GetComponent<CraftingTable>().items = recipes;
+			List<Item> workbench = new List<Item>();
+			foreach (string name in WorkbenchRecipes)
+				workbench.Add(ItemDatabase.Instance.GetItem(name));
+			recipes.RemoveAll(workbench.Contains);
+			Host.Prefabs["Prefabs/Items/Workbench"].GetComponent<CraftingTable>().items = workbench;
 		}
 
 		static void Defaults(object target)

@@ -56,16 +56,17 @@ namespace GameHostProgram
 		}
 
 		/// <summary>
-		/// A RegionMap placing the named map (StreamingAssets/Maps) on the surface 24 blocks in from a region edge; the
-		/// edge maps hold the start positions "reg-left" and "reg-right" the world map enters by.
+		/// A RegionMap placing the named map (StreamingAssets/Maps) on the surface 48 blocks in from a region edge; the
+		/// edge maps hold the start positions "reg-left" and "reg-right" the world map enters by. 48 blocks is inside the
+		/// entities' edge clamp (41 blocks) and the camera's (40), out of the edge chunk columns, which get no colliders.
 		/// </summary>
 		static object EdgeMap(SceneBuilder b, string mapName, string pivot)
 		{
 			System.Type type = b.Type("RegionMap");
 			object regionMap = System.Activator.CreateInstance(type);
 			SceneObject.SetMember(regionMap, "pivotX", pivot);
-			SceneObject.SetMember(regionMap, "minX", 24);
-			SceneObject.SetMember(regionMap, "maxX", 24);
+			SceneObject.SetMember(regionMap, "minX", 48);
+			SceneObject.SetMember(regionMap, "maxX", 48);
 			SceneObject.SetMember(regionMap, "type", "Surface");
 			SceneObject.SetMember(regionMap, "ignoreIntersection", true);
 			SceneObject.SetMember(regionMap, "mapNames", new object[] { mapName });
