@@ -57,6 +57,9 @@ namespace GameHostProgram
 			// The depth probes up the 2-unit body: feet, chest, mouth and just above the head.
 			player.Set("SwimController", "feetChecker", new Vector2(0f, 0.1f)).Set("SwimController", "chestChecker", new Vector2(0f, 1f))
 				.Set("SwimController", "headChecker", new Vector2(0f, 1.7f)).Set("SwimController", "aboveHeadChecker", new Vector2(0f, 2.2f));
+			// A bite or a sip takes effect part-way through its action.
+			player.Set("Hands", "eatDuration", 1.5f).Set("Hands", "eatActionTime", 0.6f)
+				.Set("Hands", "drinkDuration", 1.2f).Set("Hands", "drinkActionTime", 0.6f);
 			if (!b.DryRun)
 				player.Set("Entity", "entityData", Resources.Load("Database/Entities/Player", typeof(EntityManager.EntityData)));
 			Defaults(own, b);
