@@ -123,7 +123,7 @@ namespace GameHostProgram
 
 		/// <summary>RiseUtilsManager with its language panels, variables panel and colour picker. The used-languages panel comes
 		/// first: the options panel reads it when it starts.</summary>
-		public static SceneObject RiseUtils(SceneBuilder b, SceneObject canvas, bool variables)
+		public static SceneObject RiseUtils(SceneBuilder b, SceneObject canvas)
 		{
 			SceneObject manager = canvas.Child("RiseUtils", "RiseUtils.RiseUtilsManager");
 
@@ -149,9 +149,8 @@ namespace GameHostProgram
 			Button(canvas, "OptionsButton", "Options", options, "RiseUtils.OptionsPanel", "Toogle");
 
 			manager.Set("RiseUtils.RiseUtilsManager", "usedLanguagesPanel", used).Set("RiseUtils.RiseUtilsManager", "optionsPanel", options)
-				.Set("RiseUtils.RiseUtilsManager", "colorPicker", ColorPicker(canvas));
-			if (variables)
-				manager.Set("RiseUtils.RiseUtilsManager", "variablesPanel", VariablesPanel(b, canvas));
+				.Set("RiseUtils.RiseUtilsManager", "colorPicker", ColorPicker(canvas))
+				.Set("RiseUtils.RiseUtilsManager", "variablesPanel", VariablesPanel(b, canvas));
 			return manager;
 		}
 

@@ -14,8 +14,9 @@ namespace GameHostProgram
 		public static void Build(SceneBuilder b)
 		{
 			SceneObject canvas = EditorParts.Basics(b, "MapEditor");
+			canvas.Add("PointerOverCanvas").Set("PointerOverCanvas", "canvas", canvas);
 			SceneObject cam = b.Find("Main Camera");
-			cam.Add("OrthographicZoom", E + "EditorCamera").Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
+			cam.Add("OrthographicZoom", E + "EditorCamera", "Raycaster2D", "LightingSystem").Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
 			cam.Set("OrthographicZoom", "size", new Vector2(2f, 30f)).Set("OrthographicZoom", "wheelSensitivity", 1f)
 				.Set(E + "EditorCamera", "uiCanvas", canvas).Set(E + "EditorCamera", "offset", new Vector2(0f, 0f));
 			SceneObject overlay = cam.Child("OverlayCamera", "Camera");
@@ -57,7 +58,7 @@ namespace GameHostProgram
 			SceneObject backgroundPopup = Popup(bar, "Background", E + "BackgroundPopup", "initialBiome", "Grasslands", Enum("BiomeID", b));
 			SceneObject info = canvas.Child("Info", E + "Info");
 			info.Set(E + "Info", "text", EditorParts.Text(info, "Text")).Set(E + "Info", "zoom", cam);
-			SceneObject ambientWindow = canvas.Child("SelectAmbientWindow", "Image").Active(false);
+			SceneObject ambientWindow = AmbientWindow(b, canvas, manager);
 
 			SceneObject tools = Tools(b, canvas);
 			SceneObject tabs = Tabs(b, canvas);
@@ -78,6 +79,19 @@ namespace GameHostProgram
 			EditorParts.SelectItem(b, canvas, true);
 			manager.Set(M, "saveWindow", EditorParts.SaveWindow(b, canvas));
 			manager.Set(M, "confirmation", EditorParts.Confirmation(b, canvas));
+		}
+
+		/// <summary>The ambient background picker ("Selecionar Ambiente"): none, one button per ambient background, close.</summary>
+		static SceneObject AmbientWindow(SceneBuilder b, SceneObject canvas, SceneObject manager)
+		{
+			SceneObject window = canvas.Child("SelectAmbientWindow", "Image", "VerticalLayoutGroup").Active(false);
+			EditorParts.Text(window, "Title", "Ambient");
+			EditorParts.Button(window, "None", "None", manager, M, "RemoveAmbientBackground").Listen("Button", "onClick", window, null, "SetActive", false);
+			SceneObject cave = b.Template("CaveAmbient", "SpriteRenderer", "AmbientBackground").Set("AmbientBackground", "id", "Cave");
+			EditorParts.Button(window, "Cave", "Cave", manager, M, "SetAmbientBackground", cave.Get("AmbientBackground"))
+				.Listen("Button", "onClick", window, null, "SetActive", false);
+			EditorParts.Button(window, "Close", "Close", window, null, "SetActive", false);
+			return window;
 		}
 
 		/// <summary>The names of an enum of the game (for the popup options).</summary>

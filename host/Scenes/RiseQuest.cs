@@ -12,7 +12,7 @@ namespace GameHostProgram
 		{
 			SceneObject canvas = EditorParts.Basics(b, "RiseQuest");
 			SceneObject manager = b.Root("QuestManager", Q + "QuestManager");
-			EditorParts.RiseUtils(b, canvas, false);
+			EditorParts.RiseUtils(b, canvas);
 
 			// Categories
 			SceneObject categories = canvas.Child("CategoriesPanel", "Animator", Q + "CategoriesPanel");

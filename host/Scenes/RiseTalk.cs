@@ -13,7 +13,7 @@ namespace GameHostProgram
 		public static void Build(SceneBuilder b)
 		{
 			SceneObject canvas = EditorParts.Basics(b, "RiseTalk");
-			SceneObject riseUtils = EditorParts.RiseUtils(b, canvas, true);
+			SceneObject riseUtils = EditorParts.RiseUtils(b, canvas);
 			SceneObject manager = b.Root("DialogueManager", M);
 
 			// The grid: its own canvas with the transitions under the nodes; clicks on the empty grid go to GridEvents.
@@ -92,10 +92,7 @@ namespace GameHostProgram
 			if (actorSelector)
 			{
 				SceneObject actorName = EditorParts.Text(header, "ActorName");
-				// The host fills every reference a scene leaves empty; "no actor yet" is an inactive actor with an empty name.
-				SceneObject noActor = header.Child("NoActor", T + "Actor").Active(false);
-				noActor.Set(T + "Actor", "actorName", EditorParts.Input(noActor, "Name")).Set(T + "Actor", "colorButton", EditorParts.ColorButton(noActor, "Color"));
-				header.Set(drag, "actorName", actorName).Set(drag, "backgrounds", new object[] { header }).Set(drag, "actor", noActor);
+				header.Set(drag, "actorName", actorName).Set(drag, "backgrounds", new object[] { header });
 			}
 			SceneObject selection = node.Child("Selection", "Image");
 			SceneObject transition = EditorParts.Button(node, "AddTransition", "+", node, component, "AddTransition");

@@ -151,8 +151,7 @@ namespace RiseQuestEditor
         }
 
         /// <summary>
-        /// The first-stage dropdown is refreshed so it shows the new ID, but firstStageID still
-        /// holds the old ID string.
+        /// The first-stage dropdown is refreshed so it shows the new ID, and firstStageID follows it.
         /// </summary>
         public void StageIDChanged()
         {
@@ -416,6 +415,7 @@ namespace RiseQuestEditor
                     newStage.stageLabel.text = newStage.Stage.stageID;
                 }
 
+                firstStage.onValueChanged.RemoveAllListeners();
                 UpdateStagesDropdown();
                 // An unknown or empty firstStageID falls back to the first stage and is written
                 // back to the quest.
@@ -444,6 +444,7 @@ namespace RiseQuestEditor
                         OnStageChanged(quest);
                     }
                 }
+                firstStage.onValueChanged.AddListener(FirstStageChanged);
             }
 
             //Disable sreen if there is no quest selected
