@@ -124,6 +124,42 @@ namespace Game.Tests
 			Assert.Equal(3, condition.value1);
 		}
 
+		[Fact]
+		public void MapEditorTogglesTriggersAndLightAndDragsAMarkerWithTheMouse()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			MapEditor.MapEditorManager editor = MapEditor.MapEditorManager.Instance;
+			Run(host, "mouse move 400 300", "key down LeftControl", "key tap T", "key up LeftControl");
+			MapEditor.TriggerViewer trigger = Assert.Single(editor.triggers);
+			Vector3 start = trigger.transform.position;
+			Run(host, "mouse down", "frames 1", "mouse move 412 300", "frames 1", "mouse move 520 300", "frames 2", "mouse up", "frames 2");
+			Assert.True(trigger.transform.position.x > start.x + 1f, "dragged to " + trigger.transform.position);
+			Assert.False(Region.Instance.map.Saved);
+
+			// Hidden triggers are neither drawn nor caught by the mouse.
+			Run(host, "click TopBar/ToggleTrigger");
+			Assert.Equal(0, editor.overlayCamera.cullingMask & (1 << LayerMask.NameToLayer("Trigger")));
+			Vector3 moved = trigger.transform.position;
+			Run(host, "mouse down", "frames 1", "mouse move 532 300", "frames 1", "mouse move 640 300", "frames 2", "mouse up", "frames 2");
+			Assert.Equal(moved, trigger.transform.position);
+
+			Run(host, "click TopBar/ToggleLight");
+			Assert.False(Light2D.LightingSystem.Instance.renderObstacles);
+			Assert.True(editor.maxAmbientLight.enabled);
+			Run(host, "key tap L");
+			Assert.True(Light2D.LightingSystem.Instance.renderObstacles);
+			Assert.False(editor.maxAmbientLight.enabled);
+		}
+
+		[Fact]
+		public void MapEditorAmbientIsChosenFromItsWindowInTheContextMenu()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			Run(host, "key down LeftControl", "key tap Escape", "key up LeftControl", "click ContextButton(Clone)", "click SelectAmbientWindow/Cave");
+			Assert.Equal("Cave", MapEditor.MapEditorManager.Instance.currentAmbient.id);
+			Assert.DoesNotContain("SelectAmbientWindow", host.Screen());
+		}
+
 		// ---- Rules the jobs rest on ----
 
 		/// <summary>A dialogue whose player values are held here instead of by the game's player.</summary>
