@@ -82,12 +82,22 @@ namespace GameHostProgram
 		{
 			SceneObject bear = b.Prefab("Entities/Bear").Layer("NPC");
 			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController", "EntityDropper");
-			bear.Set("Entity", "faction", "Wildlife");
+			// A bear goes for the player it sees.
+			bear.Set("Entity", "faction", "Wildlife").Set("Entity", "aggressive", true);
 			SceneObject spine = Spine(bear, "SpineBridgeBear");
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)
 				.Set("BearAI", "canSwim", true);
 			spine.Set("SpineBridgeBear", "attackController", bear).Set("SpineBridgeBear", "ai", bear);
+			// The stand-up attacks need ground behind the bear: the cell half a unit back, below its feet.
+			bear.Set("BearAI", "standPosition", new Vector3(0.5f, -0.25f, 0f));
+			// The paw's reach in front of the body, on while an attack's events say so; one attack per key its AI presses.
+			SceneObject hit = MeleeHitBox(bear, "HitBox", 1.25f, 0.75f);
+			Assembly game = bear.Get("BearAI").GetType().Assembly;
+			bear.Set("MobAttackController", "attacks", new object[] {
+				MobAttack(game, "Normal Attack", "attack", 1f, 15, "Medium", 0.4f, 0.6f, hit),
+				MobAttack(game, "Stand Up Attack", "standup attack", 2.2f, 25, "Strong", 1.2f, 1.5f, hit),
+				MobAttack(game, "Stand Up Roar Attack", "standup roar attack", 4f, 30, "Strong", 2.6f, 2.9f, hit) });
 			HurtBox(bear, 4, 3);
 			Vision(bear, 8f);
 			return bear;
@@ -99,10 +109,9 @@ namespace GameHostProgram
 			Body(bison, 4, 3, "BisonAI", "GroundController", "AirController", "DamageController", "DeathController", "GrazingController", "EntityDropper");
 			bison.Set("Entity", "faction", "Wildlife");
 			SceneObject spine = Spine(bison, "SpineBridgeBison");
-			SceneObject hit = bison.Child("HitBox", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger");
-			hit.Set("HitBox", "entity", bison).Set("Rigidbody2D", "simulated", false).Set("BoxCollider2D", "isTrigger", true)
-				.Set("BoxCollider2D", "size", new Vector2(1f, 1f)).At(1f, 0.75f);
-			bison.Set("BisonAI", "hitbox", hit).Set("BisonAI", "damageController", bison)
+			// The horns' reach, on through a charge.
+			SceneObject hit = MeleeHitBox(bison, "HitBox", 1f, 0.75f);
+			bison.Set("BisonAI", "hitbox", hit).Set("BisonAI", "damage", 20).Set("BisonAI", "hitPower", "Strong").Set("BisonAI", "damageController", bison)
 				.Set("DamageController", "ai", bison).Set("DeathController", "spineBridge", spine);
 			HurtBox(bison, 4, 3);
 			Vision(bison, 8f);
@@ -132,9 +141,7 @@ namespace GameHostProgram
 			SceneObject hurt = HurtBox(root, 2, 4);
 
 			// The swing's reach: a trigger in front of the body, on while an attack's events say so.
-			SceneObject melee = root.Child("MeleeHitBox", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger").At(0.75f, 1f);
-			melee.Set("HitBox", "entity", root).Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
-				.Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 1f));
+			SceneObject melee = MeleeHitBox(root, "MeleeHitBox", 0.75f, 1f);
 			root.Set("Hands", "hitboxes", new object[] { melee });
 			Assembly game = root.Get("Hands").GetType().Assembly;
 			foreach (string weapon in new[] { "sword", "hammer", "spear", "greatSword", "greatHammer" })
@@ -207,9 +214,34 @@ namespace GameHostProgram
 			return info;
 		}
 
-		static object Event(Assembly game, float time, string type, SceneObject hitbox)
+		/// <summary>A MobAttack: its key name, animation, length, damage and the span its hit box is on.</summary>
+		static object MobAttack(Assembly game, string name, string animation, float time, int damage, string power, float on, float off, SceneObject hitbox)
 		{
-			object e = System.Activator.CreateInstance(game.GetType("ActionEvent"));
+			object attack = System.Activator.CreateInstance(game.GetType("EntityManager.MobAttack"));
+			SceneObject.SetMember(attack, "name", name);
+			SceneObject.SetMember(attack, "animationName", animation);
+			SceneObject.SetMember(attack, "time", time);
+			SceneObject.SetMember(attack, "maxDamage", damage);
+			SceneObject.SetMember(attack, "hitpower", power);
+			SceneObject.SetMember(attack, "actionEvents", new object[] {
+				Event(game, on, "ActivateHitbox", hitbox, "MobActionEvent"), Event(game, off, "DeactivateHitbox", hitbox, "MobActionEvent") });
+			return attack;
+		}
+
+		/// <summary>
+		/// A hit box of a unit square at (x, y) in front of the body: a kinematic trigger body, off (not simulated) until
+		/// an attack switches it on.
+		/// </summary>
+		static SceneObject MeleeHitBox(SceneObject root, string name, float x, float y)
+		{
+			SceneObject hit = root.Child(name, "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger").At(x, y);
+			return hit.Set("HitBox", "entity", root).Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
+				.Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 1f));
+		}
+
+		static object Event(Assembly game, float time, string type, SceneObject hitbox, string eventType = "ActionEvent")
+		{
+			object e = System.Activator.CreateInstance(game.GetType(eventType));
 			SceneObject.SetMember(e, "time", time);
 			SceneObject.SetMember(e, "type", type);
 			SceneObject.SetMember(e, "hitbox", hitbox);

@@ -92,6 +92,36 @@ namespace Game.Tests
 			Assert.InRange(dropped, 2, 4);
 		}
 
+		/// <summary>
+		/// Leaves admin mode (which keeps the player's health), then runs half seconds until the player has lost health,
+		/// for at most the given seconds.
+		/// </summary>
+		static bool PlayerHurtWithin(GameHost host, float seconds)
+		{
+			Command(host, "/admin off");
+			for (float t = 0; t < seconds && Player.EntityInfo.CurrentHp == Player.EntityInfo.MaxHp; t += 0.5f)
+				host.Seconds(0.5f);
+			return Player.EntityInfo.CurrentHp < Player.EntityInfo.MaxHp;
+		}
+
+		[Fact]
+		public void SpawnedBearAttacksThePlayer()
+		{
+			GameHost host = Play();
+			Spawn(host, "Bear", Player.transform.position + new Vector3(3f, 0.5f, 0f));
+			Assert.True(PlayerHurtWithin(host, 15), "the bear never hurt the player");
+		}
+
+		[Fact]
+		public void BisonHitByThePlayerChargesAndHurtsIt()
+		{
+			GameHost host = Play();
+			Entity bison = Spawn(host, "Bison", Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			Swing(host, 5);
+			Assert.True(bison.EntityInfo.CurrentHp < bison.EntityInfo.MaxHp);
+			Assert.True(PlayerHurtWithin(host, 15), "the bison never hurt the player");
+		}
+
 		[Fact]
 		public void EntityPlacedInAMapIsSavedAndLoadsBackWithItsState()
 		{
