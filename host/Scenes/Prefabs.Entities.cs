@@ -26,6 +26,7 @@ namespace GameHostProgram
 				Human(prefabs);
 				Bear(prefabs);
 				Bison(prefabs);
+				Arrow(prefabs);
 				Defaults(prefabs, b);
 			}
 			if (b.DryRun) return;
@@ -35,6 +36,28 @@ namespace GameHostProgram
 				if (data.prefab == null && Host.Prefabs.TryGetValue("Entities/" + data.entityName, out prefab))
 					data.prefab = prefab.GetComponent<EntityManager.Entity>();
 			}
+			// The arrows a bow shoots: the ammo's prefab, which names the ammo back.
+			Ammo arrow = Resources.Load<Ammo>("Database/Items/Arrow");
+			if (arrow != null)
+			{
+				arrow.prefab = Host.Prefabs["Prefabs/Arrow"];
+				arrow.prefab.GetComponent<Arrow>().ammo = arrow;
+			}
+		}
+
+		/// <summary>
+		/// The arrow the hands nock (Prefabs/Arrow): its hit box is the body the shot flies with, a small solid box that
+		/// sticks in the terrain; off until fired. The grip point is its tail.
+		/// </summary>
+		static void Arrow(SceneBuilder b)
+		{
+			SceneObject arrow = b.Prefab("Prefabs/Arrow", "Arrow", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger");
+			arrow.Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
+				.Set("BoxCollider2D", "size", new Vector2(0.6f, 0.1f)).Set("HitBox", "deactivateOnHit", true)
+				.Set("Arrow", "hitBox", arrow).Set("Arrow", "speed", 20f).Set("Arrow", "hitPower", "Weak").Set("Arrow", "maxTime", 10f)
+				.Set("Arrow", "attachOnHit", true).Set("Arrow", "movementType", "Gravity")
+				.Set("Arrow", "arrowSprite", arrow.Child("Sprite", "SpriteRenderer")).Set("Arrow", "trail", arrow.Child("Trail", "TrailRenderer"))
+				.Set("Arrow", "handPosition", arrow.Child("HandPosition").At(-0.3f, 0f).Transform);
 		}
 
 		/// <summary>
@@ -128,7 +151,7 @@ namespace GameHostProgram
 				"DeathController", "Hands", "BackStepController", "FallImpact", "BedController", "SitController", "DialogueController");
 			SceneObject spine = Spine(root, bridge, "SpineCharacter");
 			root.Set("Hands", "skeletonAnim", spine).Set("Hands", "spineCharacter", spine)
-				.Set("Hands", "arrowHold", spine.Child("ArrowHold", "BoneFollowerPlus"))
+				.Set("Hands", "arrowHold", spine.Child("ArrowHold", "BoneFollowerPlus").At(0.4f, 1.2f))
 				.Set("DeathController", "spineBridge", spine).Set("BedController", "spineBridge", spine)
 				.Set("SitController", "spineBridge", spine)
 				.Set("DialogueController", "nameLabel", root.Child("NameLabel", "TextMeshPro").At(0f, 2.3f));

@@ -123,6 +123,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BowShootsAnArrowThatHitsABear()
+		{
+			GameHost host = Play();
+			Entity bear = Spawn(host, "Bear", Player.transform.position + new Vector3(4f, 0.5f, 0f));
+			Command(host, "/addallweapons");
+			// The arrows go from the hotbar into the bow's secondary slot; its number key takes the bow.
+			Inventory inventory = MenuManager.Instance.inventory;
+			int arrows = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Arrow");
+			int bow = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Bow");
+			Run(host, "click " + GameHost.Path(inventory.hotbarSlots[arrows].gameObject), "click " + GameHost.Path(inventory.secondaryHotbarSlots[bow].gameObject),
+				"key tap Alpha" + (bow + 1), "wait 0.5", "mouse down 0", "wait 0.5", "mouse up 0", "wait 0.5");
+			Assert.Equal(299, inventory.secondaryHotbarSlots[bow].ItemStack.Quantity);
+			Arrow arrow = UnityEngine.Object.FindObjectsOfType<Arrow>().Single();
+			Assert.True(arrow.Fired);
+			Assert.True(bear.EntityInfo.CurrentHp < bear.EntityInfo.MaxHp, "the arrow missed");
+			// It sticks in the bear.
+			Assert.Same(bear.transform, arrow.transform.parent.parent);
+		}
+
+		[Fact]
 		public void EntityPlacedInAMapIsSavedAndLoadsBackWithItsState()
 		{
 			GameHost host = Play();
