@@ -92,6 +92,56 @@ namespace Game.Tests
 			Assert.InRange(dropped, 2, 4);
 		}
 
+		/// <summary>
+		/// Leaves admin mode (which keeps the player's health), then runs half seconds until the player has lost health,
+		/// for at most the given seconds.
+		/// </summary>
+		static bool PlayerHurtWithin(GameHost host, float seconds)
+		{
+			Command(host, "/admin off");
+			for (float t = 0; t < seconds && Player.EntityInfo.CurrentHp == Player.EntityInfo.MaxHp; t += 0.5f)
+				host.Seconds(0.5f);
+			return Player.EntityInfo.CurrentHp < Player.EntityInfo.MaxHp;
+		}
+
+		[Fact]
+		public void SpawnedBearAttacksThePlayer()
+		{
+			GameHost host = Play();
+			Spawn(host, "Bear", Player.transform.position + new Vector3(3f, 0.5f, 0f));
+			Assert.True(PlayerHurtWithin(host, 15), "the bear never hurt the player");
+		}
+
+		[Fact]
+		public void BisonHitByThePlayerChargesAndHurtsIt()
+		{
+			GameHost host = Play();
+			Entity bison = Spawn(host, "Bison", Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			Swing(host, 5);
+			Assert.True(bison.EntityInfo.CurrentHp < bison.EntityInfo.MaxHp);
+			Assert.True(PlayerHurtWithin(host, 15), "the bison never hurt the player");
+		}
+
+		[Fact]
+		public void BowShootsAnArrowThatHitsABear()
+		{
+			GameHost host = Play();
+			Entity bear = Spawn(host, "Bear", Player.transform.position + new Vector3(4f, 0.5f, 0f));
+			Command(host, "/addallweapons");
+			// The arrows go from the hotbar into the bow's secondary slot; its number key takes the bow.
+			Inventory inventory = MenuManager.Instance.inventory;
+			int arrows = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Arrow");
+			int bow = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Bow");
+			Run(host, "click " + GameHost.Path(inventory.hotbarSlots[arrows].gameObject), "click " + GameHost.Path(inventory.secondaryHotbarSlots[bow].gameObject),
+				"key tap Alpha" + (bow + 1), "wait 0.5", "mouse down 0", "wait 0.5", "mouse up 0", "wait 0.5");
+			Assert.Equal(299, inventory.secondaryHotbarSlots[bow].ItemStack.Quantity);
+			Arrow arrow = UnityEngine.Object.FindObjectsOfType<Arrow>().Single();
+			Assert.True(arrow.Fired);
+			Assert.True(bear.EntityInfo.CurrentHp < bear.EntityInfo.MaxHp, "the arrow missed");
+			// It sticks in the bear.
+			Assert.Same(bear.transform, arrow.transform.parent.parent);
+		}
+
 		[Fact]
 		public void EntityPlacedInAMapIsSavedAndLoadsBackWithItsState()
 		{
