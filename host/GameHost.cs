@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -104,15 +105,20 @@ namespace GameHostProgram
   mouse move X Y           move the mouse (screen pixels, origin bottom-left)
   mouse down|up|click [B]  press/release/click mouse button B (0 left, 1 right, 2 middle)
   scroll DY                turn the mouse wheel by DY notches for one frame
-  click OBJECT             click a UI object by name or path (pointer down/up/click handlers fire)
+  click OBJECT [B]         click a UI object with mouse button B (default 0 left, 1 right, 2 middle):
+                           its pointer down/up/click handlers fire
+  set OBJECT VALUE         move a slider to VALUE as a drag does, or pick a dropdown's option by its text or
+                           index (value changes, onValueChanged fires)
   type OBJECT TEXT         type TEXT into an input field (its text is set; end-edit and submit fire)
   text TEXT                type TEXT as keyboard input (Input.inputString) for one frame
-  screen [OBJECT]          print the active objects (under OBJECT) with their texts
+  screen [OBJECT]          print the active objects (under OBJECT) with their texts; objects sharing a name
+                           are numbered Name#N
   texts                    print the texts on screen with the path of their objects
   scenes                   list the scenes: built or not, and the classes not in the build
   scene                    print the active scene's name
-  quit                     leave
-Names with spaces go in double quotes.";
+  quit                     leave as Application.Quit does (OnApplicationQuit, PlayerPrefs written)
+OBJECT is a name, a path (Canvas/Options/Music) or, when no object has that name, the text an object shows;
+Name#N picks the Nth object of that name (or text). Names with spaces go in double quotes.";
 
 		/// <summary>Runs one command line and returns what it prints.</summary>
 		public string Execute(string commandLine)
@@ -149,14 +155,17 @@ Names with spaces go in double quotes.";
 							return "mouse move X Y | mouse down|up|click [B]";
 						}
 					case "scroll": Host.ScrollDelta = new Vector2(0f, F(a[1])); Frames(1); return "";
-					case "click": return Click(a[1]);
+					case "click": return Click(a[1], a.Count > 2 ? int.Parse(a[2]) : 0);
 					case "type": return TypeInto(a[1], string.Join(" ", a.Skip(2)));
+					case "set": return SetValue(a[1], string.Join(" ", a.Skip(2)));
 					case "text": Host.TypeText(string.Join(" ", a.Skip(1))); Frames(1); return "";
 					case "screen": return Screen(a.Count > 1 ? a[1] : null);
 					case "texts": return Texts();
 					case "scenes": return Scenes();
 					case "scene": return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
-					case "quit": case "exit": quit = true; return "";
+					case "quit": case "exit":
+						Application.Quit();
+						return Quit ? "" : "The game cancelled the quit (Application.wantsToQuit)";
 				}
 				return "Unknown command '" + a[0] + "' (help lists them)";
 			}
@@ -190,17 +199,27 @@ Names with spaces go in double quotes.";
 			return r;
 		}
 
-		/// <summary>An object by path ("Canvas/Menu/Play") or name: active ones first, then inactive.</summary>
-		public static GameObject FindObject(string nameOrPath)
+		/// <summary>An object by path ("Canvas/Menu/Play"), name or, when none has that name, its text; "#N" at the end picks the
+		/// Nth of several matches (as screen numbers them). Active ones first, then inactive.</summary>
+		public static GameObject FindObject(string spec)
 		{
-			GameObject found = null;
-			foreach (GameObject go in Host.FindObjects(typeof(GameObject), true).Cast<GameObject>())
+			List<GameObject> found = Matches(spec);
+			Match m = Regex.Match(spec, "^(.+)#([0-9]+)$");
+			if (found.Count == 0 && m.Success)
 			{
-				if (go.name != nameOrPath && Path(go) != nameOrPath && !Path(go).EndsWith("/" + nameOrPath)) continue;
-				if (go.activeInHierarchy) return go;
-				if (found == null) found = go;
+				int n = int.Parse(m.Groups[2].Value);
+				found = Matches(m.Groups[1].Value);
+				return n >= 1 && n <= found.Count ? found[n - 1] : null;
 			}
-			return found;
+			return found.FirstOrDefault();
+		}
+
+		static List<GameObject> Matches(string nameOrPath)
+		{
+			List<GameObject> all = Host.FindObjects(typeof(GameObject), true).Cast<GameObject>().ToList();
+			List<GameObject> found = all.FindAll(go => go.name == nameOrPath || Path(go) == nameOrPath || Path(go).EndsWith("/" + nameOrPath));
+			if (found.Count == 0) found = all.FindAll(go => TextsOf(go).Contains(nameOrPath));
+			return found.Where(go => go.activeInHierarchy).Concat(found.Where(go => !go.activeInHierarchy)).ToList();
 		}
 
 		public static string Path(GameObject go)
@@ -212,8 +231,9 @@ Names with spaces go in double quotes.";
 
 		static readonly string[] PointerSteps = { "IPointerDownHandler:OnPointerDown", "IPointerUpHandler:OnPointerUp", "IPointerClickHandler:OnPointerClick" };
 
-		/// <summary>Clicks a UI object as the event system does: pointer down, up and click go to the nearest handler up its hierarchy.</summary>
-		public string Click(string target)
+		/// <summary>Clicks a UI object with a mouse button (0 left, 1 right, 2 middle) as the event system does: pointer down,
+		/// up and click go to the nearest handler up its hierarchy.</summary>
+		public string Click(string target, int button = 0)
 		{
 			GameObject go = FindObject(target);
 			if (go == null) return "No object '" + target + "'";
@@ -229,13 +249,14 @@ Names with spaces go in double quotes.";
 				Host.MousePosition = (c[0] + c[2]) * 0.5f;
 			}
 			object data = NewEventData("PointerEventData", go);
+			TrySet(data, "button", button);
 			bool any = false;
 			foreach (string step in PointerSteps)
 			{
 				string[] p = step.Split(':');
 				any |= Fire(go, p[0], p[1], data);
 			}
-			if (!any) any = Fire(go, "ISubmitHandler", "OnSubmit", NewEventData("BaseEventData", go));
+			if (!any && button == 0) any = Fire(go, "ISubmitHandler", "OnSubmit", NewEventData("BaseEventData", go));
 			Frames(1);
 			return any ? "" : "'" + target + "' has no click handler";
 		}
@@ -317,6 +338,30 @@ Names with spaces go in double quotes.";
 			return "";
 		}
 
+		/// <summary>Moves a slider as a drag does, or picks a dropdown's option by text or index: its value changes and onValueChanged fires.</summary>
+		public string SetValue(string target, string value)
+		{
+			GameObject go = FindObject(target);
+			if (go == null) return "No object '" + target + "'";
+			UnityEngine.UI.Slider slider = go.GetComponent<UnityEngine.UI.Slider>();
+			TMPro.TMP_Dropdown dropdown = go.GetComponent<TMPro.TMP_Dropdown>();
+			UnityEngine.UI.Selectable control = (UnityEngine.UI.Selectable)slider ?? dropdown;
+			if (control == null) return "'" + target + "' has no slider or dropdown";
+			if (!go.activeInHierarchy || !control.IsInteractable()) return "'" + target + "' is not active or not interactable";
+			int index = dropdown == null ? -1 : dropdown.options.FindIndex(o => o.text == value);
+			if (dropdown != null && (index < 0 && !int.TryParse(value, out index) || index < 0 || index >= dropdown.options.Count))
+				return "'" + target + "' has no option '" + value + "'";
+			float number = slider != null ? F(value) : 0f;
+			try
+			{
+				if (slider != null) slider.value = number;
+				else dropdown.value = index;
+			}
+			catch (Exception e) { Debug.LogException(e); }
+			Frames(1);
+			return "";
+		}
+
 		static void Call(object target, Type itf, string method, object arg)
 		{
 			MethodInfo m = itf != null ? itf.GetMethod(method) : target.GetType().GetMethod(method, new[] { arg.GetType() });
@@ -362,17 +407,23 @@ Names with spaces go in double quotes.";
 				if (go == null) return "No object '" + root + "'";
 				roots = new[] { go };
 			}
-			foreach (GameObject go in roots) Print(sb, go, 0);
+			// Active objects sharing a name get "#N", their place among the matches of that name.
+			Dictionary<GameObject, int> numbers = new Dictionary<GameObject, int>();
+			foreach (IGrouping<string, GameObject> g in Host.FindObjects(typeof(GameObject), false).Cast<GameObject>().GroupBy(go => go.name))
+				if (g.Count() > 1) { int n = 0; foreach (GameObject go in g) numbers[go] = ++n; }
+			foreach (GameObject go in roots) Print(sb, go, 0, numbers);
 			return sb.ToString().TrimEnd();
 		}
 
-		static void Print(StringBuilder sb, GameObject go, int depth)
+		static void Print(StringBuilder sb, GameObject go, int depth, Dictionary<GameObject, int> numbers)
 		{
 			if (!go.activeInHierarchy) return;
 			sb.Append(' ', depth * 2).Append(go.name);
+			int number;
+			if (numbers.TryGetValue(go, out number)) sb.Append('#').Append(number);
 			foreach (string t in TextsOf(go)) sb.Append("  \"").Append(t.Replace("\n", "\\n")).Append('"');
 			sb.AppendLine();
-			foreach (Transform c in go.transform) Print(sb, c.gameObject, depth + 1);
+			foreach (Transform c in go.transform) Print(sb, c.gameObject, depth + 1, numbers);
 		}
 
 		/// <summary>Every text on screen with its object's path.</summary>

@@ -25,10 +25,11 @@ namespace GameHostProgram
 			return parent.Child(name, "TextMeshProUGUI");
 		}
 
-		/// <summary>The scene's AudioManager with the sound settings asset; music is a Music child set on musicField.</summary>
+		/// <summary>The scene's AudioManager with the sound settings asset and the mixer; music is a Music child set on musicField.</summary>
 		public static SceneObject AudioManager(SceneBuilder b, string musicField)
 		{
 			SceneObject audio = b.Root("AudioManager", "AudioManager");
+			audio.Set("AudioManager", "audioMixer", new UnityEngine.Audio.AudioMixer { name = "AudioMixer" });
 			object audioSettings = UnityEngine.Resources.Load("AudioSettings", b.Type("AudioSettings"));
 			if (audioSettings != null)
 			{
@@ -99,9 +100,11 @@ namespace GameHostProgram
 			TextPopup(options, "Resolution", "ui.Resolution", popupOption, false);
 			TextPopup(options, "Textures", "ui.Textures", popupOption, true);
 			TextPopup(options, "Language", "ui.Language", popupOption, false);
-			AudioSlider(options, "Music", "ui.Music", "MusicVolume");
-			AudioSlider(options, "Effects", "ui.Effects", "SFXVolume");
-			AudioSlider(options, "Ambient", "ui.Ambient", "AmbientVolume");
+			// The sliders set the scene's one mixer (the AudioManager's).
+			object mixer = SceneObject.GetMember(b.Find("AudioManager").Get("AudioManager"), "audioMixer");
+			AudioSlider(options, "Music", "ui.Music", "MusicVolume", mixer);
+			AudioSlider(options, "Effects", "ui.Effects", "SFXVolume", mixer);
+			AudioSlider(options, "Ambient", "ui.Ambient", "AmbientVolume", mixer);
 			Button(options, "Default", "ui.Default", defaultsTarget, defaultsComponent, "SetDefaults");
 			return options;
 		}
@@ -131,11 +134,13 @@ namespace GameHostProgram
 			return item;
 		}
 
-		static SceneObject AudioSlider(SceneObject options, string name, string langCode, string mixerParameter)
+		/// <summary>A volume slider: its value is the mixer parameter's volume in decibels, -80 (silent) to 0 (full, the default).</summary>
+		static SceneObject AudioSlider(SceneObject options, string name, string langCode, string mixerParameter, object mixer)
 		{
 			SceneObject slider = options.Child(name, "Slider", "AudioSlider");
 			Label(slider, "Label", langCode);
-			slider.Set("AudioSlider", "slider", slider).Set("AudioSlider", "mixerGroup", mixerParameter);
+			slider.Set("Slider", "m_MinValue", -80f).Set("Slider", "m_MaxValue", 0f);
+			slider.Set("AudioSlider", "slider", slider).Set("AudioSlider", "mixerGroup", mixerParameter).Set("AudioSlider", "audioMixer", mixer);
 			slider.Listen("Slider", "onValueChanged", slider, "AudioSlider", "ChangeValue");
 			return slider;
 		}
@@ -178,6 +183,8 @@ namespace GameHostProgram
 			SceneObject manager = b.Root("MainMenuManager", "MainMenuManager");
 			// A new character starts on the world map, at the left of the first region.
 			manager.Set("MainMenuManager", "initialRegion", "WorldMap").Set("MainMenuManager", "startID", "#Grasslands@left");
+			// The multiplayer save list is not used.
+			manager.Set("MainMenuManager", "multiplayerSaveList", null);
 
 			SceneObject canvas = b.Root("Canvas", "Canvas", "CanvasScaler", "GraphicRaycaster");
 			SceneObject title = canvas.Child("Title", "Title", "Animator");
@@ -208,8 +215,9 @@ namespace GameHostProgram
 
 			// Character creation
 			SceneObject charCreation = canvas.Child("CharCreation", "CharCreation", "Animator");
-			SceneObject male = Preview(charCreation, "Male", "Male");
-			SceneObject female = Preview(charCreation, "Female", "Female");
+			// The previews set themselves up (the save rows' previews are set up by their row).
+			SceneObject male = Preview(charCreation, "Male", "Male").Set("SpineCharacter", "autoInit", true);
+			SceneObject female = Preview(charCreation, "Female", "Female").Set("SpineCharacter", "autoInit", true);
 			SceneObject genderSelect = charCreation.Child("GenderSelect", "GenderSelect");
 			SceneObject background = genderSelect.Child("Background", "Image");
 			SceneObject maleButton = genderSelect.Child("Male", "Image", "Button");

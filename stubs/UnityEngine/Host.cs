@@ -614,6 +614,7 @@ namespace UnityEngine
 			Action a; while (MainThread.TryDequeue(out a)) { }
 			Time.s_Time = Time.s_DeltaTime = Time.s_FixedTime = Time.s_LevelLoadTime = 0f;
 			Time.s_FrameCount = 0; Time.timeScale = 1f;
+			Screen.Load();
 		}
 	}
 

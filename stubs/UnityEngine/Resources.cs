@@ -99,12 +99,34 @@ namespace UnityEngine
 			JToken n = body["name"];
 			body.Remove("name");
 			using (JsonReader r = body.CreateReader()) serializer.Populate(r, so);
+			FillLists(so, 0);
 			if (n != null) so.name = (string)n;
 			ISerializationCallbackReceiver cb = so as ISerializationCallbackReceiver;
 			if (cb != null) cb.OnAfterDeserialize();
 			Host.CallMethod(so, "Awake", null, false);
 			Host.CallMethod(so, "OnEnable", null, false);
 			return so;
+		}
+
+		// As the engine's serializer does, a list or array the file leaves out is empty, in nested serializable classes too.
+		static void FillLists(object o, int depth)
+		{
+			if (depth > 7) return;
+			foreach (FieldInfo f in UnityFields.Fields(o.GetType()))
+			{
+				Type t = f.FieldType;
+				object v = f.GetValue(o);
+				if (v == null)
+				{
+					if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+					else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(t));
+					continue;
+				}
+				if (typeof(Object).IsAssignableFrom(t) || t.IsPrimitive || t.IsEnum || v is string) continue;
+				if (v is System.Collections.IList)
+					foreach (object e in (System.Collections.IList)v) { if (e != null && !(e is Object) && !e.GetType().IsPrimitive && !(e is string)) FillLists(e, depth + 1); }
+				else if (!t.IsValueType) FillLists(v, depth + 1);
+			}
 		}
 
 		static JsonSerializer s_Serializer;
@@ -124,9 +146,11 @@ namespace UnityEngine
 		// The engine's serialized fields: public or [SerializeField], not static/readonly/[NonSerialized]; no properties.
 		sealed class UnityFields : DefaultContractResolver
 		{
-			protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+			protected override List<MemberInfo> GetSerializableMembers(Type objectType) { return new List<MemberInfo>(Fields(objectType)); }
+
+			internal static List<FieldInfo> Fields(Type objectType)
 			{
-				List<MemberInfo> list = new List<MemberInfo>();
+				List<FieldInfo> list = new List<FieldInfo>();
 				bool stub = objectType.Assembly == typeof(Object).Assembly;
 				for (Type t = objectType; t != null && t != typeof(object) && t != typeof(Object) && t != typeof(ScriptableObject); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

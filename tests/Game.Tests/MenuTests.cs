@@ -181,7 +181,8 @@ namespace Game.Tests
 			host.Seconds(1);
 
 			// The row reads the save's header: name and the preview of the right gender (only males have facial hair fields).
-			GameObject row = Row(save);
+			// Rows are clones of one template: the click finds this one by the name it shows.
+			GameObject row = GameObject.FindObjectsOfType<SaveViewer>().Single(v => v.saveName == save).gameObject;
 			Assert.Equal(save, row.GetComponent<SaveViewer>().charName.text);
 			Assert.Equal(female, row.transform.Find("Female").gameObject.activeSelf);
 			Assert.Equal("", host.Click(save));
@@ -227,6 +228,38 @@ namespace Game.Tests
 			Assert.Equal(2, PlayerPrefs.GetInt("ui.TextureQuality"));
 			Restart(host, "Menu");
 			Assert.Contains("\"Low\"", host.Screen("Textures/Field"));
+		}
+
+		[Fact]
+		public void VolumeSliderSetsTheScenesMixer()
+		{
+			var host = StartMenu();
+			host.Click("MainMenu/Options");
+			host.Seconds(0.5f);
+			Assert.Equal("", host.Execute("set Options/Music -20"));
+
+			float volume;
+			Assert.True(AudioManager.Instance.audioMixer.GetFloat("MusicVolume", out volume));
+			Assert.Equal(-20f, volume);
+			Assert.Equal(-20f, PlayerPrefs.GetFloat("MusicVolume"));
+		}
+
+		[Fact]
+		public void LookButtonsChangeThePreview()
+		{
+			var host = StartMenu();
+			host.Click("Play");
+			host.Click("NewSave");
+			host.Seconds(0.5f);
+			SpineCharacter male = MainMenuManager.Instance.charCreation.maleChar;
+			Spine.Skin skin = male.GetComponent<Spine.Unity.SkeletonGraphic>().Skeleton.Skin;
+			foreach (string part in new[] { "Face", "Hair", "HairColor", "FacialHair", "FacialHairColor", "SkinColor" })
+				Assert.Equal("", host.Click(part + "/Next"));
+
+			Assert.Equal(new object[] { 1, 1, SpineCharacter.HairColor.Brown, 1, SpineCharacter.HairColor.Brown, SpineCharacter.SkinColor.Brown },
+				new object[] { male.selectedFace, male.selectedHair, male.selectedHairColor, male.selectedFacialHair, male.selectedFacialHairColor, male.selectedSkinColor });
+			Assert.NotSame(skin, male.GetComponent<Spine.Unity.SkeletonGraphic>().Skeleton.Skin);
+			Assert.Empty(Host.Errors);
 		}
 
 		[Fact]
