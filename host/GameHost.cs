@@ -18,7 +18,6 @@ namespace GameHostProgram
 		public float FrameTime = 1f / 60f;
 		readonly Dictionary<string, MethodInfo> scenes = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, SceneBuilder> built = new Dictionary<string, SceneBuilder>(StringComparer.OrdinalIgnoreCase);
-		bool quit;
 
 		public GameHost(Assembly game = null)
 		{
@@ -31,13 +30,12 @@ namespace GameHostProgram
 		/// <summary>The scene definitions found in host/Scenes.</summary>
 		public IEnumerable<string> SceneNames { get { return scenes.Keys.OrderBy(n => n); } }
 		/// <summary>True after "quit" or Application.Quit.</summary>
-		public bool Quit { get { return quit || Host.QuitRequested; } }
+		public bool Quit { get { return Host.QuitRequested; } }
 
 		/// <summary>Resets the engine and loads the scene (default "Start", the one holding TestShader). No frame runs yet.</summary>
 		public string Start(string scene = null)
 		{
 			Host.Reset();
-			quit = false;
 			built.Clear();
 			Host.SceneNames.Clear();
 			Host.SceneNames.Add("Start");
