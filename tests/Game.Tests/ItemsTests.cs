@@ -37,6 +37,19 @@ namespace Game.Tests
 			return slot.ItemStack == null ? "" : slot.ItemStack.Item.itemName + " " + slot.ItemStack.Quantity;
 		}
 
+		/// <summary>Moves the mouse onto the centre of a map cell (the camera has settled on the player).</summary>
+		static void Aim(GameHost host, int x, int y)
+		{
+			Vector3 s = Camera.main.WorldToScreenPoint(new Vector3(P(x, y).x * 0.5f + 0.25f, P(x, y).y * 0.5f + 0.25f, 0f));
+			Run(host, "mouse move " + (int)s.x + " " + (int)s.y);
+		}
+
+		/// <summary>The recipes the open craft window lists, by item name.</summary>
+		static Recipe[] Recipes()
+		{
+			return UnityEngine.Object.FindObjectsOfType<CraftSlot>().Where(s => s.Recipe != null).Select(s => s.Recipe).ToArray();
+		}
+
 		// ---- Jobs ----
 
 		[Fact]
@@ -109,6 +122,128 @@ namespace Game.Tests
 			Chest loaded = Region.Instance.map.GetItem(P(3, 1)).GetComponent<Chest>();
 			Assert.NotSame(chest, loaded);
 			Assert.Equal(new[] { "Wood 5", "Stone 3" }, loaded.slots.Where(s => s != null && s.item != null).Select(s => s.item.itemName + " " + s.quantity).ToArray());
+		}
+
+		[Fact]
+		public void PickupLogsAndTheTechnologyMessageNameItemsInEnglishAndInPortugueseAfterTheLanguageChange()
+		{
+			GameHost host = Play();
+			Command(host, "/admin on");
+			Command(host, "/additem CookedMeat 2");
+			Command(host, "/addtechnology Agriculture");
+			Run(host, "wait 0.2");
+			Assert.Contains("\"Cooked meat (2)\"", host.Screen("PickupLogs"));
+			Assert.Contains("TechnologyMessage(Clone)/Text: \"Agriculture", host.Texts());
+
+			// The pause menu's options choose Portuguese; it is used from the next start.
+			Run(host, "key tap Escape", "click Quit/Options", "click Language/Field");
+			GameHost.FindObject("Language/Options/Container").GetComponentsInChildren<PopupOption>().Single(o => o.text.text == "Português-Brasil").name = "pt";
+			Run(host, "click Language/Options/Container/pt", "key tap Escape", "key tap Escape", "click Quit/ExitToMap", "wait 1");
+			string save = PlayerPrefs.GetString("saveName");
+			host.Start("Menu");
+			Run(host, "wait 1", "click Play", "wait 1");
+			UnityEngine.Object.FindObjectsOfType<SaveViewer>().Single(v => v.saveName == save).name = "TheSave";
+			Run(host, "click TheSave", "wait 1");
+			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			host.Seconds(2);
+			Command(host, "/admin on");
+			Command(host, "/additem CookedMeat 2");
+			Run(host, "wait 0.2");
+			Assert.Contains("\"Carne cozida (2)\"", host.Screen("PickupLogs"));
+		}
+
+		[Fact]
+		public void PlayerEatsCookedMeatAndDrinksWaterFromTheHotbar()
+		{
+			GameHost host = Play();
+			Command(host, "/admin on");
+			Command(host, "/setfood 10");
+			Command(host, "/setwater 10");
+			Command(host, "/additem CookedMeat 2");
+			Command(host, "/additem WaterSkin");
+			EntityManager.EntityInfo info = GameManager.Instance.player.entityInfo;
+			Aim(host, 2, 2);
+			Run(host, "key tap Alpha1", "mouse click 0", "wait 0.3");
+			Assert.InRange(info.CurrentHunger, 9, 10);
+			Run(host, "wait 1.5");
+			Assert.InRange(info.CurrentHunger, 29, 30);
+			Assert.Equal(1, Inventory.GetItemQuantity(I("CookedMeat")));
+			Run(host, "key tap Alpha2", "mouse click 0", "wait 1.5");
+			Assert.InRange(info.CurrentThirst, 29, 30);
+			Assert.Equal(0, Inventory.GetItemQuantity(I("WaterSkin")));
+		}
+
+		[Fact]
+		public void WorkbenchRecipesShowOnlyAtTheWorkbenchAndTheGatedRecipeCraftsAfterItsTechnology()
+		{
+			GameHost host = Play();
+			Inventory.AddItem(I("Wood"), 20);
+			Run(host, "key tap C");
+			Recipe[] hand = Recipes();
+			Assert.DoesNotContain(hand, r => r.Item.itemName == "StoneSpear");
+			Assert.False(hand.Single(r => r.Item.itemName == "DryingRack").Craftable);
+			Run(host, "key tap C");
+			Command(host, "/admin on");
+			Command(host, "/addtechnology Agriculture");
+			Run(host, "key tap C");
+			Assert.True(Recipes().Single(r => r.Item.itemName == "DryingRack").Craftable);
+			Run(host, "key tap C");
+
+			Place<CraftingTable>("Workbench", 3);
+			Aim(host, 3, 1);
+			Run(host, "key tap R");
+			string[] table = Recipes().Select(r => r.Item.itemName).ToArray();
+			Assert.Contains("StoneSpear", table);
+			Assert.Contains("Bed", table);
+			Assert.DoesNotContain("StoneAxe", table);
+		}
+
+		[Fact]
+		public void ChairSeatsClockTellsTheTimeBedSleepsToTheMorningAndHeaterBurnsFuel()
+		{
+			GameHost host = Play();
+			Place<Chair>("Chair", -2);
+			Place<Clock>("Clock", 4);
+			Place<Bed>("Bed", 2);
+			Run(host, "wait 2");
+			Aim(host, -2, 1);
+			Run(host, "key tap R", "wait 0.5");
+			Assert.True(GameManager.Instance.player.Entity.IsSitting());
+			Run(host, "key down D", "wait 0.2", "key up D", "wait 2");
+			Assert.False(GameManager.Instance.player.Entity.IsSitting());
+
+			Aim(host, 4, 1);
+			Run(host, "key tap R", "wait 0.2");
+			Assert.Contains("It is " + TimeManager.Instance.GetTimeString(), host.Texts());
+
+			// Asleep at ten at night, the player wakes into the morning.
+			TimeManager.Instance.SetSunTime(22, 0);
+			Aim(host, 2, 1);
+			Run(host, "key tap R", "wait 1");
+			Assert.True(GameManager.Instance.player.Entity.IsSleeping());
+			Run(host, "wait 6");
+			Assert.InRange(TimeManager.Instance.Hour, 6f, 7f);
+			Run(host, "key down D", "wait 0.2", "key up D", "wait 0.5");
+			Assert.False(GameManager.Instance.player.Entity.IsSleeping());
+
+			Heater heater = Place<Heater>("Heater", -6);
+			heater.fuel = new ItemQuantity(I("Wood"), 1);
+			Assert.True(heater.ToggleActive());
+			Assert.Null(heater.fuel.item);
+			host.Seconds(((IFuel)I("Wood")).FuelTime + 2f);
+			Assert.False(heater.Active);
+		}
+
+		[Fact]
+		public void QuestEditorPicksAnItemForACollectObjective()
+		{
+			GameHost host = Start("RiseQuest");
+			Run(host, "click AddQuest", "click AddStage", "click AddObjective", "click ObjectiveViewer(Clone)/Item",
+				"type SelectItem/Search Cooked", "click SelectItem/Content/ItemPickSelect(Clone)");
+			Assert.Contains("\"Cooked meat\"", host.Screen("ObjectiveViewer(Clone)/Item"));
+			RiseQuestEditor.QuestObjective objective = UnityEngine.Object.FindObjectOfType<RiseQuestEditor.ObjectiveViewer>().Objective;
+			Assert.Equal(RiseQuest.ObjectiveType.Collect, objective.type);
+			Assert.Equal(I("CookedMeat"), objective.item);
 		}
 
 		/// <summary>The drop's roll: min and max both come up, a failed chance drops none, a max under min gives min.</summary>
