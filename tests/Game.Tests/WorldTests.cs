@@ -247,6 +247,31 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void MapEditorPaintsDirtAndWaterPlacesAHumanFromItsPalettesAndPreviewsASelection()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			Map map = Region.Instance.map;
+			Vector2i o = map.origin;
+			Func<int, int, string> at = (x, y) =>
+			{
+				Vector3 s = Camera.main.WorldToScreenPoint(new Vector3((o.x + x) * 0.5f + 0.25f, (o.y + y) * 0.5f + 0.25f, 0f));
+				return "mouse move " + (int)s.x + " " + (int)s.y;
+			};
+			UnityEngine.Object.FindObjectsOfType<MapEditor.EntityPickMap>().Single(e => e.Entity.entityName == "Human").name = "Human";
+			Run(host, "click ItemToolButton", "click BlockList/ItemPickMap(Clone)", at(0, 0), "mouse down 0", "frames 2", "mouse up 0",
+				"click LiquidList/LiquidPick(Clone)", at(3, 2), "mouse down 0", "frames 2", "mouse up 0",
+				"click EntityList/Human", at(6, 1), "mouse down 0", "frames 2", "mouse up 0", "frames 2");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o).block);
+			Assert.Equal(LiquidID.Water, map.GetMapBlockData(o + new Vector2i(3, 2)).liquid);
+			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
+
+			// The select tool's drag previews the selection with the preview block.
+			Run(host, "click SelectToolButton", at(-4, -4), "mouse down 0", "frames 2", at(-1, -2), "frames 2", "mouse up 0", "frames 2");
+			Assert.True(MapEditor.MapEditorManager.Instance.selection.Count > 0);
+			Assert.Empty(Host.Errors);
+		}
+
 		// ---- Rules the jobs rest on ----
 
 		/// <summary>Fills a chunk's liquid masses (and options) with noise LZ4 cannot shrink: 2 (3) bytes a cell.</summary>
