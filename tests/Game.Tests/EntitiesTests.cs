@@ -92,6 +92,56 @@ namespace Game.Tests
 			Assert.InRange(dropped, 2, 4);
 		}
 
+		/// <summary>
+		/// Leaves admin mode (which keeps the player's health), then runs half seconds until the player has lost health,
+		/// for at most the given seconds.
+		/// </summary>
+		static bool PlayerHurtWithin(GameHost host, float seconds)
+		{
+			Command(host, "/admin off");
+			for (float t = 0; t < seconds && Player.EntityInfo.CurrentHp == Player.EntityInfo.MaxHp; t += 0.5f)
+				host.Seconds(0.5f);
+			return Player.EntityInfo.CurrentHp < Player.EntityInfo.MaxHp;
+		}
+
+		[Fact]
+		public void SpawnedBearAttacksThePlayer()
+		{
+			GameHost host = Play();
+			Spawn(host, "Bear", Player.transform.position + new Vector3(3f, 0.5f, 0f));
+			Assert.True(PlayerHurtWithin(host, 15), "the bear never hurt the player");
+		}
+
+		[Fact]
+		public void BisonHitByThePlayerChargesAndHurtsIt()
+		{
+			GameHost host = Play();
+			Entity bison = Spawn(host, "Bison", Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			Swing(host, 5);
+			Assert.True(bison.EntityInfo.CurrentHp < bison.EntityInfo.MaxHp);
+			Assert.True(PlayerHurtWithin(host, 15), "the bison never hurt the player");
+		}
+
+		[Fact]
+		public void BowShootsAnArrowThatHitsABear()
+		{
+			GameHost host = Play();
+			Entity bear = Spawn(host, "Bear", Player.transform.position + new Vector3(4f, 0.5f, 0f));
+			Command(host, "/addallweapons");
+			// The arrows go from the hotbar into the bow's secondary slot; its number key takes the bow.
+			Inventory inventory = MenuManager.Instance.inventory;
+			int arrows = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Arrow");
+			int bow = Array.FindIndex(inventory.hotbarSlots, s => s.ItemStack && s.ItemStack.Item.itemName == "Bow");
+			Run(host, "click " + GameHost.Path(inventory.hotbarSlots[arrows].gameObject), "click " + GameHost.Path(inventory.secondaryHotbarSlots[bow].gameObject),
+				"key tap Alpha" + (bow + 1), "wait 0.5", "mouse down 0", "wait 0.5", "mouse up 0", "wait 0.5");
+			Assert.Equal(299, inventory.secondaryHotbarSlots[bow].ItemStack.Quantity);
+			Arrow arrow = UnityEngine.Object.FindObjectsOfType<Arrow>().Single();
+			Assert.True(arrow.Fired);
+			Assert.True(bear.EntityInfo.CurrentHp < bear.EntityInfo.MaxHp, "the arrow missed");
+			// It sticks in the bear.
+			Assert.Same(bear.transform, arrow.transform.parent.parent);
+		}
+
 		[Fact]
 		public void EntityPlacedInAMapIsSavedAndLoadsBackWithItsState()
 		{
@@ -143,6 +193,65 @@ namespace Game.Tests
 			request.DoRequest(P(0, 1), P(13, 2), 2, 4, 2);
 			Assert.True(request.isDone);
 			Assert.Null(request.path);
+		}
+
+		[Fact]
+		public void HungerAndThirstFallWithTimeAndTheHudBarsShowIt()
+		{
+			GameHost host = Play();
+			EntityInfo info = Player.EntityInfo;
+			Run(host, "wait 3");
+			Assert.InRange(info.HungerPercentage, 0.9f, 0.999f);
+			Assert.InRange(info.ThirstPercentage, 0.9f, 0.999f);
+			AttributeBar[] bars = UnityEngine.Object.FindObjectsOfType<AttributeBar>();
+			Assert.Equal(info.HungerPercentage, bars.Single(b => b.attribute == CharAttribute.Food).Percentage);
+			Assert.Equal(info.ThirstPercentage, bars.Single(b => b.attribute == CharAttribute.Water).Percentage);
+		}
+
+		[Fact]
+		public void PlayerSprintsFasterThanHeRunsAndSpendsStamina()
+		{
+			GameHost host = Play();
+			Vector3 ahead = Camera.main.WorldToScreenPoint(Player.transform.position + new Vector3(8f, 1f, 0f));
+			Run(host, "mouse move " + ahead.x.ToString(CultureInfo.InvariantCulture) + " " + ahead.y.ToString(CultureInfo.InvariantCulture),
+				"key down Z", "key down LeftShift", "key down D", "frame");
+			// The special move key counts as held after 0.3 s of real time.
+			System.Threading.Thread.Sleep(400);
+			Run(host, "wait 1.5");
+			Assert.True(Player.Velocity.x > 6f, "speed " + Player.Velocity.x + " " + Player.transform.position + " " + Player.Grounded + " " + Player.CurrentState + " " + GameManager.Instance.State + " " + Player.EntityInfo.CurrentStamina);
+			Run(host, "key up D", "key up LeftShift", "key up Z");
+			Assert.InRange(Player.EntityInfo.StaminaPercentage, 0.8f, 0.95f);
+		}
+
+		[Fact]
+		public void PlayerInDeepWaterSinksLosesOxygenDrinksAndSwimsUpWithStrokes()
+		{
+			GameHost host = Play();
+			// A basin of water 10 blocks wide and 10 deep (with a back wall, so it stays) right of the start.
+			Region region = Region.Instance;
+			for (int y = 1; y <= 10; y++)
+			{
+				region.SetBlock(P(4, y).x, P(4, y).y, BlockID.Stone, false, true);
+				region.SetBlock(P(15, y).x, P(15, y).y, BlockID.Stone, false, true);
+				for (int x = 5; x <= 14; x++)
+				{
+					region.SetBlock(P(x, y).x, P(x, y).y, BlockID.Stone, true, true);
+					region.SetLiquid(P(x, y).x, P(x, y).y, LiquidID.Water, 100);
+				}
+			}
+			Run(host, "wait 1");
+			Player.EntityInfo.CurrentThirst = 40;
+			Player.SetPosition(new Vector3(P(10, 6).x * 0.5f, P(10, 6).y * 0.5f, 0f));
+			float top = Player.transform.position.y;
+			Run(host, "wait 3");
+			Assert.Equal(LiquidDeepness.AboveHead, Player.SwimController.GetDeepness());
+			Assert.True(Player.transform.position.y < top - 0.5f, "sank to " + Player.transform.position.y);
+			Assert.True(Player.EntityInfo.CurrentOxygen < Player.EntityInfo.MaxOxygen);
+			Assert.True(Player.EntityInfo.CurrentThirst > 40);
+
+			float bottom = Player.transform.position.y;
+			for (int i = 0; i < 4; i++) Run(host, "key tap Space", "wait 0.5");
+			Assert.True(Player.transform.position.y > bottom + 1f, "swam to " + Player.transform.position.y);
 		}
 
 		// ---- Rules the jobs rest on ----
