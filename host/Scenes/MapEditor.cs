@@ -24,6 +24,7 @@ namespace GameHostProgram
 
 			SceneObject manager = b.Root("MapEditorManager", M);
 			ItemPrefabs.Register(b, new System.Collections.Generic.List<Item>());
+			EntityPrefabs.Register(b);
 			// The editable area: 1024 x 1024 blocks around the maps' default origin (512, 512).
 			SceneObject region = WorldParts.Region(b).Set("Region", "width", 1024).Set("Region", "height", 1024);
 			SceneObject background = null;

@@ -248,28 +248,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MapEditorPaintsDirtAndWaterPlacesAHumanFromItsPalettesAndPreviewsASelection()
+		public void MapEditorPaintsDirtPreviewsASelectionPoursWaterAndPlacesAHumanFromItsPalettes()
 		{
 			GameHost host = TestHost.Start("MapEditor");
 			Map map = Region.Instance.map;
 			Vector2i o = map.origin;
+			// Cells left of and below the screen centre, where the editor's panels do not lie.
 			Func<int, int, string> at = (x, y) =>
 			{
 				Vector3 s = Camera.main.WorldToScreenPoint(new Vector3((o.x + x) * 0.5f + 0.25f, (o.y + y) * 0.5f + 0.25f, 0f));
 				return "mouse move " + (int)s.x + " " + (int)s.y;
 			};
-			UnityEngine.Object.FindObjectsOfType<MapEditor.EntityPickMap>().Single(e => e.Entity.entityName == "Human").name = "Human";
-			Run(host, "click ItemToolButton", "click BlockList/ItemPickMap(Clone)", at(0, 0), "mouse down 0", "frames 2", "mouse up 0",
-				"click LiquidList/LiquidPick(Clone)", at(3, 2), "mouse down 0", "frames 2", "mouse up 0",
-				"click EntityList/Human", at(6, 1), "mouse down 0", "frames 2", "mouse up 0", "frames 2");
-			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o).block);
-			Assert.Equal(LiquidID.Water, map.GetMapBlockData(o + new Vector2i(3, 2)).liquid);
-			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
-
-			// The select tool's drag previews the selection with the preview block.
-			Run(host, "click SelectToolButton", at(-4, -4), "mouse down 0", "frames 2", at(-1, -2), "frames 2", "mouse up 0", "frames 2");
-			Assert.True(MapEditor.MapEditorManager.Instance.selection.Count > 0);
+			Run(host, "click BlockList/ItemPickMap(Clone)", "click ItemToolButton", at(-14, -6), "mouse down 0", "frames 2", "mouse up 0", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-14, -6)).block);
+			// A Ctrl-drag selects, previewed with the preview block; letting go fills the selection.
+			Run(host, "key down LeftControl", at(-16, -9), "mouse down 0", "frames 2", at(-13, -8), "frames 2");
+			Assert.Equal(8, MapEditor.MapEditorManager.Instance.selection.Count);
+			Run(host, "mouse up 0", "frames 1", "key up LeftControl", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-15, -9)).block);
 			Assert.Empty(Host.Errors);
+
+			UnityEngine.Object.FindObjectsOfType<MapEditor.EntityPickMap>().Single(e => e.Entity.entityName == "Human").name = "Human";
+			Run(host, "click LiquidList/LiquidPick(Clone)", at(-15, -7), "mouse down 0", "frames 2", "mouse up 0", "frames 1",
+				"click EntityList/Human", at(-10, -5), "mouse down 0", "frames 2", "mouse up 0", "frames 2");
+			// Poured on the filled dirt, the water may spread along it.
+			Assert.Contains(map.map.Values, d => d.liquid == LiquidID.Water);
+			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
 		}
 
 		// ---- Rules the jobs rest on ----
