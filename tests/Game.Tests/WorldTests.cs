@@ -58,13 +58,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Enters Grasslands from the left on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
+		/// Enters Grasslands from the given side on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
 		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
 		/// Start is run again).
 		/// </summary>
-		static RegionGenerator GenerateGrasslands(GameHost host)
+		static RegionGenerator GenerateGrasslands(GameHost host, string side = "Left")
 		{
-			Run(host, "click Grasslands", "click EnterLeft", "wait 1");
+			Run(host, "click Grasslands", "click Enter" + side, "wait 1");
 			Assert.Equal("RegionGenerator", SceneManager.GetActiveScene().name);
 			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
 			generator.StopAllCoroutines();
@@ -118,6 +118,24 @@ namespace Game.Tests
 					Assert.Equal(generated.backBlocks[x, y], chunk.GetBackBlock(x, y));
 					Assert.Equal(generated.coverages[x, y], chunk.GetCoverage(x, y));
 				}
+		}
+
+		[Theory]
+		[InlineData("Left", "reg-left")]
+		[InlineData("Right", "reg-right")]
+		public void PlayerEntersFromEitherEdgeStandingOnScreen(string side, string id)
+		{
+			GameHost host = NewGame();
+			StartPos start = GenerateGrasslands(host, side).startPositions.Find(s => s.ID == id);
+			EnterRegion(host);
+			Assert.True(FramesUntil(host, () => GameManager.Instance.player.Entity.Grounded, 20));
+			host.Seconds(2);
+			Vector3 player = GameManager.Instance.player.transform.position;
+			Assert.InRange(player.x, start.x * 0.5f - 0.5f, start.x * 0.5f + 0.5f);
+			Assert.InRange(player.y, start.y * 0.5f - 1f, start.y * 0.5f + 1f);
+			Vector3 view = Camera.main.WorldToViewportPoint(player);
+			Assert.InRange(view.x, 0.05f, 0.95f);
+			Assert.InRange(view.y, 0.05f, 0.95f);
 		}
 
 		[Fact]
