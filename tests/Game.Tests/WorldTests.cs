@@ -58,13 +58,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Enters Grasslands from the left on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
+		/// Enters Grasslands from the given side on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
 		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
 		/// Start is run again).
 		/// </summary>
-		static RegionGenerator GenerateGrasslands(GameHost host)
+		static RegionGenerator GenerateGrasslands(GameHost host, string side = "Left")
 		{
-			Run(host, "click Grasslands", "click EnterLeft", "wait 1");
+			Run(host, "click Grasslands", "click Enter" + side, "wait 1");
 			Assert.Equal("RegionGenerator", SceneManager.GetActiveScene().name);
 			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
 			generator.StopAllCoroutines();
@@ -118,6 +118,24 @@ namespace Game.Tests
 					Assert.Equal(generated.backBlocks[x, y], chunk.GetBackBlock(x, y));
 					Assert.Equal(generated.coverages[x, y], chunk.GetCoverage(x, y));
 				}
+		}
+
+		[Theory]
+		[InlineData("Left", "reg-left")]
+		[InlineData("Right", "reg-right")]
+		public void PlayerEntersFromEitherEdgeStandingOnScreen(string side, string id)
+		{
+			GameHost host = NewGame();
+			StartPos start = GenerateGrasslands(host, side).startPositions.Find(s => s.ID == id);
+			EnterRegion(host);
+			Assert.True(FramesUntil(host, () => GameManager.Instance.player.Entity.Grounded, 20));
+			host.Seconds(2);
+			Vector3 player = GameManager.Instance.player.transform.position;
+			Assert.InRange(player.x, start.x * 0.5f - 0.5f, start.x * 0.5f + 0.5f);
+			Assert.InRange(player.y, start.y * 0.5f - 1f, start.y * 0.5f + 1f);
+			Vector3 view = Camera.main.WorldToViewportPoint(player);
+			Assert.InRange(view.x, 0.05f, 0.95f);
+			Assert.InRange(view.y, 0.05f, 0.95f);
 		}
 
 		[Fact]
@@ -245,6 +263,35 @@ namespace Game.Tests
 				Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 				if (copy != null) Directory.Delete(copy, true);
 			}
+		}
+
+		[Fact]
+		public void MapEditorPaintsDirtPreviewsASelectionPoursWaterAndPlacesAHumanFromItsPalettes()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			Map map = Region.Instance.map;
+			Vector2i o = map.origin;
+			// Cells left of and below the screen centre, where the editor's panels do not lie.
+			Func<int, int, string> at = (x, y) =>
+			{
+				Vector3 s = Camera.main.WorldToScreenPoint(new Vector3((o.x + x) * 0.5f + 0.25f, (o.y + y) * 0.5f + 0.25f, 0f));
+				return "mouse move " + (int)s.x + " " + (int)s.y;
+			};
+			Run(host, "click BlockList/ItemPickMap(Clone)", "click ItemToolButton", at(-14, -6), "mouse down 0", "frames 2", "mouse up 0", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-14, -6)).block);
+			// A Ctrl-drag selects, previewed with the preview block; letting go fills the selection.
+			Run(host, "key down LeftControl", at(-16, -9), "mouse down 0", "frames 2", at(-13, -8), "frames 2");
+			Assert.Equal(8, MapEditor.MapEditorManager.Instance.selection.Count);
+			Run(host, "mouse up 0", "frames 1", "key up LeftControl", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-15, -9)).block);
+			Assert.Empty(Host.Errors);
+
+			UnityEngine.Object.FindObjectsOfType<MapEditor.EntityPickMap>().Single(e => e.Entity.entityName == "Human").name = "Human";
+			Run(host, "click LiquidList/LiquidPick(Clone)", at(-15, -7), "mouse down 0", "frames 2", "mouse up 0", "frames 1",
+				"click EntityList/Human", at(-10, -5), "mouse down 0", "frames 2", "mouse up 0", "frames 2");
+			// Poured on the filled dirt, the water may spread along it.
+			Assert.Contains(map.map.Values, d => d.liquid == LiquidID.Water);
+			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
 		}
 
 		// ---- Rules the jobs rest on ----
