@@ -145,6 +145,17 @@ public class AudioManager : MonoBehaviour {
                         LoadBiomeAmbient(GameManager.Instance.CurrentBiome);
                     }
                 }
+                // The biome's combat ambient plays while a creature has a target, and fades when none has.
+                if (GameManager.Instance.InCombat != (currentCombat != null) && BiomeDatabase.Instance.biomes.TryGetValue(GameManager.Instance.CurrentBiome, out BiomeData combatBiome)) {
+                    if (currentCombat) {
+                        currentCombat.FadeOut();
+                        currentCombat = null;
+                    } else if (combatBiome.combat) {
+                        currentCombat = Instantiate(combatBiome.combat, transform);
+                        currentCombat.prefab = combatBiome.combat;
+                        currentCombat.Play();
+                    }
+                }
                 yield return interval;
             }
         } else {

@@ -405,6 +405,12 @@ public class GameManager : MonoBehaviour
         agressiveEntities.Remove(entity);
     }
 
+    /// <summary>Whether a creature has a target: the audio plays the biome's combat ambient meanwhile.</summary>
+    public bool InCombat
+    {
+        get { return agressiveEntities.Count > 0; }
+    }
+
     public void RaiseEntityDeath(int id)
     {
         if (EntityDeath != null)

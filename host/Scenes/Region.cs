@@ -10,7 +10,9 @@ namespace GameHostProgram
 		{
 			b.Root("SceneDefinitions", "SceneDefinitions").Set("SceneDefinitions", "scene", "Region");
 			b.Root("EventSystem", "EventSystem");
-			MenuParts.AudioManager(b, null);
+			// Music and ambience: the sound list names the tracks and ambients the audio loop picks by map, city and name.
+			RegisterAudio(b);
+			MenuParts.AudioManager(b, null).Set("AudioManager", "sounds", UnityEngine.Resources.Load("Audio/Sounds", b.Type("Sounds")));
 
 			// Camera: the shaker holds the tracking camera, which follows the player.
 			SceneObject shaker = b.Root("CameraShaker", "CameraShaker");
@@ -51,6 +53,24 @@ namespace GameHostProgram
 					.Set("DayNightCicle", "background", background).Set("DayNightCicle", "sunlight", sun)
 					.Set("DayNightCicle", "ambientLightMat", new UnityEngine.Material());
 			}
+			Sky(b);
+
+			// Lightning strikes near the player in a storm, one strike object moved to each; a strike sets on fire the item it hits.
+			SceneObject strike = b.Root("LightningStrike", "LightningStrike");
+			SceneObject bolt = strike.Child("Bolt", "LineRenderer", "UVTextureAnimator", "LightningBezier");
+			bolt.Set("LineRenderer", "sharedMaterial", new UnityEngine.Material())
+				.Set("LightningBezier", "control1Distance", new UnityEngine.Vector2(1f, 3f)).Set("LightningBezier", "control2Distance", new UnityEngine.Vector2(1f, 3f))
+				.Set("LightningBezier", "width", 0.3f).Set("LightningBezier", "vertical", true).Set("LightningBezier", "animTime", 0.4f);
+			SceneObject glow = strike.Child("Glow", "LightSprite").Active(false);
+			strike.Set("LightningStrike", "lightning", bolt).Set("LightningStrike", "hitGlow", strike.Child("HitGlow", "ParticleSystem"))
+				.Set("LightningStrike", "particles", strike.Child("Particles", "ParticleSystem")).Set("LightningStrike", "lightSprite", glow)
+				.Set("LightningStrike", "lightningSound", MenuParts.Sound(b, "Lightning")).Set("LightningStrike", "lightInitDelay", 0.05f)
+				.Set("LightningStrike", "lightSpeedIncrease", 10f).Set("LightningStrike", "lightSpeedDecrease", 2f)
+				.Set("LightningStrike", "height", 20f).Set("LightningStrike", "startDistance", new UnityEngine.Vector2(2f, 6f));
+			region.Set("Region", "lightningStrike", strike).Set("Region", "lightningSpawnChance", 0.5f);
+
+			// Creatures of the biome's spawn lists appear away from the player as time passes.
+			b.Root("EntityGlobalSpawner", "EntityGlobalSpawner");
 
 			// The player's body comes with the entity prefabs; the "up to enter" mark is PlayerCharacter's.
 			SceneObject player = EntityPrefabs.Player(b);
@@ -207,6 +227,48 @@ namespace GameHostProgram
 				.Set("GameManager", "blockCrackPrefab", crack);
 			exitToMap.Listen("Button", "onClick", gameManagerObject, "GameManager", "ExitToMap");
 			saveAndQuit.Listen("Button", "onClick", gameManagerObject, "GameManager", "QuitToMenu");
+		}
+
+		/// <summary>
+		/// The far sky the background camera sees (its own space, still): the sun up from 5:30 to 19:00, the moon from
+		/// 19:00 to 5:30, each leaving the sky within the next hour, and the storm's flashes among the clouds.
+		/// </summary>
+		static void Sky(SceneBuilder b)
+		{
+			SceneObject camera = b.Root("Background Camera", "Camera").At(0f, 0f, -10f);
+			camera.Set("Camera", "orthographic", true).Set("Camera", "orthographicSize", 6f);
+			// Rise, set and gone hours of each.
+			float[,] hours = { { 5.5f, 19f, 20f }, { 19f, 5.5f, 6.5f } };
+			for (int i = 0; i < 2; i++)
+				b.Root(i == 0 ? "Sun" : "Moon", "SpriteRenderer", "SunMoon").At(0f, -8f, 100f).Set("SunMoon", "backgroundCamera", camera.Transform)
+					.Set("SunMoon", "xOffset", i == 0 ? 4f : -4f).Set("SunMoon", "startY", -8f).Set("SunMoon", "endY", 4f).Set("SunMoon", "accelerateToY", 10f)
+					.Set("SunMoon", "startTime", hours[i, 0]).Set("SunMoon", "endTime", hours[i, 1]).Set("SunMoon", "accelerateTime", hours[i, 2]);
+			b.Root("Lightning", "Light", "Lightning").Set("Lightning", "backgroundCamera", camera).Set("Lightning", "range", 40f)
+				.Set("Lightning", "lightningPositions", new object[] { new UnityEngine.Vector3(0f, 5f, 90f), new UnityEngine.Vector3(0f, 7f, 95f) });
+		}
+
+		/// <summary>
+		/// The music and ambients the sound list (Audio/Sounds) and the biomes name, each with the blank clip of its own
+		/// path: Grasslands and storm music, the city track, Grasslands' dawn, day and night ambient and the combat
+		/// ambient. Registered once, before the biome database is read (the RegionGenerator scene reads it first).
+		/// </summary>
+		public static void RegisterAudio(SceneBuilder b)
+		{
+			if (UnityEngine.Host.Prefabs.ContainsKey("Audio/Ambient/Combat")) return;
+			foreach (string music in new[] { "Grasslands", "Storm", "City Stone Age" })
+				Sound(b.Prefab("Audio/Music/" + music), "Audio/Music/" + music, "Music");
+			SceneObject daytime = b.Prefab("Audio/Ambient/Grasslands", "AmbientDaytime");
+			foreach (string part in new[] { "Dawn", "Day", "Night" })
+				daytime.Set("AmbientDaytime", part.ToLowerInvariant(), Sound(b.Template("Grasslands " + part), "Audio/Ambient/Grasslands " + part, "Ambient"));
+			Sound(b.Prefab("Audio/Ambient/Combat"), "Audio/Ambient/Combat", "Ambient");
+		}
+
+		/// <summary>A looping sound (Music or Ambient) with its source playing the clip at clipPath.</summary>
+		static SceneObject Sound(SceneObject sound, string clipPath, string component)
+		{
+			sound.Add("AudioSource", component);
+			return sound.Set(component, "source", sound).Set("AudioSource", "loop", true)
+				.Set("AudioSource", "clip", UnityEngine.Resources.Load(clipPath, typeof(UnityEngine.AudioClip)));
 		}
 
 		/// <summary>A menu window: the component, an Animator (the window's open flag) and its own canvas.</summary>

@@ -8,6 +8,8 @@ namespace GameHostProgram
 		public static void Build(SceneBuilder b)
 		{
 			b.Root("SceneDefinitions", "SceneDefinitions").Set("SceneDefinitions", "scene", "RegionGenerator");
+			// The biome database is first read here: the music and ambients it names must exist.
+			RegionScene.RegisterAudio(b);
 			b.Root("Main Camera", "Camera").Tag("MainCamera").At(0, 0, -10);
 
 			SceneObject backgroundCamera = b.Root("Background Camera", "Camera").At(0, 0, -10);

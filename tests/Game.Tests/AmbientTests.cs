@@ -15,6 +15,7 @@ namespace Game.Tests
 		public void Dispose()
 		{
 			StopRegionThreads();
+			System.Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 			// LevelPrefs.SavePath is not under the test's HOME: the saves made here are removed.
 			foreach (string save in saves)
 				try { Directory.Delete(LevelPrefs.SavePath + save, true); } catch (IOException) { } catch (System.UnauthorizedAccessException) { }
@@ -88,6 +89,79 @@ namespace Game.Tests
 		}
 
 		// ---- jobs ----
+
+		/// <summary>The Flat map again as the named map, changed by edit, entered in the Region scene.</summary>
+		static void Reenter(GameHost host, string name, System.Action<Map> edit)
+		{
+			Map map = Region.Instance.map;
+			edit(map);
+			Assert.True(map.Save(Path.Combine(Application.streamingAssetsPath, "Maps", name + ".roam")));
+			PlayerPrefs.SetString("region", name);
+			SceneManager.LoadScene("Region");
+			host.Seconds(4f);
+		}
+
+		/// <summary>The tracks (by prefab name) and ambient parts (by name) the region's audio plays now.</summary>
+		static string Playing()
+		{
+			var playing = new System.Collections.Generic.List<string>();
+			foreach (Music m in AudioManager.Instance.GetComponentsInChildren<Music>())
+				if (m.IsPlaying && m.prefab != null) playing.Add(m.prefab.name);
+			foreach (Ambient a in AudioManager.Instance.GetComponentsInChildren<Ambient>())
+				if (a.IsPlaying && a.Volume > 0.01f) playing.Add(a.name.Replace("(Clone)", ""));
+			playing.Sort();
+			return string.Join(", ", playing);
+		}
+
+		[Fact]
+		public void InAStormLightningFlashesAndStrikesAndTheSunAndMoonCrossTheSky()
+		{
+			GameHost host = TestHost.PlayFlat(BlockID.Stone);
+			Transform sun = GameHost.FindObject("Sun").transform, moon = GameHost.FindObject("Moon").transform;
+			TimeManager.Instance.SetSunTime(7 * TimeManager.hourSeconds);
+			host.Frames(1);
+			float morning = sun.position.y;
+			TimeManager.Instance.SetSunTime(17 * TimeManager.hourSeconds);
+			host.Frames(1);
+			Assert.True(sun.position.y > morning + 1f, "the sun did not rise");
+			float moonSet = moon.position.y;
+			TimeManager.Instance.SetSunTime(23 * TimeManager.hourSeconds);
+			host.Frames(1);
+			Assert.True(moon.position.y > moonSet + 1f, "the moon did not rise");
+
+			Reenter(host, "Storm", m => m.rainType = Map.RainType.AlwaysRain);
+			Light flash = GameHost.FindObject("Lightning").GetComponent<Light>();
+			bool flashed = false;
+			for (int i = 0; i < 120 && !flashed; i++) { host.Frames(1); flashed = flash.range > 0f; }
+			Assert.True(flashed, "no flash in the storm");
+			// A strike beside the player: the bolt is drawn down to the block.
+			Vector2i at = TestHost.P(4, 1);
+			ChunkBlock block = Region.Instance.GetChunkBlock(at);
+			Region.Instance.SpawnLightning(block.chunk, block.x, block.y);
+			host.Frames(1);
+			LightningStrike strike = Object.FindObjectOfType<LightningStrike>();
+			Assert.Equal(at.x * 0.5f + 0.25f, strike.transform.position.x, 2);
+			Assert.True(strike.GetComponentInChildren<LineRenderer>().enabled);
+		}
+
+		[Fact]
+		public void RegionMusicAndAmbienceFollowTheBiomeTheHourAndTheStorm()
+		{
+			GameHost host = TestHost.PlayFlat(BlockID.Stone);
+			// A map naming no track or ambient of its own leaves them to the biome.
+			Reenter(host, "Meadow", m => { m.music = ""; m.ambient = ""; });
+			TimeManager.Instance.SetSunTime(12 * TimeManager.hourSeconds);
+			host.Seconds(2f);
+			Assert.Equal("Grasslands, Grasslands Day", Playing());
+			TimeManager.Instance.SetSunTime(23 * TimeManager.hourSeconds);
+			host.Seconds(2f);
+			Assert.Equal("Grasslands, Grasslands Night", Playing());
+
+			// In a storm: the storm's track, and no biome ambient.
+			Reenter(host, "Storm", m => m.rainType = Map.RainType.AlwaysRain);
+			Assert.Equal(Weather.Rainy, GameManager.Instance.Weather);
+			Assert.Equal("Storm", Playing());
+		}
 
 		[Fact]
 		public void WorldMapSunTakesTheColourOfTheSavedHour()

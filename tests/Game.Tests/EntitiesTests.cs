@@ -110,6 +110,9 @@ namespace Game.Tests
 			GameHost host = Play();
 			Spawn(host, "Bear", Player.transform.position + new Vector3(3f, 0.5f, 0f));
 			Assert.True(PlayerHurtWithin(host, 15), "the bear never hurt the player");
+			// Meanwhile the biome's combat ambient plays.
+			host.Seconds(2f);
+			Assert.Contains(AudioManager.Instance.GetComponentsInChildren<Ambient>(), a => a.prefab.name == "Combat" && a.IsPlaying);
 		}
 
 		[Fact]

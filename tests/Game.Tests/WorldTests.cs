@@ -121,6 +121,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CreaturesOfTheBiomeAppearAwayFromThePlayerAsTimePasses()
+		{
+			PlayGrasslands(out GameHost host);
+			Func<EntityManager.Entity> creature = () => GameManager.Instance.Entities.Find(e => e.entityData != null && (e.entityData.entityName == "Bear" || e.entityData.entityName == "Bison"));
+			Assert.Null(creature());
+			Assert.True(FramesUntil(host, () => creature() != null, 60), "no creature appeared");
+			float distance = Math.Abs(creature().transform.position.x - GameManager.Instance.player.transform.position.x);
+			Assert.InRange(distance, 25f, 55f);
+		}
+
+		[Fact]
 		public void BreakingABlockDropsIt()
 		{
 			StartPos left = PlayGrasslands(out GameHost host);
