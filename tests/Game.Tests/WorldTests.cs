@@ -27,6 +27,7 @@ namespace Game.Tests
 		// are kept under the documents folder, the same for every test).
 		public void Dispose()
 		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 			if (Region.Instance != null)
 				UnityEngine.Object.DestroyImmediate(Region.Instance.gameObject);
 			if (save != null && Directory.Exists(LevelPrefs.SavePath + save))
@@ -129,6 +130,92 @@ namespace Game.Tests
 			Assert.True(FramesUntil(host, () => creature() != null, 60), "no creature appeared");
 			float distance = Math.Abs(creature().transform.position.x - GameManager.Instance.player.transform.position.x);
 			Assert.InRange(distance, 25f, 55f);
+		}
+
+		/// <summary>Points the mouse at the centre of a planet block.</summary>
+		static void Aim(GameHost host, Vector2i block)
+		{
+			Vector3 s = Camera.main.WorldToScreenPoint(new Vector3(block.x * 0.5f + 0.25f, block.y * 0.5f + 0.25f, 0f));
+			Run(host, "mouse move " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>
+		/// A new game on the Flat map with the given items from the console (hotbar 1, 2, ...), the last one placed by the
+		/// player's hand on the floor three blocks to the right; returns that item.
+		/// </summary>
+		static WorldItem PlayAndPlant(out GameHost host, params string[] items)
+		{
+			host = PlayFlat(BlockID.Stone);
+			Command(host, "/admin on");
+			foreach (string item in items)
+				Command(host, "/additem " + item);
+			Run(host, "key tap Alpha" + items.Length);
+			Aim(host, P(3, 1));
+			Run(host, "mouse click 0", "wait 0.5");
+			WorldItem placed = Region.Instance.map.GetItem(P(3, 1));
+			Assert.NotNull(placed);
+			Assert.Equal(items[items.Length - 1], placed.misc.itemName);
+			return placed;
+		}
+
+		/// <summary>The player's count of an item, with its pickups still lying about.</summary>
+		static int Gathered(string item)
+		{
+			Item i = ItemDatabase.Instance.GetItem(item);
+			return MenuManager.Instance.inventory.GetItemQuantity(i) + UnityEngine.Object.FindObjectsOfType<Pickup>().Where(p => p.Item == i).Sum(p => p.Quantity);
+		}
+
+		[Fact]
+		public void TreeIsChoppedFallsAndGivesWood()
+		{
+			WorldItem tree = PlayAndPlant(out GameHost host, "StoneAxe", "Tree");
+			Run(host, "key tap Alpha1");
+			// One chop a click (2 of the axe's strength against the tree's resistance of 6), at the trunk (the camera
+			// still settles).
+			for (int i = 0; i < 3; i++)
+			{
+				Aim(host, P(3, 2));
+				Run(host, "mouse click 0", "wait 0.6");
+			}
+			Assert.Equal(6, tree.damage);
+			Aim(host, P(3, 2));
+			Run(host, "mouse click 0", "wait 5");
+			Assert.True(tree == null, "the tree still stands");
+			Assert.Null(Region.Instance.map.GetItem(P(3, 1)));
+			Assert.InRange(Gathered("Wood"), 3, 5);
+		}
+
+		[Fact]
+		public void FruitIsHarvestedFromAFruitTreeThatStaysATree()
+		{
+			PlayAndPlant(out GameHost host, "AppleTree");
+			Aim(host, P(3, 2));
+			Run(host, "key tap R", "wait 1");
+			Assert.InRange(Gathered("Apple"), 2, 3);
+			Assert.Equal("Tree", Region.Instance.map.GetItem(P(3, 1)).misc.itemName);
+		}
+
+		[Fact]
+		public void PlantedSaplingGrowsIntoATree()
+		{
+			PlayAndPlant(out GameHost host, "Sapling");
+			// 30 game seconds to grow, twice that outside a city; checked every 20 to 40 seconds.
+			host.Seconds(50f);
+			Assert.Equal("Sapling", Region.Instance.map.GetItem(P(3, 1)).misc.itemName);
+			Assert.True(FramesUntil(host, () => Region.Instance.map.GetItem(P(3, 1)).misc.itemName == "Tree", 60));
+		}
+
+		[Fact]
+		public void HoePlowsTheDirtUnderTheCursor()
+		{
+			GameHost host = PlayFlat(BlockID.Stone);
+			Command(host, "/admin on");
+			Command(host, "/additem StoneHoe");
+			Run(host, "key tap Alpha1");
+			Aim(host, P(3, 0));
+			Run(host, "mouse down 0", "wait 1", "mouse up 0", "wait 1");
+			ChunkBlock cb = Region.Instance.GetChunkBlock(P(3, 0));
+			Assert.Equal(CoverageID.PlowedDirt, Region.Instance.GetCoverage(cb.chunk, cb.x, cb.y));
 		}
 
 		[Fact]
