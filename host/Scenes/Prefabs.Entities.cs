@@ -37,7 +37,7 @@ namespace GameHostProgram
 					data.prefab = prefab.GetComponent<EntityManager.Entity>();
 			}
 			// The arrows a bow shoots: the ammo's prefab, which names the ammo back.
-			Ammo arrow = Resources.Load<Ammo>("Database/Items/Arrow");
+			Ammo arrow = ItemDatabase.Instance.GetItem("Arrow") as Ammo;
 			if (arrow != null)
 			{
 				arrow.prefab = Host.Prefabs["Prefabs/Arrow"];
@@ -124,8 +124,7 @@ namespace GameHostProgram
 		{
 			SceneObject bear = b.Prefab("Entities/Bear").Layer("NPC");
 			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController", "EntityDropper");
-			// A bear goes for the player it sees.
-			bear.Set("Entity", "faction", "Wildlife").Set("Entity", "aggressive", true);
+			bear.Set("Entity", "faction", "Wildlife");
 			SceneObject spine = Spine(bear, "SpineBridgeBear");
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)

@@ -105,10 +105,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SpawnedBearAttacksThePlayer()
+		public void BearHitByThePlayerHitsBack()
 		{
 			GameHost host = Play();
-			Spawn(host, "Bear", Player.transform.position + new Vector3(3f, 0.5f, 0f));
+			Spawn(host, "Bear", Player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+			Swing(host, 5);
 			Assert.True(PlayerHurtWithin(host, 15), "the bear never hurt the player");
 			// Meanwhile the biome's combat ambient plays.
 			host.Seconds(2f);

@@ -26,6 +26,8 @@ namespace Game.Tests
 			string home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(home);
 			Environment.SetEnvironmentVariable("HOME", home);
+			// A new program: the biome database the last run loaded names its creatures and sounds, which went with it.
+			BiomeDatabase.biomeDatabase = null;
 			GameHost host = new GameHost();
 			host.Start(scene);
 			host.Frames(2);
