@@ -24,6 +24,7 @@ namespace GameHostProgram
 
 			SceneObject manager = b.Root("MapEditorManager", M);
 			ItemPrefabs.Register(b, new System.Collections.Generic.List<Item>());
+			EntityPrefabs.Register(b);
 			// The editable area: 1024 x 1024 blocks around the maps' default origin (512, 512).
 			SceneObject region = WorldParts.Region(b).Set("Region", "width", 1024).Set("Region", "height", 1024);
 			SceneObject background = null;
@@ -107,7 +108,7 @@ namespace GameHostProgram
 		{
 			SceneObject popup = parent.Child(name, "Image", "Button", component);
 			SceneObject text = EditorParts.Text(popup, "Text");
-			SceneObject list = popup.Child("Options", "VerticalLayoutGroup");
+			SceneObject list = popup.Child("Options", "VerticalLayoutGroup").Active(false);
 			foreach (string option in options)
 				EditorParts.Button(list, option, option, popup, component, "SetText", option);
 			popup.Listen("Button", "onClick", popup, component, "Toogle");
