@@ -108,7 +108,7 @@ namespace GameHostProgram
 		{
 			SceneObject popup = parent.Child(name, "Image", "Button", component);
 			SceneObject text = EditorParts.Text(popup, "Text");
-			SceneObject list = popup.Child("Options", "VerticalLayoutGroup");
+			SceneObject list = popup.Child("Options", "VerticalLayoutGroup").Active(false);
 			foreach (string option in options)
 				EditorParts.Button(list, option, option, popup, component, "SetText", option);
 			popup.Listen("Button", "onClick", popup, component, "Toogle");
