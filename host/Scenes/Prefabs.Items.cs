@@ -40,13 +40,13 @@ namespace GameHostProgram
 					if (Buildings[i, 1] == "Cooker" || Buildings[i, 1] == "Dryer" || Buildings[i, 1] == "Heater")
 						prefab.Set(Buildings[i, 1], "worldItem", prefab);
 					prefab.Set("Chest", "size", 16);
-					// The sitter sits half a block in from the side it faces; the bed takes a worker's home.
+					// The sitter sits half a block in from the side it faces; the work spot is a farmer's.
 					prefab.Set("Chair", "leftSitPosition", new Vector2(0.5f, 0.25f)).Set("Chair", "rightSitPosition", new Vector2(0f, 0.25f));
 					if (Buildings[i, 1] == "AssignSpot")
 						prefab.Set("AssignSpot", "assignIcon", prefab.Child("AssignIcon", "SpriteRenderer").At(0.25f, 1f))
 							.Set("AssignSpot", "villagerAssigned", Resources.Load<Sprite>("Icons/VillagerAssigned"))
 							.Set("AssignSpot", "villagerNotAssigned", Resources.Load<Sprite>("Icons/VillagerNotAssigned"))
-							.Set("AssignSpot", "windowOffset", new Vector2(0f, 2f));
+							.Set("AssignSpot", "windowOffset", new Vector2(0f, 2f)).Set("AssignSpot", "allowedJob", "Farmer");
 					// A closed door is a wall of terrain four blocks high, its shadow drawn on it.
 					if (Buildings[i, 1] == "Door")
 						prefab.Set("Door", "col", prefab.Child("Collider", "BoxCollider2D").Layer("Terrain").At(0.25f, 1f).Set("BoxCollider2D", "size", new Vector2(0.5f, 2f)))
