@@ -124,6 +124,89 @@ namespace Game.Tests
 			Assert.Equal(high, rolls.Max());
 		}
 
+		[Fact]
+		public void ArmourGoesOnlyIntoItsSlotAndTheTrashSlotDestroysAnItem()
+		{
+			GameHost host = Play();
+			Inventory.AddItem(I("Wood"), 3);
+			Inventory.AddItem(I("Stone"), 2);
+			Run(host, "key tap I");
+			string wood = GameHost.Path(Inventory.hotbarSlots[0].gameObject), stone = GameHost.Path(Inventory.hotbarSlots[1].gameObject);
+			string chest = GameHost.Path(Inventory.chestEquip.gameObject), pants = GameHost.Path(Inventory.pantsEquip.gameObject);
+			// The new character wears a ragged tunic and pants: neither wood nor the tunic go into the pants slot.
+			Run(host, "click " + wood, "click " + pants, "click " + wood, "click " + chest, "click " + pants, "click " + chest);
+			Assert.Equal(I("RaggedPants"), Inventory.GetPantsEquip());
+			Assert.Equal(3, Inventory.GetItemQuantity(I("Wood")));
+			Assert.Equal(I("RaggedTunic"), Inventory.GetChestEquip());
+
+			Run(host, "click " + wood, "click Inventory/Trash", "click " + stone, "click Inventory/Trash", "wait 0.1");
+			Assert.Equal(I("Stone"), GameObject.Find("Trash").GetComponent<TrashSlot>().ItemStack.Item);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<ItemStack>(), s => s.Item == I("Wood"));
+		}
+
+		[Fact]
+		public void TechnologiesWindowListsAgricultureAndMarksItOnceLearnt()
+		{
+			GameHost host = Play();
+			Run(host, "key tap T");
+			TechnologyViewer viewer = ((TechnologyWindow)MenuManager.Instance.technologies).viewers.Single();
+			Assert.Contains("technology.Agriculture.name", host.Texts());
+			Assert.Same(viewer.inactiveFrame, viewer.frame.sprite);
+			Run(host, "key tap T");
+			Command(host, "/admin on");
+			Command(host, "/addtechnology Agriculture");
+			Run(host, "key tap T");
+			Assert.Same(viewer.activeFrame, viewer.frame.sprite);
+			Assert.NotSame(viewer.activeFrame, viewer.inactiveFrame);
+		}
+
+		[Fact]
+		public void FlagsCreateCityWindowFoundsACityWithTheTypedNamesAndAStockpileMayThenBePlaced()
+		{
+			// Cities stand in generated regions (not in a map's).
+			GameHost host = TestHost.Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			StartPos left = WorldTests.GenerateGrasslands(host).startPositions.Find(s => s.ID == "reg-left");
+			Region region = WorldTests.EnterRegion(host);
+			Assert.True(WorldTests.FramesUntil(host, () => GameManager.Instance.player.Entity.Grounded, 20));
+			Func<int, ChunkBlock> ground = x =>
+			{
+				int y = left.y + 10;
+				while (region.GetBlock(x, y) == BlockID.None) y--;
+				return region.GetChunkBlock(new Vector2i(x, y + 1));
+			};
+			ChunkBlock stockpileAt = ground(left.x + 8);
+			Misc stockpile = ItemDatabase.Instance.GetItem<Misc>("Stockpile");
+			Assert.Null(stockpileAt.chunk.SetItem(stockpileAt.x, stockpileAt.y, stockpile));
+
+			ChunkBlock flagAt = ground(left.x + 4);
+			CityFlag flag = flagAt.chunk.SetItem(flagAt.x, flagAt.y, ItemDatabase.Instance.GetItem<Misc>("CityFlag")).GetComponent<CityFlag>();
+			host.Frames(2);
+			flag.InteractAction();
+			Assert.True(MenuManager.Instance.createCity.isOpen);
+			Run(host, "type CreateCity/CityName Alba", "type CreateCity/NationName Westmark", "click CreateCity/Create", "wait 0.5");
+			Assert.False(MenuManager.Instance.createCity.isOpen);
+			Assert.Equal("Alba", flag.City.cityName);
+			Assert.Equal("Westmark", GameManager.Instance.player.nationName);
+			Assert.Contains(flag.City, CityManager.Instance.Cities);
+			Assert.NotNull(stockpileAt.chunk.SetItem(stockpileAt.x, stockpileAt.y, stockpile));
+		}
+
+		[Fact]
+		public void DryingRacksButtonStartsAndStopsIt()
+		{
+			GameHost host = Play();
+			Dryer rack = Place<Dryer>("DryingRack", 3);
+			rack.InteractAction();
+			Assert.True(MenuManager.Instance.dryer.isOpen);
+			// A rack is placed running: the button stops it and starts it again.
+			Assert.True(rack.worldItem.active);
+			Run(host, "click Dryer/DryButton");
+			Assert.False(rack.worldItem.active);
+			Run(host, "click Dryer/DryButton");
+			Assert.True(rack.worldItem.active);
+		}
+
 		// ---- Rules the jobs rest on ----
 
 		[Fact]

@@ -95,12 +95,18 @@ namespace Game.Tests
 			Entity villager = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.GetComponent<NPC>() != null);
 			Assert.Equal("greet", villager.GetComponent<DialogueController>().dialogueName);
 
+			// Near a villager with a dialogue, the talk mark shows over his head.
+			Assert.True(villager.transform.Find("TalkMark").gameObject.activeSelf);
 			Aim(host, villager.transform.position + new Vector3(0f, 1f, 0f));
 			Run(host, "wait 0.5");
 			Assert.Contains("R: Talk", host.Texts());
 			Run(host, "key tap R", "wait 2");
 			Assert.Equal(GameState.Dialogue, GameManager.Instance.State);
 			Assert.Contains("Hello, traveller", host.Texts());
+			// The bubble stands over its speaker (right of the screen's left edge and above its bottom).
+			SpeechBubble bubble = UnityEngine.Object.FindObjectsOfType<SpeechBubble>().Single(b => b.isActiveAndEnabled && !(b is SpeechSubtitle));
+			Vector2 at = ((RectTransform)bubble.transform).anchoredPosition;
+			Assert.True(at.x > 0f && at.y > 0f, "bubble at " + at);
 			// The first press shows the rest of the line at once, the second moves on to the choice.
 			Run(host, "key tap R", "key tap R", "wait 1");
 			SpeechChoice choice = UnityEngine.Object.FindObjectsOfType<SpeechChoice>().Single(c => c.isActiveAndEnabled);
@@ -108,6 +114,53 @@ namespace Game.Tests
 			Run(host, "click " + GameHost.Path(choice.gameObject), "wait 1");
 			Assert.Equal(GameState.Playing, GameManager.Instance.State);
 			Assert.DoesNotContain("Goodbye", host.Texts());
+			Assert.DoesNotContain("Hello, traveller", host.Texts());
+		}
+
+		[Fact]
+		public void CameraColliderStopsTheCameraAtItsEdge()
+		{
+			GameHost host = Play();
+			Camera cam = Camera.main;
+			Vector3 player = GameManager.Instance.player.transform.position;
+			// A wall 2 units wide (4 blocks) whose left edge is 5 units right of the player.
+			CamCollider wall = Region.Instance.AddCamCollider();
+			wall.Size = new Vector2(4f, 80f);
+			wall.Position = new Vector2(player.x + 6f, player.y);
+			Run(host, "wait 3");
+			float right = cam.OrthographicBounds().max.x;
+			// The view stops at the wall, give or take CameraTrack's collider margin (0.4).
+			Assert.True(right < player.x + 5.5f, "view ends at " + right + ", the wall at " + (player.x + 5f));
+		}
+
+		[Fact]
+		public void ConsoleShowsFpsCoordinatesAndTheBlockUnderThePointer()
+		{
+			GameHost host = Play();
+			Command(host, "/admin on");
+			Command(host, "/fps on");
+			Command(host, "/coordinates on");
+			Command(host, "/inspect on");
+			Aim(host, Centre(P(2, 0)));
+			Run(host, "wait 0.5");
+			string texts = host.Texts();
+			Assert.Matches("Info/Fps: \"[0-9]+ FPS\"", texts);
+			Assert.Contains("Info/ExtraInfo: \"" + GameManager.Instance.PlayerPlanetPosition() + "\"", texts);
+			Assert.Contains("Info/BlockInspector: \"Dirt\"", texts);
+		}
+
+		[Fact]
+		public void TwoMessagesInOneFrameBothShow()
+		{
+			GameHost host = Play();
+			Host.Errors.Clear();
+			MessageManager.Instance.AddMessage("First news");
+			MessageManager.Instance.AddMessage("Second news");
+			Run(host, "wait 0.5");
+			Assert.Contains("First news", host.Texts());
+			Assert.Contains("Second news", host.Texts());
+			// The second one's sound is not spawned again within the delay: nothing breaks.
+			Assert.Empty(Host.Errors);
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace Game.Tests
 
 
 		/// <summary>Runs frames (letting worker threads go on) until the condition holds or the seconds pass.</summary>
-		static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
+		internal static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while (!done())
@@ -62,7 +62,7 @@ namespace Game.Tests
 		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
 		/// Start is run again).
 		/// </summary>
-		static RegionGenerator GenerateGrasslands(GameHost host)
+		internal static RegionGenerator GenerateGrasslands(GameHost host)
 		{
 			Run(host, "click Grasslands", "click EnterLeft", "wait 1");
 			Assert.Equal("RegionGenerator", SceneManager.GetActiveScene().name);
@@ -78,7 +78,7 @@ namespace Game.Tests
 		}
 
 		/// <summary>Any key after generation: the Region scene (checked on its first frame, before anything moves).</summary>
-		static Region EnterRegion(GameHost host)
+		internal static Region EnterRegion(GameHost host)
 		{
 			Run(host, "key tap Space");
 			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "Region", 5));
