@@ -150,7 +150,7 @@ namespace Game.Tests
 			GameHost host = Play();
 			Run(host, "key tap T");
 			TechnologyViewer viewer = ((TechnologyWindow)MenuManager.Instance.technologies).viewers.Single();
-			Assert.Contains("technology.Agriculture.name", host.Texts());
+			Assert.Contains("Technologies/List/Agriculture/Name: \"Agriculture\"", host.Texts());
 			Assert.Same(viewer.inactiveFrame, viewer.frame.sprite);
 			Run(host, "key tap T");
 			Command(host, "/admin on");
