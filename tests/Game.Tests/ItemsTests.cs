@@ -328,13 +328,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void DryingRacksButtonStartsAndStopsIt()
+		public void HeatersAndDryingRacksButtonsLightAndPutThemOut()
 		{
 			GameHost host = Play();
-			Dryer rack = Place<Dryer>("DryingRack", 3);
+			Heater heater = Place<Heater>("Heater", 3);
+			Inventory.AddItem(I("Wood"), 2);
+			heater.InteractAction();
+			Assert.True(MenuManager.Instance.heater.isOpen);
+			Assert.False(heater.worldItem.active);
+			// Wood into the fuel slot, then the light button.
+			Run(host, "click " + GameHost.Path(Inventory.hotbarSlots[0].gameObject), "click Heater/FuelSlot", "click Heater/LightButton");
+			Assert.True(heater.worldItem.active);
+			Assert.Contains("Heater/LightButton/Text: \"Put out fire\"", host.Texts());
+			Assert.Matches("Heater/Time: \"00:[0-9:]+\"", host.Texts());
+			Run(host, "click Heater/LightButton");
+			Assert.False(heater.worldItem.active);
+			Run(host, "key tap Escape");
+
+			// A rack is placed running: its button stops it and starts it again.
+			Dryer rack = Place<Dryer>("DryingRack", 6);
 			rack.InteractAction();
 			Assert.True(MenuManager.Instance.dryer.isOpen);
-			// A rack is placed running: the button stops it and starts it again.
 			Assert.True(rack.worldItem.active);
 			Run(host, "click Dryer/DryButton");
 			Assert.False(rack.worldItem.active);
