@@ -221,8 +221,8 @@ namespace Game.Tests
 				"key down Z", "key down LeftShift", "key down D", "frame");
 			// The special move key counts as held after 0.3 s of real time.
 			System.Threading.Thread.Sleep(400);
-			Run(host, "wait 1.5");
-			Assert.True(Player.Velocity.x > 6f, "speed " + Player.Velocity.x + " " + Player.transform.position + " " + Player.Grounded + " " + Player.CurrentState + " " + GameManager.Instance.State + " " + Player.EntityInfo.CurrentStamina);
+			Run(host, "wait 1");
+			Assert.True(Player.Velocity.x > 6f, "speed " + Player.Velocity.x + " at " + Player.transform.position);
 			Run(host, "key up D", "key up LeftShift", "key up Z");
 			Assert.InRange(Player.EntityInfo.StaminaPercentage, 0.8f, 0.95f);
 		}
