@@ -92,7 +92,8 @@ namespace GameHostProgram
 			if (actorSelector)
 			{
 				SceneObject actorName = EditorParts.Text(header, "ActorName");
-				header.Set(drag, "actorName", actorName).Set(drag, "backgrounds", new object[] { header });
+				// No actor until the user picks one with the right button.
+				header.Set(drag, "actorName", actorName).Set(drag, "backgrounds", new object[] { header }).Set(drag, "actor", null);
 			}
 			SceneObject selection = node.Child("Selection", "Image");
 			SceneObject transition = EditorParts.Button(node, "AddTransition", "+", node, component, "AddTransition");

@@ -12,20 +12,8 @@ namespace Game.Tests
 {
 	public class EditorsTests
 	{
-		// Quest and dialogue exports are read by the game from StreamingAssets: the job tests point the game
-		// (GAME_ASSETS) at a copy of Assets in a temporary folder and export into it.
-		static void UseTempAssets()
-		{
-			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
-			string source = Application.dataPath;
-			string target = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid().ToString("N"));
-			foreach (string dir in Directory.GetDirectories(source, "*", SearchOption.AllDirectories))
-				Directory.CreateDirectory(dir.Replace(source, target));
-			foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-				File.Copy(file, file.Replace(source, target));
-			Environment.SetEnvironmentVariable("GAME_ASSETS", target);
-		}
-
+		// Quest, dialogue and map files are read by the game from StreamingAssets: the job tests point the game (GAME_ASSETS)
+		// at a copy of Assets in a temporary folder and save or export into it.
 		static GameHost StartWithTempAssets(string scene)
 		{
 			UseTempAssets();
@@ -63,65 +51,187 @@ namespace Game.Tests
 			finally { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 		}
 
+		/// <summary>The actors of the speech bubbles on screen.</summary>
+		static string[] Speakers()
+		{
+			return UnityEngine.Object.FindObjectsOfType<SpeechBubble>().Where(b => b.isActiveAndEnabled).Select(b => b.actorName).ToArray();
+		}
+
+		/// <summary>The links of the dialogue in the editor, as "from > to" by node kind.</summary>
+		static string[] Links()
+		{
+			return UnityEngine.Object.FindObjectsOfType<RiseTalkEditor.NodeTransition>().Where(t => t.To != null)
+				.Select(t => t.From.GetType().Name + " > " + t.To.GetType().Name).OrderBy(l => l).ToArray();
+		}
+
 		[Fact]
-		public void DialogueEditorExportIsWalkedByTheGameWithAChoice()
+		public void DialogueEditorDialogueIsSavedReopenedExportedAndPlayedByAVillager()
 		{
 			try
 			{
 				GameHost host = StartWithTempAssets("RiseTalk");
 				string saves = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "dialogues");
 				Directory.CreateDirectory(saves);
-				Run(host, "click NodeButtons/ChoiceNode", "click GridCanvas/Grid", "type ChoiceNode(Clone)/Choice(Clone)/Text \"Yes please\"",
-					"click NodeButtons/TextNode", "click GridCanvas/Grid", "type TextNode(Clone)/Text \"Hello there\"",
+				// Actors (the villager's actor name and the player's) and variables: gold (Int) and the event greeted.
+				Run(host, "click ActorsPanel/Add", "click ActorsPanel/Add", "type Actor(Clone)/Name#1 Villager", "type Actor(Clone)/Name#2 Player",
+					"click VariablesPanel/Add", "click VariablesPanel/Add", "type Variable(Clone)/Name#1 gold", "set Variable(Clone)/Type#1 Int",
+					"type Variable(Clone)/Name#2 greeted", "set Variable(Clone)/Type#2 Event");
+				// The villager says a line, the player answers; if gold > 3 the event greeted is raised. Actors are picked with
+				// the right button on a node's header.
+				Run(host, "mouse move 300 700", "click NodeButtons/TextNode", "click GridCanvas/Grid", "type TextNode(Clone)/Text \"Hello, traveller\"",
+					"click TextNode(Clone)/Header 1", "click ContextButton(Clone)#1",
+					"mouse move 600 700", "click NodeButtons/ChoiceNode", "click GridCanvas/Grid", "type ChoiceNode(Clone)/Choice(Clone)/Text \"I have gold\"",
+					"click ChoiceNode(Clone)/Header 1", "click ContextButton(Clone)#2",
+					"mouse move 900 700", "click NodeButtons/ConditionNode", "click GridCanvas/Grid",
+					"click Expression(Clone)/Variable", "click Expression(Clone)/Variable/Template/Content/DropdownOption(Clone)#7",
+					"click Expression(Clone)/Comparator", "click \">\"", "type Expression(Clone)/Value 3",
+					"mouse move 1200 700", "click NodeButtons/VariableNode", "click GridCanvas/Grid",
+					"click VariableNode(Clone)/Variable", "click VariableNode(Clone)/Variable/Template/Content/DropdownOption(Clone)#2",
 					// Links are made holding Alt, which shows the nodes' link buttons.
-					"key down LeftAlt", "frames 2", "click StartNode/AddTransition", "click ChoiceNode(Clone)",
-					"click Choice(Clone)/AddTransition", "click TextNode(Clone)", "key up LeftAlt",
-					"click Menu/Save", "type SaveWindow/Path \"" + saves + "\"", "type SaveWindow/FileName greet", "click SaveWindow/Confirm",
-					"click Menu/Export", "type SaveWindow/Path \"" + Application.streamingAssetsPath + "\"", "click SaveWindow/Confirm");
-				Assert.True(File.Exists(Path.Combine(saves, "greet.rtd")));
+					"key down LeftAlt", "frames 2", "click StartNode/AddTransition", "click TextNode(Clone)",
+					"click TextNode(Clone)/AddTransition", "click ChoiceNode(Clone)", "click Choice(Clone)/AddTransition", "click ConditionNode(Clone)",
+					"click ConditionNode(Clone)/AddTransition", "click VariableNode(Clone)", "key up LeftAlt",
+					"click Menu/Save", "type SaveWindow/Path \"" + saves + "\"", "type SaveWindow/FileName greet", "click SaveWindow/Confirm");
+				string[] links = { "ChoiceNode > ConditionNode", "ConditionNode > VariableNode", "StartNode > TextNode", "TextNode > ChoiceNode" };
+				Assert.Equal(links, Links());
 
-				RT_Dialogue dialogue = new RT_Dialogue();
-				Assert.True(dialogue.Load("greet"));
-				dialogue.Start();
-				RT_ChoiceNode choice = Assert.IsType<RT_ChoiceNode>(dialogue.GetCurrentNode());
-				Assert.Equal(new[] { "Yes please" }, choice.ChoicesAsString());
-				dialogue.Continue(0);
-				Assert.Equal("Hello there", Assert.IsType<RT_TextNode>(dialogue.GetCurrentNode()).Text);
-				dialogue.Continue();
-				Assert.Null(dialogue.GetCurrentNode());
+				Run(host, "click Menu/New", "click Menu/Open", "type SaveWindow/Path \"" + saves + "\"", "click greet.rtd", "click SaveWindow/Confirm");
+				Assert.Equal(links, Links());
+				Assert.Equal("Villager", host.Screen("TextNode(Clone)/Header").Split('"')[1]);
+				Run(host, "click Menu/Export", "type SaveWindow/Path \"" + Application.streamingAssetsPath + "\"", "click SaveWindow/Confirm");
+
+				// In the game: a villager given the dialogue in the map, talked to with gold 5.
+				host = NewGameInFlat(BlockID.Dirt);
+				Map map = Region.Instance.map;
+				map.SetEntity(EntityManager.EntityDatabase.Instance.Get("Human"), P(4, 1), false);
+				EntityManager.EntitySerializer placed = UnityEngine.Object.FindObjectsOfType<EntityManager.EntitySerializer>().Single(e => e.GetComponent<EntityManager.NPC>() != null);
+				placed.GetComponent<EntityManager.DialogueController>().dialogueName = "greet";
+				map.ResaveEntity(placed);
+				Assert.True(map.Save(Path.Combine(Application.streamingAssetsPath, "Maps", "Flat.roam")));
+				Command(host, "/admin on");
+				Command(host, "/setint gold 5");
+				Run(host, "key tap Escape", "click Quit/ExitToMap", "wait 1");
+				EnterMap(host, "Flat", "Start");
+				// The camera settles on the player.
+				Run(host, "wait 2");
+				string raised = null;
+				GameManager.Instance.Dialogue.Event += name => raised = name;
+				EntityManager.Entity villager = UnityEngine.Object.FindObjectsOfType<EntityManager.Entity>().Single(e => e.GetComponent<EntityManager.NPC>() != null);
+				Vector3 s = Camera.main.WorldToScreenPoint(villager.transform.position + new Vector3(0f, 1f, 0f));
+				Run(host, "mouse move " + (int)s.x + " " + (int)s.y, "wait 0.5", "key tap R", "wait 2");
+				Assert.Contains("Hello, traveller", host.Texts());
+				Assert.Contains("Villager", Speakers());
+				Run(host, "key tap R", "key tap R", "wait 1");
+				SpeechChoice choice = UnityEngine.Object.FindObjectsOfType<SpeechChoice>().Single(c => c.isActiveAndEnabled);
+				Assert.Equal("I have gold", choice.text.text);
+				Assert.Contains("Player", Speakers());
+				Run(host, "click " + GameHost.Path(choice.gameObject), "wait 1");
+				Assert.Equal("greeted", raised);
+				Assert.Equal(GameState.Playing, GameManager.Instance.State);
+			}
+			finally { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+		}
+
+		/// <summary>The centre of a map cell on screen, with the map editor's camera as it starts: 45 pixels a block, map cell
+		/// (0, 0) from (960, 540). The jobs paint below the middle of the screen, where the editor's panels lie.</summary>
+		static string At(int x, int y) { return "mouse move " + (982 + 45 * x) + " " + (562 + 45 * y); }
+
+		[Fact]
+		public void MapEditorMapIsPaintedSavedReopenedUnchangedAndPlayed()
+		{
+			try
+			{
+				GameHost host = StartWithTempAssets("MapEditor");
+				string maps = Path.Combine(Application.streamingAssetsPath, "Maps");
+				// A Dirt floor drawn as a rectangle (Ctrl+drag) and the sides of a basin; a Stone wall behind it (right button), which
+				// keeps the water poured in it from drying up in the game; a bed and a Human.
+				Run(host, "click BlockList/ItemPickMap(Clone)#1", "key tap W", At(-8, -5), "key down LeftControl", "mouse down", "frames 1",
+					At(8, -5), "frames 1", "mouse up", "frames 1", "key up LeftControl", At(5, -4), "mouse click", At(8, -4), "mouse click",
+					"click BlockList/ItemPickMap(Clone)#2", At(6, -4), "mouse click 1", At(7, -4), "mouse click 1",
+					"click LiquidList/LiquidPick(Clone)", At(6, -4), "mouse down", "frames 10", "mouse up",
+					"click DecorationList/ItemPickMap(Clone)#1", At(-3, -4), "mouse click",
+					"click EntityList/EntityPickMap(Clone)#3", At(3, -4), "mouse click");
+				// The start, an exit, a camera collider and a checkpoint from the select tool's right-click menu; a trigger with Ctrl+T.
+				Run(host, "key tap Q", At(0, -4), "mouse click 1", "click \"Add Start Position\"", "click StartPositionViewer(Clone)",
+					"type ValueInspector(Clone)/Input Start",
+					At(-7, -4), "mouse click 1", "click \"Add Exit Mark\"", At(7, -2), "mouse click 1", "click \"Add Cam Collider\"",
+					At(1, -4), "mouse click 1", "click \"Add Checkpoint\"", "click CheckpointViewer(Clone)", "type ValueInspector(Clone)/Input cp1",
+					At(-12, -8), "mouse click", At(0, -4), "key down LeftControl", "key tap T", "key up LeftControl", "click TriggerViewer(Clone)",
+					"click ActionInspector(Clone)/Content/Rows/Add", "click ActionViewer(Clone)/Type", "click ActionViewer(Clone)/TypeOptions/AddMessage",
+					"type ActionViewer(Clone)/Value1/Field Welcome");
+				// The map's preferences: show its name.
+				Run(host, At(-12, -8), "mouse click", "key down LeftControl", "key tap Escape", "key up LeftControl", "click Preferências", "click BoolInspector(Clone)/Toggle#1",
+					"click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName island", "click SaveWindow/Confirm");
+				string saved = Snapshot();
+
+				MapEditor.MapEditorManager editor = MapEditor.MapEditorManager.Instance;
+				Run(host, "click TopBar/New");
+				Assert.Empty(editor.triggers);
+				Run(host, "click TopBar/Open", "type SaveWindow/Path \"" + maps + "\"", "click island.roam", "click SaveWindow/Confirm");
+				Assert.Equal(saved, Snapshot());
+
+				host = TestHost.Start();
+				Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+				EnterMap(host, "island", "Start");
+				Assert.Equal((ushort)BlockID.Dirt, Block(P(0, -5)));
+				ChunkBlock basin = Region.Instance.GetChunkBlock(P(6, -4));
+				Assert.Equal((ushort)BlockID.Stone, basin.chunk.GetBackBlock(basin.x, basin.y));
+				Assert.Equal(LiquidID.Water, basin.chunk.liquidType[basin.x, basin.y]);
+				Assert.Single(UnityEngine.Object.FindObjectsOfType<EntityManager.NPC>());
+				Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldItem>(), w => w.misc.itemName == "Bed");
+				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<ExitMark>());
+				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CamCollider>());
+				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Checkpoint>());
+				// The player starts inside the trigger, which says its message.
+				Assert.Contains("Welcome", host.Texts());
 			}
 			finally { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 		}
 
 		[Fact]
-		public void MapEditorTriggerIsSavedAndFoundAgainAfterReopening()
+		public void MapEditorToolsPaintWithBrushSizesFillOverlapStampAndErase()
 		{
 			GameHost host = TestHost.Start("MapEditor");
-			string maps = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "maps");
-			Directory.CreateDirectory(maps);
-			Run(host, "mouse move 400 300", "key down LeftControl", "key tap T", "key up LeftControl", "click TriggerViewer(Clone)",
-				"click ActionInspector(Clone)/Content/Rows/Add", "click ActionViewer(Clone)/Type", "click ActionViewer(Clone)/TypeOptions/AddMessage",
-				"type ActionViewer(Clone)/Value1/Field Hello",
-				"click ConditionInspector(Clone)/Content/Rows/Add", "click ConditionViewer(Clone)/Type", "click ConditionViewer(Clone)/TypeOptions/Int",
-				"type ConditionViewer(Clone)/Name gold", "click ConditionViewer(Clone)/Operator/Field", "click Operator/Options/>",
-				"type ConditionViewer(Clone)/Value 3", "frames 2",
-				"click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName island", "click SaveWindow/Confirm");
-			Assert.True(File.Exists(Path.Combine(maps, "island.roam")));
+			Func<int, int, MapBlockData> cell = (x, y) => { MapBlockData d; Region.Instance.map.map.TryGetValue(Utils.ConvertToKeySigned(x, y), out d); return d; };
+			int dirt = (int)BlockID.Dirt, stone = (int)BlockID.Stone;
+			// A pencil three blocks wide (C and the wheel): Dirt in front, then behind with the right button.
+			Run(host, "click BlockList/ItemPickMap(Clone)#1", "key tap W", "key down C", "scroll 1", "scroll 1", "key up C",
+				At(0, -4), "mouse click", At(0, -6), "mouse click 1");
+			Assert.Equal(new int[] { dirt, dirt, dirt, 0 }, new int[] { cell(-1, -4).block, cell(0, -4).block, cell(1, -4).block, cell(2, -4).block });
+			Assert.Equal(new int[] { 0, dirt }, new int[] { cell(0, -6).block, cell(0, -6).backBlock });
+			// Stone fills only the empty cells; with overlap (S) it replaces.
+			Run(host, "click BlockList/ItemPickMap(Clone)#2", At(1, -4), "mouse click");
+			Assert.Equal(new int[] { dirt, dirt, stone }, new int[] { cell(0, -4).block, cell(1, -4).block, cell(2, -4).block });
+			Run(host, "key tap S", At(0, -4), "mouse click");
+			Assert.Equal(new int[] { stone, stone, stone, stone }, new int[] { cell(-1, -4).block, cell(0, -4).block, cell(1, -4).block, cell(2, -4).block });
+			// The stamp copies a Ctrl-dragged row and puts it down where clicked.
+			Run(host, "key tap R", At(-1, -4), "key down LeftControl", "mouse down", "frames 1", At(2, -4), "frames 1", "mouse up", "frames 1",
+				"key up LeftControl", At(0, -8), "mouse click");
+			Assert.Equal(new int[] { stone, stone, stone, stone }, new int[] { cell(-1, -8).block, cell(0, -8).block, cell(1, -8).block, cell(2, -8).block });
+			// The eraser (one block) clears front and back.
+			Run(host, "key tap E", At(0, -8), "mouse click", At(0, -6), "mouse click");
+			Assert.Equal(new int[] { stone, 0, stone, 0 }, new int[] { cell(-1, -8).block, cell(0, -8).block, cell(1, -8).block, cell(0, -6).backBlock });
+		}
 
+		/// <summary>What the map editor holds: its cells (blocks, liquid, item, entity) and its markers with their places and ids.</summary>
+		static string Snapshot()
+		{
 			MapEditor.MapEditorManager editor = MapEditor.MapEditorManager.Instance;
-			Run(host, "click TopBar/New");
-			Assert.Empty(editor.triggers);
-			Run(host, "click TopBar/Open", "type SaveWindow/Path \"" + maps + "\"", "click FileItem(Clone)", "click SaveWindow/Confirm");
+			Map map = Region.Instance.map;
+			return string.Join("\n", map.map.OrderBy(c => c.Key).Select(c => Utils.ConvertToCoordSigned(c.Key) + " " + c.Value.block + " " + c.Value.backBlock
+					+ " " + c.Value.liquid + " " + (c.Value.item != null) + " " + (c.Value.entity != null))
+				.Concat(editor.startPositions.Select(m => "start " + m.ID + " " + (Vector2)m.transform.position))
+				.Concat(editor.exitMarks.Select(m => "exit " + (Vector2)m.transform.position))
+				.Concat(editor.camColliders.Select(m => "camera " + (Vector2)m.transform.position))
+				.Concat(editor.checkpoints.Select(m => "checkpoint " + m.ID + " " + (Vector2)m.transform.position))
+				.Concat(editor.triggers.Select(m => "trigger " + (Vector2)m.transform.position + " " + string.Join(",", m.actions.actions.Select(a => a.actionType + " " + a.value1))))
+				.Concat(new[] { "show name " + map.showMapName }));
+		}
 
-			MapEditor.TriggerViewer trigger = Assert.Single(editor.triggers);
-			EventAction action = Assert.Single(trigger.actions.actions);
-			Assert.Equal(EventAction.ActionType.AddMessage, action.actionType);
-			Assert.Equal("Hello", action.value1);
-			Condition condition = Assert.Single(trigger.activationCondition.conditions);
-			Assert.Equal(Condition.ConditionType.Int, condition.type);
-			Assert.Equal("gold", condition.name);
-			Assert.Equal(Condition.OperatorType.GreaterThan, condition.operatorType);
-			Assert.Equal(3, condition.value1);
+		static ushort Block(Vector2i at)
+		{
+			ChunkBlock cb = Region.Instance.GetChunkBlock(at);
+			return cb.chunk.GetBlock(cb.x, cb.y);
 		}
 
 		[Fact]

@@ -51,12 +51,8 @@ namespace Game.Tests
 		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
 		public static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
 
-		/// <summary>
-		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
-		/// a floor of dirt on map row 0 from x -30 to 29, the given block at the given map cells, and the start "Start" at
-		/// (0, 1). Returns once the player stands on the floor.
-		/// </summary>
-		public static GameHost PlayFlat(BlockID block, params Vector2i[] blocks)
+		/// <summary>Points the game (GAME_ASSETS) at a fresh copy of its assets in a temporary folder.</summary>
+		public static void UseTempAssets()
 		{
 			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 			string source = Application.dataPath;
@@ -68,7 +64,22 @@ namespace Game.Tests
 				File.Copy(file, target);
 			}
 			Environment.SetEnvironmentVariable("GAME_ASSETS", assets);
+		}
 
+		/// <summary>
+		/// A new game ("Tester") entering "Flat", a map made with the game's Map class in a temporary copy of the assets:
+		/// a floor of dirt on map row 0 from x -30 to 29, the given block at the given map cells, and the start "Start" at
+		/// (0, 1). Returns once the player stands on the floor.
+		/// </summary>
+		public static GameHost PlayFlat(BlockID block, params Vector2i[] blocks)
+		{
+			UseTempAssets();
+			return NewGameInFlat(block, blocks);
+		}
+
+		/// <summary>As PlayFlat, in the assets the game uses now (where an editor has exported into).</summary>
+		public static GameHost NewGameInFlat(BlockID block, params Vector2i[] blocks)
+		{
 			GameHost host = Start();
 			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
 			Map map = new Map();
@@ -77,15 +88,22 @@ namespace Game.Tests
 			foreach (Vector2i b in blocks)
 				map.map[Utils.ConvertToKeySigned(b)] = new MapBlockData((ushort)block);
 			map.startPositions = new[] { new StartPos("Start", 0, 1) };
-			Assert.True(map.Save(Path.Combine(assets, "StreamingAssets", "Maps", "Flat.roam")));
-			WorldMapManager.Instance.LoadRegion("Flat", "Start");
+			Assert.True(map.Save(Path.Combine(Application.streamingAssetsPath, "Maps", "Flat.roam")));
+			EnterMap(host, "Flat", "Start");
+			return host;
+		}
+
+		/// <summary>Enters a map of StreamingAssets/Maps from the world map, as the world map does, at the given start; returns
+		/// once the player stands on the floor.</summary>
+		public static void EnterMap(GameHost host, string map, string start)
+		{
+			WorldMapManager.Instance.LoadRegion(map, start);
 			host.Seconds(1);
 			Assert.Equal("Region", SceneManager.GetActiveScene().name);
 			// The chunks load on worker threads: a loaded machine may need more frames before the floor is there.
 			DateTime until = DateTime.Now.AddSeconds(20);
 			while (!GameManager.Instance.player.Entity.Grounded && DateTime.Now < until) host.Frames(10);
 			Assert.True(GameManager.Instance.player.Entity.Grounded);
-			return host;
 		}
 	}
 }
