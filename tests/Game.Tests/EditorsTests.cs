@@ -22,31 +22,34 @@ namespace Game.Tests
 
 
 		[Fact]
-		public void QuestEditorExportIsReadByTheGamesQuestManager()
+		public void QuestEditorQuestExportedRightAfterItIsMadeIsAddedInTheGameAndCompletes()
 		{
 			try
 			{
 				GameHost host = StartWithTempAssets("RiseQuest");
-				string saves = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "quests");
-				Directory.CreateDirectory(saves);
-				Run(host, "click AddQuest", "type QuestViewer/QuestID well", "type QuestViewer/QuestName \"Find the well\"",
-					"click AddStage", "type Stage/StageID search", "type Stage/Description/Text \"Look for the well\"",
-					"click AddObjective", "type ObjectiveViewer(Clone)/ID drink", "type ObjectiveViewer(Clone)/Name \"Drink water\"",
-					// The first stage is set when a quest is selected, here after saving and opening the quest file.
-					"click Menu/Save", "type SaveWindow/Path \"" + saves + "\"", "type SaveWindow/FileName quests", "click SaveWindow/Confirm",
-					"click Menu/Open", "type SaveWindow/Path \"" + saves + "\"", "click FileItem(Clone)", "click SaveWindow/Confirm",
-					"click Quest(Clone)", "click Menu/Export", "type SaveWindow/Path \"" + Application.streamingAssetsPath + "\"", "click SaveWindow/Confirm");
+				// One stage, done when its Kill objective is: kill a bear; the reward is two cooked meat.
+				Run(host, "click AddQuest", "type QuestViewer/QuestID hunt", "type QuestViewer/QuestName \"Bear hunt\"",
+					"click AddStage", "type Stage/StageID kill", "type Stage/Description/Text \"Hunt a bear\"",
+					"click Stage/Autocomplete", "type Stage/CompleteStage Completed",
+					"click AddObjective", "type ObjectiveViewer(Clone)/ID bear", "type ObjectiveViewer(Clone)/Name \"Kill a bear\"",
+					"set ObjectiveViewer(Clone)/Type Kill", "type ObjectiveViewer(Clone)/Quantity 1",
+					"click ObjectiveViewer(Clone)/Entity", "type SelectEntity/Search Bear", "click SelectEntity/Content/EntityPickSelect(Clone)",
+					"click AddReward", "click RewardViewer(Clone)/Item", "type SelectItem/Search Cooked", "click SelectItem/Content/ItemPickSelect(Clone)",
+					"type RewardViewer(Clone)/Quantity 2",
+					"click Menu/Export", "type SaveWindow/Path \"" + Application.streamingAssetsPath + "\"", "click SaveWindow/Confirm");
 				Assert.Contains("Exported", host.Screen("Messages"));
 
-				RQ_QuestManager.Instance.Load();
-				Assert.True(RQ_QuestManager.Instance.TryGetQuest("well", out RQ_Quest quest));
-				Assert.Equal(2, RQ_QuestManager.Instance.version);
-				Assert.Equal("Find the well", quest.Name);
-				Assert.Equal("search", quest.firstStage.stageID);
-				Assert.Equal("Look for the well", quest.firstStage.Description);
-				RQ_Objective objective = quest.firstStage.objectives["drink"];
-				Assert.Equal("Drink water", objective.Name);
-				Assert.Equal(ObjectiveType.Collect, objective.type);
+				host = NewGameInFlat(BlockID.Dirt);
+				Command(host, "/admin on");
+				Command(host, "/addquest hunt");
+				PlayerCharacter player = GameManager.Instance.player;
+				Assert.Equal("kill", player.GetQuestStage("hunt"));
+				EntityManager.Entity bear = Spawn(host, "Bear", player.transform.position + new Vector3(1.5f, 0.5f, 0f));
+				for (int i = 0; i < 5 && bear.CurrentState != EntityManager.Entity.State.Dead; i++)
+					Swing(host, 60);
+				Run(host, "wait 1");
+				Assert.Equal("Completed", player.GetQuestStage("hunt"));
+				Assert.Equal(2, MenuManager.Instance.inventory.GetItemQuantity(ItemDatabase.Instance.GetItem("CookedMeat")));
 			}
 			finally { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
 		}
@@ -144,13 +147,14 @@ namespace Game.Tests
 				GameHost host = StartWithTempAssets("MapEditor");
 				string maps = Path.Combine(Application.streamingAssetsPath, "Maps");
 				// A Dirt floor drawn as a rectangle (Ctrl+drag) and the sides of a basin; a Stone wall behind it (right button), which
-				// keeps the water poured in it from drying up in the game; a bed and a Human.
+				// keeps the water poured in it from drying up in the game; a decoration and a Human.
 				Run(host, "click BlockList/ItemPickMap(Clone)#1", "key tap W", At(-8, -5), "key down LeftControl", "mouse down", "frames 1",
 					At(8, -5), "frames 1", "mouse up", "frames 1", "key up LeftControl", At(5, -4), "mouse click", At(8, -4), "mouse click",
 					"click BlockList/ItemPickMap(Clone)#2", At(6, -4), "mouse click 1", At(7, -4), "mouse click 1",
 					"click LiquidList/LiquidPick(Clone)", At(6, -4), "mouse down", "frames 10", "mouse up",
-					"click DecorationList/ItemPickMap(Clone)#1", At(-3, -4), "mouse click",
-					"click EntityList/EntityPickMap(Clone)#3", At(3, -4), "mouse click");
+					"click DecorationList/ItemPickMap(Clone)#1", At(-3, -4), "mouse click");
+				Item decoration = MapEditor.MapEditorManager.Instance.SelectedItem;
+				Run(host, "click EntityList/EntityPickMap(Clone)#3", At(3, -4), "mouse click");
 				// The start, an exit, a camera collider and a checkpoint from the select tool's right-click menu; a trigger with Ctrl+T.
 				Run(host, "key tap Q", At(0, -4), "mouse click 1", "click \"Add Start Position\"", "click StartPositionViewer(Clone)",
 					"type ValueInspector(Clone)/Input Start",
@@ -178,7 +182,7 @@ namespace Game.Tests
 				Assert.Equal((ushort)BlockID.Stone, basin.chunk.GetBackBlock(basin.x, basin.y));
 				Assert.Equal(LiquidID.Water, basin.chunk.liquidType[basin.x, basin.y]);
 				Assert.Single(UnityEngine.Object.FindObjectsOfType<EntityManager.NPC>());
-				Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldItem>(), w => w.misc.itemName == "Bed");
+				Assert.Contains(UnityEngine.Object.FindObjectsOfType<WorldItem>(), w => w.misc == decoration);
 				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<ExitMark>());
 				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<CamCollider>());
 				Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Checkpoint>());

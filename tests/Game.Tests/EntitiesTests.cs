@@ -21,28 +21,6 @@ namespace Game.Tests
 
 		static Entity Player { get { return GameManager.Instance.player.Entity; } }
 
-		/// <summary>Spawns an entity with the console's /spawn at the mouse, put on the given world point.</summary>
-		static Entity Spawn(GameHost host, string name, Vector3 at)
-		{
-			Vector3 screen = Camera.main.WorldToScreenPoint(at);
-			Run(host, "mouse move " + screen.x.ToString(CultureInfo.InvariantCulture) + " " + screen.y.ToString(CultureInfo.InvariantCulture),
-				"key tap Slash", "type CommandLine/Input \"/admin on\"", "key tap Return",
-				"key tap Slash", "type CommandLine/Input \"/spawn " + name + "\"", "key tap Return");
-			Entity entity = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == name);
-			host.Frames(10);
-			return entity;
-		}
-
-		/// <summary>Swings the player's melee hit box once (on for a few frames) with the given damage.</summary>
-		static void Swing(GameHost host, int damage)
-		{
-			HitBox hitBox = Player.transform.Find("MeleeHitBox").GetComponent<HitBox>();
-			hitBox.Activate(DamageInfoFactory.Create(damage, DamageType.Physical, Player, HitPower.Weak));
-			host.Frames(5);
-			hitBox.Deactivate();
-			host.Frames(30);
-		}
-
 		// ---- Jobs ----
 
 		[Fact]

@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using EntityManager;
 using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -52,6 +55,29 @@ namespace Game.Tests
 
 		/// <summary>A planet block position from map coordinates (the map lies at the default origin).</summary>
 		public static Vector2i P(int x, int y) { return Map.defaultOrigin + new Vector2i(x, y); }
+
+		/// <summary>Spawns an entity with the console's /spawn at the mouse, put on the given world point.</summary>
+		public static Entity Spawn(GameHost host, string name, Vector3 at)
+		{
+			Vector3 screen = Camera.main.WorldToScreenPoint(at);
+			Run(host, "mouse move " + screen.x.ToString(CultureInfo.InvariantCulture) + " " + screen.y.ToString(CultureInfo.InvariantCulture),
+				"key tap Slash", "type CommandLine/Input \"/admin on\"", "key tap Return",
+				"key tap Slash", "type CommandLine/Input \"/spawn " + name + "\"", "key tap Return");
+			Entity entity = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == name);
+			host.Frames(10);
+			return entity;
+		}
+
+		/// <summary>Swings the player's melee hit box once (on for a few frames) with the given damage.</summary>
+		public static void Swing(GameHost host, int damage)
+		{
+			Entity player = GameManager.Instance.player.Entity;
+			HitBox hitBox = player.transform.Find("MeleeHitBox").GetComponent<HitBox>();
+			hitBox.Activate(DamageInfoFactory.Create(damage, DamageType.Physical, player, HitPower.Weak));
+			host.Frames(5);
+			hitBox.Deactivate();
+			host.Frames(30);
+		}
 
 		/// <summary>Points the game (GAME_ASSETS) at a fresh copy of its assets in a temporary folder.</summary>
 		public static void UseTempAssets()
