@@ -29,7 +29,14 @@ namespace Game.Tests
 		{
 			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 			if (Region.Instance != null)
+			{
+				bool workers = Region.Instance.map == null;
 				UnityEngine.Object.DestroyImmediate(Region.Instance.gameObject);
+				// A generated region's workers look at their flag once a second: they end here, while the game they
+				// report to is still there, not in the next test.
+				if (workers)
+					Thread.Sleep(1100);
+			}
 			if (save != null && Directory.Exists(LevelPrefs.SavePath + save))
 				Directory.Delete(LevelPrefs.SavePath + save, true);
 		}
