@@ -398,6 +398,12 @@ namespace Game.Tests
 			// Poured on the filled dirt, the water may spread along it.
 			Assert.Contains(map.map.Values, d => d.liquid == LiquidID.Water);
 			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
+
+			// Saved, the map lets the program quit without asking.
+			string maps = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "maps");
+			Directory.CreateDirectory(maps);
+			Run(host, "click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName painted", "click SaveWindow/Confirm");
+			Assert.True(map.Saved);
 		}
 
 		// ---- Rules the jobs rest on ----
