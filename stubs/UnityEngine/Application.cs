@@ -48,6 +48,9 @@ namespace UnityEngine
 			Host.QuitRequested = true;
 		}
 
+		// A new start has no handlers of an earlier run (Host.Reset).
+		internal static void Reset() { wantsToQuit = null; }
+
 		public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
 	}
 }

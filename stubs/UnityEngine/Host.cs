@@ -615,6 +615,7 @@ namespace UnityEngine
 			Time.s_Time = Time.s_DeltaTime = Time.s_FixedTime = Time.s_LevelLoadTime = 0f;
 			Time.s_FrameCount = 0; Time.timeScale = 1f;
 			Screen.Load();
+			Application.Reset();
 		}
 	}
 
