@@ -163,9 +163,10 @@ namespace Game.Tests
 					At(-12, -8), "mouse click", At(0, -4), "key down LeftControl", "key tap T", "key up LeftControl", "click TriggerViewer(Clone)",
 					"click ActionInspector(Clone)/Content/Rows/Add", "click ActionViewer(Clone)/Type", "click ActionViewer(Clone)/TypeOptions/AddMessage",
 					"type ActionViewer(Clone)/Value1/Field Welcome");
-				// The map's preferences: show its name.
-				Run(host, At(-12, -8), "mouse click", "key down LeftControl", "key tap Escape", "key up LeftControl", "click Preferências", "click BoolInspector(Clone)/Toggle#1",
+				// The map's preferences: Show Map Name, the second yes/no field of the page.
+				Run(host, At(-12, -8), "mouse click", "key down LeftControl", "key tap Escape", "key up LeftControl", "click Preferências", "click BoolInspector(Clone)/Toggle#2",
 					"click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName island", "click SaveWindow/Confirm");
+				Assert.True(Region.Instance.map.showMapName);
 				string saved = Snapshot();
 
 				MapEditor.MapEditorManager editor = MapEditor.MapEditorManager.Instance;
