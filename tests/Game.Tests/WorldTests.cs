@@ -402,7 +402,9 @@ namespace Game.Tests
 			// Saved, the map lets the program quit without asking.
 			string maps = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "maps");
 			Directory.CreateDirectory(maps);
-			Run(host, "click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName painted", "click SaveWindow/Confirm");
+			// (The pointer goes back onto the map: the flag of being over the editor's panels is static.)
+			Run(host, "click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName painted", "click SaveWindow/Confirm",
+				at(-10, -5), "frames 1");
 			Assert.True(map.Saved);
 		}
 
