@@ -38,6 +38,9 @@ namespace UnityEngine
 
 		public static event Func<bool> wantsToQuit;
 
+		// A new run of the program starts with no quit handler of the last one.
+		internal static void ClearQuitHandlers() { wantsToQuit = null; }
+
 		public static void Quit()
 		{
 			if (wantsToQuit != null)

@@ -609,7 +609,7 @@ namespace UnityEngine
 			foreach (GameObject go in s_Objects.ToArray()) if (!go.m_Destroyed) { go.m_Destroyed = true; go.m_Transform.m_Destroyed = true; foreach (Component c in go.m_Components) c.m_Destroyed = true; }
 			s_Objects.Clear(); s_Behaviours.Clear(); s_PendingStart.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
 			s_DestroyQueue.Clear(); s_Deferred.Clear(); s_AsyncOps.Clear(); s_PendingScene = null; s_Suspend = 0; Resources.s_Cache.Clear(); UnityEngine.SceneManagement.SceneManager.ClearHandlers();
-			Prefabs.Clear(); Errors.Clear(); QuitRequested = false;
+			Prefabs.Clear(); Errors.Clear(); QuitRequested = false; Application.ClearQuitHandlers();
 			Input.s_Held.Clear(); Input.EndFrame();
 			Action a; while (MainThread.TryDequeue(out a)) { }
 			Time.s_Time = Time.s_DeltaTime = Time.s_FixedTime = Time.s_LevelLoadTime = 0f;
