@@ -129,6 +129,8 @@ namespace GameHostProgram
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)
 				.Set("BearAI", "canSwim", true);
+			// Its paths climb as high as its data's jump (2 blocks): at 0 no step up of uneven ground is passable.
+			bear.Set("BearAI", "maxJumpHeight", (short)2);
 			spine.Set("SpineBridgeBear", "attackController", bear).Set("SpineBridgeBear", "ai", bear);
 			// The stand-up attacks need ground behind the bear: the cell half a unit back, below its feet.
 			bear.Set("BearAI", "standPosition", new Vector3(0.5f, -0.25f, 0f));
