@@ -91,7 +91,8 @@ public class PlayerCharacter : MonoBehaviour
 
     /// <summary>
     /// The interact and assign keys act on what HotkeyViewer offers: while a hovered NPC's DialogueCollider keeps the
-    /// prompt forced on, Interact talks to it; otherwise they act on the world item under the pointer within distance 6.
+    /// prompt forced on, Interact talks to it and Assign opens the NPC window of a villager of the player's nation's city;
+    /// otherwise they act on the world item under the pointer within distance 6.
     /// Late, so MenuManager's Update has seen the key before a window it opens is there.
     /// </summary>
     void LateUpdate()
@@ -106,6 +107,8 @@ public class PlayerCharacter : MonoBehaviour
             DialogueCollider dialogue = hits.Count > 0 ? hits[0].gameObject.GetComponentInParent<DialogueCollider>() : null;
             if (interact && dialogue != null)
                 dialogue.StartDialogue();
+            else if (assign && dialogue != null && dialogue.controller.npc != null && dialogue.controller.npc.City != null && dialogue.controller.npc.City.nationName == nationName)
+                MenuManager.Instance.OpenNPCWindow(dialogue.controller.npc.NpcData);
             return;
         }
         ChunkBlock chunkBlock = Region.Instance.GetChunkBlock();
