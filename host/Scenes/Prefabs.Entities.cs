@@ -26,6 +26,7 @@ namespace GameHostProgram
 				Human(prefabs);
 				Bear(prefabs);
 				Bison(prefabs);
+				Arrow(prefabs);
 				Defaults(prefabs, b);
 			}
 			if (b.DryRun) return;
@@ -35,6 +36,28 @@ namespace GameHostProgram
 				if (data.prefab == null && Host.Prefabs.TryGetValue("Entities/" + data.entityName, out prefab))
 					data.prefab = prefab.GetComponent<EntityManager.Entity>();
 			}
+			// The arrows a bow shoots: the ammo's prefab, which names the ammo back.
+			Ammo arrow = Resources.Load<Ammo>("Database/Items/Arrow");
+			if (arrow != null)
+			{
+				arrow.prefab = Host.Prefabs["Prefabs/Arrow"];
+				arrow.prefab.GetComponent<Arrow>().ammo = arrow;
+			}
+		}
+
+		/// <summary>
+		/// The arrow the hands nock (Prefabs/Arrow): its hit box is the body the shot flies with, a small solid box that
+		/// sticks in the terrain; off until fired. The grip point is its tail.
+		/// </summary>
+		static void Arrow(SceneBuilder b)
+		{
+			SceneObject arrow = b.Prefab("Prefabs/Arrow", "Arrow", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger");
+			arrow.Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
+				.Set("BoxCollider2D", "size", new Vector2(0.6f, 0.1f)).Set("HitBox", "deactivateOnHit", true)
+				.Set("Arrow", "hitBox", arrow).Set("Arrow", "speed", 20f).Set("Arrow", "hitPower", "Weak").Set("Arrow", "maxTime", 10f)
+				.Set("Arrow", "attachOnHit", true).Set("Arrow", "movementType", "Gravity")
+				.Set("Arrow", "arrowSprite", arrow.Child("Sprite", "SpriteRenderer")).Set("Arrow", "trail", arrow.Child("Trail", "TrailRenderer"))
+				.Set("Arrow", "handPosition", arrow.Child("HandPosition").At(-0.3f, 0f).Transform);
 		}
 
 		/// <summary>
@@ -50,6 +73,16 @@ namespace GameHostProgram
 			// Mobs' vision tells the player from other creatures by the tag of the collider it sees.
 			HumanBody(player, "EntityInput", "SpineBridgePlayer").Tag("isPlayer");
 			player.Add("FlyCheatController", "CameraModeController");
+			// Hunger and thirst fall per second (100 food lasts about half an hour); stamina pays for sprints and strokes.
+			player.Set("EntityInfo", "hungerSpeed", 0.05f).Set("EntityInfo", "thirstSpeed", 0.06f).Set("EntityInfo", "initialStamina", 100)
+				.Set("EntityInfo", "initialStaminaRegen", 20).Set("EntityInfo", "staminaRegenCooldown", 1f).Set("EntityInfo", "staminaRegenCooldownZero", 2f)
+				.Set("EntityInfo", "haveSwimController", true);
+			// The depth probes up the 2-unit body: feet, chest, mouth and just above the head.
+			player.Set("SwimController", "feetChecker", new Vector2(0f, 0.1f)).Set("SwimController", "chestChecker", new Vector2(0f, 1f))
+				.Set("SwimController", "headChecker", new Vector2(0f, 1.7f)).Set("SwimController", "aboveHeadChecker", new Vector2(0f, 2.2f));
+			// A bite or a sip takes effect part-way through its action.
+			player.Set("Hands", "eatDuration", 1.5f).Set("Hands", "eatActionTime", 0.6f)
+				.Set("Hands", "drinkDuration", 1.2f).Set("Hands", "drinkActionTime", 0.6f);
 			if (!b.DryRun)
 				player.Set("Entity", "entityData", Resources.Load("Database/Entities/Player", typeof(EntityManager.EntityData)));
 			Defaults(own, b);
@@ -75,6 +108,15 @@ namespace GameHostProgram
 			talk.Set("Rigidbody2D", "isKinematic", true).Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 2f))
 				.Set("DialogueCollider", "rb", talk).Set("DialogueCollider", "controller", human).Set("DialogueCollider", "entity", human)
 				.Set("DialogueCollider", "ai", human).Set("DialogueCollider", "spineBridge", new SceneObject(b, human.Transform.Find("Spine").gameObject));
+			// The talk prompt and the quest marks over the head, shown while the player's hurt box (tag isPlayer) is near.
+			SceneObject near = human.Child("NearTag", "ShowNearTag", "Rigidbody2D", "CircleCollider2D").Layer("Trigger").At(0f, 1f);
+			SceneObject marks = human.Child("QuestMarks").At(0f, 2.6f);
+			near.Set("Rigidbody2D", "isKinematic", true).Set("CircleCollider2D", "isTrigger", true).Set("CircleCollider2D", "radius", 3f)
+				.Set("ShowNearTag", "tagName", "isPlayer").Set("ShowNearTag", "objToShow", human.Child("TalkMark", "SpriteRenderer").At(0f, 2.4f))
+				.Set("ShowNearTag", "entity", human).Set("ShowNearTag", "ai", human).Set("ShowNearTag", "dlgController", human)
+				.Set("ShowNearTag", "spineBridge", new SceneObject(b, human.Transform.Find("Spine").gameObject)).Set("ShowNearTag", "rb", near)
+				.Set("ShowNearTag", "newQuestIcon", marks.Child("NewQuest", "SpriteRenderer"))
+				.Set("ShowNearTag", "ongoingQuestIcon", marks.Child("OngoingQuest", "SpriteRenderer"));
 			return human;
 		}
 
@@ -82,12 +124,22 @@ namespace GameHostProgram
 		{
 			SceneObject bear = b.Prefab("Entities/Bear").Layer("NPC");
 			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController", "EntityDropper");
-			bear.Set("Entity", "faction", "Wildlife");
+			// A bear goes for the player it sees.
+			bear.Set("Entity", "faction", "Wildlife").Set("Entity", "aggressive", true);
 			SceneObject spine = Spine(bear, "SpineBridgeBear");
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)
 				.Set("BearAI", "canSwim", true);
 			spine.Set("SpineBridgeBear", "attackController", bear).Set("SpineBridgeBear", "ai", bear);
+			// The stand-up attacks need ground behind the bear: the cell half a unit back, below its feet.
+			bear.Set("BearAI", "standPosition", new Vector3(0.5f, -0.25f, 0f));
+			// The paw's reach in front of the body, on while an attack's events say so; one attack per key its AI presses.
+			SceneObject hit = MeleeHitBox(bear, "HitBox", 1.25f, 0.75f);
+			Assembly game = bear.Get("BearAI").GetType().Assembly;
+			bear.Set("MobAttackController", "attacks", new object[] {
+				MobAttack(game, "Normal Attack", "attack", 1f, 15, "Medium", 0.4f, 0.6f, hit),
+				MobAttack(game, "Stand Up Attack", "standup attack", 2.2f, 25, "Strong", 1.2f, 1.5f, hit),
+				MobAttack(game, "Stand Up Roar Attack", "standup roar attack", 4f, 30, "Strong", 2.6f, 2.9f, hit) });
 			HurtBox(bear, 4, 3);
 			Vision(bear, 8f);
 			return bear;
@@ -99,10 +151,9 @@ namespace GameHostProgram
 			Body(bison, 4, 3, "BisonAI", "GroundController", "AirController", "DamageController", "DeathController", "GrazingController", "EntityDropper");
 			bison.Set("Entity", "faction", "Wildlife");
 			SceneObject spine = Spine(bison, "SpineBridgeBison");
-			SceneObject hit = bison.Child("HitBox", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger");
-			hit.Set("HitBox", "entity", bison).Set("Rigidbody2D", "simulated", false).Set("BoxCollider2D", "isTrigger", true)
-				.Set("BoxCollider2D", "size", new Vector2(1f, 1f)).At(1f, 0.75f);
-			bison.Set("BisonAI", "hitbox", hit).Set("BisonAI", "damageController", bison)
+			// The horns' reach, on through a charge.
+			SceneObject hit = MeleeHitBox(bison, "HitBox", 1f, 0.75f);
+			bison.Set("BisonAI", "hitbox", hit).Set("BisonAI", "damage", 20).Set("BisonAI", "hitPower", "Strong").Set("BisonAI", "damageController", bison)
 				.Set("DamageController", "ai", bison).Set("DeathController", "spineBridge", spine);
 			HurtBox(bison, 4, 3);
 			Vision(bison, 8f);
@@ -119,7 +170,7 @@ namespace GameHostProgram
 				"DeathController", "Hands", "BackStepController", "FallImpact", "BedController", "SitController", "DialogueController");
 			SceneObject spine = Spine(root, bridge, "SpineCharacter");
 			root.Set("Hands", "skeletonAnim", spine).Set("Hands", "spineCharacter", spine)
-				.Set("Hands", "arrowHold", spine.Child("ArrowHold", "BoneFollowerPlus"))
+				.Set("Hands", "arrowHold", spine.Child("ArrowHold", "BoneFollowerPlus").At(0.4f, 1.2f))
 				.Set("DeathController", "spineBridge", spine).Set("BedController", "spineBridge", spine)
 				.Set("SitController", "spineBridge", spine)
 				.Set("DialogueController", "nameLabel", root.Child("NameLabel", "TextMeshPro").At(0f, 2.3f));
@@ -132,9 +183,7 @@ namespace GameHostProgram
 			SceneObject hurt = HurtBox(root, 2, 4);
 
 			// The swing's reach: a trigger in front of the body, on while an attack's events say so.
-			SceneObject melee = root.Child("MeleeHitBox", "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger").At(0.75f, 1f);
-			melee.Set("HitBox", "entity", root).Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
-				.Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 1f));
+			SceneObject melee = MeleeHitBox(root, "MeleeHitBox", 0.75f, 1f);
 			root.Set("Hands", "hitboxes", new object[] { melee });
 			Assembly game = root.Get("Hands").GetType().Assembly;
 			foreach (string weapon in new[] { "sword", "hammer", "spear", "greatSword", "greatHammer" })
@@ -207,9 +256,34 @@ namespace GameHostProgram
 			return info;
 		}
 
-		static object Event(Assembly game, float time, string type, SceneObject hitbox)
+		/// <summary>A MobAttack: its key name, animation, length, damage and the span its hit box is on.</summary>
+		static object MobAttack(Assembly game, string name, string animation, float time, int damage, string power, float on, float off, SceneObject hitbox)
 		{
-			object e = System.Activator.CreateInstance(game.GetType("ActionEvent"));
+			object attack = System.Activator.CreateInstance(game.GetType("EntityManager.MobAttack"));
+			SceneObject.SetMember(attack, "name", name);
+			SceneObject.SetMember(attack, "animationName", animation);
+			SceneObject.SetMember(attack, "time", time);
+			SceneObject.SetMember(attack, "maxDamage", damage);
+			SceneObject.SetMember(attack, "hitpower", power);
+			SceneObject.SetMember(attack, "actionEvents", new object[] {
+				Event(game, on, "ActivateHitbox", hitbox, "MobActionEvent"), Event(game, off, "DeactivateHitbox", hitbox, "MobActionEvent") });
+			return attack;
+		}
+
+		/// <summary>
+		/// A hit box of a unit square at (x, y) in front of the body: a kinematic trigger body, off (not simulated) until
+		/// an attack switches it on.
+		/// </summary>
+		static SceneObject MeleeHitBox(SceneObject root, string name, float x, float y)
+		{
+			SceneObject hit = root.Child(name, "HitBox", "Rigidbody2D", "BoxCollider2D").Layer("Trigger").At(x, y);
+			return hit.Set("HitBox", "entity", root).Set("Rigidbody2D", "isKinematic", true).Set("Rigidbody2D", "simulated", false)
+				.Set("BoxCollider2D", "isTrigger", true).Set("BoxCollider2D", "size", new Vector2(1f, 1f));
+		}
+
+		static object Event(Assembly game, float time, string type, SceneObject hitbox, string eventType = "ActionEvent")
+		{
+			object e = System.Activator.CreateInstance(game.GetType(eventType));
 			SceneObject.SetMember(e, "time", time);
 			SceneObject.SetMember(e, "type", type);
 			SceneObject.SetMember(e, "hitbox", hitbox);
