@@ -13,7 +13,13 @@ namespace Game.Tests
 {
 	public class PlayTests : IDisposable
 	{
-		public void Dispose() { Environment.SetEnvironmentVariable("GAME_ASSETS", null); }
+		// A generated region's chunk workers end as leaving its scene would end them.
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
+			if (Region.Instance != null)
+				UnityEngine.Object.DestroyImmediate(Region.Instance.gameObject);
+		}
 
 
 		static Inventory Inventory { get { return MenuManager.Instance.inventory; } }
@@ -108,6 +114,51 @@ namespace Game.Tests
 			Run(host, "click " + GameHost.Path(choice.gameObject), "wait 1");
 			Assert.Equal(GameState.Playing, GameManager.Instance.State);
 			Assert.DoesNotContain("Goodbye", host.Texts());
+		}
+
+		// ---- Cities ----
+
+		/// <summary>A new game ("Tester") in a freshly generated Grasslands, entered from the left edge map; returns once the player stands.</summary>
+		static GameHost PlayGrasslands()
+		{
+			System.Threading.ThreadPool.SetMinThreads(64, 64);
+			GameHost host = Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			GenerateGrasslands(host);
+			Run(host, "key tap Space");
+			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "Region" && GameManager.Instance.player.Entity.Grounded, 20));
+			Run(host, "wait 1");
+			return host;
+		}
+
+		/// <summary>The first free cell on the ground in the column dx blocks from the player.</summary>
+		static Vector2i Ground(int dx)
+		{
+			Vector2i p = Region.Instance.GetPlanetPosition(GameManager.Instance.player.Entity.transform.position);
+			int y = p.y + 6;
+			while (!Region.Instance.IsBlock(new Vector2i(p.x + dx, y - 1))) y--;
+			return new Vector2i(p.x + dx, y);
+		}
+
+		[Fact]
+		public void FlagFoundsACityOfANewNationWithTheTypedNames()
+		{
+			GameHost host = PlayGrasslands();
+			Command(host, "/admin on");
+			Command(host, "/additem CityFlag");
+			Vector2i at = Ground(3);
+			Run(host, "key tap Alpha1", "wait 0.5");
+			Aim(host, Centre(at));
+			Run(host, "wait 0.5", "mouse click 0", "wait 1");
+			Assert.NotNull(Region.Instance.GetRegisteredBlock(at.x, at.y).worldItem.GetComponent<CityFlag>());
+			Run(host, "key tap R", "wait 1", "type CreateCity/CityName Riverton", "type CreateCity/NationName Avalon", "click CreateCity/Create", "wait 1");
+			City city = CityManager.Instance.GetCity("Riverton");
+			Assert.NotNull(city);
+			Assert.Equal("Avalon", city.nationName);
+			Assert.Equal("Avalon", GameManager.Instance.player.nationName);
+			Assert.Same(city, Region.Instance.GetChunkBlock(GameManager.Instance.player.Entity.transform.position).chunk.City);
+			Assert.Contains("Riverton", host.Texts());
+			Assert.False(MenuManager.Instance.createCity.isOpen);
 		}
 	}
 }

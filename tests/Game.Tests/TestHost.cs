@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using GameHostProgram;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -87,5 +90,39 @@ namespace Game.Tests
 			Assert.True(GameManager.Instance.player.Entity.Grounded);
 			return host;
 		}
+
+		/// <summary>Runs frames (letting worker threads go on) until the condition holds or the seconds pass.</summary>
+		public static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done())
+			{
+				if (DateTime.Now > end) return false;
+				host.Frames(1);
+				Thread.Sleep(2);
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Enters Grasslands from the left on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
+		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
+		/// Start is run again).
+		/// </summary>
+		public static RegionGenerator GenerateGrasslands(GameHost host)
+		{
+			Run(host, "click Grasslands", "wait 0.5", "click EnterLeft", "wait 1");
+			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "RegionGenerator", 10));
+			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
+			generator.StopAllCoroutines();
+			generator.width = 512;
+			generator.height = 640;
+			generator.surfaceLevel = 400;
+			generator.StartCoroutine((IEnumerator)typeof(RegionGenerator).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(generator, null));
+			string done = LanguageManager.Instance.GetString("ui.GeneratedRegion");
+			Assert.True(FramesUntil(host, () => generator.manager.message.text == done, 60), "generation did not finish");
+			return generator;
+		}
+
 	}
 }

@@ -34,19 +34,6 @@ namespace Game.Tests
 		}
 
 
-		/// <summary>Runs frames (letting worker threads go on) until the condition holds or the seconds pass.</summary>
-		static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
-		{
-			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!done())
-			{
-				if (DateTime.Now > end) return false;
-				host.Frames(1);
-				Thread.Sleep(2);
-			}
-			return true;
-		}
-
 		/// <summary>A new game through the menu (a save of "Alice"), on the world map.</summary>
 		GameHost NewGame()
 		{
@@ -55,26 +42,6 @@ namespace Game.Tests
 			Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
 			save = PlayerPrefs.GetString("saveName");
 			return host;
-		}
-
-		/// <summary>
-		/// Enters Grasslands from the left on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
-		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
-		/// Start is run again).
-		/// </summary>
-		static RegionGenerator GenerateGrasslands(GameHost host)
-		{
-			Run(host, "click Grasslands", "click EnterLeft", "wait 1");
-			Assert.Equal("RegionGenerator", SceneManager.GetActiveScene().name);
-			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
-			generator.StopAllCoroutines();
-			generator.width = 512;
-			generator.height = 640;
-			generator.surfaceLevel = 400;
-			generator.StartCoroutine((IEnumerator)typeof(RegionGenerator).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(generator, null));
-			string done = LanguageManager.Instance.GetString("ui.GeneratedRegion");
-			Assert.True(FramesUntil(host, () => generator.manager.message.text == done, 60), "generation did not finish");
-			return generator;
 		}
 
 		/// <summary>Any key after generation: the Region scene (checked on its first frame, before anything moves).</summary>
