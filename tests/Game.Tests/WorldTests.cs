@@ -27,12 +27,33 @@ namespace Game.Tests
 		// are kept under the documents folder, the same for every test).
 		public void Dispose()
 		{
+			Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 			if (Region.Instance != null)
+			{
+				bool workers = Region.Instance.map == null;
 				UnityEngine.Object.DestroyImmediate(Region.Instance.gameObject);
+				// A generated region's workers look at their flag once a second: they end here, while the game they
+				// report to is still there, not in the next test.
+				if (workers)
+					Thread.Sleep(1100);
+			}
 			if (save != null && Directory.Exists(LevelPrefs.SavePath + save))
 				Directory.Delete(LevelPrefs.SavePath + save, true);
 		}
 
+
+		/// <summary>Runs frames (letting worker threads go on) until the condition holds or the seconds pass.</summary>
+		internal static bool FramesUntil(GameHost host, Func<bool> done, float seconds)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while (!done())
+			{
+				if (DateTime.Now > end) return false;
+				host.Frames(1);
+				Thread.Sleep(2);
+			}
+			return true;
+		}
 
 		/// <summary>A new game through the menu (a save of "Alice"), on the world map.</summary>
 		GameHost NewGame()
@@ -44,8 +65,28 @@ namespace Game.Tests
 			return host;
 		}
 
+		/// <summary>
+		/// Enters Grasslands from the given side on the world map and lets the RegionGenerator scene make it, 512 x 640 blocks
+		/// instead of 4096 x 2560 (the generator's size is not serialized: it is set on the copy the scene made, whose
+		/// Start is run again).
+		/// </summary>
+		internal static RegionGenerator GenerateGrasslands(GameHost host, string side = "Left")
+		{
+			Run(host, "click Grasslands", "wait 0.5", "click Enter" + side, "wait 1");
+			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "RegionGenerator", 10));
+			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
+			generator.StopAllCoroutines();
+			generator.width = 512;
+			generator.height = 640;
+			generator.surfaceLevel = 400;
+			generator.StartCoroutine((IEnumerator)typeof(RegionGenerator).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(generator, null));
+			string done = LanguageManager.Instance.GetString("ui.GeneratedRegion");
+			Assert.True(FramesUntil(host, () => generator.manager.message.text == done, 60), "generation did not finish");
+			return generator;
+		}
+
 		/// <summary>Any key after generation: the Region scene (checked on its first frame, before anything moves).</summary>
-		static Region EnterRegion(GameHost host)
+		internal static Region EnterRegion(GameHost host)
 		{
 			Run(host, "key tap Space");
 			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "Region", 5));
@@ -85,6 +126,121 @@ namespace Game.Tests
 					Assert.Equal(generated.backBlocks[x, y], chunk.GetBackBlock(x, y));
 					Assert.Equal(generated.coverages[x, y], chunk.GetCoverage(x, y));
 				}
+		}
+
+		[Theory]
+		[InlineData("Left", "reg-left")]
+		[InlineData("Right", "reg-right")]
+		public void PlayerEntersFromEitherEdgeStandingOnScreen(string side, string id)
+		{
+			GameHost host = NewGame();
+			StartPos start = GenerateGrasslands(host, side).startPositions.Find(s => s.ID == id);
+			EnterRegion(host);
+			Assert.True(FramesUntil(host, () => GameManager.Instance.player.Entity.Grounded, 20));
+			host.Seconds(2);
+			Vector3 player = GameManager.Instance.player.transform.position;
+			Assert.InRange(player.x, start.x * 0.5f - 0.5f, start.x * 0.5f + 0.5f);
+			Assert.InRange(player.y, start.y * 0.5f - 1f, start.y * 0.5f + 1f);
+			Vector3 view = Camera.main.WorldToViewportPoint(player);
+			Assert.InRange(view.x, 0.05f, 0.95f);
+			Assert.InRange(view.y, 0.05f, 0.95f);
+		}
+
+		[Fact]
+		public void CreaturesOfTheBiomeAppearAwayFromThePlayerAsTimePasses()
+		{
+			PlayGrasslands(out GameHost host);
+			Func<EntityManager.Entity> creature = () => GameManager.Instance.Entities.Find(e => e.entityData != null && (e.entityData.entityName == "Bear" || e.entityData.entityName == "Bison"));
+			Assert.Null(creature());
+			Assert.True(FramesUntil(host, () => creature() != null, 60), "no creature appeared");
+			float distance = Math.Abs(creature().transform.position.x - GameManager.Instance.player.transform.position.x);
+			Assert.InRange(distance, 25f, 55f);
+		}
+
+		/// <summary>Points the mouse at the centre of a planet block.</summary>
+		static void Aim(GameHost host, Vector2i block)
+		{
+			Vector3 s = Camera.main.WorldToScreenPoint(new Vector3(block.x * 0.5f + 0.25f, block.y * 0.5f + 0.25f, 0f));
+			Run(host, "mouse move " + s.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + " " + s.y.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>
+		/// A new game on the Flat map with the given items from the console (hotbar 1, 2, ...), the last one placed by the
+		/// player's hand on the floor three blocks to the right; returns that item.
+		/// </summary>
+		static WorldItem PlayAndPlant(out GameHost host, params string[] items)
+		{
+			host = PlayFlat(BlockID.Stone);
+			Command(host, "/admin on");
+			foreach (string item in items)
+				Command(host, "/additem " + item);
+			Run(host, "key tap Alpha" + items.Length);
+			Aim(host, P(3, 1));
+			Run(host, "mouse click 0", "wait 0.5");
+			WorldItem placed = Region.Instance.map.GetItem(P(3, 1));
+			Assert.NotNull(placed);
+			Assert.Equal(items[items.Length - 1], placed.misc.itemName);
+			return placed;
+		}
+
+		/// <summary>The player's count of an item, with its pickups still lying about.</summary>
+		static int Gathered(string item)
+		{
+			Item i = ItemDatabase.Instance.GetItem(item);
+			return MenuManager.Instance.inventory.GetItemQuantity(i) + UnityEngine.Object.FindObjectsOfType<Pickup>().Where(p => p.Item == i).Sum(p => p.Quantity);
+		}
+
+		[Fact]
+		public void TreeIsChoppedFallsAndGivesWood()
+		{
+			WorldItem tree = PlayAndPlant(out GameHost host, "StoneAxe", "Tree");
+			Run(host, "key tap Alpha1");
+			// One chop a click (2 of the axe's strength against the tree's resistance of 6), at the trunk (the camera
+			// still settles).
+			for (int i = 0; i < 3; i++)
+			{
+				Aim(host, P(3, 2));
+				Run(host, "mouse click 0", "wait 0.6");
+			}
+			Assert.Equal(6, tree.damage);
+			Aim(host, P(3, 2));
+			Run(host, "mouse click 0", "wait 5");
+			Assert.True(tree == null, "the tree still stands");
+			Assert.Null(Region.Instance.map.GetItem(P(3, 1)));
+			Assert.InRange(Gathered("Wood"), 3, 5);
+		}
+
+		[Fact]
+		public void FruitIsHarvestedFromAFruitTreeThatStaysATree()
+		{
+			PlayAndPlant(out GameHost host, "AppleTree");
+			Aim(host, P(3, 2));
+			Run(host, "key tap R", "wait 1");
+			Assert.InRange(Gathered("Apple"), 2, 3);
+			Assert.Equal("Tree", Region.Instance.map.GetItem(P(3, 1)).misc.itemName);
+		}
+
+		[Fact]
+		public void PlantedSaplingGrowsIntoATree()
+		{
+			PlayAndPlant(out GameHost host, "Sapling");
+			// 30 game seconds to grow, twice that outside a city; checked every 20 to 40 seconds.
+			host.Seconds(50f);
+			Assert.Equal("Sapling", Region.Instance.map.GetItem(P(3, 1)).misc.itemName);
+			Assert.True(FramesUntil(host, () => Region.Instance.map.GetItem(P(3, 1)).misc.itemName == "Tree", 60));
+		}
+
+		[Fact]
+		public void HoePlowsTheDirtUnderTheCursor()
+		{
+			GameHost host = PlayFlat(BlockID.Stone);
+			Command(host, "/admin on");
+			Command(host, "/additem StoneHoe");
+			Run(host, "key tap Alpha1");
+			Aim(host, P(3, 0));
+			Run(host, "mouse down 0", "wait 1", "mouse up 0", "wait 1");
+			ChunkBlock cb = Region.Instance.GetChunkBlock(P(3, 0));
+			Assert.Equal(CoverageID.PlowedDirt, Region.Instance.GetCoverage(cb.chunk, cb.x, cb.y));
 		}
 
 		[Fact]
@@ -212,6 +368,36 @@ namespace Game.Tests
 				Environment.SetEnvironmentVariable("GAME_ASSETS", null);
 				if (copy != null) Directory.Delete(copy, true);
 			}
+		}
+
+		[Fact]
+		public void MapEditorPaintsDirtPreviewsASelectionPoursWaterAndPlacesAHumanFromItsPalettes()
+		{
+			GameHost host = TestHost.Start("MapEditor");
+			Map map = Region.Instance.map;
+			Vector2i o = map.origin;
+			// Cells left of and below the screen centre, where the editor's panels do not lie.
+			Func<int, int, string> at = (x, y) =>
+			{
+				Vector3 s = Camera.main.WorldToScreenPoint(new Vector3((o.x + x) * 0.5f + 0.25f, (o.y + y) * 0.5f + 0.25f, 0f));
+				return "mouse move " + (int)s.x + " " + (int)s.y;
+			};
+			Run(host, "click BlockList/ItemPickMap(Clone)", "click ItemToolButton", at(-14, -6), "mouse down 0", "frames 2", "mouse up 0", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-14, -6)).block);
+			// A Ctrl-drag selects, previewed with the preview block; letting go fills the selection.
+			Run(host, "key down LeftControl", at(-16, -9), "mouse down 0", "frames 2", at(-13, -8), "frames 2");
+			Assert.Equal(8, MapEditor.MapEditorManager.Instance.selection.Count);
+			Run(host, "mouse up 0", "frames 1", "key up LeftControl", "frames 1");
+			Assert.Equal((ushort)BlockID.Dirt, map.GetMapBlockData(o + new Vector2i(-15, -9)).block);
+			// (Workers a region of an earlier test left may still log.)
+			Assert.DoesNotContain(Host.Errors.ToArray(), e => e.Contains("PlaceMark"));
+
+			UnityEngine.Object.FindObjectsOfType<MapEditor.EntityPickMap>().Single(e => e.Entity.entityName == "Human").name = "Human";
+			Run(host, "click LiquidList/LiquidPick(Clone)", at(-15, -7), "mouse down 0", "frames 2", "mouse up 0", "frames 1",
+				"click EntityList/Human", at(-10, -5), "mouse down 0", "frames 2", "mouse up 0", "frames 2");
+			// Poured on the filled dirt, the water may spread along it.
+			Assert.Contains(map.map.Values, d => d.liquid == LiquidID.Water);
+			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
 		}
 
 		// ---- Rules the jobs rest on ----
