@@ -40,9 +40,14 @@ namespace GameHostProgram
 					if (Buildings[i, 1] == "Cooker" || Buildings[i, 1] == "Dryer" || Buildings[i, 1] == "Heater")
 						prefab.Set(Buildings[i, 1], "worldItem", prefab);
 					prefab.Set("Chest", "size", 16);
-					// The sitter sits half a block in from the side it faces; the bed takes a worker's home.
+					// The sitter sits half a block in from the side it faces; the bed takes a worker's home, the work spot a
+					// farmer's work (one work point).
 					prefab.Set("Chair", "leftSitPosition", new Vector2(0.5f, 0.25f)).Set("Chair", "rightSitPosition", new Vector2(0f, 0.25f));
+					if (Buildings[i, 1] == "Bed")
+						prefab.Add("AssignSpot").Set("AssignSpot", "type", "Bed");
 					if (Buildings[i, 1] == "AssignSpot")
+						prefab.Set("AssignSpot", "allowedJob", "Farmer").Set("AssignSpot", "wp", (byte)1);
+					if (Buildings[i, 1] == "AssignSpot" || Buildings[i, 1] == "Bed")
 						prefab.Set("AssignSpot", "assignIcon", prefab.Child("AssignIcon", "SpriteRenderer").At(0.25f, 1f))
 							.Set("AssignSpot", "villagerAssigned", Resources.Load<Sprite>("Icons/VillagerAssigned"))
 							.Set("AssignSpot", "villagerNotAssigned", Resources.Load<Sprite>("Icons/VillagerNotAssigned"))

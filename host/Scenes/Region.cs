@@ -491,8 +491,9 @@ namespace GameHostProgram
 			name.Listen("TMP_InputField", "onEndEdit", npc, "NPCWindow", "ValidateNPCName");
 			SceneObject job = npc.Child("Job");
 			MenuParts.Button(job, "RemoveJob", "ui.Remove", npc, "NPCWindow", "RemoveJob");
-			SceneObject male = npc.Child("Male", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Male");
-			SceneObject female = npc.Child("Female", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Female");
+			// The previews set themselves up (Init) when the scene starts.
+			SceneObject male = npc.Child("Male", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Male").Set("SpineCharacter", "autoInit", true);
+			SceneObject female = npc.Child("Female", "SkeletonGraphic", "SpineCharacter").Set("SpineCharacter", "gender", "Female").Set("SpineCharacter", "autoInit", true);
 			EntityPrefabs.Look(male);
 			EntityPrefabs.Look(female);
 			foreach (string slot in new[] { "headEquip", "chestEquip", "backEquip", "pantsEquip", "weaponEquip", "ammoEquip" })
@@ -515,7 +516,8 @@ namespace GameHostProgram
 			SceneObject slot = b.Template("StockSlot", "RectTransform", "Image", "ItemDescriptionCaller", "StockSlot");
 			slot.Set("StockSlot", "icon", slot.Child("Icon", "Image")).Set("StockSlot", "quantityLabel", MenuParts.Text(slot, "Quantity"))
 				.Set("StockSlot", "caller", slot);
-			return stockpile.Set("StockpileWindow", "slotPrefab", slot).Set("StockpileWindow", "icon", stockpile.Child("Icon", "Image"))
+			// Its slot list is serialized though hidden: the scene file holds it empty.
+			return stockpile.Set("StockpileWindow", "slots", new object[0]).Set("StockpileWindow", "slotPrefab", slot).Set("StockpileWindow", "icon", stockpile.Child("Icon", "Image"))
 				.Set("StockpileWindow", "content", stockpile.Child("Slots", "VerticalLayoutGroup"));
 		}
 

@@ -171,16 +171,24 @@ namespace Game.Tests
 
 		// ---- Cities ----
 
-		/// <summary>A new game ("Tester") in a freshly generated Grasslands, entered from the left edge map; returns once the player stands.</summary>
+		/// <summary>
+		/// A new game ("Tester") in a freshly generated Grasslands, entered from the left edge map; returns once the player
+		/// stands beside the edge map's villager (admin mode on).
+		/// </summary>
 		static GameHost PlayGrasslands()
 		{
 			System.Threading.ThreadPool.SetMinThreads(64, 64);
 			GameHost host = Start();
 			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			// One seed, one terrain: the places the tests build on are the same in every run.
+			UnityEngine.Random.InitState(3);
 			WorldTests.GenerateGrasslands(host);
 			Run(host, "key tap Space");
 			Assert.True(WorldTests.FramesUntil(host, () => SceneManager.GetActiveScene().name == "Region" && GameManager.Instance.player.Entity.Grounded, 20));
 			Run(host, "wait 1");
+			// The edge map's clearing, where the villager stands: the tests build there.
+			Command(host, "/admin on");
+			WarpTo(host, UnityEngine.Object.FindObjectsOfType<NPC>().Single().transform);
 			return host;
 		}
 
@@ -193,25 +201,180 @@ namespace Game.Tests
 			return new Vector2i(p.x + dx, y);
 		}
 
+		/// <summary>Puts the item (given with the console) down from its hotbar slot on the ground dx blocks from the player.</summary>
+		static WorldItem Place(GameHost host, string item, int dx)
+		{
+			Command(host, "/additem " + item);
+			int slot = Array.FindIndex(Inventory.hotbarSlots, s => s.ItemStack != null && s.ItemStack.Item.itemName == item);
+			Vector2i at = Ground(dx);
+			Run(host, "key tap Alpha" + (slot + 1), "wait 0.5");
+			Aim(host, Centre(at));
+			Run(host, "wait 0.5", "mouse click 0", "wait 1");
+			return Region.Instance.GetRegisteredBlock(at.x, at.y).worldItem;
+		}
+
+		/// <summary>Places a flag beside the player and founds the city "Riverton" of the nation "Avalon" in its window.</summary>
+		static City FoundCity(GameHost host)
+		{
+			Assert.NotNull(Place(host, "CityFlag", -2).GetComponent<CityFlag>());
+			Run(host, "key tap R", "wait 1", "type CreateCity/CityName Riverton", "type CreateCity/NationName Avalon", "click CreateCity/Create", "wait 1");
+			return CityManager.Instance.GetCity("Riverton");
+		}
+
+		/// <summary>Talks to the villager of the edge map and gives the recruit answer, picking the city.</summary>
+		static NPC Recruit(GameHost host)
+		{
+			NPC villager = UnityEngine.Object.FindObjectsOfType<NPC>().Single();
+			Aim(host, villager.transform.position + new Vector3(0f, 1f, 0f));
+			Run(host, "wait 0.5", "key tap R", "wait 2", "key tap R", "key tap R", "wait 1");
+			SpeechChoice join = UnityEngine.Object.FindObjectsOfType<SpeechChoice>().Single(c => c.isActiveAndEnabled && c.text.text == "Join my city");
+			Run(host, "click " + GameHost.Path(join.gameObject), "wait 1");
+			CityChoice choice = UnityEngine.Object.FindObjectsOfType<CityChoice>().Single(c => c.isActiveAndEnabled);
+			Assert.Equal("Riverton", choice.cityName.text);
+			Run(host, "click " + GameHost.Path(choice.gameObject), "wait 0.5");
+			return villager;
+		}
+
 		[Fact]
 		public void FlagFoundsACityOfANewNationWithTheTypedNames()
 		{
 			GameHost host = PlayGrasslands();
-			Command(host, "/admin on");
-			Command(host, "/additem CityFlag");
-			Vector2i at = Ground(3);
-			Run(host, "key tap Alpha1", "wait 0.5");
-			Aim(host, Centre(at));
-			Run(host, "wait 0.5", "mouse click 0", "wait 1");
-			Assert.NotNull(Region.Instance.GetRegisteredBlock(at.x, at.y).worldItem.GetComponent<CityFlag>());
-			Run(host, "key tap R", "wait 1", "type CreateCity/CityName Riverton", "type CreateCity/NationName Avalon", "click CreateCity/Create", "wait 1");
-			City city = CityManager.Instance.GetCity("Riverton");
+			City city = FoundCity(host);
 			Assert.NotNull(city);
 			Assert.Equal("Avalon", city.nationName);
 			Assert.Equal("Avalon", GameManager.Instance.player.nationName);
 			Assert.Same(city, Region.Instance.GetChunkBlock(GameManager.Instance.player.Entity.transform.position).chunk.City);
 			Assert.Contains("Riverton", host.Texts());
 			Assert.False(MenuManager.Instance.createCity.isOpen);
+		}
+
+		[Fact]
+		public void VillagerGivenTheRecruitAnswerJoinsThePickedCity()
+		{
+			GameHost host = PlayGrasslands();
+			City city = FoundCity(host);
+			NPC villager = Recruit(host);
+			Run(host, "wait 2");
+			Assert.Same(city, villager.City);
+			Assert.Same(villager.NpcData, Assert.Single(city.npcDatas));
+			Assert.Equal(Faction.Player, villager.entity.faction);
+			Assert.Equal(GameState.Playing, GameManager.Instance.State);
+		}
+
+		/// <summary>Goes (the admin's console warp) beside the target.</summary>
+		static void WarpTo(GameHost host, Transform target)
+		{
+			Vector2i at = Region.Instance.GetPlanetPosition(target.position);
+			Command(host, "/warp " + (at.x - 2) + " " + (at.y + 1));
+			// The camera follows the player: it settles before anything is pointed at.
+			Run(host, "wait 3");
+		}
+
+		/// <summary>
+		/// Goes after the villager walking about the town (warps when far, steps when near), points at it and presses the key
+		/// until the condition holds.
+		/// </summary>
+		static void Reach(GameHost host, NPC villager, string key, Func<bool> done)
+		{
+			Transform player = GameManager.Instance.player.Entity.transform;
+			Assert.True(WorldTests.FramesUntil(host, () =>
+			{
+				float dx = villager.transform.position.x - player.position.x;
+				if (Mathf.Abs(dx) > 3f)
+					WarpTo(host, villager.transform);
+				else if (Mathf.Abs(dx) > 1.5f)
+					Run(host, "key down " + (dx < 0 ? "A" : "D"), "key tap Space", "wait 0.25", "key up " + (dx < 0 ? "A" : "D"));
+				Aim(host, villager.transform.position + new Vector3(0f, 1f, 0f));
+				Run(host, "frames 3", "key tap " + key, "wait 1");
+				return done();
+			}, 60));
+		}
+
+		/// <summary>Goes to the building, points at it and presses the Assign key, then the window's Assign and the one worker offered.</summary>
+		static void Assign(GameHost host, WorldItem item)
+		{
+			WarpTo(host, item.transform);
+			Aim(host, item.transform.position + new Vector3(0.25f, 0.25f, 0f));
+			Run(host, "wait 0.5", "key tap X", "wait 1", "click AssignWorker/Assign", "wait 1");
+			WorkerChoice worker = UnityEngine.Object.FindObjectsOfType<WorkerChoice>().Single(c => c.isActiveAndEnabled);
+			Run(host, "click " + GameHost.Path(worker.gameObject), "wait 1");
+		}
+
+		[Fact]
+		public void FarmerAssignedToAWorkSpotAndABedGoesToTheSpotByDay()
+		{
+			GameHost host = PlayGrasslands();
+			FoundCity(host);
+			WorldItem bed = Place(host, "Bed", -5);
+			WorldItem spot = Place(host, "WorkSpot", 5);
+			// Farming needs Agriculture; the NPC window (Assign key on the villager) gives the job.
+			Command(host, "/addtechnology Agriculture");
+			NPC villager = Recruit(host);
+			Reach(host, villager, "X", () => MenuManager.Instance.npc.isOpen);
+			Run(host, "click NPC/SelectJob", "wait 1");
+			JobChoice farmer = UnityEngine.Object.FindObjectsOfType<JobChoice>().Single(c => c.isActiveAndEnabled && c.jobName.text == "Farmer");
+			Run(host, "click " + GameHost.Path(farmer.gameObject), "wait 1", "key tap Escape", "wait 1");
+			Assert.Equal(Job.Farmer, villager.NpcData.CurrentJob.job);
+
+			Assign(host, bed);
+			Assign(host, spot);
+			Assert.Same(villager.NpcData, bed.GetComponent<AssignSpot>().NPCData);
+			Assert.Same(villager.NpcData, spot.GetComponent<AssignSpot>().NPCData);
+			Assert.Equal(bed.rx, villager.NpcData.bedPosition.x);
+			Assert.Equal(spot.rx, Assert.Single(villager.NpcData.workPositions).x);
+
+			// Its schedule is read anew once a talk ends; by day the farmer goes to the spot.
+			Reach(host, villager, "R", () => GameManager.Instance.State == GameState.Dialogue);
+			Run(host, "wait 2", "key tap R", "key tap R", "wait 1");
+			SpeechChoice bye = UnityEngine.Object.FindObjectsOfType<SpeechChoice>().Single(c => c.isActiveAndEnabled && c.text.text == "Goodbye");
+			Run(host, "click " + GameHost.Path(bye.gameObject), "wait 2");
+			Transform body = villager.transform;
+			// The clock runs fast (admin, KeypadPlus held) to ten in the morning.
+			Run(host, "key down KeypadPlus");
+			Assert.True(WorldTests.FramesUntil(host, () => Mathf.Abs(TimeManager.Instance.Hour - 10f) < 0.5f, 60));
+			Run(host, "key up KeypadPlus");
+			Assert.True(WorldTests.FramesUntil(host, () => Mathf.Abs(body.position.x - spot.transform.position.x) < 1f, 90), "at " + body.position.x + ", spot at " + spot.transform.position.x);
+		}
+
+		[Fact]
+		public void StockpileInTheCityHoldsTheFoodAndWoodPutInItAndShowsThem()
+		{
+			GameHost host = PlayGrasslands();
+			City city = FoundCity(host);
+			Stockpile stockpile = Place(host, "Stockpile", -4).GetComponent<Stockpile>();
+			Command(host, "/additem Wood 20");
+			Command(host, "/additem DriedMeat 3");
+			Run(host, "key tap Alpha9");
+			Aim(host, stockpile.transform.position + new Vector3(0.25f, 0.25f, 0f));
+			Run(host, "wait 0.5", "key tap R", "wait 1");
+			Assert.True(MenuManager.Instance.stockpile.isOpen);
+			// Shift and a click on a hotbar slot moves its stack into the stock.
+			foreach (ItemSlot slot in Inventory.hotbarSlots.Where(s => s.ItemStack != null).ToArray())
+				Run(host, "key down LeftShift", "click " + GameHost.Path(slot.gameObject), "key up LeftShift", "wait 0.5");
+			Assert.Equal(20, city.stock[ItemDatabase.Instance.GetItem("Wood").id]);
+			Assert.Equal(3, city.foodStock[ItemDatabase.Instance.GetItem("DriedMeat").id]);
+			Assert.Equal(new[] { "3", "20" }, MenuManager.Instance.stockpile.slots.Where(s => s.ItemQuantity > 0).Select(s => s.quantityLabel.text).ToArray());
+		}
+
+		[Fact]
+		public void StockpileOutsideACityIsNotPlaced()
+		{
+			GameHost host = PlayGrasslands();
+			Assert.Null(Place(host, "Stockpile", -4));
+			Assert.Equal(1, Inventory.GetItemQuantity(ItemDatabase.Instance.GetItem("Stockpile")));
+		}
+
+		[Fact]
+		public void WorkSpotOfACityWithNoVillagersHasNoWorkerToPick()
+		{
+			GameHost host = PlayGrasslands();
+			FoundCity(host);
+			WorldItem spot = Place(host, "WorkSpot", 5);
+			Aim(host, spot.transform.position + new Vector3(0.25f, 0.25f, 0f));
+			Run(host, "wait 0.5", "key tap X", "wait 1", "click AssignWorker/Assign", "wait 1");
+			Assert.True(MenuManager.Instance.selectWorker.open);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<WorkerChoice>(), c => c.isActiveAndEnabled);
+			Assert.Null(spot.GetComponent<AssignSpot>().NPCData);
 		}
 	}
 }
