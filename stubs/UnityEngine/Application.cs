@@ -38,6 +38,9 @@ namespace UnityEngine
 
 		public static event Func<bool> wantsToQuit;
 
+		// A new run of the program starts with no quit handler of the last one.
+		internal static void ClearQuitHandlers() { wantsToQuit = null; }
+
 		public static void Quit()
 		{
 			if (wantsToQuit != null)
@@ -47,6 +50,9 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 			Host.QuitRequested = true;
 		}
+
+		// A new start has no handlers of an earlier run (Host.Reset).
+		internal static void Reset() { wantsToQuit = null; }
 
 		public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
 	}

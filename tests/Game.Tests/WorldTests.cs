@@ -398,6 +398,14 @@ namespace Game.Tests
 			// Poured on the filled dirt, the water may spread along it.
 			Assert.Contains(map.map.Values, d => d.liquid == LiquidID.Water);
 			Assert.Equal("Human", Assert.Single(MapEditor.MapEditorManager.Instance.entities).GetComponent<EntityManager.Entity>().entityData.entityName);
+
+			// Saved, the map lets the program quit without asking.
+			string maps = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "maps");
+			Directory.CreateDirectory(maps);
+			// (The pointer goes back onto the map: the flag of being over the editor's panels is static.)
+			Run(host, "click TopBar/Save", "type SaveWindow/Path \"" + maps + "\"", "type SaveWindow/FileName painted", "click SaveWindow/Confirm",
+				at(-10, -5), "frames 1");
+			Assert.True(map.Saved);
 		}
 
 		// ---- Rules the jobs rest on ----
