@@ -72,8 +72,8 @@ namespace Game.Tests
 		/// </summary>
 		internal static RegionGenerator GenerateGrasslands(GameHost host, string side = "Left")
 		{
-			Run(host, "click Grasslands", "click Enter" + side, "wait 1");
-			Assert.Equal("RegionGenerator", SceneManager.GetActiveScene().name);
+			Run(host, "click Grasslands", "wait 0.5", "click Enter" + side, "wait 1");
+			Assert.True(FramesUntil(host, () => SceneManager.GetActiveScene().name == "RegionGenerator", 10));
 			RegionGenerator generator = UnityEngine.Object.FindObjectOfType<RegionGenerator>();
 			generator.StopAllCoroutines();
 			generator.width = 512;
