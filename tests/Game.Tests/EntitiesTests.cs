@@ -142,9 +142,10 @@ namespace Game.Tests
 
 			PlayerPrefs.SetString("region", "Den");
 			SceneManager.LoadScene("Region");
-			host.Seconds(1);
-			Entity loaded = UnityEngine.Object.FindObjectsOfType<Entity>().Single(e => e.entityData != null && e.entityData.entityName == "Bear");
-			Assert.NotSame(bear, loaded);
+			// Taken on its first frame, before it wanders off.
+			Entity loaded = null;
+			Assert.True(WorldTests.FramesUntil(host, () => (loaded = UnityEngine.Object.FindObjectsOfType<Entity>()
+				.FirstOrDefault(e => e != bear && e.entityData != null && e.entityData.entityName == "Bear")) != null, 20));
 			Assert.Equal("Bruno", loaded.id);
 			Assert.Equal(bear.guid, loaded.guid);
 			Assert.Equal(Faction.Faction5, loaded.faction);
