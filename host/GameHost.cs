@@ -109,8 +109,8 @@ namespace GameHostProgram
                            index (value changes, onValueChanged fires)
   type OBJECT TEXT         type TEXT into an input field (its text is set; end-edit and submit fire)
   text TEXT                type TEXT as keyboard input (Input.inputString) for one frame
-  screen [OBJECT]          print the active objects (under OBJECT) with their texts; objects sharing a name
-                           are numbered Name#N
+  screen [OBJECT]          print the active objects (under OBJECT) with their texts, and a world object's
+                           place on the screen (pixels); objects sharing a name are numbered Name#N
   texts                    print the texts on screen with the path of their objects
   scenes                   list the scenes: built or not, and the classes not in the build
   scene                    print the active scene's name
@@ -419,6 +419,13 @@ Name#N picks the Nth object of that name (or text). Names with spaces go in doub
 			sb.Append(' ', depth * 2).Append(go.name);
 			int number;
 			if (numbers.TryGetValue(go, out number)) sb.Append('#').Append(number);
+			// A world object (not UI) printed at the top and on screen shows where, in the pixels "mouse move" takes.
+			if (depth == 0 && !(go.transform is RectTransform) && go.GetComponentInParent<Canvas>() == null && Camera.main != null)
+			{
+				Vector3 at = Camera.main.WorldToScreenPoint(go.transform.position);
+				if (at.x >= 0 && at.y >= 0 && at.x < UnityEngine.Screen.width && at.y < UnityEngine.Screen.height)
+					sb.Append(" at ").Append((int)at.x).Append(' ').Append((int)at.y);
+			}
 			foreach (string t in TextsOf(go)) sb.Append("  \"").Append(t.Replace("\n", "\\n")).Append('"');
 			sb.AppendLine();
 			foreach (Transform c in go.transform) Print(sb, c.gameObject, depth + 1, numbers);

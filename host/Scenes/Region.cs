@@ -515,7 +515,7 @@ namespace GameHostProgram
 			SceneObject stockpile = Window(parent, "Stockpile", "StockpileWindow");
 			SceneObject slot = b.Template("StockSlot", "RectTransform", "Image", "ItemDescriptionCaller", "StockSlot");
 			slot.Set("StockSlot", "icon", slot.Child("Icon", "Image")).Set("StockSlot", "quantityLabel", MenuParts.Text(slot, "Quantity"))
-				.Set("StockSlot", "caller", slot);
+				.Set("StockSlot", "caller", slot).Set("StockSlot", "stockWindow", stockpile);
 			// Its slot list is serialized though hidden: the scene file holds it empty.
 			return stockpile.Set("StockpileWindow", "slots", new object[0]).Set("StockpileWindow", "slotPrefab", slot).Set("StockpileWindow", "icon", stockpile.Child("Icon", "Image"))
 				.Set("StockpileWindow", "content", stockpile.Child("Slots", "VerticalLayoutGroup"));

@@ -301,7 +301,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void FarmerAssignedToAWorkSpotAndABedGoesToTheSpotByDay()
+		public void FarmerAssignedToAWorkSpotAndABedGoesToTheSpotByDayAndToBedAtNight()
 		{
 			GameHost host = PlayGrasslands();
 			FoundCity(host);
@@ -334,6 +334,13 @@ namespace Game.Tests
 			Assert.True(WorldTests.FramesUntil(host, () => Mathf.Abs(TimeManager.Instance.Hour - 10f) < 0.5f, 60));
 			Run(host, "key up KeypadPlus");
 			Assert.True(WorldTests.FramesUntil(host, () => Mathf.Abs(body.position.x - spot.transform.position.x) < 1f, 90), "at " + body.position.x + ", spot at " + spot.transform.position.x);
+
+			// At night the farmer lies down in its bed. The player waits by the bed: entities more than 64 units from the player are disabled.
+			WarpTo(host, bed.transform);
+			Run(host, "key down KeypadPlus");
+			Assert.True(WorldTests.FramesUntil(host, () => TimeManager.Instance.Hour > 23.2f, 60));
+			Run(host, "key up KeypadPlus");
+			Assert.True(WorldTests.FramesUntil(host, () => villager.GetComponent<Entity>().IsSleeping(), 120), "at " + body.position.x + ", bed at " + bed.transform.position.x);
 		}
 
 		[Fact]
