@@ -98,7 +98,7 @@ namespace GameHostProgram
 			// A prefab carries its data's faction: entities made from it without a spawner (the /spawn command) keep it.
 			human.Set("Entity", "faction", "Wildling");
 			human.Set("NPC", "entity", human).Set("NPC", "ai", human).Set("NPC", "dlgController", human)
-				.Set("HumanAI", "npc", human).Set("HumanAI", "bedController", human)
+				.Set("HumanAI", "entity", human).Set("HumanAI", "npc", human).Set("HumanAI", "bedController", human)
 				.Set("DialogueController", "npc", human)
 				.Set("DeathController", "npc", human).Set("HurtBox", "npc", human)
 				.Set("Hands", "ai", human).Set("DamageController", "ai", human);

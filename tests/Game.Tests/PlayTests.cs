@@ -344,6 +344,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RecruitedVillagerComesBackWithItsCityFromASavedGame()
+		{
+			GameHost host = PlayGrasslands();
+			FoundCity(host);
+			Recruit(host);
+			Run(host, "wait 6", "key tap Escape", "wait 1", "click Quit/SaveAndQuit", "wait 5");
+			string save = PlayerPrefs.GetString("saveName");
+			Run(host, "click Play", "wait 1");
+			UnityEngine.Object.FindObjectsOfType<SaveViewer>().Single(v => v.saveName == save).name = "TheSave";
+			Host.Errors.Clear();
+			Run(host, "click TheSave", "wait 1");
+			// The city's villager is made anew in the city's chunk, and its schedule (which starts at once) walks it about.
+			NPC villager = UnityEngine.Object.FindObjectsOfType<NPC>().Single(n => n.City != null);
+			Assert.Equal("Riverton", villager.City.cityName);
+			float x = villager.transform.position.x;
+			Assert.True(WorldTests.FramesUntil(host, () => villager.transform.position.x != x, 30));
+			Assert.Empty(Host.Errors);
+		}
+
+		[Fact]
 		public void StockpileInTheCityHoldsTheFoodAndWoodPutInItAndShowsThem()
 		{
 			GameHost host = PlayGrasslands();
