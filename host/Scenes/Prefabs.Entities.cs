@@ -97,6 +97,7 @@ namespace GameHostProgram
 			human.Add("NPC");
 			// A prefab carries its data's faction: entities made from it without a spawner (the /spawn command) keep it.
 			human.Set("Entity", "faction", "Wildling");
+			Placed(b, human, "Human");
 			human.Set("NPC", "entity", human).Set("NPC", "ai", human).Set("NPC", "dlgController", human)
 				.Set("HumanAI", "entity", human).Set("HumanAI", "npc", human).Set("HumanAI", "bedController", human)
 				.Set("DialogueController", "npc", human)
@@ -125,6 +126,7 @@ namespace GameHostProgram
 			SceneObject bear = b.Prefab("Entities/Bear").Layer("NPC");
 			Body(bear, 4, 3, "BearAI", "GroundController", "AirController", "SwimController", "DamageController", "DeathController", "MobAttackController", "EntityDropper");
 			bear.Set("Entity", "faction", "Wildlife");
+			Placed(b, bear, "Bear");
 			SceneObject spine = Spine(bear, "SpineBridgeBear");
 			bear.Set("BearAI", "attackController", bear).Set("BearAI", "damageController", bear)
 				.Set("DamageController", "ai", bear).Set("DeathController", "spineBridge", spine)
@@ -151,6 +153,7 @@ namespace GameHostProgram
 			SceneObject bison = b.Prefab("Entities/Bison").Layer("NPC");
 			Body(bison, 4, 3, "BisonAI", "GroundController", "AirController", "DamageController", "DeathController", "GrazingController", "EntityDropper");
 			bison.Set("Entity", "faction", "Wildlife");
+			Placed(b, bison, "Bison");
 			SceneObject spine = Spine(bison, "SpineBridgeBison");
 			// The horns' reach, on through a charge.
 			SceneObject hit = MeleeHitBox(bison, "HitBox", 1f, 0.75f);
@@ -159,6 +162,17 @@ namespace GameHostProgram
 			HurtBox(bison, 4, 3);
 			Vision(bison, 8f);
 			return bison;
+		}
+
+		/// <summary>
+		/// A prefab the map editor places: it holds its entity data (Database/Entities/name), as the player's does, which
+		/// what is made straight from it (the editor's preview) reads; and it faces left, as that preview shows it.
+		/// </summary>
+		static void Placed(SceneBuilder b, SceneObject prefab, string name)
+		{
+			prefab.Set("Entity", "initialSide", "Left");
+			if (!b.DryRun)
+				prefab.Set("Entity", "entityData", Resources.Load("Database/Entities/" + name, typeof(EntityManager.EntityData)));
 		}
 
 		/// <summary>
@@ -208,7 +222,8 @@ namespace GameHostProgram
 
 		/// <summary>
 		/// The character's looks as SpineCharacter indexes them: two faces, one skin per SkinColor, and per HairColor two
-		/// hair styles and a facial hair choice (none or a beard).
+		/// hair styles and a facial hair choice (none or a beard). The hairs are the man's; a woman's rig takes the same
+		/// names under "/Woman" (changeManForWoman).
 		/// </summary>
 		internal static void Look(SceneObject spine)
 		{
@@ -244,7 +259,8 @@ namespace GameHostProgram
 				.Set("SpineCharacter", "frontHairSlot", "front hair").Set("SpineCharacter", "backHairSlot", "back hair")
 				.Set("SpineCharacter", "facialHairSlot", "facial hair").Set("SpineCharacter", "headEquipFront", "helmet")
 				.Set("SpineCharacter", "headEquipBack", "helmet back").Set("SpineCharacter", "headEquipBack2", "helmet back 2")
-				.Set("SpineCharacter", "hairs", hairs).Set("SpineCharacter", "facialHairs", facialHairs).Set("SpineCharacter", "skins", skins);
+				.Set("SpineCharacter", "hairs", hairs).Set("SpineCharacter", "facialHairs", facialHairs).Set("SpineCharacter", "skins", skins)
+				.Set("SpineCharacter", "changeManForWoman", true);
 		}
 
 		/// <summary>An ActionInfo (or ToolInfo) lasting time seconds with the given events.</summary>
