@@ -225,6 +225,7 @@ public class PlayerCharacter : MonoBehaviour
         spineChar.selectedHairColor = (SpineCharacter.HairColor)hairColor;
         spineChar.selectedFacialHair = facialHair;
         spineChar.selectedFacialHairColor = (SpineCharacter.HairColor)facialHairColor;
+        spineChar.Init();
     }
 
     /// <summary>Writes playerData.bin in the SaveChar layout (version 7) plus the progress section.</summary>

@@ -72,6 +72,8 @@ namespace GameHostProgram
 			SceneObject player = own.Root("Player", "PlayerCharacter").Tag("Player").Layer("Player");
 			// Mobs' vision tells the player from other creatures by the tag of the collider it sees.
 			HumanBody(player, "EntityInput", "SpineBridgePlayer").Tag("isPlayer");
+			// The player's look follows what it wears (PlayerCharacter initialises it with the saved looks).
+			new SceneObject(own, player.GameObject.transform.Find("Spine").gameObject).Set("SpineCharacter", "updateArmors", true);
 			player.Add("FlyCheatController", "CameraModeController");
 			// Hunger and thirst fall per second (100 food lasts about half an hour); stamina pays for sprints and strokes.
 			player.Set("EntityInfo", "hungerSpeed", 0.05f).Set("EntityInfo", "thirstSpeed", 0.06f).Set("EntityInfo", "initialStamina", 100)
