@@ -84,11 +84,11 @@ public class Map
     public float zoom = 5f;
     public LightType lightType;
     public Color backgroundLightColor = Color.black;
-    public Color32 lightColor1 = new Color32(255, 255, 255, 255);
-    public Color32 lightColor2 = new Color32(255, 255, 255, 255);
-    public Color32 lightColor3 = new Color32(255, 255, 255, 255);
-    public Color32 lightColor4 = new Color32(255, 255, 255, 255);
-    public Color32 lightColor5 = new Color32(255, 255, 255, 255);
+    public Color lightColor1 = Color.white;
+    public Color lightColor2 = Color.white;
+    public Color lightColor3 = Color.white;
+    public Color lightColor4 = Color.white;
+    public Color lightColor5 = Color.white;
     public TemperatureType temperatureType;
     public float temperature = 20f;
     public RainType rainType;

@@ -169,11 +169,12 @@ namespace GameHostProgram
 			return panel;
 		}
 
-		static SceneObject ColorPicker(SceneObject canvas)
+		/// <summary>The colour picker window: the picker (its rectangle picks a colour) and a close button.</summary>
+		public static SceneObject ColorPicker(SceneObject canvas)
 		{
 			SceneObject window = canvas.Child("ColorPicker", "RiseUtils.ColorPickerWindow");
-			SceneObject picker = window.Child("Picker", "GUIColorPicker");
-			Button(window, "Close", "X", window, "RiseUtils.ColorPickerWindow", "Close");
+			SceneObject picker = window.Child("Picker", "Image", "GUIColorPicker").Rect(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 256f, 256f);
+			Button(window, "Close", "X", window, "RiseUtils.ColorPickerWindow", "Close").Rect(0.5f, 0.5f, 0.5f, 0.5f, 148f, 148f, 30f, 30f);
 			return window.Set("RiseUtils.ColorPickerWindow", "colorPicker", picker);
 		}
 

@@ -78,6 +78,10 @@ namespace GameHostProgram
 			if (background != null) manager.Set(M, "background", background);
 
 			EditorParts.ContextMenu(b, canvas);
+			// The inspector's colour buttons open the colour picker RiseUtilsManager holds; the map editor has no language or variables panels.
+			canvas.Child("RiseUtils", "RiseUtils.RiseUtilsManager").Set("RiseUtils.RiseUtilsManager", "colorPicker", EditorParts.ColorPicker(canvas))
+				.Set("RiseUtils.RiseUtilsManager", "optionsPanel", null).Set("RiseUtils.RiseUtilsManager", "usedLanguagesPanel", null)
+				.Set("RiseUtils.RiseUtilsManager", "variablesPanel", null);
 			EditorParts.SelectItem(b, canvas, true);
 			manager.Set(M, "saveWindow", EditorParts.SaveWindow(b, canvas));
 			manager.Set(M, "confirmation", EditorParts.Confirmation(b, canvas));
