@@ -262,13 +262,18 @@ public class GameManager : MonoBehaviour
             background.Init();
     }
 
-    /// <summary>A start ID names a start position, checkpoint or exit; "x,y" is a block position (a city entered from the map).</summary>
+    /// <summary>A start ID names a start position, checkpoint or exit; "x,y" is a block position (a city entered from the map).
+    /// A map's checkpoints become the region's start positions only on its next Update, so they are looked up in the map.</summary>
     Vector2 StartPosition(string startID)
     {
         string[] parts = startID.Split(',');
         int x, y;
         if (parts.Length == 2 && int.TryParse(parts[0], out x) && int.TryParse(parts[1], out y))
             return new Vector2(x * 0.5f + 0.25f, y * 0.5f);
+        if (region.map != null)
+            foreach (CheckpointData checkpoint in region.map.checkpoints)
+                if (checkpoint.id == startID)
+                    return (checkpoint.position + region.map.origin) * 0.5f;
         return region.GetWorldStartPosition(startID);
     }
 

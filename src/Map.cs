@@ -107,7 +107,7 @@ public class Map
     public EventActionGroup[] events = new EventActionGroup[0];
     private ExitPos[] exits = new ExitPos[0];
     private TriggerData[] triggers = new TriggerData[0];
-    private CheckpointData[] checkpoints = new CheckpointData[0];
+    public CheckpointData[] checkpoints = new CheckpointData[0];
     private CamColliderData[] camColliders = new CamColliderData[0];
 
     public MapType Type => type;

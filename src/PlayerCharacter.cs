@@ -126,7 +126,7 @@ public class PlayerCharacter : MonoBehaviour
     #region Load and save
     /// <summary>
     /// Reads playerData.bin: identity, appearance, inventory (into MenuManager's inventory),
-    /// stats, and from version 7 on the variables, quests, technologies and checkpoint.
+    /// stats, and from version 7 on the variables, quests, technologies, checkpoint and thirst.
     /// </summary>
     public void Load(string path)
     {
@@ -189,7 +189,7 @@ public class PlayerCharacter : MonoBehaviour
     }
 
     // Stats are applied once the entity is initialised (ApplyStats).
-    private float savedHealth, savedHunger;
+    private float savedHealth, savedHunger, savedThirst;
     private int savedStamina;
 
     /// <summary>
@@ -209,6 +209,7 @@ public class PlayerCharacter : MonoBehaviour
         {
             entityInfo.CurrentHp = Mathf.CeilToInt(savedHealth);
             entityInfo.CurrentHunger = Mathf.CeilToInt(savedHunger);
+            entityInfo.CurrentThirst = Mathf.CeilToInt(savedThirst);
             entityInfo.CurrentStamina = savedStamina;
         }
     }
@@ -284,7 +285,7 @@ public class PlayerCharacter : MonoBehaviour
 
     /// <summary>
     /// Progress section (version 7): nation, age, variables, quests,
-    /// technologies and checkpoint. WorldMapChar reads the same section.
+    /// technologies, checkpoint and thirst. WorldMapChar reads the same section.
     /// </summary>
     void SaveProgress(BinaryWriter w)
     {
@@ -312,6 +313,7 @@ public class PlayerCharacter : MonoBehaviour
 
         w.Write(checkpointID ?? "");
         w.Write(checkpointRegion ?? "");
+        w.Write(entityInfo != null ? (float)entityInfo.CurrentThirst : savedThirst);
     }
 
     void LoadProgress(BinaryReader r)
@@ -324,6 +326,7 @@ public class PlayerCharacter : MonoBehaviour
 
         checkpointID = r.ReadString();
         checkpointRegion = r.ReadString();
+        savedThirst = r.ReadSingle();
     }
 
     /// <summary>

@@ -349,6 +349,29 @@ namespace Game.Tests
 			Assert.Empty(Host.Errors);
 		}
 
+		[Fact]
+		public void ThirstIsKeptBySaveAndQuitAndADeathLeavesForty()
+		{
+			string save;
+			var host = EnterRegion(out save);
+			Console(host, "/admin on");
+			Console(host, "/setwater 20");
+			host.Execute("key tap Escape");
+			Assert.Equal("", host.Click("Quit/SaveAndQuit"));
+			UntilScene(host, "Menu");
+			host.Frames(2);
+			MainMenuManager.Instance.LoadGame(save, "RegionLeft");
+			UntilScene(host, "Region");
+			host.Seconds(1);
+			Assert.Equal(20, GameManager.Instance.player.entityInfo.CurrentThirst);
+
+			// A death saves the region and enters it again, with the thirst a death leaves.
+			GameManager died = GameManager.Instance;
+			died.player.Entity.Damage(1000, true);
+			Assert.True(WorldTests.FramesUntil(host, () => GameManager.Instance != died && GameManager.Instance.State == GameState.Playing, 10));
+			Assert.Equal(40, GameManager.Instance.player.entityInfo.CurrentThirst);
+		}
+
 		// ---- rules ----
 
 		[Fact]

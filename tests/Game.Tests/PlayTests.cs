@@ -169,6 +169,41 @@ namespace Game.Tests
 			Assert.Empty(Host.Errors);
 		}
 
+		/// <summary>
+		/// A map made in the map editor (a floor, the start and the checkpoint "cp1" ten blocks right of it): once the checkpoint
+		/// is set, a death there and entering the map again each bring the player to it.
+		/// </summary>
+		[Fact]
+		public void DeathAndEnteringTheMapAgainPutThePlayerAtItsCheckpoint()
+		{
+			UseTempAssets();
+			Start("MapEditor");
+			Map map = Region.Instance.map;
+			for (int x = -30; x < 30; x++)
+				map.map[Utils.ConvertToKeySigned(new Vector2i(x, 0))] = new MapBlockData((ushort)BlockID.Dirt);
+			MapEditor.MapEditorManager.Instance.SetStartPositions(new[] { new StartPos("Start", 0, 1) });
+			MapEditor.MapEditorManager.Instance.AddCheckpoint("cp1", P(10, 1), false, new EventActionGroup());
+			Assert.True(map.Save(Path.Combine(Application.streamingAssetsPath, "Maps", "Checkpoints.roam")));
+
+			GameHost host = Start();
+			Run(host, "click Play", "click NewSave", "type CharCreation/Name Tester", "click CharCreation/Ok", "wait 1");
+			EnterMap(host, "Checkpoints", "Start");
+			Checkpoint checkpoint = Region.Instance.GetCheckpoint("cp1");
+			float x0 = checkpoint.transform.position.x;
+			GameManager.Instance.player.SetCheckpoint(checkpoint);
+			Host.Errors.Clear();
+			// A death enters the map again (admin mode, which keeps the HP, still off), and so does the admin's warp.
+			foreach (Action enter in new Action[] { () => GameManager.Instance.player.Entity.Damage(1000, true),
+				() => { Command(host, "/admin on"); Command(host, "/warp Checkpoints Start"); } })
+			{
+				GameManager left = GameManager.Instance;
+				enter();
+				Assert.True(WorldTests.FramesUntil(host, () => GameManager.Instance != left && GameManager.Instance.State == GameState.Playing, 10));
+				Assert.InRange(GameManager.Instance.player.transform.position.x, x0 - 0.5f, x0 + 0.5f);
+			}
+			Assert.Empty(Host.Errors);
+		}
+
 		// ---- Cities ----
 
 		/// <summary>
