@@ -86,11 +86,14 @@ namespace GameHostProgram
 
 			// Interface
 			SceneObject canvas = b.Root("Canvas", "Canvas", "CanvasScaler", "GraphicRaycaster");
-			SceneObject hud = canvas.Child("Hud", "Canvas");
-			canvas.Child("MessageManager", "MessageManager").Set("MessageManager", "maxVisibleMessages", 5).Set("MessageManager", "minTime", 3f)
+			// The HUD covers the screen; its own raycaster lets the pointer rest on its bars, icons and hotbar.
+			SceneObject hud = canvas.Child("Hud", "Canvas", "GraphicRaycaster").Rect(0f, 0f, 1f, 1f);
+			// The warning is the manager's own child, shown in place; the other kinds are prefabs it copies.
+			SceneObject messages = canvas.Child("MessageManager", "MessageManager");
+			messages.Set("MessageManager", "maxVisibleMessages", 5).Set("MessageManager", "minTime", 3f)
 				.Set("MessageManager", "questTime", 4f).Set("MessageManager", "questUpdatedTime", 4f).Set("MessageManager", "placeTime", 3f)
 				.Set("MessageManager", "technologyTime", 4f).Set("MessageManager", "cityFoundedTime", 4f).Set("MessageManager", "transitionSpeed", 5f)
-				.Set("MessageManager", "warningMessage", Message(b, "WarningMessage", "Warning"))
+				.Set("MessageManager", "warningMessage", Message(b, "WarningMessage", "Warning", messages))
 				.Set("MessageManager", "messagePrefab", Message(b, "Message", "Objective"))
 				.Set("MessageManager", "questStartedPrefab", Message(b, "QuestStarted", "QuestStarted"))
 				.Set("MessageManager", "questUpdatedPrefab", Message(b, "QuestUpdated", "QuestUpdated"))
@@ -101,21 +104,26 @@ namespace GameHostProgram
 			canvas.Child("QuestMessages", "QuestMessages");
 			SceneObject hotkey = hud.Child("HotkeyViewer", "HotkeyViewer", "CanvasGroup");
 			hotkey.Set("HotkeyViewer", "group", hotkey).Set("HotkeyViewer", "text", MenuParts.Text(hotkey, "Text"));
-			SceneObject hotbarView = hud.Child("HotbarView", "VerticalLayoutGroup");
+			NoRaycast(hotkey);
+			// The hotbar runs down the right edge, a 100 px cell per slot; the pointer resting on a slot shows its item.
+			SceneObject hotbarView = hud.Child("HotbarView", "VerticalLayoutGroup").Rect(1f, 0.5f, 1f, 0.5f, -60f, 0f, 100f, 1000f);
 			for (int i = 1; i <= 10; i++)
 			{
-				SceneObject viewer = hotbarView.Child("HotbarSlotViewer" + i, "HotbarSlotViewer");
-				SceneObject item = viewer.Child("Item", "Image", "Button", "HotbarItem");
-				viewer.Set("HotbarSlotViewer", "hotbarNumber", i).Set("HotbarSlotViewer", "hotbarItem", item)
+				SceneObject viewer = hotbarView.Child("HotbarSlotViewer" + i, "HotbarSlotViewer").Rect(0.5f, 1f, 0.5f, 1f, 0f, 50f - 100f * i, 100f, 100f);
+				SceneObject item = viewer.Child("Item", "Image", "Button", "HotbarItem", "ItemDescriptionCaller");
+				viewer.Set("HotbarSlotViewer", "hotbarNumber", i).Set("HotbarSlotViewer", "hotbarItem", item).Set("HotbarSlotViewer", "tooltip", item)
 					.Set("HotbarSlotViewer", "sprite", viewer.Child("Sprite", "Image")).Set("HotbarSlotViewer", "secSprite", viewer.Child("SecSprite", "Image"))
 					.Set("HotbarSlotViewer", "ammoQuantity", MenuParts.Text(viewer, "Ammo"));
 				item.Set("HotbarItem", "button", item).Set("HotbarItem", "image", item);
 			}
-			// Health, food, water and stamina bars (each wires itself to the player in its Start) and the status effect icons.
-			SceneObject bars = hud.Child("Bars", "VerticalLayoutGroup");
-			foreach (string attribute in new[] { "HP", "Food", "Water", "Stamina" })
+			// Health, food, water and stamina bars at the top left, 15 px rows (each wires itself to the player in its Start;
+			// its background takes the pointer for its tooltip), and the status effect icons.
+			SceneObject bars = hud.Child("Bars", "VerticalLayoutGroup").Rect(0f, 1f, 0f, 1f, 110f, -30f, 200f, 60f);
+			string[] attributes = { "HP", "Food", "Water", "Stamina" };
+			for (int i = 0; i < attributes.Length; i++)
 			{
-				SceneObject bar = bars.Child(attribute + "Bar", "Slider", "AttributeBar", "TooltipCaller");
+				string attribute = attributes[i];
+				SceneObject bar = bars.Child(attribute + "Bar", "Image", "Slider", "AttributeBar", "TooltipCaller").Rect(0f, 1f, 1f, 1f, 0f, -7.5f - 15f * i, 0f, 15f);
 				SceneObject delay = bar.Child("Delay", "Slider", "AttributeBarDelay");
 				delay.Set("AttributeBarDelay", "bar", bar).Set("AttributeBarDelay", "slider", delay).Set("AttributeBarDelay", "handle", delay.Child("Handle", "Image"))
 					.Set("AttributeBarDelay", "initialDelay", 0.5f);
@@ -123,19 +131,21 @@ namespace GameHostProgram
 					.Set("AttributeBar", "image", bar.Child("Fill", "Image")).Set("AttributeBar", "attentionBright", bar.Child("Attention", "Image"))
 					.Set("AttributeBar", "delayBar", delay).Set("AttributeBar", "caller", bar).Set("TooltipCaller", "langCode", "ui." + attribute);
 			}
-			SceneObject effect = b.Template("StatusEffectViewer", "RectTransform", "Image", "Animator", "TooltipCaller", "StatusEffectViewer");
+			SceneObject effect = b.Template("StatusEffectViewer", "RectTransform", "Image", "Animator", "TooltipCaller", "StatusEffectViewer").Rect(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 32f, 32f);
 			effect.Set("StatusEffectViewer", "image", effect).Set("StatusEffectViewer", "anim", effect).Set("StatusEffectViewer", "caller", effect);
 			hud.Child("StatusEffects", "StatusEffectsPanel").Rect(0f, 1f, 0f, 1f, 10f, -90f, 200f, 40f)
 				.Set("StatusEffectsPanel", "prefab", effect).Set("StatusEffectsPanel", "transitionSpeed", 10f)
 				.Set("StatusEffectsPanel", "cellSize", 32f).Set("StatusEffectsPanel", "spacing", 4f);
 			SceneObject pickupLog = b.Template("PickupLog", "RectTransform", "Animator", "PickupLog").Rect(0f, 0f, 0f, 0f, 0f, 0f, 200f, 30f);
 			pickupLog.Set("PickupLog", "itemName", MenuParts.Text(pickupLog, "Name")).Set("PickupLog", "icon", pickupLog.Child("Icon", "Image"));
+			NoRaycast(pickupLog);
 			hud.Child("PickupLogs", "PickupLogManager").Set("PickupLogManager", "logPrefab", pickupLog).Set("PickupLogManager", "maxVisibleLogs", 5)
 				.Set("PickupLogManager", "timeOnLog", 3f).Set("PickupLogManager", "transitionSpeed", 5f);
 			SceneObject tooltip = canvas.Child("Tooltip", "Tooltip", "Animator", "VerticalLayoutGroup");
 			tooltip.Set("Tooltip", "text", MenuParts.Text(tooltip, "Text")).Set("Tooltip", "background", tooltip.Child("Background", "Image"))
 				.Set("Tooltip", "layoutGroup", tooltip);
 			NoRaycast(tooltip);
+			ItemDescription(canvas);
 
 			SceneObject menu = canvas.Child("MenuManager", "MenuManager");
 			SceneObject menus = canvas.Child("Menus", "Canvas");
@@ -290,10 +300,10 @@ namespace GameHostProgram
 				.Set("AudioSource", "clip", UnityEngine.Resources.Load(clipPath, typeof(UnityEngine.AudioClip)));
 		}
 
-		/// <summary>A menu window: the component, an Animator (the window's open flag) and its own canvas.</summary>
+		/// <summary>A menu window: the component, an Animator (the window's open flag) and its own canvas with its raycaster.</summary>
 		static SceneObject Window(SceneObject parent, string name, string component)
 		{
-			SceneObject window = parent.Child(name, component, "Animator", "Canvas");
+			SceneObject window = parent.Child(name, component, "Animator", "Canvas", "GraphicRaycaster");
 			window.Set(component, "canvas", window).Set(component, "windowName", name);
 			return window;
 		}
@@ -321,7 +331,7 @@ namespace GameHostProgram
 			SceneObject craft = Window(parent, "Craft", "CraftWindow");
 			SceneObject slot = b.Template("CraftSlot", "RectTransform", "Image", "CraftSlot");
 			slot.Set("CraftSlot", "image", slot);
-			SceneObject recipe = b.Template("Recipe", "RectTransform", "Recipe", "ItemDescriptionCaller");
+			SceneObject recipe = b.Template("Recipe", "RectTransform", "Image", "Recipe", "ItemDescriptionCaller");
 			recipe.Set("Recipe", "icon", recipe.Child("Icon", "Image")).Set("Recipe", "nameField", MenuParts.Text(recipe, "Name")).Set("Recipe", "caller", recipe);
 			SceneObject search = craft.Child("Search", "Image", "TMP_InputField");
 			search.Listen("TMP_InputField", "onValueChanged", craft, "CraftWindow", "SetRecipes");
@@ -331,7 +341,7 @@ namespace GameHostProgram
 			object[] ingredients = new object[4];
 			for (int i = 0; i < ingredients.Length; i++)
 			{
-				SceneObject ingredient = ingredientsPanel.Child("Ingredient" + (i + 1), "Ingredient", "ItemDescriptionCaller");
+				SceneObject ingredient = ingredientsPanel.Child("Ingredient" + (i + 1), "Image", "Ingredient", "ItemDescriptionCaller");
 				ingredients[i] = ingredient.Set("Ingredient", "icon", ingredient.Child("Icon", "Image")).Set("Ingredient", "quantity", MenuParts.Text(ingredient, "Quantity"));
 			}
 			SceneObject quantity = craft.Child("Quantity", "Image", "TMP_InputField");
@@ -551,11 +561,41 @@ namespace GameHostProgram
 				.Set("QuestWindow", "objectivePrefab", objective).Set("QuestWindow", "objectiveList", quests.Child("Objectives", "RectTransform", "VerticalLayoutGroup"));
 		}
 
-		static SceneObject Message(SceneBuilder b, string name, string type)
+		/// <summary>
+		/// The item tooltip (ItemDescription): icon, name, class, power value and kind, heat and cold resistances, description,
+		/// id and four ingredient rows. It only shows: the pointer passes through it.
+		/// </summary>
+		static void ItemDescription(SceneObject canvas)
 		{
-			SceneObject message = b.Template(name, "RectTransform", "Animator", "Message");
+			SceneObject tip = canvas.Child("ItemDescription", "ItemDescription", "Animator", "VerticalLayoutGroup");
+			SceneObject power = tip.Child("Power");
+			SceneObject resistances = tip.Child("Resistances");
+			SceneObject heat = resistances.Child("Heat");
+			SceneObject cold = resistances.Child("Cold");
+			SceneObject ingredients = tip.Child("Ingredients", "VerticalLayoutGroup");
+			object[] rows = new object[4];
+			for (int i = 0; i < rows.Length; i++)
+			{
+				SceneObject row = ingredients.Child("Ingredient" + (i + 1), "Ingredient");
+				rows[i] = row.Set("Ingredient", "icon", row.Child("Icon", "Image")).Set("Ingredient", "quantity", MenuParts.Text(row, "Quantity"));
+			}
+			tip.Set("ItemDescription", "icon", tip.Child("Icon", "Image")).Set("ItemDescription", "itemName", MenuParts.Text(tip, "Name"))
+				.Set("ItemDescription", "itemClass", MenuParts.Text(tip, "Class")).Set("ItemDescription", "description", MenuParts.Text(tip, "Description"))
+				.Set("ItemDescription", "itemID", MenuParts.Text(tip, "ID")).Set("ItemDescription", "powerPanel", power)
+				.Set("ItemDescription", "power", MenuParts.Text(power, "Value")).Set("ItemDescription", "powerType", MenuParts.Text(power, "Type"))
+				.Set("ItemDescription", "resistancesPanel", resistances).Set("ItemDescription", "heatPanel", heat).Set("ItemDescription", "coldPanel", cold)
+				.Set("ItemDescription", "heatValue", MenuParts.Text(heat, "Value")).Set("ItemDescription", "coldValue", MenuParts.Text(cold, "Value"))
+				.Set("ItemDescription", "ingredientsPanel", ingredients).Set("ItemDescription", "ingredients", rows)
+				.Set("ItemDescription", "mouseStoppedThreshold", 20f).Set("ItemDescription", "timeToCheckStopped", 0.3f);
+			NoRaycast(tip);
+		}
+
+		static SceneObject Message(SceneBuilder b, string name, string type, SceneObject parent = null)
+		{
+			SceneObject message = parent != null ? parent.Child(name, "RectTransform", "Animator", "Message") : b.Template(name, "RectTransform", "Animator", "Message");
 			message.Set("Message", "type", type).Set("Message", "messageText", MenuParts.Text(message, "Text")).Set("Message", "sound", MenuParts.Sound(b, "Message"))
 				.Set("Message", "icon", message.Child("Icon", "Image"));
+			NoRaycast(message);
 			return message;
 		}
 
@@ -582,8 +622,8 @@ namespace GameHostProgram
 			object[] hotbarSlots = Slots(hotbar, "Hotbar", 10, "HotbarSlot", "Hotbar");
 			object[] secondaryHotbarSlots = Slots(hotbar, "SecondaryHotbar", 10, "HotbarSlot", "Hotbar");
 			SceneObject inventory = Window(parent, "Inventory", "Inventory");
-			SceneObject stack = b.Template("ItemStack", "Image", "ItemStack");
-			stack.Set("ItemStack", "icon", stack).Set("ItemStack", "stackNumber", MenuParts.Text(stack, "Number"));
+			SceneObject stack = b.Template("ItemStack", "Image", "ItemStack", "ItemDescriptionCaller");
+			stack.Set("ItemStack", "icon", stack).Set("ItemStack", "caller", stack).Set("ItemStack", "stackNumber", MenuParts.Text(stack, "Number"));
 			inventory.Set("Inventory", "itemPrefab", stack).Set("Inventory", "charName", MenuParts.Text(inventory, "CharName"));
 			// Each armour slot (worn and shown) takes only armour of its type.
 			foreach (string type in new[] { "Head", "Chest", "Back", "Pants" })
