@@ -248,6 +248,10 @@ Name#N picks the Nth object of that name (or text). Names with spaces go in doub
 			}
 			object data = NewEventData("PointerEventData", go);
 			TrySet(data, "button", button);
+			// As a press does: anything but the selected object's select handler clears the selection (a control then selects itself).
+			UnityEngine.EventSystems.EventSystem es = UnityEngine.EventSystems.EventSystem.current;
+			if (es != null && UnityEngine.EventSystems.ExecuteEvents.GetEventHandler<UnityEngine.EventSystems.ISelectHandler>(go) != es.currentSelectedGameObject)
+				es.SetSelectedGameObject(null, (UnityEngine.EventSystems.BaseEventData)data);
 			bool any = false;
 			foreach (string step in PointerSteps)
 			{

@@ -112,7 +112,7 @@ namespace GameHostProgram
 			SceneObject icon = message.Child("Icon", "Image");
 			SceneObject text = Text(message, "Text");
 			message.Set("Message", "icon", icon).Set("Message", "messageText", text).Set("Message", "sound", Sound(b));
-			SceneObject manager = canvas.Child("Messages", "MessageManager");
+			SceneObject manager = canvas.Child("Messages", "MessageManager").Rect(0f, 0f, 0f, 0f, 160f, 160f, 300f, 300f);
 			SceneObject warning = manager.Child("Warning", "Animator", "Message");
 			warning.Set("Message", "icon", warning.Child("Icon", "Image")).Set("Message", "messageText", Text(warning, "Text")).Set("Message", "sound", Sound(b));
 			foreach (string prefab in new[] { "messagePrefab", "questStartedPrefab", "questUpdatedPrefab", "questCompletedPrefab", "technologyPrefab", "placePrefab", "cityFoundedPrefab" })
@@ -213,7 +213,8 @@ namespace GameHostProgram
 		/// <summary>The right-click menu and the button row it copies.</summary>
 		public static SceneObject ContextMenu(SceneBuilder b, SceneObject canvas)
 		{
-			SceneObject menu = canvas.Child("ContextMenu", "Image", "RiseUtils.ContextMenu");
+			// Sized by its rows (content size fitter): closed, with none, it has no area to catch the pointer.
+			SceneObject menu = canvas.Child("ContextMenu", "Image", "RiseUtils.ContextMenu").Rect(0.5f, 0.5f, 0.5f, 0.5f);
 			SceneObject content = menu.Child("Content", "VerticalLayoutGroup");
 			SceneObject button = b.Template("ContextButton", "Image", "Button", "RiseUtils.ContextButton");
 			SceneObject text = Text(button, "Text");

@@ -44,7 +44,7 @@ namespace GameHostProgram
 			SceneObject maxAmbient = b.Root("MaxAmbientLight", "MeshFilter", "MeshRenderer");
 
 			// Top bar: file, toggles, time, map type and background.
-			SceneObject bar = canvas.Child("TopBar");
+			SceneObject bar = canvas.Child("TopBar").Rect(0f, 1f, 1f, 1f, 0f, -50f, 0f, 100f);
 			EditorParts.Button(bar, "New", "New", manager, M, "New");
 			EditorParts.Button(bar, "Open", "Open", manager, M, "Load");
 			EditorParts.Button(bar, "Save", "Save", manager, M, "Save");
@@ -58,7 +58,7 @@ namespace GameHostProgram
 			minute.Set(E + "Minute", "text", EditorParts.Text(minute, "Text")).Set(E + "Minute", "hour", hour);
 			SceneObject mapType = Popup(bar, "MapType", E + "MapTypePopup", null, null, Enum("Map+MapType", b));
 			SceneObject backgroundPopup = Popup(bar, "Background", E + "BackgroundPopup", "initialBiome", "Grasslands", Enum("BiomeID", b));
-			SceneObject info = canvas.Child("Info", E + "Info");
+			SceneObject info = canvas.Child("Info", E + "Info").Rect(0.5f, 0f, 0.5f, 0f, 0f, 50f, 400f, 100f);
 			info.Set(E + "Info", "text", EditorParts.Text(info, "Text")).Set(E + "Info", "zoom", cam);
 			SceneObject ambientWindow = AmbientWindow(b, canvas, manager);
 
@@ -144,7 +144,7 @@ namespace GameHostProgram
 		/// tools 6 and 7; the right click of tool 1 turns decorations, so tool 1 is the item brush.</summary>
 		static SceneObject Tools(SceneBuilder b, SceneObject canvas)
 		{
-			SceneObject tools = canvas.Child("Tools", E + "MapTools", "VerticalLayoutGroup");
+			SceneObject tools = canvas.Child("Tools", E + "MapTools", "VerticalLayoutGroup").Rect(0f, 0f, 0f, 1f, 60f, 0f, 120f, -200f);
 			tools.Set(E + "MapTools", "selected", new Color(0.55f, 0.8f, 1f)).Set(E + "MapTools", "unselected", Color.white)
 				.Set(E + "MapTools", "selectedHighlight", new Color(0.65f, 0.85f, 1f)).Set(E + "MapTools", "unselectedHightlight", new Color(0.9f, 0.9f, 0.9f));
 			string[] names = { "SelectTool", "ItemTool", "EraserTool", "StampTool", "MapLightTool", "GetTool", "EditBlockedTool", "EditBuildingTool",
@@ -223,12 +223,13 @@ namespace GameHostProgram
 		/// <summary>The three tabs: the palettes, the inspector and the map's dialogue events.</summary>
 		static SceneObject Tabs(SceneBuilder b, SceneObject canvas)
 		{
-			SceneObject tabs = canvas.Child("Tabs", E + "MapEditorTab");
+			// Along the right edge: the tabs, and under them their panels.
+			SceneObject tabs = canvas.Child("Tabs", E + "MapEditorTab").Rect(1f, 1f, 1f, 1f, -200f, -150f, 400f, 100f);
 			// The items panel starts closed so the tabs' first toggle opens it; the other two start open so their
 			// managers wake, and that toggle closes them.
-			SceneObject itemsPanel = canvas.Child("ItemsPanel", "VerticalLayoutGroup").Active(false);
-			SceneObject inspectorPanel = canvas.Child("InspectorPanel", "VerticalLayoutGroup");
-			SceneObject eventsPanel = canvas.Child("EventsPanel", "VerticalLayoutGroup");
+			SceneObject itemsPanel = canvas.Child("ItemsPanel", "VerticalLayoutGroup").Rect(1f, 0f, 1f, 1f, -200f, -100f, 400f, -200f).Active(false);
+			SceneObject inspectorPanel = canvas.Child("InspectorPanel", "VerticalLayoutGroup").Rect(1f, 0f, 1f, 1f, -200f, -100f, 400f, -200f);
+			SceneObject eventsPanel = canvas.Child("EventsPanel", "VerticalLayoutGroup").Rect(1f, 0f, 1f, 1f, -200f, -100f, 400f, -200f);
 			SceneObject items = EditorParts.Button(tabs, "Items", "Items", tabs, E + "MapEditorTab", "SelectItems", false);
 			SceneObject inspector = EditorParts.Button(tabs, "Inspector", "Inspector", tabs, E + "MapEditorTab", "SelectInspector", false);
 			SceneObject events = EditorParts.Button(tabs, "Events", "Events", tabs, E + "MapEditorTab", "SelectEvents", false);
@@ -378,10 +379,11 @@ namespace GameHostProgram
 			SceneObject type = EditorParts.Button(v, "Type", "", v, C, "ToggleTypeOptions");
 			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup").Active(false);
 			// The options are labelled as ChangeType reads them: QuestOjective's label is "QuestObjective".
+			// Each option also closes its list, as the scene's second listener on it does.
 			foreach (string t in Enum("Condition+ConditionType", b))
 			{
 				string label = t == "QuestOjective" ? "QuestObjective" : t;
-				EditorParts.Button(typeOptions, label, label, v, C, "ChangeType", label);
+				EditorParts.Button(typeOptions, label, label, v, C, "ChangeType", label).Listen("Button", "onClick", v, C, "ToggleTypeOptions");
 			}
 			SceneObject operatorContainer = v.Child("Operator");
 			SceneObject op = EditorParts.Button(operatorContainer, "Field", "", v, C, "ToggleOperatorOptions");
@@ -389,7 +391,7 @@ namespace GameHostProgram
 			object numberOperators = new System.Collections.Generic.List<object>();
 			foreach (string o in new[] { "=", "!=", ">", "<", ">=", "<=" })
 			{
-				SceneObject button = EditorParts.Button(operatorOptions, o, o, v, C, "ChangeOperator", o);
+				SceneObject button = EditorParts.Button(operatorOptions, o, o, v, C, "ChangeOperator", o).Listen("Button", "onClick", v, C, "ToggleOperatorOptions");
 				if (o.Contains(">") || o.Contains("<")) ((System.Collections.Generic.List<object>)numberOperators).Add(button.Transform);
 			}
 			v.Set(C, "numberOperators", numberOperators);
@@ -397,7 +399,7 @@ namespace GameHostProgram
 			SceneObject boolField = EditorParts.Button(boolContainer, "Field", "", v, C, "ToggleBoolOptions");
 			SceneObject boolOptions = boolContainer.Child("Options", "VerticalLayoutGroup").Active(false);
 			foreach (string o in new[] { "True", "False" })
-				EditorParts.Button(boolOptions, o, o, v, C, "ChangeValue", o);
+				EditorParts.Button(boolOptions, o, o, v, C, "ChangeValue", o).Listen("Button", "onClick", v, C, "ToggleBoolOptions");
 			SceneObject name = EditorParts.Input(v, "Name", v, C, "ChangeName");
 			SceneObject valueLabel = EditorParts.Text(v, "ValueLabel");
 			SceneObject value = EditorParts.Input(v, "Value", v, C, "ChangeValue");
@@ -423,14 +425,14 @@ namespace GameHostProgram
 			SceneObject type = EditorParts.Button(v, "Type", "", v, C, "ToggleTypeOptions");
 			SceneObject typeOptions = v.Child("TypeOptions", "VerticalLayoutGroup").Active(false);
 			foreach (string t in Enum("EventAction+ActionType", b))
-				EditorParts.Button(typeOptions, t, t, v, C, "ChangeType", t);
+				EditorParts.Button(typeOptions, t, t, v, C, "ChangeType", t).Listen("Button", "onClick", v, C, "ToggleTypeOptions");
 			SceneObject opContainer = v.Child("Operator");
 			SceneObject op = EditorParts.Button(opContainer, "Field", "", v, C, "ToggleOperatorOptions");
 			SceneObject opOptions = opContainer.Child("Options", "VerticalLayoutGroup").Active(false);
 			System.Collections.Generic.List<object> mulDiv = new System.Collections.Generic.List<object>();
 			foreach (string o in new[] { "=", "+", "-", "*", "/" })
 			{
-				SceneObject button = EditorParts.Button(opOptions, o, o, v, C, "ChangeOperator", o);
+				SceneObject button = EditorParts.Button(opOptions, o, o, v, C, "ChangeOperator", o).Listen("Button", "onClick", v, C, "ToggleOperatorOptions");
 				if (o == "*" || o == "/") mulDiv.Add(button.Transform);
 			}
 			v.Set(C, "mulDivOperators", mulDiv);

@@ -357,7 +357,7 @@ namespace UnityEngine
 				HashSet<string> sigs = new HashSet<string>();
 				for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
 					foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (m.Name == name && !m.IsGenericMethodDefinition && sigs.Add(m.GetParameters().Length.ToString()))
+						if (m.Name == name && !m.IsGenericMethodDefinition && sigs.Add(m.ToString()))
 							list.Add(m);
 				found = list.ToArray();
 				byName[name] = found;
@@ -370,7 +370,7 @@ namespace UnityEngine
 		{
 			MethodInfo[] ms = Methods(target.GetType(), name);
 			MethodInfo m = null;
-			foreach (MethodInfo x in ms) if (x.GetParameters().Length == 1 && value != null) m = x;
+			foreach (MethodInfo x in ms) if (x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(value)) m = x;
 			if (m == null) foreach (MethodInfo x in ms) if (x.GetParameters().Length == 0) m = x;
 			if (m == null) foreach (MethodInfo x in ms) if (x.GetParameters().Length == 1) m = x;
 			if (m == null)
