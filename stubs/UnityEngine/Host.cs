@@ -370,7 +370,7 @@ namespace UnityEngine
 		{
 			MethodInfo[] ms = Methods(target.GetType(), name);
 			MethodInfo m = null;
-			foreach (MethodInfo x in ms) if (x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(value)) m = x;
+			foreach (MethodInfo x in ms) if (m == null && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType.IsInstanceOfType(value)) m = x;
 			if (m == null) foreach (MethodInfo x in ms) if (x.GetParameters().Length == 0) m = x;
 			if (m == null) foreach (MethodInfo x in ms) if (x.GetParameters().Length == 1) m = x;
 			if (m == null)
