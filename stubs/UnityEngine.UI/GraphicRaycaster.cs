@@ -40,11 +40,12 @@ namespace UnityEngine.UI
             c.UpdateRootRect();
             Camera cam = eventCamera;
             // Children come in drawing order, so a later graphic lies on top (greater depth).
-            Graphic[] graphics = c.GetComponentsInChildren<Graphic>();
-            for (int i = 0; i < graphics.Length; i++)
+            List<Graphic> graphics = new List<Graphic>();
+            OwnGraphics(c.transform, graphics);
+            for (int i = 0; i < graphics.Count; i++)
             {
                 Graphic g = graphics[i];
-                if (!g.raycastTarget || !g.isActiveAndEnabled || g.canvas != c) continue;
+                if (!g.raycastTarget || !g.enabled) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam)) continue;
                 if (!GroupsBlockRaycasts(g.transform)) continue;
                 float distance = 0f;
@@ -59,6 +60,18 @@ namespace UnityEngine.UI
                     sortingOrder = c.sortingOrder,
                     screenPosition = eventData.position
                 });
+            }
+        }
+
+        /// <summary>The graphics of the active objects under t, in drawing order, but for those of a nested canvas (its own raycaster's).</summary>
+        private static void OwnGraphics(Transform t, List<Graphic> graphics)
+        {
+            graphics.AddRange(t.GetComponents<Graphic>());
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform child = t.GetChild(i);
+                if (child.gameObject.activeSelf && child.GetComponent<Canvas>() == null)
+                    OwnGraphics(child, graphics);
             }
         }
 
