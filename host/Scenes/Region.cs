@@ -115,6 +115,9 @@ namespace GameHostProgram
 					.Set("HotbarSlotViewer", "sprite", viewer.Child("Sprite", "Image")).Set("HotbarSlotViewer", "secSprite", viewer.Child("SecSprite", "Image"))
 					.Set("HotbarSlotViewer", "ammoQuantity", MenuParts.Text(viewer, "Ammo"));
 				item.Set("HotbarItem", "button", item).Set("HotbarItem", "image", item);
+				// Only the item takes the pointer; its sprites and ammo count just show.
+				NoRaycast(viewer);
+				((UnityEngine.UI.Graphic)item.Get("Image")).raycastTarget = true;
 			}
 			// Health, food, water and stamina bars at the top left, 15 px rows (each wires itself to the player in its Start;
 			// its background takes the pointer for its tooltip), and the status effect icons.
@@ -130,6 +133,8 @@ namespace GameHostProgram
 				bar.Set("AttributeBar", "attribute", attribute).Set("AttributeBar", "type", "Slider").Set("AttributeBar", "slider", bar)
 					.Set("AttributeBar", "image", bar.Child("Fill", "Image")).Set("AttributeBar", "attentionBright", bar.Child("Attention", "Image"))
 					.Set("AttributeBar", "delayBar", delay).Set("AttributeBar", "caller", bar).Set("TooltipCaller", "langCode", "ui." + attribute);
+				NoRaycast(bar);
+				((UnityEngine.UI.Graphic)bar.Get("Image")).raycastTarget = true;
 			}
 			SceneObject effect = b.Template("StatusEffectViewer", "RectTransform", "Image", "Animator", "TooltipCaller", "StatusEffectViewer").Rect(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 32f, 32f);
 			effect.Set("StatusEffectViewer", "image", effect).Set("StatusEffectViewer", "anim", effect).Set("StatusEffectViewer", "caller", effect);
