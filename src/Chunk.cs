@@ -707,11 +707,13 @@ public partial class Chunk : MonoBehaviour
                 // The entity count covers both live serializers and records kept as raw bytes,
                 // because both are written below. Counts are written as ushort, so more than 65535
                 // would wrap around.
-                writer.Write((ushort)(entities.Count + entityValues.Count));
+                // A villager that joined a city is saved with its city, not with its chunk.
+                List<EntitySerializer> saved = entities.FindAll(e => e.npc == null || e.npc.City == null);
+                writer.Write((ushort)(saved.Count + entityValues.Count));
 
-                for (int i = 0; i < entities.Count; i++)
+                for (int i = 0; i < saved.Count; i++)
                 {
-                    entities[i].SaveToStream(writer);
+                    saved[i].SaveToStream(writer);
                 }
 
                 for (int i = 0; i < entityValues.Count; i++)

@@ -427,6 +427,9 @@ public class Dialogue
         wait = false;
         // The city is assigned before ValidateToCity and AddNPC.
         controller.npc.City = city;
+        // Its chunk is saved again, now without it: the city keeps it from here on.
+        if (controller.npc.entity.chunk != null)
+            controller.npc.entity.chunk.MarkToSave();
         controller.npc.NpcData.ValidateToCity();
         city.AddNPC(controller.npc.NpcData);
         controller.SpeakCode("NPC Go Town");

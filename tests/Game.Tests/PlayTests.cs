@@ -391,7 +391,7 @@ namespace Game.Tests
 			Host.Errors.Clear();
 			Run(host, "click TheSave", "wait 1");
 			// The city's villager is made anew in the city's chunk, and its schedule (which starts at once) walks it about.
-			NPC villager = UnityEngine.Object.FindObjectsOfType<NPC>().Single(n => n.City != null);
+			NPC villager = Assert.Single(UnityEngine.Object.FindObjectsOfType<NPC>());
 			Assert.Equal("Riverton", villager.City.cityName);
 			float x = villager.transform.position.x;
 			Assert.True(WorldTests.FramesUntil(host, () => villager.transform.position.x != x, 30));
