@@ -12,7 +12,8 @@ using MapEditor;
 ///
 /// File layout: ushort width, byte MapType, int minX, minY, maxX, maxY (the header RegionGenerator
 /// reads), then the preferences, the marker lists and the cells (int count, then per cell its key
-/// and every layer; item and entity records as int length + bytes, 0 for none).
+/// and every layer; item and entity records as int length + bytes, 0 for none), then the ambient
+/// background's id ("" for none; a file written before it ends with the cells and has none).
 /// </summary>
 public class Map
 {
@@ -94,6 +95,8 @@ public class Map
     public RainType rainType;
     public string music = "none";
     public string ambient = "none";
+    // The AmbientBackground's id, its prefab's name under Resources/AmbientBackgrounds ("" for none).
+    public string ambientBackground = "";
     public AudioSnapshot snapshot;
     public bool setTimeAtStart;
     public bool fixedTime;
@@ -466,6 +469,11 @@ public class Map
         {
             ReadMap(reader);
         }
+        AmbientBackground ambientPrefab = ambientBackground == "" ? null : Resources.Load<AmbientBackground>("AmbientBackgrounds/" + ambientBackground);
+        if (mapEditor)
+            MapEditorManager.Instance.SetAmbientBackground(ambientPrefab);
+        else
+            Region.Instance.SetAmbientBackground(ambientPrefab);
         Saved = true;
         changed = false;
 
@@ -587,7 +595,11 @@ public class Map
         try
         {
             if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.MapEditor)
+            {
                 CollectEditorMarkers();
+                AmbientBackground current = MapEditorManager.Instance.currentAmbient;
+                ambientBackground = current == null ? "" : current.id;
+            }
 
             name = Path.GetFileNameWithoutExtension(path);
             WriteFile(path);
@@ -826,6 +838,7 @@ public class Map
                 WriteBytes(writer, data.item);
                 WriteBytes(writer, data.entity);
             }
+            writer.Write(ambientBackground ?? "");
         }
     }
 
@@ -930,6 +943,7 @@ public class Map
             data.entity = ReadBytes(reader);
             map[key] = data;
         }
+        ambientBackground = reader.BaseStream.Position < reader.BaseStream.Length ? reader.ReadString() : "";
     }
 
     private static void WriteColor(BinaryWriter writer, Color32 color)

@@ -93,7 +93,7 @@ namespace GameHostProgram
 			SceneObject window = canvas.Child("SelectAmbientWindow", "Image", "VerticalLayoutGroup").Active(false);
 			EditorParts.Text(window, "Title", "Ambient");
 			EditorParts.Button(window, "None", "None", manager, M, "RemoveAmbientBackground").Listen("Button", "onClick", window, null, "SetActive", false);
-			SceneObject cave = b.Template("CaveAmbient", "SpriteRenderer", "AmbientBackground").Set("AmbientBackground", "id", "Cave");
+			SceneObject cave = WorldParts.AmbientBackgrounds(b);
 			EditorParts.Button(window, "Cave", "Cave", manager, M, "SetAmbientBackground", cave.Get("AmbientBackground"))
 				.Listen("Button", "onClick", window, null, "SetActive", false);
 			EditorParts.Button(window, "Close", "Close", window, null, "SetActive", false);

@@ -33,6 +33,8 @@ namespace GameHostProgram
 					if (item.recipe != null && item.recipe.Count > 0)
 						recipes.Add(item);
 			ItemPrefabs.Register(b, recipes);
+			if (!UnityEngine.Host.Prefabs.ContainsKey("AmbientBackgrounds/Cave"))
+				WorldParts.AmbientBackgrounds(b);
 
 			// The pickup's sprite is a child: setting Pickup.Item puts it back at the pickup's centre.
 			SceneObject pickup = b.Template("Pickup", "Rigidbody2D", "BoxCollider2D", "Pickup").Layer("Pickup");

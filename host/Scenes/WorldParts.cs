@@ -4,6 +4,14 @@ namespace GameHostProgram
 {
 	public static class WorldParts
 	{
+		/// <summary>The ambient backgrounds a map names by id (Map.ambientBackground), each a prefab under "AmbientBackgrounds/&lt;id&gt;": the cave's.</summary>
+		public static SceneObject AmbientBackgrounds(SceneBuilder b)
+		{
+			SceneObject cave = b.Prefab("AmbientBackgrounds/Cave", "SpriteRenderer", "AmbientBackground").Set("AmbientBackground", "id", "Cave");
+			cave.GameObject.name = "CaveAmbient";
+			return cave;
+		}
+
 		/// <summary>
 		/// The Region root with everything it streams chunks with. pickup is the block pickup chunks drop (may be null).
 		/// </summary>
