@@ -17,6 +17,8 @@ namespace GameHostProgram
 				string output = host.Execute(line);
 				if (!string.IsNullOrEmpty(output)) Console.WriteLine(output);
 			}
+			// The program ends as the engine's player does: its worker threads stop where they are, with no abort run through them.
+			Environment.Exit(0);
 			return 0;
 		}
 	}

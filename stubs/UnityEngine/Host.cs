@@ -594,11 +594,13 @@ namespace UnityEngine
 			s_Removed++;
 		}
 
-		/// <summary>Sends OnApplicationQuit to every awoken behaviour (Application.Quit calls it).</summary>
+		/// <summary>Sends OnApplicationQuit to every awoken behaviour, then destroys every object (Application.Quit calls it).</summary>
 		internal static void SendQuit()
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 				if (!mb.m_Destroyed) CallMethod(mb, "OnApplicationQuit", null, false);
+			// Then the program's objects are destroyed: OnDisable and OnDestroy, as a scene unload sends them.
+			foreach (GameObject go in Roots()) DestroyNow(go);
 		}
 
 		/// <summary>Drops every object and queue: a clean engine for the next test.</summary>
