@@ -114,7 +114,7 @@ namespace GameHostProgram
   texts                    print the texts on screen with the path of their objects
   scenes                   list the scenes: built or not, and the classes not in the build
   scene                    print the active scene's name
-  quit                     leave as Application.Quit does (OnApplicationQuit, PlayerPrefs written)
+  quit                     leave as Application.Quit does (OnApplicationQuit, then OnDisable and OnDestroy, PlayerPrefs written)
 OBJECT is a name, a path (Canvas/Options/Music) or, when no object has that name, the text an object shows;
 Name#N picks the Nth object of that name (or text). Names with spaces go in double quotes.";
 

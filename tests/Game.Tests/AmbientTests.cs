@@ -473,8 +473,7 @@ namespace Game.Tests
 			TimeManager.Instance.SetSunTime(15, 30);
 			double time = TimeManager.Instance.CurrentTime;
 			GameManager.Instance.SaveAndQuit("Menu");
-			for (int i = 0; i < 600 && SceneManager.GetActiveScene().name != "Menu"; i++) host.Frames(1);
-			Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+			Assert.True(WorldTests.FramesUntil(host, () => SceneManager.GetActiveScene().name == "Menu", 10));
 			host.Frames(2);
 
 			MainMenuManager.Instance.LoadGame(save, "RegionLeft");

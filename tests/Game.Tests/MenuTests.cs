@@ -330,7 +330,7 @@ namespace Game.Tests
 			int seed = TimeManager.Instance.Seed;
 			host.Execute("key tap Escape");
 			Assert.Equal("", host.Click("Quit/SaveAndQuit"));
-			UntilScene(host, "Menu");
+			Assert.True(WorldTests.FramesUntil(host, () => Scene == "Menu", 10));
 			host.Frames(2);
 			OtherSavesRead();
 			using (var r = new BinaryReader(File.OpenRead(PlayerFile(save))))
@@ -358,7 +358,7 @@ namespace Game.Tests
 			Console(host, "/setwater 20");
 			host.Execute("key tap Escape");
 			Assert.Equal("", host.Click("Quit/SaveAndQuit"));
-			UntilScene(host, "Menu");
+			Assert.True(WorldTests.FramesUntil(host, () => Scene == "Menu", 10));
 			host.Frames(2);
 			MainMenuManager.Instance.LoadGame(save, "RegionLeft");
 			UntilScene(host, "Region");

@@ -384,9 +384,10 @@ namespace Game.Tests
 			GameHost host = PlayGrasslands();
 			FoundCity(host);
 			Recruit(host);
-			Run(host, "wait 6", "key tap Escape", "wait 1", "click Quit/SaveAndQuit", "wait 5");
+			Run(host, "wait 6", "key tap Escape", "wait 1", "click Quit/SaveAndQuit");
+			Assert.True(WorldTests.FramesUntil(host, () => SceneManager.GetActiveScene().name == "Menu", 10));
 			string save = PlayerPrefs.GetString("saveName");
-			Run(host, "click Play", "wait 1");
+			Run(host, "wait 1", "click Play", "wait 1");
 			UnityEngine.Object.FindObjectsOfType<SaveViewer>().Single(v => v.saveName == save).name = "TheSave";
 			Host.Errors.Clear();
 			Run(host, "click TheSave", "wait 1");
