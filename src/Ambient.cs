@@ -86,10 +86,10 @@ public class Ambient : BaseAmbient {
     }
 
     /// <summary>
-    /// Unlike the other overloads this one does not stop a running fade-in, so both coroutines can
-    /// act on the volume together.
+    /// Like the other overloads this one stops a running fade-in before fading out.
     /// </summary>
     public override void FadeOut() {
+        StopAllCoroutines();
         if (IsPlaying)
             StartCoroutine(DoFadeOut());
     }
