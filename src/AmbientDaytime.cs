@@ -118,14 +118,14 @@ public class AmbientDaytime : BaseAmbient {
 
                 if (currentHour < AudioManager.Instance.audioSettings.dawnTime.start || currentHour > AudioManager.Instance.audioSettings.dawnTime.end) {
                     if (currentHour < AudioManager.Instance.audioSettings.dayTime.end && currentHour > AudioManager.Instance.audioSettings.dayTime.start) {
-                        nightVolume = Utils.Normalize(currentHour, AudioManager.Instance.audioSettings.dayTime.start,
-                            AudioManager.Instance.audioSettings.dawnTime.end);
+                        nightVolume = Utils.Normalize(currentHour, AudioManager.Instance.audioSettings.nightTime.start,
+                            AudioManager.Instance.audioSettings.dayTime.end);
                     } else {
                         nightVolume = nightInstance.MaxVolume;
                     }
                 } else {
-                    nightVolume = 1 - Utils.Normalize(currentHour, AudioManager.Instance.audioSettings.nightTime.start,
-                        AudioManager.Instance.audioSettings.dayTime.end);
+                    nightVolume = 1 - Utils.Normalize(currentHour, AudioManager.Instance.audioSettings.dawnTime.start,
+                        AudioManager.Instance.audioSettings.nightTime.end);
                 }
                 nightInstance.Volume = Mathf.Lerp(0, nightVolume, Utils.Normalize(timer, 0, 0.5f));
                 if (!nightInstance.IsPlaying) {

@@ -256,12 +256,12 @@ namespace Game.Tests
 
 		[Theory]
 		// AudioSettings: dawn 4.5–7.5, day 6.5–20, night 18.5–5.5.
-		[InlineData(5.0f, 0.5f, 0f)]    // dawn fading in from 4.5 to 5.5 (night's end)
-		[InlineData(6.0f, 1f, 0f)]      // dawn held until the day starts
-		[InlineData(6.75f, 0.75f, 0.25f)] // dawn fades out as the day fades in (6.5–7.5)
-		[InlineData(12.0f, 0f, 1f)]     // only the day
-		[InlineData(19f, 0f, 0.6667f)]  // day fading out into the night (18.5–20)
-		public void AmbientDaytimeFadesDawnAndDayByTheHour(float hour, float dawnVolume, float dayVolume)
+		[InlineData(5.0f, 0.5f, 0f, 0.5f)]    // dawn fading in from 4.5 to 5.5 as the night fades out
+		[InlineData(6.0f, 1f, 0f, 0f)]        // dawn held until the day starts
+		[InlineData(6.75f, 0.75f, 0.25f, 0f)] // dawn fades out as the day fades in (6.5–7.5)
+		[InlineData(12.0f, 0f, 1f, 0f)]       // only the day
+		[InlineData(19f, 0f, 0.6667f, 0.3333f)] // day fading out as the night fades in (18.5–20)
+		public void AmbientDaytimeFadesDawnDayAndNightByTheHour(float hour, float dawnVolume, float dayVolume, float nightVolume)
 		{
 			var host = TestHost.Start("Menu");
 			TimeManager.Instance.SetSunTime(hour * TimeManager.hourSeconds);
@@ -276,14 +276,16 @@ namespace Game.Tests
 			a.Play();
 			host.Seconds(1f);                                          // past the half second start-up fade
 			Ambient[] sounds = a.GetComponentsInChildren<Ambient>();
-			float dawn = 0f, day = 0f;
+			float dawn = 0f, day = 0f, night = 0f;
 			foreach (Ambient s in sounds)
 			{
 				if (s.name.StartsWith("Dawn") && s.IsPlaying) dawn = s.Volume;
 				if (s.name.StartsWith("Day") && s.IsPlaying) day = s.Volume;
+				if (s.name.StartsWith("Night") && s.IsPlaying) night = s.Volume;
 			}
 			Assert.Equal(dawnVolume, dawn, 3);
 			Assert.Equal(dayVolume, day, 3);
+			Assert.Equal(nightVolume, night, 3);
 		}
 
 		[Fact]
