@@ -445,11 +445,7 @@ public class AudioManager : MonoBehaviour {
                 instance.prefab = prefab;
             }
             //Update last played time stat
-            if (lastTime == 0) {
-                lastPlayTimes.Add(prefab, Time.time);
-            } else {
-                lastPlayTimes[prefab] = Time.time;
-            }
+            lastPlayTimes[prefab] = Time.time;
             // Only X and Y come from the caller; the instance keeps its own Z depth.
             instance.transform.position = new Vector3(worldPosition.x, worldPosition.y, instance.transform.position.z);
             return instance;
