@@ -485,7 +485,7 @@ public static class BiomeGeneration
                             chunk.SetItem(x, y, misc, SideDirection.Left, false, false, true);
                     }
                 }
-                else if (currentBlock == BlockID.None && rg.GetCoverage(chunk, x, y - 1) == CoverageID.GreenGrass && rg.GetBlock(chunk, x - 1, y - 1) > 0 && 
+                if (currentBlock == BlockID.None && rg.GetCoverage(chunk, x, y - 1) == CoverageID.GreenGrass && rg.GetBlock(chunk, x - 1, y - 1) > 0 && 
                         rg.GetBlock(chunk, x + 1, y - 1) > 0)
                 {
                     if (Utils.Random01(r) < rootsChance)
