@@ -59,7 +59,7 @@ public class Block : Item, IFuel
 	}
 
 	/// <summary>
-	/// Only the listed fields carry over; the rest keep the values a fresh instance starts with.
+	/// Copies the base fields, then every Block field.
 	/// </summary>
 	protected override void CopyValues(Item item)
     {
@@ -76,6 +76,27 @@ public class Block : Item, IFuel
         (item as Block).lightEmissionColor = lightEmissionColor;
         (item as Block).lightBlocking = lightBlocking;
         (item as Block).resistance = resistance;
+        (item as Block).border = border;
+        (item as Block).tipID = tipID;
+        (item as Block).tipID2 = tipID2;
+        (item as Block).arable = arable;
+        (item as Block).breakableByPickaxe = breakableByPickaxe;
+        (item as Block).isFuel = isFuel;
+        (item as Block).fuelTime = fuelTime;
+        (item as Block).breakableByAxe = breakableByAxe;
+        (item as Block).hitParticles = hitParticles;
+        (item as Block).slideSpeed = slideSpeed;
+        (item as Block).hitSound = hitSound;
+        (item as Block).putSound = putSound;
+        (item as Block).footstep = footstep;
+        (item as Block).fall = fall;
+        (item as Block).jump = jump;
+        (item as Block).frontIntensity = frontIntensity;
+        (item as Block).backIntensity = backIntensity;
+        (item as Block).frontBuildingIntensity = frontBuildingIntensity;
+        (item as Block).backBuildingIntensity = backBuildingIntensity;
+        (item as Block).colliderExtra = colliderExtra;
+        (item as Block).minimapColor = minimapColor;
     }
 
     /// <summary>
