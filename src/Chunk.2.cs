@@ -614,6 +614,7 @@ public partial class Chunk : MonoBehaviour
         }
       }
 
+      int directionMultiplier = (!worldItem.misc.flipMarkedBlock || worldItem.Side == SideDirection.Left) ? 1 : -1;
       foreach (MarkedBlock markedBlock in worldItem.misc.markedBlocks)
       {
         if (worldItem.x + markedBlock.x == 0)
@@ -633,13 +634,13 @@ public partial class Chunk : MonoBehaviour
           chunkedUp = true;
         }
 
-        // Cells are cleared at the offsets without the mirror applied.
-        region.SetRegisteredBlock(this, worldItem.x + markedBlock.x, worldItem.y + markedBlock.y, default(BlockItemMarked));
+        // Cells are cleared at the same mirrored offsets used when the item was placed.
+        region.SetRegisteredBlock(this, worldItem.x + markedBlock.x * directionMultiplier, worldItem.y + markedBlock.y, default(BlockItemMarked));
         // In the Region scene, anything resting on a stackable cell is also checked and removed
         // when it loses its support.
         if (markedBlock.type == MarkedType.Stackable && SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region)
         {
-          region.RemoveItemIfNeeded(this, worldItem.x + markedBlock.x, worldItem.y + markedBlock.y, false);
+          region.RemoveItemIfNeeded(this, worldItem.x + markedBlock.x * directionMultiplier, worldItem.y + markedBlock.y, false);
         }
       }
 
@@ -647,11 +648,11 @@ public partial class Chunk : MonoBehaviour
       {
         if (neededBlock.type == NeededType.BackNeededIndestructible)
         {
-          region.RemoveIndestructibleBlock(worldItem, this, worldItem.x + neededBlock.x, worldItem.y + neededBlock.y, true);
+          region.RemoveIndestructibleBlock(worldItem, this, worldItem.x + neededBlock.x * directionMultiplier, worldItem.y + neededBlock.y, true);
         }
         else if (neededBlock.type == NeededType.NeededIndestructible)
         {
-          region.RemoveIndestructibleBlock(worldItem, this, worldItem.x + neededBlock.x, worldItem.y + neededBlock.y, false);
+          region.RemoveIndestructibleBlock(worldItem, this, worldItem.x + neededBlock.x * directionMultiplier, worldItem.y + neededBlock.y, false);
         }
       }
 
