@@ -954,7 +954,7 @@ public partial class Chunk : MonoBehaviour
 
 							AddVertice(borderRenderer, new Vector3(drawX - 0.125f, drawY - 0.125f, 0));
 							AddVertice(borderRenderer, new Vector3(drawX + 0.625f, drawY - 0.125f, 0));
-							AddVertice(borderRenderer, new Vector3(drawX - 0.046875f, drawY + 0.625f, 0));
+							AddVertice(borderRenderer, new Vector3(drawX - 0.125f, drawY + 0.625f, 0));
 							AddVertice(borderRenderer, new Vector3(drawX + 0.625f, drawY + 0.625f, 0));
 
 							AddTriangles(borderRenderer);
