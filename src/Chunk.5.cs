@@ -769,6 +769,8 @@ public partial class Chunk : MonoBehaviour
 				idInRenderers += 131072;
 			}
 
+			lock (chunkRenderers)
+			{
 			if (!chunkRenderers.TryGetValue(idInRenderers, out borderRenderer))
 			{
 				if (block.id == 2801)
@@ -791,13 +793,13 @@ public partial class Chunk : MonoBehaviour
 				{
 					borderRenderer = RendererPool.Instance.GetRenderer(isBack ? ChunkRenderer.SortingLayer.TerrainBackgroundBorder : ChunkRenderer.SortingLayer.TerrainBorder, block.orderId * 3 + 1, region.TerrainLayer, ChunkId);
 				}
-				// Only the insert is locked; the TryGetValue above runs outside the lock, so two
-				// concurrent callers can both miss and the second Add then throws on the duplicate
-				// key.
+				// The TryGetValue above and this insert run under the same lock, so concurrent
+				// callers for the same key share one renderer.
 				lock (chunkRenderers)
 				{
 					chunkRenderers.Add(idInRenderers, borderRenderer);
 				}
+			}
 			}
 		}
 	}
