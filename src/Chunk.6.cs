@@ -598,10 +598,10 @@ public partial class Chunk : MonoBehaviour
         Down,
     }
     /// <summary>
-    /// This returns how much mass the lower cell (Up) or the upper cell (Down) keeps in a stable
-    /// split of totalMass. At 190 or below, the lower cell keeps totalMass - 100 and the upper cell
+    /// This returns how much mass the upper cell (Up) or the lower cell (Down) keeps in a stable
+    /// split of totalMass. At 190 or below, the upper cell keeps totalMass - 100 and the lower cell
     /// keeps 100, for example 150 gives 50 and 100. Above 190, 250 gives Up 120 and Down 130, and
-    /// 251 gives Up 131 and Down 130.
+    /// 251 gives Up 121 and Down 130.
     /// </summary>
     private int GetStableLiquidState(int totalMass, StableLiquid stableLiquid)
     {
@@ -625,7 +625,7 @@ public partial class Chunk : MonoBehaviour
             }
             else
             {
-                return (totalMass / 2) + 5 + 1;
+                return (totalMass / 2) - 5 + 1;
             }
         }
         return (totalMass / 2) + 5;
