@@ -257,6 +257,7 @@ public partial class Chunk : MonoBehaviour
       }
     }
     entities.Clear();
+    entityValues.Clear();
 
     ClearMeshs();
 

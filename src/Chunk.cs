@@ -689,7 +689,7 @@ public partial class Chunk : MonoBehaviour
         if (!ItemsLoaded || !EntitiesLoaded)
             return itemsToLoad;
 
-        if (items.Count == 0 && entities.Count == 0)
+        if (items.Count == 0 && entities.Count == 0 && entityValues.Count == 0)
             return null;
 
         using (MemoryStream ms = new MemoryStream())
