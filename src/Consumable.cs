@@ -93,5 +93,7 @@ public class Consumable : Item
         (item as Consumable).itemOnUseChance = itemOnUseChance;
         (item as Consumable).itemOnCook = itemOnCook;
         (item as Consumable).cookTime = cookTime;
+        (item as Consumable).type = type;
+        (item as Consumable).particleOnUse = particleOnUse;
     }
 }
