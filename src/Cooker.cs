@@ -207,7 +207,7 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
             // WaitForSeconds counts scaled real seconds, so this assumes game time advances at
             // about one unit per second.
             yield return new WaitForSeconds((float)(FuelTime - TimeManager.Instance.CurrentTime));
-            if (fuel.quantity > 0)
+            if (fuel != null && fuel.quantity > 0)
                 ConsumeFuel();
         }
         Deactivate(true);
@@ -342,7 +342,7 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
                     // Counts only whole items finished before the fuel ran out. The result is
                     // clamped to the stack size in toCook and, further down, to the free room in
                     // the cooked stack.
-                    int cookedQuantity = Mathf.FloorToInt((float)(tillFuelExpireTime - CookTime) / singleCookTime);
+                    int cookedQuantity = Mathf.FloorToInt((float)(tillFuelExpireTime - CookTime) / singleCookTime) + 1;
                     if (cookedQuantity < 0)
                         cookedQuantity = 0;
                     if (cookedQuantity > toCook.quantity)
@@ -405,7 +405,10 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
             //keep it timing
             StartCoroutine(KeepBurning());
             if (toCook.item)
-                StartCoroutine(KeepCooking());
+            {
+                cookCoroutine = KeepCooking();
+                StartCoroutine(cookCoroutine);
+            }
         }
     }
     public bool ToggleActive()
@@ -425,7 +428,7 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
     /// </summary>
     public bool AddItem(Item item, int quantity = 1)
     {
-        if(fuel == null)
+        if(fuel == null || fuel.item == null)
         {
             fuel = new ItemQuantity(item, quantity);
             return true;
@@ -451,7 +454,7 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
     /// </summary>
     public bool RemoveItem(Item item, int quantity = 1)
     {
-        if (fuel != null && fuel.item.id == item.id)
+        if (fuel != null && fuel.item != null && fuel.item.id == item.id)
         {
             if (fuel.quantity > quantity)
             {
