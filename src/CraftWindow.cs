@@ -637,6 +637,8 @@ public class CraftWindow : Window
                 yield return null;
             }
 
+            ScanInventory();
+
             for (int i = 0; i < selectedRecipe.Item.recipe.Count; i++)
             {
                 int quantityRequired = selectedRecipe.Item.recipe[i].quantity;

@@ -78,6 +78,13 @@ namespace Game.Tests
 			Assert.Equal(1, Inventory.GetItemQuantity(I("StoneAxe")));
 			Assert.Equal(3, Inventory.GetItemQuantity(I("Wood")));
 			Assert.Equal(2, Inventory.GetItemQuantity(I("Stone")));
+
+			// Two more are asked for, and the stones leave the inventory during the first: none is made.
+			Run(host, "click Plus", "click CraftButton", "wait 0.5");
+			Inventory.RemoveItem(I("Stone"), 2);
+			Run(host, "wait 2.5");
+			Assert.Equal(1, Inventory.GetItemQuantity(I("StoneAxe")));
+			Assert.Equal(3, Inventory.GetItemQuantity(I("Wood")));
 		}
 
 		[Fact]
