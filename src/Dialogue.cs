@@ -184,6 +184,11 @@ public class Dialogue
                         if (stop || node == null)
                         {
                             stop = false;
+                            if (subtitleActive == true)
+                            {
+                                GameManager.Instance.speechSubtitle.Hide();
+                                subtitleActive = false;
+                            }
                             for (int i = 0; i < currentBubbles.Count; i++)
                             {
                                 currentBubbles[i].Hide();
@@ -226,7 +231,15 @@ public class Dialogue
                         }
                         currentBubbles.Clear();
 
-                        bubble = GetActor(cnode.actorName).DialogueChoice(cnode.ChoicesAsString(), sound);
+                        IActor chooser = GetActor(cnode.actorName);
+                        if (chooser == null)
+                        {
+                            currentIsChoice = false;
+                            stop = true;
+                            goAhead = true;
+                            continue;
+                        }
+                        bubble = chooser.DialogueChoice(cnode.ChoicesAsString(), sound);
                         currentBubbles.Add(bubble);
                     }
                     else if (node is RT_TextNode)
@@ -281,11 +294,11 @@ public class Dialogue
                         {
                             IActor speaker = GetActor(tnode.actorName);
                             string animationName;
-                            if (tnode.TryGetParameter("animation", out animationName))
+                            if (speaker != null && tnode.TryGetParameter("animation", out animationName))
                             {
                                 bubble = speaker.DialogueTalk(tnode.Text, animationName, sound);
                             }
-                            else
+                            else if (speaker != null)
                             {
                                 bubble = speaker.DialogueTalk(tnode.Text, sound);
                             }
@@ -458,7 +471,7 @@ public class Dialogue
         {
             MessageManager.Instance.AddMessage("Actor not found: " + name);
             Debug.LogWarning("Actor not found: " + name);
-            // A missing actor yields null, and callers dereference the result directly.
+            // A missing actor yields null: Update skips that actor's line, and ends the dialogue at a choice.
             return null;
         }
     }
