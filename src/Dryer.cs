@@ -131,15 +131,15 @@ public class Dryer : MonoBehaviour, IInteractable, ICustomData, ICustomActivatio
 
     /// <summary>
     /// One item dries per period. A finished item waits while the dryed slot holds a different
-    /// item, rechecked every second.
+    /// item or a full stack, rechecked every second.
     /// </summary>
     IEnumerator KeepDrying()
     {
-        while (DryTime > TimeManager.Instance.CurrentTime)
+        while (DryTime != 0 && toDry != null && toDry.item != null)
         {
             yield return new WaitForSeconds((float)(DryTime - TimeManager.Instance.CurrentTime));
 
-            while (dryed != null && dryed.item != null && dryed.item != toDry.item.onDryItem)
+            while (dryed != null && dryed.item != null && (dryed.item != toDry.item.onDryItem || dryed.quantity >= dryed.item.stack))
             {
                 yield return new WaitForSeconds(1);
             }
@@ -221,9 +221,9 @@ public class Dryer : MonoBehaviour, IInteractable, ICustomData, ICustomActivatio
                     float singleDryTime = toDry.item.dryTime / drySpeed;
                     float timeLookUp = (float)(currentTime - DryTime);
 
-                    // Counts whole items finished since DryTime. Example: 25 units past DryTime
-                    // with 10 per item gives 2, and the 5 left over count as progress.
-                    int driedQuantity = Mathf.FloorToInt(timeLookUp / singleDryTime);
+                    // Counts items finished by now, the first at DryTime. Example: 25 units past DryTime
+                    // with 10 per item gives 3, and the 5 left over count as progress.
+                    int driedQuantity = Mathf.FloorToInt(timeLookUp / singleDryTime) + 1;
                     if (driedQuantity < 0)
                         driedQuantity = 0;
                     if (driedQuantity > toDry.quantity)
@@ -252,14 +252,17 @@ public class Dryer : MonoBehaviour, IInteractable, ICustomData, ICustomActivatio
                         DryTime = 0;
                     }
                     else
-                        DryTime = currentTime + singleDryTime - (timeLookUp - driedQuantity * singleDryTime);
+                        DryTime = currentTime + singleDryTime - (timeLookUp - (driedQuantity - 1) * singleDryTime);
                 }
             }
 
 
             //keep it timing
             if (toDry.item)
-                StartCoroutine(KeepDrying());
+            {
+                dryCoroutine = KeepDrying();
+                StartCoroutine(dryCoroutine);
+            }
         }
     }
     public bool ToggleActive()
