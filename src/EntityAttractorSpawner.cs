@@ -79,11 +79,13 @@ public class EntityAttractorSpawner : Attractor
                 BlockID blockID = BlockID.None;
                 // Walks down to the first solid block, then stands on top of it, so ground
                 // entities land on ground.
-                while ((int)blockID == 0 || blockID == BlockID.None)
+                while (((int)blockID == 0 || blockID == BlockID.None) && y > 0)
                 {
                     y--;
                     blockID = Region.Instance.GetBlock(x, y);
                 }
+                if ((int)blockID == 0 || blockID == BlockID.None)
+                    continue;
                 y += 1;
             }
 
