@@ -16,6 +16,9 @@ public class EntityB
         this.entityBytes = entityBytes;
         this.planetPosition = new Vector2i(gx, gy);
         this.root = root;
+        // A dry copy makes a malformed record throw here, inside the caller's per-cell try, so it
+        // is never added to the chunk and cannot abort the region's save later.
+        SaveToStream(new BinaryWriter(new MemoryStream()), null);
     }
 
     /// <summary>
@@ -173,6 +176,7 @@ public class EntityB
         catch (System.Exception ex)
         {
             Debug.LogError(ex.ToString());
+            throw;
         }
     }
 }
