@@ -452,9 +452,9 @@ namespace EntityManager
 
                     Vector2i start = this.entity.GetStartCoordinates();
                     Vector2i end = Region.Instance.GetPlanetPosition(this.startAgressivePosition);
-                    // If the home cell is now solid it cannot be reached, so the bear switches
-                    // straight to Wander.
-                    if (Region.Instance.IsBlock(end))
+                    // If the home cell is now solid it cannot be reached, or if the 6 seconds are
+                    // up, the bear switches straight to Wander.
+                    if (Region.Instance.IsBlock(end) || Time.time > timer)
                     {
                         this.currentState = State.Wander;
                         this.FSM();
@@ -588,10 +588,10 @@ namespace EntityManager
         /// </summary>
         private bool WalkingToMe()
         {
-            if (Target.Velocity.x > 0f && entity.targetablePosition.x < Target.targetablePosition.x)
+            if (Target.Velocity.x > 0f && entity.targetablePosition.x > Target.targetablePosition.x)
                 return true;
 
-            if (Target.Velocity.x < 0f && entity.targetablePosition.x > Target.targetablePosition.x)
+            if (Target.Velocity.x < 0f && entity.targetablePosition.x < Target.targetablePosition.x)
                 return true;
 
             return false;
