@@ -274,7 +274,8 @@ namespace EntityManager
             }
             else if (this.IsWaterOn(6))
             {
-
+                if (!this.IsWaterOn(-6))
+                    this.x = -1;
             }
             else
             {
@@ -410,6 +411,10 @@ namespace EntityManager
                         this.hitbox.Deactivate();
                         yield return new WaitForSeconds(1f);
                     }
+                }
+                else
+                {
+                    this.currentState = State.Wander;
                 }
             }
             this.FSM();
