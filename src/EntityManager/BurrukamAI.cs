@@ -24,6 +24,7 @@ namespace EntityManager
 
         float evadeTimer;
         bool tracing;
+        Coroutine behaviour;
 
         bool hit = false;
         bool battleStart = false;
@@ -95,12 +96,12 @@ namespace EntityManager
         }
 
         /// <summary>
-        /// Stops every coroutine first so only one behaviour loop runs at a time. StartCoroutine is
+        /// Stops the running behaviour coroutine first so only one behaviour loop runs at a time. StartCoroutine is
         /// not possible on an inactive object.
         /// </summary>
         protected override void FSM()
         {
-            this.StopAllCoroutines();
+            if (behaviour != null) this.StopCoroutine(behaviour);
 
             if (!gameObject.activeInHierarchy)
                 return;
@@ -109,8 +110,8 @@ namespace EntityManager
             switch (currentState)
             {
 
-                case State.Stay: StartCoroutine(Stay()); break;
-                case State.Aggressive: StartCoroutine(Agressive()); break;
+                case State.Stay: behaviour = StartCoroutine(Stay()); break;
+                case State.Aggressive: behaviour = StartCoroutine(Agressive()); break;
             }
         }
 
