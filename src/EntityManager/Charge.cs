@@ -66,7 +66,7 @@ namespace EntityManager
                 // PingPong with length 0.5 peaks at timer 0.5 and returns to 0 at timer 1; for
                 // example, timer 0.25 gives half of jumpHeight.
                 float pingpong = Mathf.PingPong(timer, 0.5f);
-                float y = startPos.y + Mathf.Lerp(0, jumpHeight, pingpong);
+                float y = startPos.y + Mathf.Lerp(0, jumpHeight, pingpong * 2f);
                 transform.position = new Vector3(x, y, startPos.z);
             }
         }
