@@ -506,6 +506,10 @@ namespace EntityManager
                         yield return new WaitForSeconds(2f);
                     }
                 }
+                else
+                {
+                    currentState = State.Wander;
+                }
             }
 
             FSM();
