@@ -659,7 +659,7 @@ namespace EntityManager
                     
                     // The impact reaction only plays if the fall did not kill, so death handling
                     // is not overridden.
-                    if (fallImpact && damage < entityInfo.CurrentHp)
+                    if (fallImpact && entityInfo.CurrentHp > 0)
                     {
                         Velocity = Vector2.zero;
                         fallImpact.Impact(damage);
@@ -766,10 +766,11 @@ namespace EntityManager
             {
                 damageInfoEventArgs.UpdateArgs(info);
                 Death(this, damageInfoEventArgs);
-                // The global death notice is only raised when something listens to Death on this
-                // entity.
-                GameManager.Instance.RaiseEntityDeath(entityData.id);
             }
+            
+            // The global death notice is raised whether or not something listens to Death on this
+            // entity.
+            GameManager.Instance.RaiseEntityDeath(entityData.id);
         }
 
         protected virtual void OnRespawn()
@@ -820,12 +821,12 @@ namespace EntityManager
         }
 
         /// <summary>
-        /// Re-enabling after Start runs spawn actions again, right away, with no two-frame wait;
-        /// the first enable comes before Start and is skipped.
+        /// Re-enabling after Start, once spawn actions have been started, runs them again, right
+        /// away, with no two-frame wait; earlier enables are skipped.
         /// </summary>
         private void OnEnable()
         {
-            if (started)
+            if (started && executedActionsOnSpawn)
             {
                 actionsOnSpawn.Execute(this);
             }
