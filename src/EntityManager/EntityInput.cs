@@ -288,8 +288,8 @@ namespace EntityManager
 
 				if (jumpTime > 0 && jumpDelay <= 0)
 				{
-					// Keep holding jump once started, otherwise start only once the target's x is
-					// at most the allowed error ahead in the facing direction.
+					// Keep holding jump once started, otherwise start unless the entity is already
+					// more than the allowed error past the target's x in the facing direction.
 					if (lastJump || (entity.LastFacedDirection > 0 && position.x - currentDest.x <= maxPositionError.x || entity.LastFacedDirection < 0 && currentDest.x - position.x <= maxPositionError.x))
 					{
 						jump = true;
@@ -298,6 +298,8 @@ namespace EntityManager
 				}
 
 				lastJump = jump;
+				// Timers count down once per call; further passes in this call use no time.
+				delay = 0;
 
 				if (reachedX && reachedY) //if reached Y is false we keep horizontal velocity until we reach it
 				{
