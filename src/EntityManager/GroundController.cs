@@ -218,7 +218,7 @@ namespace EntityManager
           }
           else
           {
-            maxSpeed = this.runMaxSpeed;
+            maxSpeed = Mathf.Min(this.runMaxSpeed, this.SwimController.MaxSpeed);
           }
         }
         else
