@@ -166,6 +166,7 @@ namespace EntityManager
                 if(arrow)
                 {
                     Destroy(arrow.gameObject);
+                    arrow = null;
                 }
                 acting = false;
                 Mining = false;
@@ -338,9 +339,8 @@ namespace EntityManager
                 return;
             }
 
-            // In each weapon or tool branch below, the Attachment case does not call
-            // RemoveMainHandObject. A cloned object from an earlier GameObject item is therefore
-            // only removed if an earlier path already cleared it.
+            // Every render case below clears the other two ways of drawing, so nothing from an
+            // earlier item stays in the hand.
             if (mainHand.Item is Weapon)
             {
                 HoldingAnim = false;
@@ -371,6 +371,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, weapon.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.TwoHanded;
@@ -397,6 +398,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, weapon.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.TwoHanded;
@@ -423,6 +425,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, weapon.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.OneHanded;
@@ -449,6 +452,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, weapon.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.OneHanded;
@@ -475,6 +479,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, weapon.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.Spear;
@@ -525,6 +530,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, tool.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.OneHanded;
@@ -551,6 +557,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, tool.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.OneHanded;
@@ -579,6 +586,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, tool.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.TwoHanded;
@@ -605,6 +613,7 @@ namespace EntityManager
                             case Item.RenderType.Attachment:
                                 mainHandSprite.enabled = false;
                                 skeletonAnim.Skeleton.SetAttachment(mainHandSlot, tool.attachmentName);
+                                RemoveMainHandObject();
                                 break;
                         }
                         HandWeaponHandle = WeaponHandle.OneHanded;
@@ -644,6 +653,7 @@ namespace EntityManager
                     case Item.RenderType.Attachment:
                         mainHandSprite.enabled = false;
                         skeletonAnim.Skeleton.SetAttachment(mainHandSlot, consumable.attachmentName);
+                        RemoveMainHandObject();
                         break;
                     case Item.RenderType.None:
                         mainHandSprite.enabled = false;
@@ -2006,6 +2016,7 @@ namespace EntityManager
             // Assumes the secondary hand holds Ammo. WantsFreeMovement only lets a bow action
             // start when it holds arrows.
             arrow = Instantiate((secondaryHand.Item as Ammo).prefab).GetComponent<Arrow>();
+            Arrow nockedArrow = arrow;
             arrow.hitBox.entity = entity;
             // The hand-grip offset is negated so that the arrow's handPosition point, not its
             // origin, lands on the arrowHold bone.
@@ -2021,6 +2032,11 @@ namespace EntityManager
             while (entity.Input.MainHandButton)
             {
                 yield return null;
+            }
+
+            if (!arrow || arrow != nockedArrow)
+            {
+                yield break;
             }
 
             OnReleaseBow(bow.animationName);
