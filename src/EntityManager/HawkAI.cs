@@ -169,7 +169,7 @@ namespace EntityManager
         {
             float minTimeFlying = Time.time + 10f;
 
-            if (GameManager.Instance.player.Entity == null)
+            while (GameManager.Instance.player.Entity == null)
                 yield return null;
 
             // Initial heading is toward the player: +1 when the player is to the right, otherwise
@@ -475,7 +475,9 @@ namespace EntityManager
                 if (Vector3.Distance(entity.TargetablePosition, startAgressivePosition) > maxAgressiveDistance)
                 {
                     currentState = State.BackToPosition;
-                    Target = null;
+                    if (target != null)
+                        target.Death -= OnTargetDeath;
+                    base.SetTarget(null);
                 }
             }
             FSM();
