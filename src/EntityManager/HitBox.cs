@@ -242,8 +242,8 @@ namespace EntityManager
 
                     // Knockback direction reduces each axis to -1, 0 or 1. For example, an offset
                     // of (3.2, -0.4) becomes (1, -1). When the damage has no source entity, the
-                    // hit collider's center stands in as the origin.
-                    Vector2 direction = hurtbox.entity.TargetablePosition - (damageInfo.Entity != null ? damageInfo.Entity.TargetablePosition : (Vector2)collider.bounds.center);
+                    // hitbox's own position stands in as the origin.
+                    Vector2 direction = hurtbox.entity.TargetablePosition - (damageInfo.Entity != null ? damageInfo.Entity.TargetablePosition : (Vector2)transform.position);
                     if (direction.x != 0)
                     {
                         direction.x = direction.x < 0 ? -1 : 1;
