@@ -87,6 +87,10 @@ namespace EntityManager
         /// </summary>
         private void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
+            if (target != null)
+            {
+                target.Death -= OnTargetDeath;
+            }
             base.SetTarget(null);
             CurrentState = State.Wander;
         }
@@ -664,10 +668,12 @@ namespace EntityManager
                             WorkPosition workPos = npc.NpcData.workPositions[workIndex];
                             BlockItemMarked bim = Region.Instance.GetRegisteredBlock(workPos.x, workPos.y);
                             Vector2i destiny;
+                            WorldItem caredItem = null;
                             // Crops that need care decide which tool to hold and where to stand.
                             if (bim.worldItem != null && bim.worldItem.assignable.NeedCaring)
                             {
                                 caring = bim.worldItem.assignable.GetCaring();
+                                caredItem = bim.worldItem;
                                 switch (caring.tool)
                                 {
                                     case Caring.CaringTool.None:
@@ -734,6 +740,13 @@ namespace EntityManager
                             bim = Region.Instance.GetRegisteredBlock(workPos.x, workPos.y);
                             if (bim.worldItem != null && bim.worldItem.assignable.NeedCaring)
                             {
+                                // A crop that needed no care at set-off, or that grew into a new
+                                // item on the way, draws its caring way here.
+                                if (bim.worldItem != caredItem)
+                                {
+                                    caring = bim.worldItem.assignable.GetCaring();
+                                    entity.Hands.MainHand = caring.tool == Caring.CaringTool.Hoe ? MenuManager.Instance.inventory.CreateItemStack(hoe) : null;
+                                }
                                 // The caring input is held for a single frame.
                                 caringAction = true;
                                 yield return null;
