@@ -81,6 +81,13 @@ namespace EntityManager
         /// </summary>
         void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
+            // BaseMobAI clears target on this mammoth's death or destruction before it could
+            // unsubscribe, so a dead or destroyed mammoth only drops its handler here.
+            if (this == null || entity.CurrentState == Entity.State.Dead)
+            {
+                ((Entity)sender).Death -= OnTargetDeath;
+                return;
+            }
             base.SetTarget(null);
             currentState = State.Wander;
             FSM();
@@ -339,16 +346,8 @@ namespace EntityManager
 
         void OnDamaged(object sender, DamageInfoEventArgs args)
         {
-            // A first hit makes the mammoth aggressive toward whatever dealt the damage. The
-            // second check below repeats this with null and self guards, but the first check has
-            // already made the state aggressive.
-            if (currentState != State.Aggressive)
-            {
-                Target = args.DamageInfo.Entity;
-                currentState = State.Aggressive;
-                AudioManager.Instance.SpawnAndPlay(sound, transform);
-                FSM();
-            }
+            // A first hit from another entity makes the mammoth aggressive toward it; hits with no
+            // source entity, or from the mammoth itself, are ignored.
             if (currentState != State.Aggressive && args.DamageInfo.Entity != null && args.DamageInfo.Entity != entity && currentState != State.Aggressive)
             {
                 Target = args.DamageInfo.Entity;
