@@ -67,6 +67,13 @@ namespace EntityManager
         /// </summary>
         void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
+            // BaseMobAI.OnDeath clears target before OnDeath runs, so a dead boss drops its
+            // handler here and leaves DropDelayed running.
+            if (entity.CurrentState == Entity.State.Dead)
+            {
+                ((Entity)sender).Death -= OnTargetDeath;
+                return;
+            }
             base.SetTarget(null);
             currentState = State.Stay;
             FSM();
@@ -78,15 +85,15 @@ namespace EntityManager
         /// </summary>
         IEnumerator Start()
         {
+            entity.Damaged += OnDamaged;
+            entity.Death += OnDeath;
+            vision.PlayerOnSight += WhenSeePlayer;
             yield return new WaitForSeconds(0.5f);
             if (currentState == State.None)
             {
                 currentState = State.Stay;
             }
             FSM();
-            entity.Damaged += OnDamaged;
-            entity.Death += OnDeath;
-            vision.PlayerOnSight += WhenSeePlayer;
         }
 
         public override bool IsAggressive { get { return currentState == State.Aggressive; } }
