@@ -93,7 +93,7 @@ namespace EntityManager
         /// <summary>
         /// On internal maps or below the surface level, Random.value &lt; 0 is never true, so the
         /// bat always starts by looking for a place to sleep. Above ground it can fly only when the
-        /// hour is strictly between 6 and 22, and only if its behavior is Passive.
+        /// hour is at most 6 or at least 22, and only if its behavior is Normal.
         /// </summary>
         void Start()
         {
@@ -105,7 +105,7 @@ namespace EntityManager
             }
             else
             {
-                canFly = hour > 6f && hour < 22f;
+                canFly = hour <= 6f || hour >= 22f;
             }
 
             if (canFly && entity.Behavior == AIBehavior.Normal)
@@ -199,9 +199,8 @@ namespace EntityManager
                 transform.SetParent(null);
             }
 
-            // Waits only one frame. If the player entity is still null after that, the next line
-            // throws.
-            if (GameManager.Instance.player.Entity == null)
+            // Waits frame by frame until the player entity exists.
+            while (GameManager.Instance.player.Entity == null)
             {
                 yield return null;
             }
@@ -265,8 +264,8 @@ namespace EntityManager
                     yield return new WaitForSeconds(1);
                 }
 
-                // Uses the same daytime window as Start (6 to 22 exclusive) to send the bat to
-                // sleep.
+                // Uses the daytime window (6 to 22 exclusive), outside which Start lets the bat
+                // fly, to send the bat to sleep.
                 float hour = TimeManager.Instance.Hour;
 
                 if (hour > 6f && hour < 22f)
@@ -302,6 +301,12 @@ namespace EntityManager
             
             while (currentState == State.PursueAttractor)
             {
+                if (!attractor)
+                {
+                    currentState = State.Fly;
+                    break;
+                }
+
                 x = Mathf.Clamp((attractor.transform.position.x - (entity.transform.position.x + entity.LastFacedDirection * 0.4f)) * 0.7f, -1, 1);
                 y = Mathf.Clamp((attractor.transform.position.y - entity.transform.position.y) * 0.7f, -1, 1);
                 
