@@ -13,6 +13,9 @@ namespace EntityManager
 				false, bool loop = false, float time = 0)
 		{
 			float execTime = 0;
+			// Callers holding a SpineBridge reference that leave out time pass its default, -1.
+			if (time < 0)
+				time = 0;
 			if (time == 0)
 			{ execTime = 100000; }
 			else
@@ -27,7 +30,7 @@ namespace EntityManager
 			if (loop && time == 0)
 			{ return 0; }
 			else
-			{ return trackEntry.animation.duration + 0.05f; }
+			{ return time == 0 ? trackEntry.animation.duration + 0.05f : execTime; }
 		}
 
 		public override void RemoveAnimation()
