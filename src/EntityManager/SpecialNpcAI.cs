@@ -373,9 +373,9 @@ namespace EntityManager
 
         public void BecomeAgressive()
         {
-            // Stops coroutines even when already aggressive, so a repeat call stops the chase with
-            // nothing to restart it.
-            StopAllCoroutines();
+            // Stops coroutines only once the FSM is running and the character is not yet aggressive.
+            if (allowFSM && currentState != State.Aggressive)
+                StopAllCoroutines();
 
             Target = GameManager.Instance.player.Entity;
 
@@ -437,8 +437,8 @@ namespace EntityManager
                     continue;
 
                 // A goal must be at least 2 cells away on some axis. A fallback to start never
-                // meets this, so the loop draws again.
-                if (Mathf.Abs(start.x - destination.x) >= 2 || Mathf.Abs(start.y - destination.y) >= 2)
+                // meets this, so the loop draws again until the tries run out.
+                if (tries <= 0 || Mathf.Abs(start.x - destination.x) >= 2 || Mathf.Abs(start.y - destination.y) >= 2)
                     break;
             }
 
