@@ -12,6 +12,7 @@ public abstract class SpineBridge : MonoBehaviour {
     public MeshRenderer[] renderers;
     public Transform spriteRenderersParent;
     private MaterialPropertyBlock propBlock;
+    private Coroutine fadeRoutine;
 
     public event GameManager.EmptyDelegate FadedToOpaque;
     public event GameManager.EmptyDelegate FadedToTransparent;
@@ -63,10 +64,11 @@ public abstract class SpineBridge : MonoBehaviour {
     public virtual void FadeToOpaque() {
         if (FadedToOpaque != null)
             FadedToOpaque();
-        // This only stops coroutines on this component; the fade itself runs on the GameManager so
+        // Any earlier fade is stopped first; the fade itself runs on the GameManager so
         // it keeps going if this object is deactivated.
         StopAllCoroutines();
-        GameManager.Instance.StartCoroutine(DoFadeToOpaque());
+        if (fadeRoutine != null) GameManager.Instance.StopCoroutine(fadeRoutine);
+        fadeRoutine = GameManager.Instance.StartCoroutine(DoFadeToOpaque());
     }
 
     /// <summary>
@@ -118,10 +120,11 @@ public abstract class SpineBridge : MonoBehaviour {
     public virtual void FadeToTransparent() {
         if (FadedToTransparent != null)
             FadedToTransparent();
-        // A fade started earlier runs on the GameManager and is not stopped here, so a fade-in and
-        // fade-out can overlap.
+        // A fade started earlier runs on the GameManager and is stopped here, so a fade-in and
+        // fade-out never overlap.
         StopAllCoroutines();
-        GameManager.Instance.StartCoroutine(DoFadeToTransparent());
+        if (fadeRoutine != null) GameManager.Instance.StopCoroutine(fadeRoutine);
+        fadeRoutine = GameManager.Instance.StartCoroutine(DoFadeToTransparent());
     }
 
     protected virtual IEnumerator DoFadeToTransparent() {
