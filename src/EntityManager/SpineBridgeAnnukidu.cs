@@ -46,6 +46,8 @@ public class SpineBridgeAnnukidu : SpineBridge, IVisibleRefresh {
     /// </summary>
     public override float PlayAnimation(string animName, bool hideMainHand = false, bool loop = false, float time = 0f) {
     	float deltaT = 0;
+    	if (time < 0)
+    		time = 0;
     	// If 'time' == 0 => Infinity (computed as 100000f), else time
     	if (time == 0)
     		deltaT = 100000;
