@@ -45,11 +45,11 @@ public class SpineBridgeBat : SpineBridge, IVisibleRefresh {
     }
 
     public override void RemoveAnimation() {
-        skeleton.state.SetEmptyAnimation(2, 0.2f);
+        skeleton.state.SetEmptyAnimation(1, 0.2f);
     }
 
     public override bool IsExecutingAnimation() {
-        return skeleton.state.GetCurrent(2) != null;
+        return skeleton.state.GetCurrent(1) != null;
     }
 
     protected void Damaged(object sender, DamageInfoEventArgs args) {
@@ -67,7 +67,7 @@ public class SpineBridgeBat : SpineBridge, IVisibleRefresh {
         while (true) {
             // Screams at random intervals of up to 4 seconds, for as long as the bat is flying.
             yield return new WaitForSeconds(Random.value*4f);
-            AudioManager.Instance.SpawnAndPlay(bite, transform);
+            AudioManager.Instance.SpawnAndPlay(scream, transform);
             skeleton.state.SetAnimation(1, "scream", false);
         }
     }
