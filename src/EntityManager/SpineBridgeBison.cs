@@ -5,7 +5,7 @@ using UnityEngine;
 namespace EntityManager {
 /// <summary>
 /// Base motion plays on track 1, so the random tail flicks on track 0 layer under it. Overlays and
-/// the hit flash use track 2, but PlayAnimation writes to track 1, which replaces the current
+/// the hit flash use track 2, and PlayAnimation also writes to track 2, so it layers over the current
 /// motion.
 /// </summary>
 public class SpineBridgeBison : SpineQuadruped, IVisibleRefresh {
@@ -25,15 +25,15 @@ public class SpineBridgeBison : SpineQuadruped, IVisibleRefresh {
     }
 
     public override float PlayAnimation(string animName, bool hideMainHand = false, bool loop = false, float time = -1f) {
-        Spine.TrackEntry trackEntry = skeleton.state.SetAnimation(1, animName, loop);
+        Spine.TrackEntry trackEntry = skeleton.state.SetAnimation(2, animName, loop);
         if (time < 0 && !loop) {
             float newTime = trackEntry.animation.duration + 0.05f;
-        	skeleton.state.AddEmptyAnimation(1, 0.001f, newTime);
+        	skeleton.state.AddEmptyAnimation(2, 0.001f, newTime);
         	return newTime - 0.25f;
         } else if (time == 0 || (loop && time < 0)) {
         	return 100000f;
         }
-    	skeleton.state.AddEmptyAnimation(1, 0.001f, time);
+    	skeleton.state.AddEmptyAnimation(2, 0.001f, time);
     	return time; 
     }
 
