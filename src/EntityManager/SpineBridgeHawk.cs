@@ -147,6 +147,7 @@ namespace EntityManager
                     else if (args.PreviousState == AnimationState.Fall)
                     {
                         skeleton.state.SetAnimation(0, "falling end", false);
+                        skeleton.state.AddAnimation(0, "idle", true, 0f);
                     }
                     else
                     {
