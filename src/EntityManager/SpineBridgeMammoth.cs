@@ -151,9 +151,8 @@ namespace EntityManager {
         protected void AnimationStateChanged(object sender, AnimationEventArgs args) {
             switch (args.State) {
                 case AnimationState.Idle:
-                    // Idle only replaces the body animation after Walk; from any other state the
-                    // current clip on track 1 stays.
-                    if (args.PreviousState != AnimationState.Walk) break;
+                    // Idle replaces the body animation on track 1 unless the entity is already idle.
+                    if (args.PreviousState == AnimationState.Idle) break;
                     skeleton.state.SetAnimation(1, "idle", true);
                     break;
                 case AnimationState.Walk:
