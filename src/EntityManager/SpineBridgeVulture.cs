@@ -124,12 +124,15 @@ namespace EntityManager
                 case AnimationState.Idle:
                     {
                         // After walking, idle cuts in at once; after a fall the landing plays and
-                        // idle is set by the Idle loop's queue; otherwise idle waits for the
+                        // idle is queued behind it; otherwise idle waits for the
                         // current clip.
                         if (args.PreviousState == AnimationState.Walk)
                             skeleton.state.SetAnimation(0, "idle", true);
                         else if (args.PreviousState == AnimationState.Fall)
+                        {
                             skeleton.state.SetAnimation(0, "falling end", false);
+                            skeleton.state.AddAnimation(0, "idle", true, 0f);
+                        }
                         else
                             skeleton.state.AddAnimation(0, "idle", true, 0f);
 
