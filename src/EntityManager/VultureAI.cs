@@ -176,11 +176,10 @@ namespace EntityManager
             float minTimeFlying = Time.time + 10;
 
             // wait for player to spawn
-            if (GameManager.Instance.player.Entity == null)
+            while (GameManager.Instance.player.Entity == null)
                 yield return null;
 
-            // The first heading is toward the player. If the player still has no entity after the
-            // single frame waited above, this line throws.
+            // The first heading is toward the player, whose entity exists once the wait above ends.
             x = GameManager.Instance.player.Entity.transform.position.x > transform.position.x ? 1 : -1;
 
             while (currentState == State.Fly)
