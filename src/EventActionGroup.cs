@@ -333,7 +333,7 @@ public class EventActionGroup
                             {
                                 // The duration is parsed with the invariant culture, so "1.5"
                                 // means one and a half seconds on every system locale.
-                                duration = float.Parse(details[3], System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture);
+                                duration = float.Parse(details[3], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture);
                                 entity.SpineBridge.PlayAnimation(details[0], loop, stackLoopEndAnimation, duration);
                             }
                             else
