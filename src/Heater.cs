@@ -170,7 +170,7 @@ public class Heater : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
             // Sleeps until the current unit runs out, then takes the next; the loop condition ends
             // it when nothing was added.
             yield return new WaitForSeconds((float)(FuelTime - TimeManager.Instance.CurrentTime));
-            if (fuel.quantity > 0)
+            if (fuel != null && fuel.quantity > 0)
                 ConsumeFuel();
         }
         Deactivate(true);
@@ -231,7 +231,7 @@ public class Heater : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
 
     public bool AddItem(Item item, int quantity = 1)
     {
-        if (fuel == null)
+        if (fuel == null || fuel.item == null)
         {
             fuel = new ItemQuantity(item, quantity);
             return true;
