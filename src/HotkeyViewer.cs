@@ -81,17 +81,18 @@ public class HotkeyViewer : MonoBehaviour {
             GameManager.Instance.player.Entity.CheckAllowedDistance(6) &&
             blockItem.type != MarkedType.None
         ) {
+            bool changed = group.alpha != 1 || blockItem.worldItem != lastWorldItem;
             if(blockItem.worldItem.IsInteractable && blockItem.worldItem.interactable.HaveInteraction){
                 // The text is rebuilt only when the prompt was hidden or the target changed, so it
                 // is not rewritten every frame.
-                if(group.alpha != 1 || blockItem.worldItem != lastWorldItem) {
+                if(changed) {
                     lastWorldItem = blockItem.worldItem;
                     text.text =  interactKey + ": " + blockItem.worldItem.interactable.InteractName;
                 }
                 have = true;
             }
             if(blockItem.worldItem.IsAssignable && blockItem.worldItem.assignable.CanAssign){
-                if(group.alpha != 1 || blockItem.worldItem != lastWorldItem) {
+                if(changed) {
                     lastWorldItem = blockItem.worldItem;
                     // When an interaction line was already written this frame, the assign line is
                     // added below it instead of replacing it.
