@@ -151,6 +151,14 @@ public class Item : ScriptableObject {
 		// also changes the source's.
 		item.recipe = recipe;
 		item.requiredTech = requiredTech;
+		item.craftQuantity = craftQuantity;
+		item.craftTime = craftTime;
+		item.collectable = collectable;
+		item.dryable = dryable;
+		item.dryTime = dryTime;
+		item.onDryItem = onDryItem;
+		item.inDemo = inDemo;
+		item.requiredAge = requiredAge;
 	}
 
 	/// <summary>
