@@ -28,6 +28,14 @@ public class Lightning : MonoBehaviour
 		GameManager.Instance.WeatherChange += OnWeatherChange;
 	}
 
+	private void OnDestroy()
+	{
+		if (GameManager.Instance != null)
+		{
+			GameManager.Instance.WeatherChange -= OnWeatherChange;
+		}
+	}
+
 	private void OnWeatherChange(object sender, WeatherEventArgs args)
 	{
 		if (args.CurrentWeather == Weather.Rainy)
