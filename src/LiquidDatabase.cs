@@ -44,10 +44,12 @@ public class LiquidDatabase : ScriptableObject, ISerializationCallbackReceiver
 		{
 			if (liquidDatabase == null)
 			{
+#if UNITY_EDITOR
 				if (!Directory.Exists("Assets/Resources/Database"))
 				{
 					Directory.CreateDirectory("Assets/Resources/Database");
 				}
+#endif
 				liquidDatabase = (LiquidDatabase)Resources.Load("Database/LiquidDatabase", typeof(LiquidDatabase));
 				if (!liquidDatabase)
 				{
