@@ -77,6 +77,22 @@ public class Misc : Item, IFuel {
 		(item as Misc).placeMark = placeMark;
 		(item as Misc).placeMarkPosition = placeMarkPosition;
 		(item as Misc).drops = drops;
+		(item as Misc).resistance = resistance;
+		(item as Misc).breakableByPickaxe = breakableByPickaxe;
+		(item as Misc).breakableByAxe = breakableByAxe;
+		(item as Misc).changeOnFire = changeOnFire;
+		(item as Misc).isFuel = isFuel;
+		(item as Misc).fuelTime = fuelTime;
+		(item as Misc).emitHeat = emitHeat;
+		(item as Misc).heat = heat;
+		(item as Misc).heatDistance = heatDistance;
+		(item as Misc).holdingAnim = holdingAnim;
+		(item as Misc).holdingPrefab = holdingPrefab;
+		(item as Misc).secondaryAnim = secondaryAnim;
+		(item as Misc).secondaryAttachment = secondaryAttachment;
+		(item as Misc).flipMarkedBlock = flipMarkedBlock;
+		(item as Misc).hitSound = hitSound;
+		(item as Misc).hitParticles = hitParticles;
 	}
 
 }
