@@ -46,6 +46,7 @@ public class Music : MonoBehaviour
     {
         // Lerp reaches its target after 1/speed seconds, so the default speed of 0.5 gives a two
         // second fade.
+        StopAllCoroutines();
         StartCoroutine(DoFadeIn(.5f, 0f));
     }
     public virtual void FadeIn(float speed)
