@@ -85,7 +85,7 @@ public class NPCWindow : Window {
 	public void SetHeadEquip(Item item){
 		if(item == null){
 			if(headEquip.ItemStack){
-				Destroy(headEquip.ItemStack.gameObject);
+				DestroyImmediate(headEquip.ItemStack.gameObject);
 			}
 		} else {
 			// The item is only accepted when its armor type matches the slot, so a wrong piece
@@ -105,7 +105,7 @@ public class NPCWindow : Window {
 	public void SetChestEquip(Item item){
 		if(item == null){
 			if(chestEquip.ItemStack){
-				Destroy(chestEquip.ItemStack.gameObject);
+				DestroyImmediate(chestEquip.ItemStack.gameObject);
 			}
 		} else {
 			if(item is Armor){
@@ -123,7 +123,7 @@ public class NPCWindow : Window {
 	public void SetBackEquip(Item item){
 		if(item == null){
 			if(backEquip.ItemStack){
-				Destroy(backEquip.ItemStack.gameObject);
+				DestroyImmediate(backEquip.ItemStack.gameObject);
 			}
 		} else {
 			if(item is Armor){
@@ -141,7 +141,7 @@ public class NPCWindow : Window {
 	public void SetPantsEquip(Item item){
 		if(item == null){
 			if(pantsEquip.ItemStack){
-				Destroy(pantsEquip.ItemStack.gameObject);
+				DestroyImmediate(pantsEquip.ItemStack.gameObject);
 			}
 		} else {
 			if(item is Armor){
@@ -162,7 +162,7 @@ public class NPCWindow : Window {
 	public void SetWeaponEquip(Item item){
 		if(item == null){
 			if(weaponEquip.ItemStack){
-				Destroy(weaponEquip.ItemStack.gameObject);
+				DestroyImmediate(weaponEquip.ItemStack.gameObject);
 			}
 		} else {
 			if(item is Weapon){
@@ -178,7 +178,7 @@ public class NPCWindow : Window {
 	public void SetAmmoEquip(Item item){
 		if(item == null){
 			if(ammoEquip.ItemStack){
-				Destroy(ammoEquip.ItemStack.gameObject);
+				DestroyImmediate(ammoEquip.ItemStack.gameObject);
 			}
 		} else {
 			if(item is Ammo){
@@ -329,6 +329,8 @@ public class NPCWindow : Window {
 	/// </summary>
 	public WorkStationViewer WorkStationPool{
 		get{
+			while(workStationPool.Count > 0 && workStationPool.Peek() == null)
+				workStationPool.Dequeue();
 			if(workStationPool.Count == 0){
 				WorkStationViewer viewer = Instantiate(workStationPrefab, workStationContent);
 				viewer.npcWindow = this;
