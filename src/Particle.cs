@@ -18,6 +18,8 @@ public class Particle : MonoBehaviour {
 
     public bool destroy = false;
 
+    int despawnGeneration;
+
     void Awake () {
         switch (this.type) {
             case ParticleType.PlaygroundParticles:
@@ -51,14 +53,17 @@ public class Particle : MonoBehaviour {
                 this.gameObject.SetActive(true);
                 break;
         }
-        // The autoStop coroutine runs on this object, so a despawn that disables it also cancels
-        // the pending stop.
+        // The autoStop coroutine is dropped by any despawn that happens first, so the pending stop
+        // never reaches a reused particle.
         if (autoStop)
             StartCoroutine(StopDelayed(autoStopDelay));
     }
 
     IEnumerator StopDelayed(float delay) {
+        int generation = this.despawnGeneration;
         yield return new WaitForSeconds(delay);
+        if (generation != this.despawnGeneration)
+            yield break;
         Stop();
     }
 
@@ -94,7 +99,11 @@ public class Particle : MonoBehaviour {
     }
 
     IEnumerator DoDespawn (float delay) {
+        int generation = this.despawnGeneration;
         yield return new WaitForSeconds(delay);
+        if (generation != this.despawnGeneration)
+            yield break;
+        this.despawnGeneration++;
         Stop();
         // Pooled particles go back to the manager, and only particles marked destroy are removed
         // outright.
