@@ -737,8 +737,8 @@ public class PlaceMark : MonoBehaviour
             MapBlockData n;
             bool tipFound = false;
 
-            // This branch reads toPlace directly, so it expects a dictionary.
-            if (toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out n))// 2. Look at north (y+1) block
+            // This branch reads toPlace directly. Without a dictionary the default north tile is used.
+            if (toPlace != null && toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out n))// 2. Look at north (y+1) block
             {
                 // On the back layer the neighbour's backBlock is compared; on the front layer its
                 // block.
@@ -759,7 +759,7 @@ public class PlaceMark : MonoBehaviour
             }
 
             // A matching west neighbour selects the east-facing tile, shifted by eastOffset.
-            if (!tipFound && toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out n)) // 1. Check if west (x-1) and east (x+1) blocks is a tip type
+            if (!tipFound && toPlace != null && toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out n)) // 1. Check if west (x-1) and east (x+1) blocks is a tip type
             {
                 if (block.tipID == (isBack ? n.backBlock : n.block) || block.tipID2 == (isBack ? n.backBlock : n.block))
                 {
@@ -778,7 +778,7 @@ public class PlaceMark : MonoBehaviour
             }
 
             // A matching east neighbour selects the west-facing tile, shifted left by westOffset.
-            if (!tipFound && toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out n))
+            if (!tipFound && toPlace != null && toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out n))
             {
                 if (block.tipID == (isBack ? n.backBlock : n.block) || block.tipID2 == (isBack ? n.backBlock : n.block))
                 {
