@@ -1106,8 +1106,10 @@ public class RegionGenerator : MonoBehaviour {
 
         chunkOffsetX = chunk.chunkId.x + chunkOffsetX;
         chunkOffsetY = chunk.chunkId.y + chunkOffsetY;
-        // Unlike the getters above, there is no region bounds check here, so a neighbour outside
-        // the region indexes the array out of range.
+        // Like the getters above, a neighbour outside the region gives an empty marker.
+        if (chunkOffsetX < 0 || chunkOffsetX >= cWidth || chunkOffsetY < 0 || chunkOffsetY >= cHeight) {
+            return new BlockItemMarkedB();
+        }
         chunk = chunks[CalculateChunkIndex(chunkOffsetX, chunkOffsetY)];
 
         if (chunk != null) {
@@ -1130,6 +1132,9 @@ public class RegionGenerator : MonoBehaviour {
 
         chunkOffsetX = chunk.chunkId.x + chunkOffsetX;
         chunkOffsetY = chunk.chunkId.y + chunkOffsetY;
+        if (chunkOffsetX < 0 || chunkOffsetX >= cWidth || chunkOffsetY < 0 || chunkOffsetY >= cHeight) {
+            return;
+        }
         chunk = chunks[CalculateChunkIndex(chunkOffsetX, chunkOffsetY)];
 
         if (chunk != null) {
