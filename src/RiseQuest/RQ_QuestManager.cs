@@ -50,7 +50,7 @@ namespace RiseQuest
 			// reads must stay in this order.
 			string path = Path.Combine(Application.streamingAssetsPath, "quests.rqbd");
 
-			using (FileStream fs = new FileStream(path, FileMode.Open))
+			using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
 			{
 				using (BinaryReader br = new BinaryReader(fs))
 				{
