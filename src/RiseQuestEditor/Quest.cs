@@ -177,8 +177,10 @@ namespace RiseQuestEditor
 
 			questID = reader.ReadString();
 			// An unknown category name leaves the quest uncategorised; the property setter is
-			// bypassed, so no colour handler is attached.
+			// bypassed, so the colour handler is attached here.
 			category = QuestManager.Instance.categoriesPanel.GetCategoryByName(reader.ReadString());
+			if (category != null)
+				category.ColorChanged += UpdateColors;
 
 			count = reader.ReadInt32();
 			for (int i = 0; i < count; i++)
