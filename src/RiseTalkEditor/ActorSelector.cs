@@ -26,6 +26,13 @@ namespace RiseTalkEditor {
                 }
 			}
 		}
+
+		protected void OnDestroy() {
+			if (actor != null) {
+				actor.NameChanged -= UpdateName;
+				actor.ColorChanged -= UpdateColor;
+			}
+		}
 		#endregion
 
 		#region Public Methods
