@@ -194,6 +194,8 @@ namespace RiseTalkEditor {
         void OnDestroy () {
             choiceNode.ActivateHandlesEvent -= ActivateHandles;
             choiceNode.DeactivateHandlesEvent -= DeactivateHandles;
+            RiseUtilsManager.Instance.OnLanguageChanged.RemoveListener(UpdateLanguage);
+            RiseUtilsManager.Instance.OnRefLanguageChanged.RemoveListener(UpdateReference);
         }
         #endregion
     }
