@@ -329,12 +329,15 @@ namespace RiseTalkEditor
                         writer.Write(boolDropdown.Value == 0);
                         break;
                     case Variable.VarType.Int:
-                        // int.Parse and float.Parse throw on empty or non-numeric text, which
-                        // stops the whole write.
-                        writer.Write(int.Parse(valueField.text));
+                        // Empty or non-numeric text is written as the default value of the type.
+                        int intVal;
+                        int.TryParse(valueField.text, out intVal);
+                        writer.Write(intVal);
                         break;
                     case Variable.VarType.Float:
-                        writer.Write(float.Parse(valueField.text));
+                        float floatVal;
+                        float.TryParse(valueField.text, out floatVal);
+                        writer.Write(floatVal);
                         break;
                 }
                 writer.Write(comparatorType.GetSelectedValue().Name);
