@@ -29,6 +29,12 @@ namespace RiseTalkEditor
             reference.gameObject.SetActive(false);
         }
 
+        private void OnDestroy()
+        {
+            RiseUtils.RiseUtilsManager.Instance.OnLanguageChanged.RemoveListener(UpdateLanguage);
+            RiseUtils.RiseUtilsManager.Instance.OnRefLanguageChanged.RemoveListener(UpdateReference);
+        }
+
         public void OnTextSelect() {
             // The reference text appears only when enabled, differs from the editing language, and
             // has content.
