@@ -66,7 +66,7 @@ namespace RiseUtils {
 			template.gameObject.SetActive(false);
 
 			if(options.Length != 0) {
-				label.text = options[value].Name;
+				label.text = (haveNoneOption && value == -1) ? LanguageManager.Instance.GetString("ui.None") : options[value].Name;
 			}
 		}
 
