@@ -94,6 +94,9 @@ namespace RiseUtils {
 			}
 			if(rl < 0) {
 				rl = 0;
+				if(newLanguages.Count > 0) {
+					ReferenceLanguageCode = LanguageManager.Instance.GetLanguageCodeByName(newLanguages[0].text);
+				}
 			}
 			currentLanguage.value = cl;
 			referenceLanguage.value = rl;
