@@ -162,6 +162,9 @@ public class SelectCity : MonoBehaviour
     {
         get
         {
+            while (cityChoicePool.Count > 0 && cityChoicePool.Peek() == null)
+                cityChoicePool.Dequeue();
+
             // A new entry is made only when the pool is empty; it is parented to citiesList
             // without keeping its world position.
             if (cityChoicePool.Count == 0)
