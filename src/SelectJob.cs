@@ -177,6 +177,11 @@ public class SelectJob : MonoBehaviour
         }
         get
         {
+            while (jobChoicesPool.Count > 0 && jobChoicesPool.Peek() == null)
+            {
+                jobChoicesPool.Dequeue();
+            }
+
             if (jobChoicesPool.Count == 0)
             {
                 JobChoice jobChoice = Instantiate(jobChoicePrefab);
