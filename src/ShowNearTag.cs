@@ -42,6 +42,22 @@ public class ShowNearTag : UnityEngine.MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        if (GameManager.Instance != null) {
+            GameManager.Instance.StateChanged -= StateChanged;
+        }
+        if (entity != null) {
+            entity.Death -= Entity_Death;
+        }
+        if (ai != null) {
+            ai.StartAgressiveness -= Ai_StartAgressiveness;
+        }
+        if (spineBridge) {
+            spineBridge.FadedToOpaque -= OnFadeToOpaque;
+            spineBridge.FadedToTransparent -= OnFadeToTransparent;
+        }
+    }
+
     private void UpdateQuestMarks() {
         // Both icons must be assigned, or the markers are left as they are. A single icon is
         // centred at x 0 and two sit at -0.05 and 0.07. With neither shown, positions are kept.
@@ -76,7 +92,7 @@ public class ShowNearTag : UnityEngine.MonoBehaviour {
     }
 
     private void OnFadeToOpaque() {
-        rb.simulated = true;
+        rb.simulated = dlgController != null && dlgController.allowConversation && !string.IsNullOrEmpty(dlgController.dialogueName);
 
         if (showing) {
             objToShow.gameObject.SetActive(true);
