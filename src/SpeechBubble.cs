@@ -79,9 +79,10 @@ public class SpeechBubble : MonoBehaviour
     {
         if(Hid != null)
         {
-            Hid(this, System.EventArgs.Empty);
+            System.EventHandler handler = Hid;
+            handler(this, System.EventArgs.Empty);
             // Every subscriber is removed after raising, so listeners fire once per pooled use.
-            foreach (System.Delegate del in Hid.GetInvocationList())
+            foreach (System.Delegate del in handler.GetInvocationList())
             {
                 Hid -= (System.EventHandler)del;
             }
@@ -306,6 +307,11 @@ public class SpeechBubble : MonoBehaviour
     {
         if (parameterSound != null)
             parameterSound.Stop();
+        if (textSound != null)
+        {
+            textSound.Stop();
+            textSound = null;
+        }
         // Stops Follow so it cannot also return the bubble to the pool; DoHide does that instead.
         StopAllCoroutines();
         animator.Play("SpeechBubbleHide");
@@ -388,7 +394,15 @@ public class SpeechBubble : MonoBehaviour
 
     public void InstantHide()
     {
+        if (parameterSound != null)
+            parameterSound.Stop();
+        if (textSound != null)
+        {
+            textSound.Stop();
+            textSound = null;
+        }
         StopAllCoroutines();
+        ClearChoices();
         // Jumps to the end of the hide animation, normalized time 1, and returns to the pool
         // immediately.
         animator.Play("SpeechBubbleHide", 0, 1);
