@@ -36,6 +36,7 @@ public class SpeechSubtitle : SpeechBubble {
         // Stops DoUpdate and any pending DoChange so neither can replay the show animation or call
         // OnHid a second time.
         StopAllCoroutines();
+        changing = false;
         continueIcon.enabled = false;
         animator.Play("SpeechBubbleHide");
         ClearChoices();
