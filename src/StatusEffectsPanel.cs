@@ -68,7 +68,7 @@ public class StatusEffectsPanel : MonoBehaviour
         rect = (transform as RectTransform).rect;  
         // Counts how many cells fit in a row. Width 100, cell 20 and spacing 5 give floor(105/25)
         // = 4.
-        maxColumn = Mathf.FloorToInt((rect.width + spacing) / (cellSize + spacing));
+        maxColumn = Mathf.Max(1, Mathf.FloorToInt((rect.width + spacing) / (cellSize + spacing)));
         for (int i = 0; i < effects.Count; i++)
         {
             Vector3 pos = effects[i].transform.localPosition;
