@@ -142,10 +142,11 @@ public class WorldItem : MonoBehaviour {
                         }
                     }
                     itemsToSpawn = null;
+                    marked = true;
                 }
             }
         }
-        // marked is never set here, so only markToSaveOnStart triggers the delayed save.
+        // marked is set once the loot list has been rolled, so the filled container is saved.
         if (marked || markToSaveOnStart) {
             StartCoroutine(DelayMarkToSave());
         }
@@ -874,7 +875,7 @@ public class WorldItem : MonoBehaviour {
                 if (!newWorldItem.baseData) {
                     int count = reader.ReadInt32();
                     for (int i = 0; i < count; i++) {
-                        newWorldItem.customDatas[i].LoadFromStream(reader, WorldItem.version);
+                        newWorldItem.customDatas[i].LoadFromStream(reader, version);
                     }
                 }
             }
