@@ -112,6 +112,7 @@ public class WorldMapRegion : MonoBehaviour {
                     return true;
                 break;
             case "Namhu":
+            case "#Namhu":
                 if (!player.HasQuest("OldMemories"))
                     return true;
                 break;
@@ -274,8 +275,8 @@ public class WorldMapRegion : MonoBehaviour {
                 if (player.HasQuest("TheFaceOfGod") && player.GetQuestStage("TheFaceOfGod") != "Completed")
                     return true;
                 break;
-            // "#Namhu" is a separate key from "Namhu" in CheckNewQuestMark; the two checks do not
-            // share a case.
+            // "Namhu" and "#Namhu" are matched in both checks.
+            case "Namhu":
             case "#Namhu":
                 if (player.GetQuestStage("SubjugationOfEnemies") == "Stage1")
                     return true;
