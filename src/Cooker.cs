@@ -132,8 +132,8 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
         return worldItem.active;
     }
     /// <summary>
-    /// Zeroing both timers here is what ends the loops, since each loop runs only while its time is
-    /// ahead of the current time.
+    /// Zeroing both timers here is what ends the loops, since the burn loop runs only while FuelTime
+    /// is ahead of the current time and the cook loop only while CookTime is not 0.
     /// </summary>
     public void Deactivate(bool markToSave)
     {
@@ -215,16 +215,16 @@ public class Cooker : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
 
     /// <summary>
     /// Cooks one item for each cook period. The finished item is held back while the cooked slot
-    /// contains a different item, and it is rechecked every second until that slot is emptied or
+    /// contains a different item or a full stack, and it is rechecked every second until that slot is emptied or
     /// matches.
     /// </summary>
     IEnumerator KeepCooking()
     {
-        while (CookTime > TimeManager.Instance.CurrentTime)
+        while (CookTime != 0 && toCook != null && toCook.item != null)
         {
             yield return new WaitForSeconds((float)(CookTime - TimeManager.Instance.CurrentTime));
             
-            while (cooked != null && cooked.item != null && cooked.item != (toCook.item as Consumable).itemOnCook)
+            while (cooked != null && cooked.item != null && (cooked.item != (toCook.item as Consumable).itemOnCook || cooked.quantity >= cooked.item.stack))
             {
                 yield return new WaitForSeconds(1);
             }

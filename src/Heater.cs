@@ -253,7 +253,7 @@ public class Heater : MonoBehaviour, IInteractable, ICustomData, ICustomActivati
 
     public bool RemoveItem(Item item, int quantity = 1)
     {
-        if (fuel != null && fuel.item.id == item.id)
+        if (fuel != null && fuel.item != null && fuel.item.id == item.id)
         {
             // Removing as many as remain, or more, clears the whole slot.
             if (fuel.quantity > quantity)
