@@ -11,9 +11,11 @@ public class BiomeDatabase : ScriptableObject, ISerializationCallbackReceiver {
             if (biomeDatabase == null) {
                 // Creates the folder under the project path, which matters only when running in
                 // the editor.
+#if UNITY_EDITOR
                 if (!Directory.Exists("Assets/Resources/Database")) {
                     Directory.CreateDirectory("Assets/Resources/Database");
                 }
+#endif
                 biomeDatabase = (BiomeDatabase)Resources.Load("Database/BiomeDatabase", typeof(BiomeDatabase));
                 if (biomeDatabase == null) {
                     biomeDatabase = CreateInstance<BiomeDatabase>();

@@ -70,11 +70,13 @@ public class ItemDatabase : ScriptableObject, ISerializationCallbackReceiver {
 	public static ItemDatabase Instance {
 		get {
 			if (ItemDatabase.itemDatabase == null) {
-				// Makes sure the folder exists before loading. If no asset is found, an empty
-				// in-memory database is used.
+				// In the editor, makes sure the folder exists before loading. If no asset is found,
+				// an empty in-memory database is used.
+#if UNITY_EDITOR
 				if (!Directory.Exists("Assets/Resources/Database")) {
 					Directory.CreateDirectory("Assets/Resources/Database");
 				}
+#endif
 				ItemDatabase.itemDatabase = (ItemDatabase)Resources.Load("Database/ItemDatabase",typeof (ItemDatabase));
 				if (ItemDatabase.itemDatabase == null) {
 					ItemDatabase.itemDatabase = CreateInstance<ItemDatabase>();

@@ -25,11 +25,13 @@ public class StatusDatabase : ScriptableObject, ISerializationCallbackReceiver {
 	public static StatusDatabase Instance {
 		get {
 			if (StatusDatabase.statusDatabase == null) {
-				// Makes sure the folder exists before loading. If no asset is found, an empty
-				// in-memory database is used.
+				// In the editor, makes sure the folder exists before loading. If no asset is found,
+				// an empty in-memory database is used.
+#if UNITY_EDITOR
 				if (!Directory.Exists("Assets/Resources/Database")) {
 					Directory.CreateDirectory("Assets/Resources/Database");
 				}
+#endif
 				StatusDatabase.statusDatabase = (StatusDatabase)Resources.Load("Database/StatusDatabase",typeof (StatusDatabase));
 				if (StatusDatabase.statusDatabase == null) {
 					StatusDatabase.statusDatabase = CreateInstance<StatusDatabase>();

@@ -19,9 +19,11 @@ public class TechnologyDatabase : ScriptableObject, ISerializationCallbackReceiv
 	{
 		get
 		{
-			// Makes sure the folder exists; when no asset loads, an unsaved empty database is
-			// returned.
+			// In the editor, makes sure the folder exists; when no asset loads, an unsaved empty
+			// database is returned.
+#if UNITY_EDITOR
 			Directory.CreateDirectory("Assets/Resources/Database");
+#endif
 			TechnologyDatabase result = (TechnologyDatabase)Resources.Load("Database/TechnologyDatabase", typeof(TechnologyDatabase));
 			if (result == null)
 				result = CreateInstance<TechnologyDatabase>();

@@ -18,9 +18,11 @@ namespace EntityManager
 		{
 			get
 			{
-				// Runs on every access and uses a project-relative path.
+				// In the editor, runs on every access and uses a project-relative path.
+#if UNITY_EDITOR
 				if (!System.IO.Directory.Exists("Assets/Resources/Database"))
 					System.IO.Directory.CreateDirectory("Assets/Resources/Database");
+#endif
 
 				EntityDatabase database = (EntityDatabase)Resources.Load("Database/EntityDatabase", typeof(EntityDatabase));
 
