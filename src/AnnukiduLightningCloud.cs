@@ -163,13 +163,13 @@ public class AnnukiduLightningCloud : MonoBehaviour
                     BlockID id = BlockID.None;
 
                     // Walks down one block at a time from the cloud until it hits a non-air block;
-                    // this loop only ends when a solid block exists below.
+                    // this loop ends at a solid block below, or at the region's bottom row.
                     do
                     {
                         floorPos.y--;
                         id = Region.Instance.GetBlock(floorPos, false);
                     }
-                    while (id == BlockID.None);
+                    while (id == BlockID.None && floorPos.y > 0);
 
                     // Step back up one block so the strike ends on the air cell resting on the
                     // ground.
