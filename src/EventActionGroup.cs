@@ -637,7 +637,7 @@ public class EventActionGroup
                         BlockItemMarked cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         if (cb10.worldItem != null && cb10.worldItem.IsContainer)
                         {
-                            cb10.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
+                            cb10.worldItem.container.RemoveItem(extractedItem, (int)actions[i].value2);
                         }
                         break;
                     }
