@@ -91,7 +91,7 @@ namespace EntityManager
 
         /// <summary>
         /// Underground or on an internal map the bat flies 30% of the time; on the surface it flies
-        /// only between hours 6 and 22 exclusive, otherwise it looks for a perch.
+        /// only at hour 6 or earlier, or 22 or later, otherwise it looks for a perch.
         /// </summary>
         void Start()
         {
@@ -103,7 +103,7 @@ namespace EntityManager
             }
             else
             {
-                tryFly = currentHour > 6 && currentHour < 22;
+                tryFly = currentHour <= 6 || currentHour >= 22;
             }
 
             // A bat whose default behaviour is not Aggressive never starts flying, whatever the
@@ -195,9 +195,8 @@ namespace EntityManager
             {
                 transform.SetParent(null);
             }
-            // Waits only one frame; if the player entity is still null afterwards, the next line
-            // reads it anyway.
-            if(GameManager.Instance.player.Entity == null)
+            // Waits frame by frame until the player entity exists.
+            while(GameManager.Instance.player.Entity == null)
             {
                 yield return null;
             }
@@ -284,6 +283,12 @@ namespace EntityManager
 
             while (currentState == State.PursueAttractor)
             {
+                if (!attractor)
+                {
+                    currentState = State.Fly;
+                    break;
+                }
+
                 // The 0.7 gain makes input proportional to the gap: a 1-unit gap gives 0.7, and
                 // gaps above about 1.43 saturate at 1.
                 x = Mathf.Clamp((attractor.transform.position.x - (entity.transform.position.x + (entity.LastFacedDirection * 0.4f))) * 0.7f, -1, 1);
@@ -573,6 +578,8 @@ namespace EntityManager
                 if (Vector3.Distance(entity.TargetablePosition, startAgressivePosition) > maxAgressiveDistance)
                 {
                     currentState = State.BackToPosition;
+                    if (target != null)
+                        target.Death -= OnTargetDeath;
                     Target = null;
                     break;
                 }

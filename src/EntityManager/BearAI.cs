@@ -429,6 +429,8 @@ namespace EntityManager
                 if (Vector3.Distance(this.entity.TargetablePosition, this.startAgressivePosition) > this.maxAgressiveDistance)
                 {
                     this.currentState = State.BackToPosition;
+                    if (target != null)
+                        target.Death -= OnTargetDeath;
                     this.Target = null;
                 }
             }

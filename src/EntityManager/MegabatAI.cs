@@ -582,6 +582,8 @@ namespace EntityManager
                 if (Vector3.Distance(entity.TargetablePosition, startAgressivePosition) > maxAgressiveDistance)
                 {
                     currentState = State.BackToPosition;
+                    if (target != null)
+                        target.Death -= OnTargetDeath;
                     Target = null;
                 }
             }

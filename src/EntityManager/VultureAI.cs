@@ -273,6 +273,12 @@ namespace EntityManager
 
             while (currentState == State.PursueAttractor)
             {
+                if (!attractor)
+                {
+                    currentState = State.Fly;
+                    break;
+                }
+
                 peck = false;
 
                 // The 0.4 offset aims at a point ahead of the beak. The 0.7 gain makes the input
@@ -585,6 +591,8 @@ namespace EntityManager
                 {
                     currentState = State.Fly;
                     // Clearing the target lets Damaged pick a new attacker.
+                    if (target != null)
+                        target.Death -= OnTargetDeath;
                     Target = null;
                 }
             }
