@@ -87,6 +87,13 @@ namespace EntityManager
         /// </summary>
         private void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
+            // BaseMobAI clears target when this AI dies or is destroyed, before it could unsubscribe,
+            // so a dead or destroyed AI only drops its handler here.
+            if (this == null || entity.CurrentState == Entity.State.Dead)
+            {
+                ((Entity)sender).Death -= OnTargetDeath;
+                return;
+            }
             if (target != null)
             {
                 target.Death -= OnTargetDeath;
@@ -1122,7 +1129,8 @@ namespace EntityManager
         }
         private void OnDeath(object sender, DamageInfoEventArgs args)
         {
-            // Clearing the target also drops the death subscription on it.
+            // BaseMobAI has already cleared the target, so the death subscription on it is dropped
+            // in OnTargetDeath.
             ResetInputs();
             SetTarget(null);
             StopAllCoroutines();
