@@ -153,10 +153,12 @@ namespace EntityManager
         /// <summary>
         /// Stops every coroutine first so two state loops never drive the inputs at once.
         /// StartCoroutine fails on an inactive object, so nothing is started then. OnEnable starts
-        /// the state again later.
+        /// the state again later. Before Start has finished its delay only the state is kept, and
+        /// Start starts it.
         /// </summary>
         protected override void FSM()
         {
+            if (!started) return;
             run = false;
             StopAllCoroutines();
             if (!gameObject || !gameObject.activeInHierarchy)
@@ -1004,7 +1006,7 @@ namespace EntityManager
         protected override void StartFollowing()
         {
             // Stops the running state at once so no old loop overwrites the switch to Follow.
-            base.StopAllCoroutines();
+            if (started) base.StopAllCoroutines();
             currentState = State.Follow;
             FSM();
         }
@@ -1018,7 +1020,7 @@ namespace EntityManager
         }
         public void BecomeAgressive()
         {
-            base.StopAllCoroutines();
+            if (started && currentState != State.Aggressive) base.StopAllCoroutines();
             Target = GameManager.Instance.player.Entity;
             if (currentState != State.Aggressive)
             {
