@@ -95,7 +95,7 @@ namespace EntityManager
                     timer = 1;
                 }
                 float pingpong = Mathf.PingPong(timer, 0.5f);
-                float y = startPos.y + Mathf.Lerp(0, jumpHeight, pingpong);
+                float y = startPos.y + Mathf.Lerp(0, jumpHeight, pingpong * 2f);
                 
 
                 transform.position = new Vector3(x, y, startPos.z);
