@@ -214,6 +214,8 @@ namespace EntityManager
 		/// </summary>
 		protected override void FollowPath (float delay)
 		{
+			// Jump timers count down once per call; further passes in this call use no time.
+			float timerStep = delay;
 			while (true)
 			{
 
@@ -250,7 +252,7 @@ namespace EntityManager
 				}
 				if (jumpDelay >0)
 				{
-					jumpDelay -= delay;
+					jumpDelay -= timerStep;
 				}
 				// A new jump starts only after the current one has finished; walking jumps wait
 				// 0.15 s first.
@@ -266,9 +268,10 @@ namespace EntityManager
 				if (jumpTime > 0 && jumpDelay <= 0)
 				{
 					jump = true;
-					jumpTime -= delay;
+					jumpTime -= timerStep;
 				}
 				lastJump = jump;
+				timerStep = 0;
 
 				Vector2i currentDestPlanet = Region.Instance.GetPlanetPosition(currentDest);
 				Vector2i prevDestPlanet = Region.Instance.GetPlanetPosition(new Vector2(prevDest.x, prevDest.y-0.5f));
