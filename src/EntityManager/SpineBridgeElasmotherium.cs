@@ -34,25 +34,24 @@ namespace EntityManager
         }
 
         /// <summary>
-        /// Unlike RemoveAnimation and IsExecutingAnimation, which use track 2, this plays on track
-        /// 1 and so replaces the current movement clip. Returns the busy time: clip length plus
-        /// 0.05 s, minus 0.25 s.
+        /// Plays on track 2, the track RemoveAnimation and IsExecutingAnimation use, over the
+        /// movement on track 1. Returns the busy time: clip length plus 0.05 s, minus 0.25 s.
         /// </summary>
         public override float PlayAnimation(string animName, bool hideMainHand = false, bool loop = false, float time = -1)
         {
-            TrackEntry currentAnimationTrack = skeleton.state.SetAnimation(1, animName, loop);
+            TrackEntry currentAnimationTrack = skeleton.state.SetAnimation(2, animName, loop);
 
             if (time < 0 && !loop)
             {
                 float duration = currentAnimationTrack.animation.duration + 0.05f;
-                skeleton.state.AddEmptyAnimation(1, 0.001f, duration);
+                skeleton.state.AddEmptyAnimation(2, 0.001f, duration);
                 return duration - 0.25f;
             }
             else if (time == 0 || (loop == true && time < 0))
                 return 100000f;
             else
             {
-                skeleton.state.AddEmptyAnimation(1, 0.001f, time);
+                skeleton.state.AddEmptyAnimation(2, 0.001f, time);
                 return time;
             }
         }

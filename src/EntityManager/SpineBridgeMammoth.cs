@@ -42,7 +42,7 @@ namespace EntityManager {
         }
 
         /// <summary>
-        /// Plays an animation that is executed on top of the main animation track (main animation track = 0). The animation is played on track 1.
+        /// Plays an animation that is executed on top of the main animation track (main animation track = 0). The animation is played on track 2.
         /// Note that this method needs to return the ATTACK DURATION (if attackDuration > 0) because no animation is set as an attack animation.
         /// Therefore the return value is of the highest importance for this method. Otherwise the entity could potentially attack right after each
         /// other and that would look weird.
@@ -54,19 +54,18 @@ namespace EntityManager {
         /// <returns></returns>
         public override float PlayAnimation(string animName, bool hideMainHand = false, bool loop = false, float time = -1f)
         {
-            // Overlays share track 1 with the body animations, so a state change on track 1 also
-            // replaces a running overlay.
-            var trackEntry = skeleton.state.SetAnimation(1, animName, loop);
+            // Overlays share track 2 with the hit flash, so a hit replaces a running overlay.
+            var trackEntry = skeleton.state.SetAnimation(2, animName, loop);
 
             if (time >= 0f || loop)
             {
                 if (time == 0f || (loop && time < 0f)) return 100000f;
-                skeleton.state.AddEmptyAnimation(1, 0.001f, time);
+                skeleton.state.AddEmptyAnimation(2, 0.001f, time);
                 return time;
             }
 
             var duration = trackEntry.animation.duration + 0.05f;
-            skeleton.state.AddEmptyAnimation(1, 0.001f, duration);
+            skeleton.state.AddEmptyAnimation(2, 0.001f, duration);
             return duration - 0.25f;
         }
         
@@ -75,8 +74,6 @@ namespace EntityManager {
         /// </summary>
         public override void RemoveAnimation()
         {
-            // RemoveAnimation and IsExecutingAnimation look at track 2, where the hit flash plays,
-            // not track 1, where PlayAnimation plays.
             skeleton.state.SetEmptyAnimation(2, 0.2f);
         }
 
