@@ -480,7 +480,7 @@ public class RegionGenerator : MonoBehaviour {
 					path = files[0].FullName,
 				};
 
-				using (FileStream file = File.Open(m.path, FileMode.OpenOrCreate, FileAccess.ReadWrite)) {
+				using (FileStream file = File.Open(m.path, FileMode.OpenOrCreate, FileAccess.Read)) {
 					using (BinaryReader stream = new BinaryReader(file)) {
 						// The header layout is a ushort width that is skipped, a byte type, then
 						// four int32 bounds. LoadAllMaps reads the same layout.
@@ -517,7 +517,7 @@ public class RegionGenerator : MonoBehaviour {
 				path = files[i].FullName,
 			};
 
-			using (FileStream file = File.Open(m.path, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+			using (FileStream file = File.Open(m.path, FileMode.OpenOrCreate, FileAccess.Read))
 			{
 				using (BinaryReader stream = new BinaryReader(file))
 				{

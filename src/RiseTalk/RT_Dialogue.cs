@@ -235,7 +235,7 @@ namespace RiseTalk
             // A missing .rtbd throws rather than returning false. The version is read first and
             // passed to every node so each can pick its layout, then actors and then nodes in file
             // order.
-            using (FileStream fs = new FileStream(path, FileMode.Open))
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader reader = new BinaryReader(fs))
                 {
