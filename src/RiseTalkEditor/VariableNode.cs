@@ -260,7 +260,7 @@ namespace RiseTalkEditor
 
         /// <summary>
         /// Runtime format: name, type byte, a typed value, then the operation name. Int, Float and
-        /// Time parse the field text, so an empty or non-numeric field throws here.
+        /// Time parse the field text; empty or non-numeric text is written as 0.
         /// </summary>
         public override void SerializeRTBD(BinaryWriter writer)
         {
@@ -280,10 +280,14 @@ namespace RiseTalkEditor
                     writer.Write(boolDropdown.Value == 1);
                     break;
                 case Variable.VarType.Int:
-                    writer.Write(int.Parse(valueField.text));
+                    int intVal;
+                    int.TryParse(valueField.text, out intVal);
+                    writer.Write(intVal);
                     break;
                 case Variable.VarType.Float:
-                    writer.Write(float.Parse(valueField.text));
+                    float floatVal;
+                    float.TryParse(valueField.text, out floatVal);
+                    writer.Write(floatVal);
                     break;
                 case Variable.VarType.Event:
                     // Event variables still write an empty string so every record keeps the same
@@ -291,7 +295,9 @@ namespace RiseTalkEditor
                     writer.Write("");
                     break;
                 case Variable.VarType.Time:
-                    writer.Write(double.Parse(valueField.text));
+                    double timeVal;
+                    double.TryParse(valueField.text, out timeVal);
+                    writer.Write(timeVal);
                     break;
             }
             writer.Write(operationDropdown.GetSelectedValue().Name);
