@@ -46,6 +46,12 @@ namespace RiseQuestEditor
 		public Image categorySideColor;
 		public Image categoryTopColor;
 
+		void OnDestroy()
+		{
+			if (category != null)
+				category.ColorChanged -= UpdateColors;
+		}
+
 		public void UpdateQuestName(string name)
 		{
 			questName.text = name;
