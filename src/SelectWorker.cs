@@ -206,6 +206,11 @@ public class SelectWorker : MonoBehaviour
         }
         get
         {
+            while (workerChoicesPool.Count > 0 && workerChoicesPool.Peek() == null)
+            {
+                workerChoicesPool.Dequeue();
+            }
+
             if (workerChoicesPool.Count == 0)
             {
                 WorkerChoice workerChoice = Instantiate(workerChoicePrefab);
