@@ -236,14 +236,14 @@ namespace EntityManager
                     }
                     else
                     {
-                        float ran = Random.value;
+                        float roll = Random.value;
 
                         // decide to go up
-                        if (ran < 0.2f)
+                        if (roll < 0.2f)
                             y = 1;
 
                         // decide to go down
-                        else if (ran < 0.4f)
+                        else if (roll < 0.4f)
                             y = -1;
                     }
                 }
@@ -315,18 +315,18 @@ namespace EntityManager
                 // if too close, must not peck but move away from attractor
                 if (xDist < minDistance)
                 {
-                    float twinGal = attractor.transform.position.x - entity.transform.position.x;
+                    float dxToAttractor = attractor.transform.position.x - entity.transform.position.x;
 
                     // Too close but facing away: a single frame of movement turns the bird to face
                     // the attractor before it backs off.
-                    if (twinGal < 0 && entity.LastFacedDirection > 0)
+                    if (dxToAttractor < 0 && entity.LastFacedDirection > 0)
                     {
                         x = -1;
                         yield return null;
                         continue;
                     }
 
-                    if (twinGal > 0 && entity.LastFacedDirection < 0)
+                    if (dxToAttractor > 0 && entity.LastFacedDirection < 0)
                     {
                         x = 1;
                         yield return null;
@@ -576,14 +576,14 @@ namespace EntityManager
                     }
                     else
                     {
-                        float ran = Random.value;
+                        float roll = Random.value;
 
                         // decide to go up
-                        if (ran < 0.2f)
+                        if (roll < 0.2f)
                             y = 1;
 
                         // decide to go down
-                        else if (ran < 0.4f)
+                        else if (roll < 0.4f)
                             y = -1;
                     }
                 }
