@@ -2357,13 +2357,13 @@ public class PlaceMark : MonoBehaviour
                             //Northwest corner only
                             else if (b == (b | BitmaskSides.ceNW))
                             {
-                                bool rr = mask == (mask | Bitmask.E);
-                                bool rl = mask == (mask | Bitmask.S);
+                                bool joinedEast = mask == (mask | Bitmask.E);
+                                bool joinedSouth = mask == (mask | Bitmask.S);
 
                                 //Left
                                 cx += 0.046875f;
                                 cxSize = 0.203125f;
-                                if (rl)
+                                if (joinedSouth)
                                 {
                                     cySize = 0.25f;
                                 }
@@ -2377,19 +2377,19 @@ public class PlaceMark : MonoBehaviour
 
                                 //Right
                                 cx += 0.203125f;
-                                cxSize = rr ? 0.25f : 0.203125f;
-                                cySize = rl ? 0.453125f : 0.40625f;
+                                cxSize = joinedEast ? 0.25f : 0.203125f;
+                                cySize = joinedSouth ? 0.453125f : 0.40625f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Northeast corner only
                             else if (b == (b | BitmaskSides.ceNE))
                             {
-                                bool rl = mask == (mask | Bitmask.W);
-                                bool rr = mask == (mask | Bitmask.S);
+                                bool joinedWest = mask == (mask | Bitmask.W);
+                                bool joinedSouth = mask == (mask | Bitmask.S);
 
                                 //Left
-                                if (rl)
+                                if (joinedWest)
                                 {
                                     cxSize = 0.25f;
                                 }
@@ -2398,7 +2398,7 @@ public class PlaceMark : MonoBehaviour
                                     cx += 0.046875f;
                                     cxSize = 0.203125f;
                                 }
-                                if (rr)
+                                if (joinedSouth)
                                 {
                                     cySize = 0.453125f;
                                 }
@@ -2411,7 +2411,7 @@ public class PlaceMark : MonoBehaviour
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
 
                                 //Right
-                                if (rl)
+                                if (joinedWest)
                                 {
                                     cx += 0.25f;
                                     cxSize -= 0.046875f;
@@ -2420,40 +2420,40 @@ public class PlaceMark : MonoBehaviour
                                 {
                                     cx += 0.203125f;
                                 }
-                                cySize = rr ? 0.25f : 0.203125f;
+                                cySize = joinedSouth ? 0.25f : 0.203125f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Southwest corner only
                             else if (b == (b | BitmaskSides.ceSW))
                             {
-                                bool rr = mask == (mask | Bitmask.E);
-                                bool rl = mask == (mask | Bitmask.N);
+                                bool joinedEast = mask == (mask | Bitmask.E);
+                                bool joinedNorth = mask == (mask | Bitmask.N);
 
                                 //Left
                                 cx += 0.046875f;
                                 cy += 0.25f;
                                 cxSize = 0.203125f;
-                                cySize = rl ? 0.25f : 0.203125f;
+                                cySize = joinedNorth ? 0.25f : 0.203125f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
 
                                 //Right
                                 cx += 0.203125f;
-                                cxSize = rr ? 0.25f : 0.203125f;
+                                cxSize = joinedEast ? 0.25f : 0.203125f;
                                 cy -= 0.203125f;
-                                cySize = rl ? 0.453125f : 0.40625f;
+                                cySize = joinedNorth ? 0.453125f : 0.40625f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
                             //Southeast corner only
                             else if (b == (b | BitmaskSides.ceSE))
                             {
-                                bool rl = mask == (mask | Bitmask.W);
-                                bool rr = mask == (mask | Bitmask.N);
+                                bool joinedWest = mask == (mask | Bitmask.W);
+                                bool joinedNorth = mask == (mask | Bitmask.N);
 
                                 //Left
-                                if (rl)
+                                if (joinedWest)
                                 {
                                     cxSize = 0.25f;
                                 }
@@ -2463,12 +2463,12 @@ public class PlaceMark : MonoBehaviour
                                     cxSize = 0.203125f;
                                 }
                                 cy += 0.046875f;
-                                cySize = rr ? 0.453125f : 0.40625f;
+                                cySize = joinedNorth ? 0.453125f : 0.40625f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
 
                                 //Right
-                                if (rl)
+                                if (joinedWest)
                                 {
                                     cx += 0.25f;
                                     cxSize -= 0.046875f;
@@ -2478,7 +2478,7 @@ public class PlaceMark : MonoBehaviour
                                     cx += 0.203125f;
                                 }
                                 cy += 0.203125f;
-                                cySize = rr ? 0.25f : 0.203125f;
+                                cySize = joinedNorth ? 0.25f : 0.203125f;
 
                                 AddCenter(uv, block.texIndex, cx, cy, cxSize, cySize, isBack);
                             }
