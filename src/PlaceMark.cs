@@ -610,16 +610,16 @@ public class PlaceMark : MonoBehaviour
     //Render One Block
     private void RenderBlock(int x, int y, ushort blockID, Dictionary<int, MapBlockData> toPlace, bool isBack = false)
     {
-        // ored carries the cell's own coverage and ore data. With null toPlace it stays default,
+        // cellData carries the cell's own coverage and ore data. With null toPlace it stays default,
         // so coverage and ore are 0.
-        MapBlockData ored = new MapBlockData();
+        MapBlockData cellData = new MapBlockData();
         if (toPlace != null)
         {
             // A cell missing from the dictionary is treated as holding blockID, with no coverage
             // and no ore.
-            if (!toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out ored))
+            if (!toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out cellData))
             {
-                ored.block = blockID;
+                cellData.block = blockID;
             }
         }
 
@@ -640,12 +640,12 @@ public class PlaceMark : MonoBehaviour
         int seed = Utils.GetSeed(x, y);
 
         // With no Block item but some coverage, only the coverage strip is drawn.
-        if (block == null && ored.coverage > 0)
+        if (block == null && cellData.coverage > 0)
         {
-            if (!isBack && !isBack && ored.coverage > 0)
+            if (!isBack && !isBack && cellData.coverage > 0)
             {
-                CoverageID currentCoverage = (CoverageID)ored.coverage;
-                Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)ored.coverage);
+                CoverageID currentCoverage = (CoverageID)cellData.coverage;
+                Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)cellData.coverage);
 
                 // *T*
                 // L**
@@ -1267,7 +1267,7 @@ public class PlaceMark : MonoBehaviour
                     if (block.mask.hasDiagonals || block.mask.hasConnectedDiagonals)
                     {
                         // Cells carrying ore never use slope tiles.
-                        if (ored.ore == 0)
+                        if (cellData.ore == 0)
                         {
                             // The diagonal cases form an else-if chain on mask2. Only the first
                             // allowed direction, in the order NW, NE, SW, SE, is tried.
@@ -1297,10 +1297,10 @@ public class PlaceMark : MonoBehaviour
                                     AddTriangles(isBack);
 
                                     //Front Coverage Depth
-                                    if (!isBack && ored.coverage > 0)
+                                    if (!isBack && cellData.coverage > 0)
                                     {
-                                        CoverageID currentCoverage = (CoverageID)ored.coverage;
-                                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)ored.coverage);
+                                        CoverageID currentCoverage = (CoverageID)cellData.coverage;
+                                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)cellData.coverage);
 
                                         // T.
                                         // .*
@@ -1385,10 +1385,10 @@ public class PlaceMark : MonoBehaviour
                                     AddTriangles(isBack);
 
                                     //Front Coverage Depth
-                                    if (!isBack && ored.coverage > 0)
+                                    if (!isBack && cellData.coverage > 0)
                                     {
-                                        CoverageID currentCoverage = (CoverageID)ored.coverage;
-                                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)ored.coverage);
+                                        CoverageID currentCoverage = (CoverageID)cellData.coverage;
+                                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)cellData.coverage);
 
                                         // .T
                                         // L*.
@@ -2549,10 +2549,10 @@ public class PlaceMark : MonoBehaviour
                     }
 
                     //Coverage
-                    if (!isBack && !isBack && ored.coverage > 0)
+                    if (!isBack && !isBack && cellData.coverage > 0)
                     {
-                        CoverageID currentCoverage = (CoverageID)ored.coverage;
-                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)ored.coverage);
+                        CoverageID currentCoverage = (CoverageID)cellData.coverage;
+                        Coverage c = ItemDatabase.Instance.GetItem<Coverage>((int)cellData.coverage);
 
                         // *T*
                         // L**
@@ -3034,55 +3034,55 @@ public class PlaceMark : MonoBehaviour
             return mask;
         }
 
-        MapBlockData bask;
-        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out bask);
-        ushort type = bask.block;
+        MapBlockData cellData;
+        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out cellData);
+        ushort type = cellData.block;
         if (type > 0)
         {
             // 2. Look at north (y+1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.W);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.NW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.NE);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.SW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
-            if (bask.block == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out cellData);
+            if (cellData.block == type)
             {
                 mask = (byte)(mask | Bitmask.SE);
             }
@@ -3104,54 +3104,54 @@ public class PlaceMark : MonoBehaviour
             return mask;
         }
 
-        MapBlockData bask;
-        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out bask);
-        if (bask.block > 0)
+        MapBlockData cellData;
+        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out cellData);
+        if (cellData.block > 0)
         {
             // 2. Look at north (y+1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.W);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.NW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.NE);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.SW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
-            if (bask.block > 0 && bask.block != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out cellData);
+            if (cellData.block > 0 && cellData.block != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.SE);
             }
@@ -3172,55 +3172,55 @@ public class PlaceMark : MonoBehaviour
             return mask;
         }
 
-        MapBlockData bask;
-        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out bask);
-        ushort type = bask.backBlock;
+        MapBlockData cellData;
+        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out cellData);
+        ushort type = cellData.backBlock;
         if (type > 0)
         {
             // 2. Look at north (y+1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.W);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.NW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.NE);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.SW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
-            if (bask.backBlock == type)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out cellData);
+            if (cellData.backBlock == type)
             {
                 mask = (byte)(mask | Bitmask.SE);
             }
@@ -3241,54 +3241,54 @@ public class PlaceMark : MonoBehaviour
             return mask;
         }
 
-        MapBlockData bask;
-        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out bask);
-        if (bask.backBlock > 0)
+        MapBlockData cellData;
+        toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y), out cellData);
+        if (cellData.backBlock > 0)
         {
             // 2. Look at north (y+1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y + 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.N);
             }
 
             // 5. Look at south (y-1) block
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x, y - 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.S);
             }
 
             // 1. Look at west (x-1) and east (x+1) blocks
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.W);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.E);
             }
 
             //Diagonals
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.NW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.NE);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.SW);
             }
-            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out bask);
-            if (bask.backBlock > 0 && bask.backBlock != (ushort)BlockID.InvisibleBlock)
+            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out cellData);
+            if (cellData.backBlock > 0 && cellData.backBlock != (ushort)BlockID.InvisibleBlock)
             {
                 mask = (byte)(mask | Bitmask.SE);
             }
