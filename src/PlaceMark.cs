@@ -650,32 +650,32 @@ public class PlaceMark : MonoBehaviour
                 // *T*
                 // L**
                 // ***
-                MapBlockData northWestCoverage;
+                MapBlockData leftCoverageData;
                 // Left neighbour's coverage. If the cell to the left has none, the cell diagonally
                 // above-left is used instead, so coverage joins across a step up.
-                toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out northWestCoverage);
+                toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out leftCoverageData);
 
-                if(northWestCoverage.coverage == 0)
+                if(leftCoverageData.coverage == 0)
                 {
-                    toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out northWestCoverage);
+                    toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out leftCoverageData);
                 }
 
-                CoverageID leftCoverage = (CoverageID)northWestCoverage.coverage;
+                CoverageID leftCoverage = (CoverageID)leftCoverageData.coverage;
 
                 // *T*
                 // LR*
                 // ***
-                MapBlockData northEastCoverage;
-                toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out northEastCoverage);
+                MapBlockData rightCoverageData;
+                toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out rightCoverageData);
 
                 // Same fallback on the right: first the cell to the right, then the cell
                 // above-right.
-                if (northEastCoverage.coverage == 0)
+                if (rightCoverageData.coverage == 0)
                 {
-                    toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out northEastCoverage);
+                    toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out rightCoverageData);
                 }
 
-                CoverageID rightCoverage = (CoverageID)northEastCoverage.coverage;
+                CoverageID rightCoverage = (CoverageID)rightCoverageData.coverage;
 
                 // Picks the strip variant by which sides continue the same coverage: both sides,
                 // left only, right only, or neither. The four cases cover every combination, so uv
@@ -1305,10 +1305,10 @@ public class PlaceMark : MonoBehaviour
                                         // T.
                                         // .*
                                         // L.
-                                        MapBlockData northWestCoverage;
-                                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out northWestCoverage);
+                                        MapBlockData southWestCoverage;
+                                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y - 1), out southWestCoverage);
 
-                                        CoverageID leftCoverage = (CoverageID)northWestCoverage.coverage;
+                                        CoverageID leftCoverage = (CoverageID)southWestCoverage.coverage;
 
                                         // T.
                                         // .*R
@@ -1400,10 +1400,10 @@ public class PlaceMark : MonoBehaviour
                                         // .T
                                         // L*.
                                         //   R
-                                        MapBlockData nortEastCoverage;
-                                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out nortEastCoverage);
+                                        MapBlockData southEastCoverage;
+                                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y - 1), out southEastCoverage);
 
-                                        CoverageID rightCoverage = (CoverageID)nortEastCoverage.coverage;
+                                        CoverageID rightCoverage = (CoverageID)southEastCoverage.coverage;
 
                                         MapBlockData northWestCoverage;
                                         toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out northWestCoverage);
@@ -2557,28 +2557,28 @@ public class PlaceMark : MonoBehaviour
                         // *T*
                         // L**
                         // ***
-                        MapBlockData northWestCoverage;
-                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out northWestCoverage);
+                        MapBlockData sideCoverageData;
+                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y), out sideCoverageData);
 
-                        CoverageID leftCoverage = (CoverageID)northWestCoverage.coverage;
+                        CoverageID leftCoverage = (CoverageID)sideCoverageData.coverage;
 
                         if (leftCoverage == 0 && IsDiagonalNE(x - 1, y + 1, block, toPlace, false))
                         {
-                            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out northWestCoverage);
-                            leftCoverage = (CoverageID)northWestCoverage.coverage;
+                            toPlace.TryGetValue(Utils.ConvertToKeySigned(x - 1, y + 1), out sideCoverageData);
+                            leftCoverage = (CoverageID)sideCoverageData.coverage;
                         }
 
                         // *T*
                         // L*R
                         // ***
-                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out northWestCoverage);
+                        toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y), out sideCoverageData);
 
-                        CoverageID rightCoverage = (CoverageID)northWestCoverage.coverage;
+                        CoverageID rightCoverage = (CoverageID)sideCoverageData.coverage;
 
                         if (rightCoverage == 0 && IsDiagonalNW(x + 1, y + 1, block, toPlace, false))
                         {
-                            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out northWestCoverage);
-                            rightCoverage = (CoverageID)northWestCoverage.coverage;
+                            toPlace.TryGetValue(Utils.ConvertToKeySigned(x + 1, y + 1), out sideCoverageData);
+                            rightCoverage = (CoverageID)sideCoverageData.coverage;
                         }
 
                         if (leftCoverage == currentCoverage && rightCoverage == currentCoverage)
