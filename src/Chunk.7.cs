@@ -42,9 +42,9 @@ public partial class Chunk : MonoBehaviour
 
 		var cBlock = region.GetBlock(this, x, y - 1);
 		Block block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		// True when the cell below holds a block that is not a platform. The other *Platform flags
+		// True when the cell below holds a block that is not a platform. The other *Solid flags
 		// follow the same rule.
-		bool bottomPlatform = block != null && !block.platform;
+		bool bottomSolid = block != null && !block.platform;
 		// Only the two slope directions that face this cell are tested. NW is tried first, and NE
 		// only if NW did not match. An empty cell gives None.
 		BorderType borderBot = block != null ? (region.IsDiagonalNW(this, x, y - 1, block) ? BorderType.NW : 0) : BorderType.None;
@@ -53,32 +53,32 @@ public partial class Chunk : MonoBehaviour
 
 		cBlock = region.GetBlock(this, x, y + 1);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		bool upPlatform = block != null && !block.platform;
+		bool upSolid = block != null && !block.platform;
 		BorderType borderUp = block != null ? (region.IsDiagonalSW(this, x, y + 1, block) ? BorderType.SW : 0) : BorderType.None;
 		if (borderUp == 0)
 			borderUp = block != null ? (region.IsDiagonalSE(this, x, y + 1, block) ? BorderType.SE : 0) : BorderType.None;
 
 		cBlock = region.GetBlock(this, x - 1, y);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		bool leftPlatform = block != null && !block.platform;
+		bool leftSolid = block != null && !block.platform;
 		BorderType borderLeft = block != null ? (region.IsDiagonalNE(this, x - 1, y, block) ? BorderType.NE : 0) : BorderType.None;
 		if (borderLeft == 0)
 			borderLeft = block != null ? (region.IsDiagonalSE(this, x - 1, y, block) ? BorderType.SE : 0) : BorderType.None;
 
 		cBlock = region.GetBlock(this, x + 1, y);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		bool rightPlatform = block != null && !block.platform;
+		bool rightSolid = block != null && !block.platform;
 		BorderType borderRight = block != null ? (region.IsDiagonalNW(this, x + 1, y, block) ? BorderType.NW : 0) : BorderType.None;
 		if (borderRight == 0)
 			borderRight = block != null ? (region.IsDiagonalSW(this, x + 1, y, block) ? BorderType.SW : 0) : BorderType.None;
 
 		cBlock = region.GetBlock(this, x - 1, y - 1);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		bool leftDownPlatform = block != null && !block.platform;
+		bool leftDownSolid = block != null && !block.platform;
 
 		cBlock = region.GetBlock(this, x + 1, y - 1);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
-		bool rightDownPlatform = block != null && !block.platform;
+		bool rightDownSolid = block != null && !block.platform;
 
 		cBlock = region.GetBlock(this, x, y - 2);
 		block = ItemDatabase.Instance.GetItem<Block>((int)cBlock);
@@ -87,22 +87,22 @@ public partial class Chunk : MonoBehaviour
 
 		// Against a flat solid side the overlap shrinks to a fifth of the normal offset. For a
 		// block size of 1 that is 0.04 instead of 0.2, so liquid barely pokes into the wall.
-		float borderOffsetLeft = leftPlatform && borderLeft == 0 ? -(offset * 0.2f) : -offset;
-		float borderOffsetRight = rightPlatform && borderRight == 0 ? offset * 0.2f : offset;
+		float borderOffsetLeft = leftSolid && borderLeft == 0 ? -(offset * 0.2f) : -offset;
+		float borderOffsetRight = rightSolid && borderRight == 0 ? offset * 0.2f : offset;
 		// Under a solid block the top is pulled inward when that block is a slope, so the quad
 		// stays under the slanted face.
-		float borderOffsetUp = upPlatform ? (borderUp != 0 ? -1 * offset * 0.75f : offset * 0.2f) : offset;
-		float borderOffsetDown = bottomPlatform && borderBot == 0 ? -(offset * 0.2f) : -offset;
+		float borderOffsetUp = upSolid ? (borderUp != 0 ? -1 * offset * 0.75f : offset * 0.2f) : offset;
+		float borderOffsetDown = bottomSolid && borderBot == 0 ? -(offset * 0.2f) : -offset;
 
         // Full-quad path: the cell is supported below, walled or filled on both sides, and covered
         // above.
-        if (bottomPlatform || downBlock.id == liquidType[x, y] && downBlock.mass > top)
+        if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > top)
 		{
-			if ((leftBlock.id == liquidType[x, y] || leftPlatform) && (rightBlock.id == liquidType[x, y] || rightPlatform))
+			if ((leftBlock.id == liquidType[x, y] || leftSolid) && (rightBlock.id == liquidType[x, y] || rightSolid))
 			{
 				// A solid block above counts as cover only if liquid reaches up beside it on one
 				// side and the opposite side is closed or overfilled.
-				if (upBlock.id == liquidType[x, y] || upPlatform && (leftUpBlock.id == liquidType[x, y] && (rightPlatform || rightBlock.mass > 100) || rightUpBlock.id == liquidType[x, y] && (leftPlatform || leftBlock.mass > 100)))
+				if (upBlock.id == liquidType[x, y] || upSolid && (leftUpBlock.id == liquidType[x, y] && (rightSolid || rightBlock.mass > 100) || rightUpBlock.id == liquidType[x, y] && (leftSolid || leftBlock.mass > 100)))
 				{
 					if (liquidMass[x, y] > top)
 					{
@@ -133,11 +133,11 @@ public partial class Chunk : MonoBehaviour
                         var cBlock0 = region.GetBlock(this, x, y + 2);
                         // cBlock0 > 0 is checked before the lookup, unlike the other neighbour
                         // lookups that test the item for null.
-                        bool upPlatform2 = cBlock0 > 0 && !ItemDatabase.Instance.GetItem<Block>((int)cBlock0).platform;
+                        bool upSolid2 = cBlock0 > 0 && !ItemDatabase.Instance.GetItem<Block>((int)cBlock0).platform;
 
                         // With no solid cover and too little liquid stacked two cells up, the
                         // covering quads are skipped. Any slope fill already emitted stays.
-                        if (!upPlatform && (block0.id != liquidType[x, y] && !upPlatform2 || block0.id == liquidType[x, y] && upBlock.mass <= top && block0.mass <= bot || upPlatform2 && upBlock.mass <= top))
+                        if (!upSolid && (block0.id != liquidType[x, y] && !upSolid2 || block0.id == liquidType[x, y] && upBlock.mass <= top && block0.mass <= bot || upSolid2 && upBlock.mass <= top))
 							return;
 
 						// Side slopes get an extra quad reaching one block sideways and up. It is
@@ -207,7 +207,7 @@ public partial class Chunk : MonoBehaviour
 		{
 			// A cell resting on liquid needs that liquid to be supported in turn, by a solid block
 			// or by another full cell two below. Otherwise it is treated as falling.
-			if (bottomPlatform || downBlock.id == liquidType[x, y] && downBlock.mass > top && (bottomBot || downDownBlock.id == liquidType[x, y] && downDownBlock.mass > top))
+			if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > top && (bottomBot || downDownBlock.id == liquidType[x, y] && downDownBlock.mass > top))
 			{
 				var leftDownBlock = region.GetLiquid(this, x - 1, y - 1);
 				var rightDownBlock = region.GetLiquid(this, x + 1, y - 1);
@@ -246,9 +246,9 @@ public partial class Chunk : MonoBehaviour
 				// The top-left corner averages this cell's height with the left neighbour's, which
 				// smooths the surface across cells. If a full column sits to the left, it uses
 				// that column's upper mass plus 100 as if it were one block higher.
-				if (leftBlock.id == liquidType[x, y] && (leftDownPlatform || leftDownBlock.mass > top))
+				if (leftBlock.id == liquidType[x, y] && (leftDownSolid || leftDownBlock.mass > top))
 				{
-					if (!upPlatform && leftBlock.mass > top && leftUpBlock.id == liquidType[x, y])
+					if (!upSolid && leftBlock.mass > top && leftUpBlock.id == liquidType[x, y])
 					{
 						overMass = (Utils.Normalize(leftUpBlock.mass + 100, 0, 100) * blockSize + massPercent) / 2f;
 					}
@@ -260,9 +260,9 @@ public partial class Chunk : MonoBehaviour
 				}
 				else
 				{
-					if (!bottomPlatform || borderBot != 0)
+					if (!bottomSolid || borderBot != 0)
 					{
-						if (!leftPlatform && leftDownBlock.id == liquidType[x, y])
+						if (!leftSolid && leftDownBlock.id == liquidType[x, y])
 						{
 							if (leftBlock.id != liquidType[x, y] || leftBlock.mass < bot)
 							{
@@ -290,9 +290,9 @@ public partial class Chunk : MonoBehaviour
 					}
 				}
 
-				if (rightBlock.id == liquidType[x, y] && (rightDownPlatform || rightDownBlock.mass > top))
+				if (rightBlock.id == liquidType[x, y] && (rightDownSolid || rightDownBlock.mass > top))
 				{
-					if (!upPlatform && rightBlock.mass > top && rightUpBlock.id == liquidType[x, y])
+					if (!upSolid && rightBlock.mass > top && rightUpBlock.id == liquidType[x, y])
 					{
 						overMass = (Utils.Normalize(rightUpBlock.mass + 100, 0, 100) * blockSize + massPercent) / 2f;
 					}
@@ -304,9 +304,9 @@ public partial class Chunk : MonoBehaviour
 				}
 				else
 				{
-					if (!bottomPlatform || borderBot != 0)
+					if (!bottomSolid || borderBot != 0)
 					{
-						if (!rightPlatform && rightDownBlock.id == liquidType[x, y])
+						if (!rightSolid && rightDownBlock.id == liquidType[x, y])
 						{
 							if (rightBlock.id != liquidType[x, y] || rightBlock.mass < bot)
 							{
