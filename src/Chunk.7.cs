@@ -19,10 +19,10 @@ public partial class Chunk : MonoBehaviour
 			liquidRenderer = RendererPool.Instance.GetRenderer(ChunkRenderer.SortingLayer.Water, 0, region.WaterLayer, ChunkId);
 		}
 
-		// Mass thresholds on a 0–100 scale. Above top a cell counts as full enough to stack on;
-		// below bot it counts as nearly empty.
-		int top = 65;
-		int bot = 40;
+		// Mass thresholds on a 0–100 scale. Above fullMass a cell counts as full enough to stack on;
+		// below lowMass it counts as nearly empty.
+		int fullMass = 65;
+		int lowMass = 40;
 
 		Vector2 blockPos = new Vector2(x * blockSize, y * blockSize);
 		// Mass is clamped to 0–100 before scaling to a height, so overfilled cells never draw
@@ -96,7 +96,7 @@ public partial class Chunk : MonoBehaviour
 
         // Full-quad path: the cell is supported below, walled or filled on both sides, and covered
         // above.
-        if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > top)
+        if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > fullMass)
 		{
 			if ((leftBlock.id == liquidType[x, y] || leftSolid) && (rightBlock.id == liquidType[x, y] || rightSolid))
 			{
@@ -104,7 +104,7 @@ public partial class Chunk : MonoBehaviour
 				// side and the opposite side is closed or overfilled.
 				if (upBlock.id == liquidType[x, y] || upSolid && (leftUpBlock.id == liquidType[x, y] && (rightSolid || rightBlock.mass > 100) || rightUpBlock.id == liquidType[x, y] && (leftSolid || leftBlock.mass > 100)))
 				{
-					if (liquidMass[x, y] > top)
+					if (liquidMass[x, y] > fullMass)
 					{
 						// A slope below extends the quad one block down on the slope's low side,
 						// filling the triangle the slope leaves open.
@@ -137,7 +137,7 @@ public partial class Chunk : MonoBehaviour
 
                         // With no solid cover and too little liquid stacked two cells up, the
                         // covering quads are skipped. Any slope fill already emitted stays.
-                        if (!upSolid && (block0.id != liquidType[x, y] && !upSolid2 || block0.id == liquidType[x, y] && upBlock.mass <= top && block0.mass <= bot || upSolid2 && upBlock.mass <= top))
+                        if (!upSolid && (block0.id != liquidType[x, y] && !upSolid2 || block0.id == liquidType[x, y] && upBlock.mass <= fullMass && block0.mass <= lowMass || upSolid2 && upBlock.mass <= fullMass))
 							return;
 
 						// Side slopes get an extra quad reaching one block sideways and up. It is
@@ -202,12 +202,12 @@ public partial class Chunk : MonoBehaviour
 			}
 		}
         
-        // Surface path: the cell above is not the same liquid, or holds less than bot.
-        if (upBlock.id != liquidType[x, y] || upBlock.mass < bot)
+        // Surface path: the cell above is not the same liquid, or holds less than lowMass.
+        if (upBlock.id != liquidType[x, y] || upBlock.mass < lowMass)
 		{
 			// A cell resting on liquid needs that liquid to be supported in turn, by a solid block
 			// or by another full cell two below. Otherwise it is treated as falling.
-			if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > top && (bottomBot || downDownBlock.id == liquidType[x, y] && downDownBlock.mass > top))
+			if (bottomSolid || downBlock.id == liquidType[x, y] && downBlock.mass > fullMass && (bottomBot || downDownBlock.id == liquidType[x, y] && downDownBlock.mass > fullMass))
 			{
 				var leftDownBlock = region.GetLiquid(this, x - 1, y - 1);
 				var rightDownBlock = region.GetLiquid(this, x + 1, y - 1);
@@ -246,9 +246,9 @@ public partial class Chunk : MonoBehaviour
 				// The top-left corner averages this cell's height with the left neighbour's, which
 				// smooths the surface across cells. If a full column sits to the left, it uses
 				// that column's upper mass plus 100 as if it were one block higher.
-				if (leftBlock.id == liquidType[x, y] && (leftDownSolid || leftDownBlock.mass > top))
+				if (leftBlock.id == liquidType[x, y] && (leftDownSolid || leftDownBlock.mass > fullMass))
 				{
-					if (!upSolid && leftBlock.mass > top && leftUpBlock.id == liquidType[x, y])
+					if (!upSolid && leftBlock.mass > fullMass && leftUpBlock.id == liquidType[x, y])
 					{
 						overMass = (Utils.Normalize(leftUpBlock.mass + 100, 0, 100) * blockSize + massPercent) / 2f;
 					}
@@ -264,14 +264,14 @@ public partial class Chunk : MonoBehaviour
 					{
 						if (!leftSolid && leftDownBlock.id == liquidType[x, y])
 						{
-							if (leftBlock.id != liquidType[x, y] || leftBlock.mass < bot)
+							if (leftBlock.id != liquidType[x, y] || leftBlock.mass < lowMass)
 							{
 								// Liquid spilling down to the lower left pulls this corner down
 								// toward that cell's height. The pull is deeper, 1.75 blocks
 								// instead of 1, when a slope sits below and the lower cell is
 								// thin.
 								overMass = (Utils.Normalize((int)leftDownBlock.mass, 0, 100) * blockSize + massPercent + blockSize) / 2f;
-								overMass -= borderBot != 0 && leftDownBlock.mass < top && (leftBlock.id != liquidType[x, y] || leftBlock.mass < bot) ? 1.75f * blockSize : blockSize;
+								overMass -= borderBot != 0 && leftDownBlock.mass < fullMass && (leftBlock.id != liquidType[x, y] || leftBlock.mass < lowMass) ? 1.75f * blockSize : blockSize;
 								AddVertice(liquidRenderer, new Vector2(blockPos.x + borderOffsetLeft, blockPos.y + overMass));
 							}
 							else
@@ -290,9 +290,9 @@ public partial class Chunk : MonoBehaviour
 					}
 				}
 
-				if (rightBlock.id == liquidType[x, y] && (rightDownSolid || rightDownBlock.mass > top))
+				if (rightBlock.id == liquidType[x, y] && (rightDownSolid || rightDownBlock.mass > fullMass))
 				{
-					if (!upSolid && rightBlock.mass > top && rightUpBlock.id == liquidType[x, y])
+					if (!upSolid && rightBlock.mass > fullMass && rightUpBlock.id == liquidType[x, y])
 					{
 						overMass = (Utils.Normalize(rightUpBlock.mass + 100, 0, 100) * blockSize + massPercent) / 2f;
 					}
@@ -308,10 +308,10 @@ public partial class Chunk : MonoBehaviour
 					{
 						if (!rightSolid && rightDownBlock.id == liquidType[x, y])
 						{
-							if (rightBlock.id != liquidType[x, y] || rightBlock.mass < bot)
+							if (rightBlock.id != liquidType[x, y] || rightBlock.mass < lowMass)
 							{
 								overMass = (Utils.Normalize((int)rightDownBlock.mass, 0, 100) * blockSize + massPercent + blockSize) / 2f;
-								overMass -= borderBot != 0 && rightDownBlock.mass < top && (rightBlock.id != liquidType[x, y] || rightBlock.mass < bot) ? 1.75f * blockSize : blockSize;
+								overMass -= borderBot != 0 && rightDownBlock.mass < fullMass && (rightBlock.id != liquidType[x, y] || rightBlock.mass < lowMass) ? 1.75f * blockSize : blockSize;
 								AddVertice(liquidRenderer, new Vector2(blockPos.x + blockSize + borderOffsetRight, blockPos.y + overMass));
 							}
 							else
