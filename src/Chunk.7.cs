@@ -129,15 +129,15 @@ public partial class Chunk : MonoBehaviour
 							AddLiquidColor(liquidType[x, y], liquidMass[x, y]);
 						}
 
-                        var block0 = region.GetLiquid(this, x, y + 2);
-                        var cBlock0 = region.GetBlock(this, x, y + 2);
-                        // cBlock0 > 0 is checked before the lookup, unlike the other neighbour
+                        var upUpBlock = region.GetLiquid(this, x, y + 2);
+                        var upUpBlockId = region.GetBlock(this, x, y + 2);
+                        // upUpBlockId > 0 is checked before the lookup, unlike the other neighbour
                         // lookups that test the item for null.
-                        bool upSolid2 = cBlock0 > 0 && !ItemDatabase.Instance.GetItem<Block>((int)cBlock0).platform;
+                        bool upSolid2 = upUpBlockId > 0 && !ItemDatabase.Instance.GetItem<Block>((int)upUpBlockId).platform;
 
                         // With no solid cover and too little liquid stacked two cells up, the
                         // covering quads are skipped. Any slope fill already emitted stays.
-                        if (!upSolid && (block0.id != liquidType[x, y] && !upSolid2 || block0.id == liquidType[x, y] && upBlock.mass <= fullMass && block0.mass <= lowMass || upSolid2 && upBlock.mass <= fullMass))
+                        if (!upSolid && (upUpBlock.id != liquidType[x, y] && !upSolid2 || upUpBlock.id == liquidType[x, y] && upBlock.mass <= fullMass && upUpBlock.mass <= lowMass || upSolid2 && upBlock.mass <= fullMass))
 							return;
 
 						// Side slopes get an extra quad reaching one block sideways and up. It is
