@@ -459,34 +459,34 @@ public partial class Chunk : MonoBehaviour
 		liquidRenderer.uvs.Add(new Vector2(0.01f, 0.99f));
 		liquidRenderer.uvs.Add(new Vector2(0.49f, 0.99f));
 
-		Color col = LiquidDatabase.Instance.liquids[id].color;
-		Color col2 = col;
+		Color baseColor = LiquidDatabase.Instance.liquids[id].color;
+		Color shadedColor = baseColor;
 
 		// Shade factor is taken from at least 90 on the 80–160 range. Any massBelow up to 80 gives
 		// 90, and a massBelow of 100 gives 110.
-		float val = Utils.Normalize(Mathf.Max(massBelow + 10, 90), 80, 160);
-		col2.r *= val;
-		col2.g *= val;
-		col2.b *= val;
+		float shade = Utils.Normalize(Mathf.Max(massBelow + 10, 90), 80, 160);
+		shadedColor.r *= shade;
+		shadedColor.g *= shade;
+		shadedColor.b *= shade;
 
-		liquidRenderer.colors.Add(col2);
+		liquidRenderer.colors.Add(shadedColor);
 
-		col2 = col;
-		val = Utils.Normalize(Mathf.Max(massBelow + 10, 90), 80, 160);
-		col2.r *= val;
-		col2.g *= val;
-		col2.b *= val;
+		shadedColor = baseColor;
+		shade = Utils.Normalize(Mathf.Max(massBelow + 10, 90), 80, 160);
+		shadedColor.r *= shade;
+		shadedColor.g *= shade;
+		shadedColor.b *= shade;
 
-		liquidRenderer.colors.Add(col2);
+		liquidRenderer.colors.Add(shadedColor);
 
-		col2 = col;
-		val = Utils.Normalize(Mathf.Max((int)mass, 90), 80, 160);
-		col2.r *= val;
-		col2.g *= val;
-		col2.b *= val;
+		shadedColor = baseColor;
+		shade = Utils.Normalize(Mathf.Max((int)mass, 90), 80, 160);
+		shadedColor.r *= shade;
+		shadedColor.g *= shade;
+		shadedColor.b *= shade;
 
-		liquidRenderer.colors.Add(col2);
-		liquidRenderer.colors.Add(col2);
+		liquidRenderer.colors.Add(shadedColor);
+		liquidRenderer.colors.Add(shadedColor);
 
 	}
 
@@ -511,28 +511,28 @@ public partial class Chunk : MonoBehaviour
 	/// </summary>
 	void AddLiquidColor(LiquidID id, ushort mass)
 	{
-		Color col = LiquidDatabase.Instance.liquids[id].color;
-		Color col2 = col;
+		Color baseColor = LiquidDatabase.Instance.liquids[id].color;
+		Color shadedColor = baseColor;
 
-		float val = Utils.Normalize(Mathf.Max(mass + 10, 90), 80, 160);
-		col2.r *= val;
-		col2.g *= val;
-		col2.b *= val;
-		Color32 col3 = col2;
+		float shade = Utils.Normalize(Mathf.Max(mass + 10, 90), 80, 160);
+		shadedColor.r *= shade;
+		shadedColor.g *= shade;
+		shadedColor.b *= shade;
+		Color32 shadedColor32 = shadedColor;
 
-		liquidRenderer.colors.Add(col3);
-		liquidRenderer.colors.Add(col3);
+		liquidRenderer.colors.Add(shadedColor32);
+		liquidRenderer.colors.Add(shadedColor32);
 
-		col2 = col;
-		val = Utils.Normalize(Mathf.Max((int)mass, 90), 80, 160);
-		col2.r *= val;
-		col2.g *= val;
-		col2.b *= val;
+		shadedColor = baseColor;
+		shade = Utils.Normalize(Mathf.Max((int)mass, 90), 80, 160);
+		shadedColor.r *= shade;
+		shadedColor.g *= shade;
+		shadedColor.b *= shade;
 
-		col3 = col2;
+		shadedColor32 = shadedColor;
 
-		liquidRenderer.colors.Add(col3);
-		liquidRenderer.colors.Add(col3);
+		liquidRenderer.colors.Add(shadedColor32);
+		liquidRenderer.colors.Add(shadedColor32);
 	}
 
 	/// <summary>
