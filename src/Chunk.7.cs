@@ -541,7 +541,7 @@ public partial class Chunk : MonoBehaviour
 	public void UpdateLiquid()
 	{
 		NeedUpdateLiquid = false;
-		bool make = false;
+		bool hasLiquid = false;
 
 		if (liquidRenderer != null)
 		{
@@ -554,15 +554,15 @@ public partial class Chunk : MonoBehaviour
 			{
 				if (liquidType[x, y] != 0)
 				{
-					make = true;
+					hasLiquid = true;
 					RenderLiquidBlock(x, y);
 				}
 			}
 		}
 
-		// make is set only after RenderLiquidBlock ran, which guarantees liquidRenderer exists
+		// hasLiquid is set only after RenderLiquidBlock ran, which guarantees liquidRenderer exists
 		// here.
-		if (make)
+		if (hasLiquid)
 		{
 			liquidRenderer.UpdateMesh();
 		}
