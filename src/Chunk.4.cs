@@ -386,14 +386,14 @@ public partial class Chunk : MonoBehaviour
 						if (equalBits == (equalBits | 64) && equalBits != (equalBits | 128) || (halfU_NW && equalBits != (equalBits | Bitmask.E) && equalBits != (equalBits | Bitmask.N)))
 						{
 							diagonalSelected = true;
-							bool NW_Erong = false, NW_Wrong = false;
+							bool leftCornerNW = false, rightCornerNW = false;
 							if (equalBits != (equalBits | 64))
-								NW_Erong = true;
+								leftCornerNW = true;
 							else if (!halfU_NW && equalBits != (equalBits | Bitmask.E))
-								NW_Wrong = true;
-							if (NW_Erong)
+								rightCornerNW = true;
+							if (leftCornerNW)
 								uv = item.border.Random_dlcNW(seed);
-							else if (NW_Wrong)
+							else if (rightCornerNW)
 								uv = item.border.Random_drcNW(seed);
 							else
 								uv = item.border.Random_dNW(seed);
@@ -406,14 +406,14 @@ public partial class Chunk : MonoBehaviour
 						if (equalBits == (equalBits | 128) && equalBits != (equalBits | 64) || (halfU_NE && equalBits != (equalBits | Bitmask.W) && equalBits != (equalBits | Bitmask.N)))
 						{
 							diagonalSelected = true;
-							bool NE_Erong = false, NE_Wrong = false;
+							bool leftCornerNE = false, rightCornerNE = false;
 							if (equalBits != (equalBits | 128))
-								NE_Wrong = true;
+								rightCornerNE = true;
 							else if (!halfU_NE && equalBits != (equalBits | Bitmask.W))
-								NE_Erong = true;
-							if (NE_Erong)
+								leftCornerNE = true;
+							if (leftCornerNE)
 								uv = item.border.Random_dlcNE(seed);
-							else if (NE_Wrong)
+							else if (rightCornerNE)
 								uv = item.border.Random_drcNE(seed);
 							else
 								uv = item.border.Random_dNE(seed);
