@@ -41,7 +41,7 @@ public partial class Chunk : MonoBehaviour
 	}
 
 	/// <summary>
-	/// bss records every piece drawn so later steps can avoid overlapping it. Bits 0-3 are the N,
+	/// drawnSides records every piece drawn so later steps can avoid overlapping it. Bits 0-3 are the N,
 	/// S, W and E edges, 4-7 the forbidden corners NW, NE, SW and SE, 8-11 the internal corners NW,
 	/// NE, SW and SE, 12-13 the half N and S edges, and 14-15 the half W and E edges. Steps must
 	/// run in this order because each step reads bits set by the earlier ones.
@@ -54,12 +54,12 @@ public partial class Chunk : MonoBehaviour
 		float cy = yy;
 		float cxSize = 0.5f;
 		float cySize = 0.5f;
-		ushort bss = 0;
+		ushort drawnSides = 0;
 		UV uv = default;
 
 		if (Bitmask.CheckN(bitmask))
 		{
-			bss |= 1<<0;
+			drawnSides |= 1<<0;
 			uv = block.mask.tN[0];
 			AddVertice(renderer, new Vector3(xx, yy + 0.453125f));
 			AddVertice(renderer, new Vector3(xx + 0.5f, yy + 0.453125f));
@@ -71,7 +71,7 @@ public partial class Chunk : MonoBehaviour
 
 		if (Bitmask.CheckS(bitmask))
 		{
-			bss |= 1<<1;
+			drawnSides |= 1<<1;
 			uv = block.mask.tS[0];
 			AddVertice(renderer, new Vector3(xx, yy - 0.125f));
 			AddVertice(renderer, new Vector3(xx + 0.5f, yy - 0.125f));
@@ -83,7 +83,7 @@ public partial class Chunk : MonoBehaviour
 
 		if (Bitmask.CheckW(bitmask))
 		{
-			bss |= 1<<2;
+			drawnSides |= 1<<2;
 			uv = block.mask.tW[0];
 			AddVertice(renderer, new Vector3(xx - 0.125f, yy));
 			AddVertice(renderer, new Vector3(xx + 0.046875f, yy));
@@ -95,7 +95,7 @@ public partial class Chunk : MonoBehaviour
 
 		if (Bitmask.CheckE(bitmask))
 		{
-			bss |= 1<<3;
+			drawnSides |= 1<<3;
 			uv = block.mask.tE[0];
 			AddVertice(renderer, new Vector3(xx + 0.453125f, yy));
 			AddVertice(renderer, new Vector3(xx + 0.625f, yy));
@@ -105,12 +105,12 @@ public partial class Chunk : MonoBehaviour
 			AddTriangles(renderer);
 		}
 
-		// Forbidden corners are checked only when the side bits in bss pass CheckNotNormalSides.
-		if (BitmaskSides.CheckNotNormalSides(bss))
+		// Forbidden corners are checked only when the side bits in drawnSides pass CheckNotNormalSides.
+		if (BitmaskSides.CheckNotNormalSides(drawnSides))
 		{
 			if (Bitmask.CheckForbiddenNW(bitmask))
 			{
-				bss |= 1<<4;
+				drawnSides |= 1<<4;
 				uv = block.mask.ceNW[0];
 				AddVertice(renderer, new Vector3(xx - 0.125f, yy + 0.25f));
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy + 0.25f));
@@ -122,7 +122,7 @@ public partial class Chunk : MonoBehaviour
 
 			if (Bitmask.CheckForbiddenNE(bitmask))
 			{
-				bss |= 1<<5;
+				drawnSides |= 1<<5;
 				uv = block.mask.ceNE[0];
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy + 0.25f));
 				AddVertice(renderer, new Vector3(xx + 0.625f, yy + 0.25f));
@@ -134,7 +134,7 @@ public partial class Chunk : MonoBehaviour
 
 			if (Bitmask.CheckForbiddenSW(bitmask))
 			{
-				bss |= 1<<6;
+				drawnSides |= 1<<6;
 				uv = block.mask.ceSW[0];
 				AddVertice(renderer, new Vector3(xx - 0.125f, yy - 0.125f));
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.125f));
@@ -146,7 +146,7 @@ public partial class Chunk : MonoBehaviour
 
 			if (Bitmask.CheckForbiddenSE(bitmask))
 			{
-				bss |= 1<<7;
+				drawnSides |= 1<<7;
 				uv = block.mask.ceSE[0];
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.125f));
 				AddVertice(renderer, new Vector3(xx + 0.625f, yy - 0.125f));
@@ -159,11 +159,11 @@ public partial class Chunk : MonoBehaviour
 
 		// Internal corners NW and SE are skipped once the SW forbidden corner (bit 6) has been
 		// drawn, because that corner already covers the lower-left area they would overlap.
-		if ((bss & 1<<6) != 1<<6)
+		if ((drawnSides & 1<<6) != 1<<6)
 		{
 			if (Bitmask.CheckInternalCornerNW(bitmask))
 			{
-				bss |= 1<<8;
+				drawnSides |= 1<<8;
 				uv = block.mask.ciNW[0];
 				AddVertice(renderer, new Vector3(xx - 0.25f, yy - 0.046875f));
 				AddVertice(renderer, new Vector3(xx + 0.046875f, yy - 0.046875f));
@@ -175,7 +175,7 @@ public partial class Chunk : MonoBehaviour
 
 			if (Bitmask.CheckInternalCornerSE(bitmask))
 			{
-				bss |= 1<<11;
+				drawnSides |= 1<<11;
 				uv = block.mask.ciSE[0];
 				AddVertice(renderer, new Vector3(xx - 0.046875f, yy - 0.25f));
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.25f));
@@ -188,11 +188,11 @@ public partial class Chunk : MonoBehaviour
 
 		// Internal corners NE and SW are skipped once the SE forbidden corner (bit 7) has been
 		// drawn, because that corner already covers the lower-right area.
-		if ((bss & 1<<7) != 1<<7)
+		if ((drawnSides & 1<<7) != 1<<7)
 		{
 			if (Bitmask.CheckInternalCornerNE(bitmask))
 			{
-				bss |= 1<<9;
+				drawnSides |= 1<<9;
 				uv = block.mask.ciNE[0];
 				AddVertice(renderer, new Vector3(xx + 0.453125f, yy - 0.046875f));
 				AddVertice(renderer, new Vector3(xx + 0.75f, yy - 0.046875f));
@@ -204,7 +204,7 @@ public partial class Chunk : MonoBehaviour
 
 			if (Bitmask.CheckInternalCornerSW(bitmask))
 			{
-				bss |= 1<<10;
+				drawnSides |= 1<<10;
 				uv = block.mask.ciSW[0];
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.25f));
 				AddVertice(renderer, new Vector3(xx + 0.546875f, yy - 0.25f));
@@ -217,14 +217,14 @@ public partial class Chunk : MonoBehaviour
 
 		// When there is no full north edge, half-height W and E strips and half-width N strips
 		// fill the gaps the corners leave.
-		if ((bss & 1<<0) != 1<<0)
+		if ((drawnSides & 1<<0) != 1<<0)
 		{
-			if ((bss & 1<<4) != 1<<4 && (bitmask & 1<<2) != 1<<2 && (bitmask & 1<<4) != 1<<4)
+			if ((drawnSides & 1<<4) != 1<<4 && (bitmask & 1<<2) != 1<<2 && (bitmask & 1<<4) != 1<<4)
 			{
 				//if north Forbidden Corner not present on NW or SW
-				if ((bss & 1<<6) == 1<<6 || (bss & 1<<8) == 1<<8)
+				if ((drawnSides & 1<<6) == 1<<6 || (drawnSides & 1<<8) == 1<<8)
 				{
-					bss |= 1<<14;
+					drawnSides |= 1<<14;
 					uv = block.mask.tW[0];
 					AddVertice(renderer, new Vector3(xx - 0.125f, yy + 0.25f));
 					AddVertice(renderer, new Vector3(xx + 0.046875f, yy + 0.25f));
@@ -242,12 +242,12 @@ public partial class Chunk : MonoBehaviour
 				}
 			}
 			
-			if ((bss & 1<<5) != 1<<5 && (bitmask & 1<<3) != 1<<3 && (bitmask & 1<<5) != 1<<5)
+			if ((drawnSides & 1<<5) != 1<<5 && (bitmask & 1<<3) != 1<<3 && (bitmask & 1<<5) != 1<<5)
 			{
 				//if north Forbidden Corner not present on NE or SE
-				if ((bss & 1<<7) == 1<<7 || (bss & 1<<9) == 1<<9)
+				if ((drawnSides & 1<<7) == 1<<7 || (drawnSides & 1<<9) == 1<<9)
 				{
-					bss |= 1<<15;
+					drawnSides |= 1<<15;
 					uv = block.mask.tE[0];
 					AddVertice(renderer, new Vector3(xx + 0.453125f, yy + 0.25f));
 					AddVertice(renderer, new Vector3(xx + 0.625f, yy + 0.25f));
@@ -262,10 +262,10 @@ public partial class Chunk : MonoBehaviour
 				}
 			}
 			
-			if ((bss & 1<<4) != 1<<4 && Bitmask.CheckLeftHalfN(bitmask))
+			if ((drawnSides & 1<<4) != 1<<4 && Bitmask.CheckLeftHalfN(bitmask))
 			{
 				//if north Forbidden Corner not present on left 
-				bss |= 1<<12;
+				drawnSides |= 1<<12;
 				uv = block.mask.tN[0];
 				AddVertice(renderer, new Vector3(xx, yy + 0.453125f));
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy + 0.453125f));
@@ -281,10 +281,10 @@ public partial class Chunk : MonoBehaviour
 				AddTriangles(renderer);
 			}
 			
-			if ((bss & 1<<5) != 1<<5 && Bitmask.CheckRightHalfN(bitmask))
+			if ((drawnSides & 1<<5) != 1<<5 && Bitmask.CheckRightHalfN(bitmask))
 			{
 				//if north Forbidden Corner not present on right 
-				bss |= 1<<12;
+				drawnSides |= 1<<12;
 				uv = block.mask.tN[0];
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy + 0.453125f));
 				AddVertice(renderer, new Vector3(xx + 0.5f, yy + 0.453125f));
@@ -299,12 +299,12 @@ public partial class Chunk : MonoBehaviour
 			}
 		}
 		
-		if ((bss & 1<<1) != 1<<1)
+		if ((drawnSides & 1<<1) != 1<<1)
 		{
-			if ((bss & 1<<2) != 1<<2 && (bss & 1<<8) != 1<<8 && (bss & 1<<6) != 1<<6 && (bitmask & 1<<2) != 1<<2)
+			if ((drawnSides & 1<<2) != 1<<2 && (drawnSides & 1<<8) != 1<<8 && (drawnSides & 1<<6) != 1<<6 && (bitmask & 1<<2) != 1<<2)
 			{
 				//if south Forbidden Corner not present on NW,SW nor W bitmask
-				bss |= 1<<14;
+				drawnSides |= 1<<14;
 				uv = block.mask.tW[0];
 				AddVertice(renderer, new Vector3(xx - 0.125f, yy));
 				AddVertice(renderer, new Vector3(xx + 0.046875f, yy));
@@ -320,10 +320,10 @@ public partial class Chunk : MonoBehaviour
 				AddTriangles(renderer);
 			}
 			
-			if ((bss & 1<<3) != 1<<3 && (bss & 1<<9) != 1<<9 && (bss & 1<<7) != 1<<7 && (bitmask & 1<<3) != 1<<3)
+			if ((drawnSides & 1<<3) != 1<<3 && (drawnSides & 1<<9) != 1<<9 && (drawnSides & 1<<7) != 1<<7 && (bitmask & 1<<3) != 1<<3)
 			{
 				//if south Forbidden Corner not present on NE,SE nor E bitmask
-				bss |= 1<<15;
+				drawnSides |= 1<<15;
 				uv = block.mask.tE[0];
 				AddVertice(renderer, new Vector3(xx + 0.453125f, yy));
 				AddVertice(renderer, new Vector3(xx + 0.625f, yy));
@@ -337,10 +337,10 @@ public partial class Chunk : MonoBehaviour
 				AddTriangles(renderer);
 			}
 			
-			if (BitmaskSides.CheckLeftS(bss) && BitmaskSides.CheckLeftS2(bss))
+			if (BitmaskSides.CheckLeftS(drawnSides) && BitmaskSides.CheckLeftS2(drawnSides))
 			{
 				//if south Forbidden Corner not present on left
-				bss |= 1<<13;
+				drawnSides |= 1<<13;
 				uv = block.mask.tS[0];
 				AddVertice(renderer, new Vector3(xx, yy - 0.125f));
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.125f));
@@ -354,10 +354,10 @@ public partial class Chunk : MonoBehaviour
 				AddTriangles(renderer);
 			}
 			
-			if (BitmaskSides.CheckRightS(bss) && BitmaskSides.CheckRightS2(bss))
+			if (BitmaskSides.CheckRightS(drawnSides) && BitmaskSides.CheckRightS2(drawnSides))
 			{
 				//if south Forbidden Corner not present on right
-				bss |= 1<<13;
+				drawnSides |= 1<<13;
 				uv = block.mask.tS[0];
 				AddVertice(renderer, new Vector3(xx + 0.25f, yy - 0.125f));
 				AddVertice(renderer, new Vector3(xx + 0.5f, yy - 0.125f));
@@ -378,51 +378,51 @@ public partial class Chunk : MonoBehaviour
 
 		// Two 0.046875-wide squares, placed diagonally, plug the notch left by a SW internal
 		// corner when no NE internal corner was drawn. The SE/NW pair below does the same.
-		if ((bss & 1<<10) == 1<<10 && (bss & 1<<9) != 1<<9)
+		if ((drawnSides & 1<<10) == 1<<10 && (drawnSides & 1<<9) != 1<<9)
 		{
-			float xxx = cx;
-			float yyy = cy;
-			float xxxs = cxSize;
-			float yyys = cySize;
-			xxx += 0.453125f;
-			xxxs = 0.046875f;
-			yyys = 0.046875f;
-			AddVertice(renderer, new Vector3(xxx, yyy));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy));
-			AddVertice(renderer, new Vector3(xxx, yyy + yyys));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy + yyys));
+			float squareX = cx;
+			float squareY = cy;
+			float squareW = cxSize;
+			float squareH = cySize;
+			squareX += 0.453125f;
+			squareW = 0.046875f;
+			squareH = 0.046875f;
+			AddVertice(renderer, new Vector3(squareX, squareY));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY));
+			AddVertice(renderer, new Vector3(squareX, squareY + squareH));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY + squareH));
 			AddUVs(renderer, uv, block, intensity);
 			AddTriangles(renderer);
-			xxx += 0.046875f;
-			yyy -= 0.046875f;
-			AddVertice(renderer, new Vector3(xxx, yyy));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy));
-			AddVertice(renderer, new Vector3(xxx, yyy + yyys));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy + yyys));
+			squareX += 0.046875f;
+			squareY -= 0.046875f;
+			AddVertice(renderer, new Vector3(squareX, squareY));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY));
+			AddVertice(renderer, new Vector3(squareX, squareY + squareH));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY + squareH));
 			AddUVs(renderer, uv, block, intensity);
 			AddTriangles(renderer);
 		}
 
-		if ((bss & 1<<11) == 1<<11 && (bss & 1<<8) != 1<<8)
+		if ((drawnSides & 1<<11) == 1<<11 && (drawnSides & 1<<8) != 1<<8)
 		{
-			float xxx = cx;
-			float yyy = cy;
-			float xxxs = cxSize;
-			float yyys = cySize;
-			xxxs = 0.046875f;
-			yyys = 0.046875f;
-			AddVertice(renderer, new Vector3(xxx, yyy));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy));
-			AddVertice(renderer, new Vector3(xxx, yyy + yyys));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy + yyys));
+			float squareX = cx;
+			float squareY = cy;
+			float squareW = cxSize;
+			float squareH = cySize;
+			squareW = 0.046875f;
+			squareH = 0.046875f;
+			AddVertice(renderer, new Vector3(squareX, squareY));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY));
+			AddVertice(renderer, new Vector3(squareX, squareY + squareH));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY + squareH));
 			AddUVs(renderer, uv, block, intensity);
 			AddTriangles(renderer);
-			xxx -= 0.046875f;
-			yyy -= 0.046875f;
-			AddVertice(renderer, new Vector3(xxx, yyy));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy));
-			AddVertice(renderer, new Vector3(xxx, yyy + yyys));
-			AddVertice(renderer, new Vector3(xxx + xxxs, yyy + yyys));
+			squareX -= 0.046875f;
+			squareY -= 0.046875f;
+			AddVertice(renderer, new Vector3(squareX, squareY));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY));
+			AddVertice(renderer, new Vector3(squareX, squareY + squareH));
+			AddVertice(renderer, new Vector3(squareX + squareW, squareY + squareH));
 			AddUVs(renderer, uv, block, intensity);
 			AddTriangles(renderer);
 		}
@@ -430,7 +430,7 @@ public partial class Chunk : MonoBehaviour
 		// When there are no external corners, the full 0.5 tile shrinks by 0.046875 on each side
 		// that has no neighbour bit (bits 0-3 are N, S, W, E). For example, with only the west bit
 		// missing, cx = xx + 0.046875 and cxSize = 0.453125.
-		if (BitmaskSides.CheckNotExternalCorners(bss))
+		if (BitmaskSides.CheckNotExternalCorners(drawnSides))
 		{
 			if ((bitmask & 1<<0) != 1<<0)
 			{
@@ -456,14 +456,14 @@ public partial class Chunk : MonoBehaviour
 
 			AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 		}
-		else if (!BitmaskSides.CheckAllExternalCorners(bss))
+		else if (!BitmaskSides.CheckAllExternalCorners(drawnSides))
 		{
 			// Masks on the forbidden-corner bits: 224 is bits 5-7, 208 is 4, 6 and 7, 176 is 4, 5
 			// and 7, 112 is 4-6, 48 is 4 and 5, 192 is 6 and 7, 80 is 4 and 6, 160 is 5 and 7, 144
 			// is 4 and 7, and 96 is 5 and 6. Combinations with more bits are tested first so a
 			// smaller mask does not claim them. The single free quadrant is 0.203125 wide, which
 			// is 0.25 minus the 0.046875 rim.
-			if ((bss & 224) == 224)
+			if ((drawnSides & 224) == 224)
 			{
 				cx += 0.046875f;
 				cy += 0.25f;
@@ -471,7 +471,7 @@ public partial class Chunk : MonoBehaviour
 				cySize = 0.203125f;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 208) == 208)
+			else if ((drawnSides & 208) == 208)
 			{
 				cx += 0.25f;
 				cy += 0.25f;
@@ -479,7 +479,7 @@ public partial class Chunk : MonoBehaviour
 				cySize = 0.203125f;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 176) == 176)
+			else if ((drawnSides & 176) == 176)
 			{
 				cx += 0.046875f;
 				cy += 0.046875f;
@@ -487,7 +487,7 @@ public partial class Chunk : MonoBehaviour
 				cySize = 0.203125f;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 112) == 112)
+			else if ((drawnSides & 112) == 112)
 			{
 				cx += 0.25f;
 				cy += 0.046875f;
@@ -495,7 +495,7 @@ public partial class Chunk : MonoBehaviour
 				cySize = 0.203125f;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 48) == 48)
+			else if ((drawnSides & 48) == 48)
 			{
 				cx += 0.046875f;
 				cxSize = 0.40625f;
@@ -507,7 +507,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 192) == 192)
+			else if ((drawnSides & 192) == 192)
 			{
 				cx += 0.046875f;
 				cy += 0.25f;
@@ -519,7 +519,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 80) == 80)
+			else if ((drawnSides & 80) == 80)
 			{
 				cx += 0.25f;
 				cy += 0.046875f;
@@ -531,7 +531,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 160) == 160)
+			else if ((drawnSides & 160) == 160)
 			{
 				cy += 0.046875f;
 				cxSize = 0.25f;
@@ -543,7 +543,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 144) == 144)
+			else if ((drawnSides & 144) == 144)
 			{
 				cx += 0.046875f;
 				cy += 0.046875f;
@@ -556,7 +556,7 @@ public partial class Chunk : MonoBehaviour
 				cy += cySize;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 96) == 96)
+			else if ((drawnSides & 96) == 96)
 			{
 				cx += 0.046875f;
 				cy += 0.25f;
@@ -567,7 +567,7 @@ public partial class Chunk : MonoBehaviour
 				cy -= cySize;
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 1<<4) == 1<<4)
+			else if ((drawnSides & 1<<4) == 1<<4)
 			{
 				// The local names do not match the bits they read: here NE reads bit 3 and NW
 				// reads bit 1.
@@ -607,7 +607,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 1<<5) == 1<<5)
+			else if ((drawnSides & 1<<5) == 1<<5)
 			{
 				bool NW = (bitmask & 1<<2) == 1<<2;
 				bool NE = (bitmask & 1<<1) == 1<<1;
@@ -652,7 +652,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 1<<7) == 1<<7)
+			else if ((drawnSides & 1<<7) == 1<<7)
 			{
 				bool SE = (bitmask & 1<<2) == 1<<2;
 				bool NE = (bitmask & 1<<0) == 1<<0;
@@ -698,7 +698,7 @@ public partial class Chunk : MonoBehaviour
 				}
 				AddCenter(renderer, uv, block, cx, cy, cxSize, cySize, intensity);
 			}
-			else if ((bss & 1<<6) == 1<<6)
+			else if ((drawnSides & 1<<6) == 1<<6)
 			{
 				bool SW = (bitmask & 1<<0) == 1<<0;
 				bool SE = (bitmask & 1<<3) == 1<<3;
