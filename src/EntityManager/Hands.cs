@@ -1037,8 +1037,8 @@ namespace EntityManager
                         return;
                     }
 
-                    BlockID fr = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, false); // Foreground block at mouse position
-                    BlockID bk = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, true); // Background block at mouse position
+                    BlockID frontBlock = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, false); // Foreground block at mouse position
+                    BlockID backBlock = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, true); // Background block at mouse position
                     BlockItemMarked registeredBlock = Region.Instance.GetRegisteredBlock(cb.chunk, cb.x, cb.y);
 
                     bool checkFR = false;
@@ -1049,13 +1049,13 @@ namespace EntityManager
                         case ToolType.Pickaxe:
                             // Block IDs of 0 or below mean an empty cell and are never looked up
                             // in the database.
-                            if (fr > 0)
+                            if (frontBlock > 0)
                             {
-                                checkFR = ItemDatabase.Instance.GetItem<Block>((int)fr).breakableByPickaxe;
+                                checkFR = ItemDatabase.Instance.GetItem<Block>((int)frontBlock).breakableByPickaxe;
                             }
-                            if (bk > 0)
+                            if (backBlock > 0)
                             {
-                                checkBK = ItemDatabase.Instance.GetItem<Block>((int)bk).breakableByPickaxe;
+                                checkBK = ItemDatabase.Instance.GetItem<Block>((int)backBlock).breakableByPickaxe;
                             }
                             // For the pickaxe only, an indestructible foreground cell makes both
                             // layers unbreakable. The axe branch below has no such check.
@@ -1076,7 +1076,7 @@ namespace EntityManager
                                 GameManager.Instance.SetCursor(GameManager.CursorType.Pickaxe);
                                 PlaceMark.FlagAsVisible();
                             }
-                            else if (fr == 0 && bk == 0)
+                            else if (frontBlock == 0 && backBlock == 0)
                             {
                                 PlaceMark.Hide();
                                 return;
@@ -1095,7 +1095,7 @@ namespace EntityManager
                                 }
                                 else
                                 {
-                                    if (fr > 0)
+                                    if (frontBlock > 0)
                                     {
                                         placeMark.SetPlace(PlaceMark.foregroundMarkColor);
                                     }
@@ -1113,13 +1113,13 @@ namespace EntityManager
                             }
                             break;
                         case ToolType.Axe:
-                            if (fr > 0)
+                            if (frontBlock > 0)
                             {
-                                checkFR = ItemDatabase.Instance.GetItem<Block>((int)fr).breakableByAxe;
+                                checkFR = ItemDatabase.Instance.GetItem<Block>((int)frontBlock).breakableByAxe;
                             }
-                            if (bk > 0)
+                            if (backBlock > 0)
                             {
-                                checkBK = ItemDatabase.Instance.GetItem<Block>((int)bk).breakableByAxe;
+                                checkBK = ItemDatabase.Instance.GetItem<Block>((int)backBlock).breakableByAxe;
                             }
                             // This first world-item check runs before the range and UI checks, so
                             // they may override it by hiding the marker and returning straight
@@ -1142,7 +1142,7 @@ namespace EntityManager
                                 GameManager.Instance.SetCursor(GameManager.CursorType.Axe);
                                 PlaceMark.FlagAsVisible();
                             }
-                            else if (fr == 0 && bk == 0)
+                            else if (frontBlock == 0 && backBlock == 0)
                             {
                                 PlaceMark.Hide();
                                 return;
@@ -1155,7 +1155,7 @@ namespace EntityManager
                                 }
                                 else
                                 {
-                                    if (fr > 0)
+                                    if (frontBlock > 0)
                                     {
                                         placeMark.SetPlace(PlaceMark.foregroundMarkColor);
                                     }
@@ -1575,7 +1575,7 @@ namespace EntityManager
         {
             acting = true;
             Mining = true;
-            bool isback = !entity.Input.MainHandButton;
+            bool isBack = !entity.Input.MainHandButton;
             bool keepMining = true;
             do
             {
@@ -1584,7 +1584,7 @@ namespace EntityManager
 
                 yield return new WaitForSeconds((currentActionInfo as ToolInfo).particlesTime);
 
-                cb.chunk.SpawnBlockOrItemParticleAndSound(cb.x, cb.y, isback, true, false);
+                cb.chunk.SpawnBlockOrItemParticleAndSound(cb.x, cb.y, isBack, true, false);
 
                 yield return new WaitForSeconds((currentActionInfo as ToolInfo).actionTime - (currentActionInfo as ToolInfo).particlesTime);
 
@@ -1601,7 +1601,7 @@ namespace EntityManager
                     }
                 }
 
-                bool doesMine = cb.chunk.DamageBlock((MainHand.Item as ToolItem).strength, cb.x, cb.y, FacingDirection, isback, true, true);
+                bool doesMine = cb.chunk.DamageBlock((MainHand.Item as ToolItem).strength, cb.x, cb.y, FacingDirection, isBack, true, true);
                 if (doesMine && hasOreAtPosition && sound)
                 {
                     cb.chunk.SpawnSoundAtBlockPosition(cb.x, cb.y, sound);
@@ -1617,8 +1617,8 @@ namespace EntityManager
                 {
                     if (entity.Input.MainHandButton && Region.Instance.HasSomething(false) && !cb.chunk.IsIndestructibleBlock(cb.x, cb.y, false))
                     {
-                        isback = false;
-                        BlockID b = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, isback);
+                        isBack = false;
+                        BlockID b = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, isBack);
                         if ((int)b > 0)
                         {
                             Block block = ItemDatabase.Instance.GetItem<Block>((int)b);
@@ -1645,8 +1645,8 @@ namespace EntityManager
                     }
                     else if (entity.Input.SecondaryHandButton && Region.Instance.HasSomething(true) && !cb.chunk.IsIndestructibleBlock(cb.x, cb.y, false))
                     {
-                        isback = true;
-                        BlockID b = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, isback);
+                        isBack = true;
+                        BlockID b = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, isBack);
                         if ((int)b > 0)
                         {
                             Block block = ItemDatabase.Instance.GetItem<Block>((int)b);
@@ -1877,7 +1877,7 @@ namespace EntityManager
         /// </summary>
         public override void DoMove()
         {    
-            float decreaser = 5;
+            float brakeFactor = 5;
 
             if (entity.Grounded)
             {
@@ -1899,7 +1899,7 @@ namespace EntityManager
            
             if (entity.Velocity.x > 0)
             {
-                entity.AddVelocity(-entity.Velocity.x * decreaser * Time.deltaTime, 0);
+                entity.AddVelocity(-entity.Velocity.x * brakeFactor * Time.deltaTime, 0);
                 if (entity.Velocity.x < 0)
                 {
                     entity.SetVelocityX(0);
@@ -1907,7 +1907,7 @@ namespace EntityManager
             }
             else if (entity.Velocity.x < 0)
             {
-                entity.AddVelocity(-entity.Velocity.x * decreaser * Time.deltaTime, 0);
+                entity.AddVelocity(-entity.Velocity.x * brakeFactor * Time.deltaTime, 0);
 
                 if (entity.Velocity.x > 0)
                 {
@@ -2312,8 +2312,8 @@ namespace EntityManager
                         // pickaxe, axe and hoe are handled by WantsFreeMovement.
                         if (AllowedMiningDistanceFromHands() && AllowedMiningType() && Region.Instance.HasSomething(false))
                         {
-                            ChunkBlock test = Region.Instance.GetChunkBlock();
-                            if (Region.Instance.GetBlocked(test.chunk, test.x, test.y))
+                            ChunkBlock cursorCell = Region.Instance.GetChunkBlock();
+                            if (Region.Instance.GetBlocked(cursorCell.chunk, cursorCell.x, cursorCell.y))
                             {
                                 return false;
                             }
@@ -2321,7 +2321,7 @@ namespace EntityManager
                             switch (toolType)
                             {
                                 case ToolType.WateringCan:
-                                    BlockItemMarked registeredBlock = Region.Instance.GetRegisteredBlock(test.chunk, test.x, test.y);
+                                    BlockItemMarked registeredBlock = Region.Instance.GetRegisteredBlock(cursorCell.chunk, cursorCell.x, cursorCell.y);
                                     if (registeredBlock.type != MarkedType.None && registeredBlock.worldItem.IsWaterable)
                                         return true;
                                     return false;
@@ -2355,8 +2355,8 @@ namespace EntityManager
                 }
                 if (entity.Input.MainHandButtonDown && MainHand != null && MainHand.Item is Misc)
                 {
-                    ChunkBlock test = Region.Instance.GetChunkBlock();
-                    if (Region.Instance.GetBlocked(test.chunk, test.x, test.y))
+                    ChunkBlock cursorCell = Region.Instance.GetChunkBlock();
+                    if (Region.Instance.GetBlocked(cursorCell.chunk, cursorCell.x, cursorCell.y))
                     {
                         return false;
                     }
@@ -2382,8 +2382,8 @@ namespace EntityManager
                     }
                     else if (MainHand.Item is Block)
                     {
-                        ChunkBlock test = Region.Instance.GetChunkBlock();
-                        if (Region.Instance.GetBlocked(test.chunk, test.x, test.y))
+                        ChunkBlock cursorCell = Region.Instance.GetChunkBlock();
+                        if (Region.Instance.GetBlocked(cursorCell.chunk, cursorCell.x, cursorCell.y))
                         {
                             return false;
                         }
@@ -2393,17 +2393,17 @@ namespace EntityManager
                     {
                         if (AllowedMiningDistanceFromHands() && AllowedMiningType() && Region.Instance.HasSomething(false))
                         {
-                            ChunkBlock test = Region.Instance.GetChunkBlock();
-                            if (Region.Instance.GetBlocked(test.chunk, test.x, test.y))
+                            ChunkBlock cursorCell = Region.Instance.GetChunkBlock();
+                            if (Region.Instance.GetBlocked(cursorCell.chunk, cursorCell.x, cursorCell.y))
                             {
                                 return false;
                             }
-                            if (test.chunk.IsIndestructibleBlock(test.x, test.y, false))
+                            if (cursorCell.chunk.IsIndestructibleBlock(cursorCell.x, cursorCell.y, false))
                             {
                                 return false;
                             }
-                            BlockID fr = Region.Instance.GetBlock(test.chunk, test.x, test.y, false);
-                            Block block = ItemDatabase.Instance.GetItem<Block>((int)fr);
+                            BlockID frontBlock = Region.Instance.GetBlock(cursorCell.chunk, cursorCell.x, cursorCell.y, false);
+                            Block block = ItemDatabase.Instance.GetItem<Block>((int)frontBlock);
                             ToolType toolType = (MainHand.Item as ToolItem).toolType;
                             switch (toolType)
                             {
@@ -2449,8 +2449,8 @@ namespace EntityManager
                     {
                         if (AllowedMiningDistanceFromHands() && AllowedMiningType() && Region.Instance.HasSomething(true))
                         {
-                            BlockID bk = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, true);
-                            Block block = ItemDatabase.Instance.GetItem<Block>((int)bk);
+                            BlockID backBlock = Region.Instance.GetBlock(cb.chunk, cb.x, cb.y, true);
+                            Block block = ItemDatabase.Instance.GetItem<Block>((int)backBlock);
                             switch ((MainHand.Item as ToolItem).toolType)
                             {
                                 case ToolType.Pickaxe:
