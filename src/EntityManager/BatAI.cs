@@ -212,16 +212,16 @@ namespace EntityManager
             while (currentState == State.Fly)
             {
                 // Vertical input odds: 30% up 1, 30% down 1, 20% up 0.6, 20% down 0.6.
-                float rdm = Random.value;
-                if (rdm < 0.3f)
+                float roll = Random.value;
+                if (roll < 0.3f)
                 {
                     y = 1;
                 }
-                else if (rdm < 0.6f)
+                else if (roll < 0.6f)
                 {
                     y = -1;
                 }
-                else if (rdm < 0.8f)
+                else if (roll < 0.8f)
                 {
                     y = 0.6f;
                 }
@@ -609,16 +609,16 @@ namespace EntityManager
             x = startAgressivePosition.x > entity.TargetablePosition.x ? 1 : -1;
             while (currentState == State.BackToPosition)
             {
-                float rdm = Random.value;
-                if (rdm < 0.3f)
+                float roll = Random.value;
+                if (roll < 0.3f)
                 {
                     y = 1;
                 }
-                else if (rdm < 0.6f)
+                else if (roll < 0.6f)
                 {
                     y = -1;
                 }
-                else if (rdm < 0.8f)
+                else if (roll < 0.8f)
                 {
                     y = 0.6f;
                 }
@@ -732,7 +732,7 @@ namespace EntityManager
         {
             var pos = Region.Instance.GetPlanetPosition(transform.position);
             int x = 0;
-            int test = 0;
+            int step = 0;
 
             while (x >= -6)
             {
@@ -787,17 +787,17 @@ namespace EntityManager
                     }
                 }
 
-                test++;
+                step++;
 
-                // test goes 1,2,3,...; x steps 0 → -1 → 1 → -2 → 2 → -3 → 3 → -4 → 4 → -5 → 5 → -6
+                // step goes 1,2,3,...; x steps 0 → -1 → 1 → -2 → 2 → -3 → 3 → -4 → 4 → -5 → 5 → -6
                 // → 6 → -7, which ends the loop.
-                if (test % 2 == 0)
+                if (step % 2 == 0)
                 {
-                    x += test;
+                    x += step;
                 }
                 else
                 {
-                    x -= test;
+                    x -= step;
                 }
             }
         }
