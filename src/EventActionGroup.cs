@@ -130,16 +130,16 @@ public class EventActionGroup
                 case EventAction.ActionType.SetActive:
                     // Registered-block lookup: only blocks that carry a world item can be switched
                     // on or off.
-                    BlockItemMarked cb = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                    if(cb.worldItem != null)
+                    BlockItemMarked registered = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    if(registered.worldItem != null)
                     {
                         if((bool)actions[i].value2)
                         {
-                            cb.worldItem.Activate(true);
+                            registered.worldItem.Activate(true);
                         }
                         else
                         {
-                            cb.worldItem.Deactivate(true);
+                            registered.worldItem.Deactivate(true);
                         }
                     }
                     break;
@@ -175,8 +175,8 @@ public class EventActionGroup
                         // included, so corners (0,0) and (2,1) damage 3×2 = 6 blocks.
                         for (int y = end.y; y <= start.y; y++)
                         {
-                            ChunkBlock cb2 = Region.Instance.GetChunkBlock(x, y);
-                            cb2.chunk.DamageBlock((byte)actions[i].value1, cb2.x, cb2.y, 1, false, false, true);
+                            ChunkBlock cell2 = Region.Instance.GetChunkBlock(x, y);
+                            cell2.chunk.DamageBlock((byte)actions[i].value1, cell2.x, cell2.y, 1, false, false, true);
                         }
                     }
                     break;
@@ -394,36 +394,36 @@ public class EventActionGroup
                     GameManager.Instance.ScreenSetDark();
                     break;
                 case EventAction.ActionType.SetInteractable:
-                    BlockItemMarked cb3 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                    if (cb3.worldItem != null)
+                    BlockItemMarked registered3 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    if (registered3.worldItem != null)
                     {
-                        cb3.worldItem.AllowInteraction = (bool)actions[i].value2;
+                        registered3.worldItem.AllowInteraction = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetLocked:
-                    BlockItemMarked cb4 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                    if (cb4.worldItem != null && cb4.worldItem.lockable != null)
+                    BlockItemMarked registered4 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    if (registered4.worldItem != null && registered4.worldItem.lockable != null)
                     {
-                        cb4.worldItem.lockable.Locked = (bool)actions[i].value2;
+                        registered4.worldItem.lockable.Locked = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetPermission:
-                    BlockItemMarked cb6 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                    if (cb6.worldItem != null && cb6.worldItem.permissible != null)
+                    BlockItemMarked registered6 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    if (registered6.worldItem != null && registered6.worldItem.permissible != null)
                     {
-                        cb6.worldItem.permissible.Permission = (bool)actions[i].value2;
+                        registered6.worldItem.permissible.Permission = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.InteractWithObject:
                     var interactee = GameManager.Instance.GetEntity((string)actions[i].value1);
                     if (interactee != null)
                     {
-                        BlockItemMarked cb5 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked registered5 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
                         // The object is only used when it currently allows interaction. A missing
                         // actor or object skips the action without logging.
-                        if (cb5.worldItem != null && cb5.worldItem.IsInteractable)
+                        if (registered5.worldItem != null && registered5.worldItem.IsInteractable)
                         {
-                            cb5.worldItem.Interact(interactee);
+                            registered5.worldItem.Interact(interactee);
                         }
                     }
                     break;
@@ -546,19 +546,19 @@ public class EventActionGroup
                     break;
                 case EventAction.ActionType.SpawnItem:
                     Vector2i dPos = (Vector2i)actions[i].pos1 + root;
-                    ChunkBlock cb7 = Region.Instance.GetChunkBlock(dPos.x, dPos.y);
+                    ChunkBlock cell7 = Region.Instance.GetChunkBlock(dPos.x, dPos.y);
                     Misc miscItem = ItemDatabase.Instance.GetItem<Misc>((string)actions[i].value1);
                     if (miscItem != null)
                     {
                         // value3 holds the facing side as a byte, which is widened to int before
                         // the SideDirection cast.
-                        cb7.chunk.SetItem(cb7.x, cb7.y, miscItem, true, (SideDirection)(int)(byte)actions[i].value3);
+                        cell7.chunk.SetItem(cell7.x, cell7.y, miscItem, true, (SideDirection)(int)(byte)actions[i].value3);
                     }
                     break;
                 case EventAction.ActionType.DespawnItem:
                     Vector2i dPos2 = (Vector2i)actions[i].pos1 + root;
-                    ChunkBlock cb8 = Region.Instance.GetChunkBlock(dPos2.x, dPos2.y);
-                    cb8.chunk.RemoveItem(cb8.x, cb8.y);
+                    ChunkBlock cell8 = Region.Instance.GetChunkBlock(dPos2.x, dPos2.y);
+                    cell8.chunk.RemoveItem(cell8.x, cell8.y);
                     break;
                 case EventAction.ActionType.SetClock:
                     // The clock expects exactly "hours:minutes", for example "18:30". Text without
@@ -623,10 +623,10 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        BlockItemMarked cb9 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                        if (cb9.worldItem != null && cb9.worldItem.IsContainer)
+                        BlockItemMarked registered9 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        if (registered9.worldItem != null && registered9.worldItem.IsContainer)
                         {
-                            cb9.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
+                            registered9.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
                         }
                         break;
                     }
@@ -634,19 +634,19 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        BlockItemMarked cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                        if (cb10.worldItem != null && cb10.worldItem.IsContainer)
+                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        if (registered10.worldItem != null && registered10.worldItem.IsContainer)
                         {
-                            cb10.worldItem.container.RemoveItem(extractedItem, (int)actions[i].value2);
+                            registered10.worldItem.container.RemoveItem(extractedItem, (int)actions[i].value2);
                         }
                         break;
                     }
                 case EventAction.ActionType.ClearContainer:
                     {
-                        BlockItemMarked cb10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
-                        if (cb10.worldItem != null && cb10.worldItem.IsContainer)
+                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        if (registered10.worldItem != null && registered10.worldItem.IsContainer)
                         {
-                            cb10.worldItem.container.ClearContainer();
+                            registered10.worldItem.container.ClearContainer();
                         }
                         break;
                     }
