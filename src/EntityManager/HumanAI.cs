@@ -533,12 +533,12 @@ namespace EntityManager
                                 break;
                             }
                             entity.Hands.MainHand = null;
-                            WorkPosition bed = npc.NpcData.bedPosition;
+                            WorkPosition bedPosition = npc.NpcData.bedPosition;
                             // With no bed assigned, the entity waits 5 seconds and checks again.
-                            if (bed != default)
+                            if (bedPosition != default)
                             {
                                 Vector2i entityPos = Region.Instance.GetPlanetPosition(transform.position);
-                                BlockItemMarked bim = Region.Instance.GetRegisteredBlock(bed.x, bed.y);
+                                BlockItemMarked bim = Region.Instance.GetRegisteredBlock(bedPosition.x, bedPosition.y);
                                 // The bed block may have been removed. The entity waits and then
                                 // restarts the schedule.
                                 if (bim.worldItem == null)
@@ -546,13 +546,13 @@ namespace EntityManager
                                     yield return new WaitForSeconds(5);
                                     break;
                                 }
-                                Bed bedInter = bim.worldItem.interactable as Bed;
+                                Bed bed = bim.worldItem.interactable as Bed;
                                 // More than 3 tiles from the bed on either axis means walking
                                 // there first. Once within 3 tiles, the entity lies down.
-                                if (Mathf.Abs(entityPos.x - bed.x) > 3 || Mathf.Abs(entityPos.y - bed.y) > 3)
+                                if (Mathf.Abs(entityPos.x - bedPosition.x) > 3 || Mathf.Abs(entityPos.y - bedPosition.y) > 3)
                                 {
                                     Vector2i start = entity.GetStartCoordinates();
-                                    Vector2i end = new Vector2i(bed.x, bed.y);
+                                    Vector2i end = new Vector2i(bedPosition.x, bedPosition.y);
                                     Pathfind.DoRequest(start, end, entity.Width, entity.Height, entity.JumpHeight, true);
                                     while (!Pathfind.isDone)
                                         yield return new WaitForSeconds(1f);
@@ -582,7 +582,7 @@ namespace EntityManager
                                 }
                                 else
                                 {
-                                    entity.Sleep(bedInter, bim.worldItem.Side);
+                                    entity.Sleep(bed, bim.worldItem.Side);
                                 }
                             }
                             else
@@ -676,7 +676,7 @@ namespace EntityManager
                             Vector2i entityPos = entity.GetStartCoordinates();
                             WorkPosition workPos = npc.NpcData.workPositions[workIndex];
                             BlockItemMarked bim = Region.Instance.GetRegisteredBlock(workPos.x, workPos.y);
-                            Vector2i destiny;
+                            Vector2i destination;
                             WorldItem caredItem = null;
                             // Crops that need care decide which tool to hold and where to stand.
                             if (bim.worldItem != null && bim.worldItem.assignable.NeedCaring)
@@ -698,17 +698,17 @@ namespace EntityManager
                                 // The entity stands caring.offset.x times 2 tiles beside the crop,
                                 // truncated to an integer. For example, an offset of 1.5 puts the
                                 // stand tile 3 tiles over.
-                                destiny = new Vector2i((int)(workPos.x + caring.offset.x * 2), workPos.y);
+                                destination = new Vector2i((int)(workPos.x + caring.offset.x * 2), workPos.y);
                             }
                             else
                             {
-                                destiny = new Vector2i(workPos.x, workPos.y);
+                                destination = new Vector2i(workPos.x, workPos.y);
                             }
                             // The entity walks only when more than 1 tile away on either axis.
-                            if (Mathf.Abs(entityPos.x - destiny.x) > 1 || Mathf.Abs(entityPos.y - destiny.y) > 1)
+                            if (Mathf.Abs(entityPos.x - destination.x) > 1 || Mathf.Abs(entityPos.y - destination.y) > 1)
                             {
                                 Vector2i start = entityPos;
-                                Vector2i end = new Vector2i(destiny.x, destiny.y);
+                                Vector2i end = new Vector2i(destination.x, destination.y);
                                 Pathfind.DoRequest(start, end, entity.Width, entity.Height, entity.JumpHeight, true);
                                 while (!Pathfind.isDone)
                                     yield return new WaitForSeconds(1f);
