@@ -103,20 +103,20 @@ public class ItemSlot : MonoBehaviour, IPointerClickHandler {
 											// For example, chest 8 and moving 7 with stack 10: the
 											// chest becomes 10 and 5 stay behind.
 											if (stack.Quantity + itemStack.Quantity > stack.Item.stack) {
-												int aux1 = itemStack.Quantity;
+												int quantityBefore = itemStack.Quantity;
 												itemStack.Quantity = (stack.Quantity + itemStack.Quantity) - stack.Item.stack;
 												stack.Quantity = stack.Item.stack;
 												MenuManager.Instance.inventory.OnChangeInventory();
-												MenuManager.Instance.inventory.OnItemRemoved(itemStack.Item.id, aux1 - itemStack.Quantity);
+												MenuManager.Instance.inventory.OnItemRemoved(itemStack.Item.id, quantityBefore - itemStack.Quantity);
 												placed = true;
 												break;
 											} else {
-												int aux1 = itemStack.Quantity;
-												int aux2 = itemStack.Item.id;
+												int quantityBefore = itemStack.Quantity;
+												int itemId = itemStack.Item.id;
 												stack.Quantity += itemStack.Quantity;
 												itemStack.Quantity = 0;
 												MenuManager.Instance.inventory.OnChangeInventory();
-												MenuManager.Instance.inventory.OnItemRemoved(aux2, aux1);
+												MenuManager.Instance.inventory.OnItemRemoved(itemId, quantityBefore);
 												placed = true;
 												break;
 											}
@@ -148,20 +148,20 @@ public class ItemSlot : MonoBehaviour, IPointerClickHandler {
 									if (stack) {
 										if (stack.Item.id == itemStack.Item.id && stack.Quantity < stack.Item.stack) {
 											if (stack.Quantity + itemStack.Quantity > stack.Item.stack) {
-												int aux1 = itemStack.Quantity;
+												int quantityBefore = itemStack.Quantity;
 												itemStack.Quantity = (stack.Quantity + itemStack.Quantity) - stack.Item.stack;
 												stack.Quantity = stack.Item.stack;
 												MenuManager.Instance.inventory.OnChangeInventory();
-												MenuManager.Instance.inventory.OnItemAdded(itemStack.Item.id, aux1 - itemStack.Quantity);
+												MenuManager.Instance.inventory.OnItemAdded(itemStack.Item.id, quantityBefore - itemStack.Quantity);
 												placed = true;
 												break;
 											} else {
-												int aux1 = itemStack.Quantity;
-												int aux2 = itemStack.Item.id;
+												int quantityBefore = itemStack.Quantity;
+												int itemId = itemStack.Item.id;
 												stack.Quantity += itemStack.Quantity;
 												itemStack.Quantity = 0;
 												MenuManager.Instance.inventory.OnChangeInventory();
-												MenuManager.Instance.inventory.OnItemAdded(aux2, aux1);
+												MenuManager.Instance.inventory.OnItemAdded(itemId, quantityBefore);
 												placed = true;
 												break;
 											}
