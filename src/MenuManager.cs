@@ -538,19 +538,19 @@ public class MenuManager : MonoBehaviour
                         {
                             // Scrolling wraps around the ten slots: from 10, scrolling up goes to
                             // 1. With no slot selected (0), scrolling up selects 1.
-                            int hn = selectedSlot;
-                            hn++;
-                            if (hn > 10) hn = 1;
-                            SelectSlot(hn);
+                            int nextSlot = selectedSlot;
+                            nextSlot++;
+                            if (nextSlot > 10) nextSlot = 1;
+                            SelectSlot(nextSlot);
                         }
                         else if (!alt && down)
                         {
                             // Scrolling down from slot 1, or from no selection at 0, wraps to slot
                             // 10.
-                            int hn = selectedSlot;
-                            hn--;
-                            if (hn <= 0) hn = 10;
-                            SelectSlot(hn);
+                            int previousSlot = selectedSlot;
+                            previousSlot--;
+                            if (previousSlot <= 0) previousSlot = 10;
+                            SelectSlot(previousSlot);
                         }
                     }
 
