@@ -42,22 +42,22 @@ namespace MapEditor
 
             boolName.text = Utils.CamelToTitleCase(memberInfo.Name);
 
-            bool thebool = false;
+            bool value = false;
 
             if (memberInfo.MemberType == MemberTypes.Field)
             {
-                thebool = (bool)obj.GetType().GetField(memberInfo.Name).GetValue(obj);
+                value = (bool)obj.GetType().GetField(memberInfo.Name).GetValue(obj);
             }
             else if (memberInfo.MemberType == MemberTypes.Property)
             {
-                thebool = (bool)obj.GetType().GetProperty(memberInfo.Name).GetValue(obj, null);
+                value = (bool)obj.GetType().GetProperty(memberInfo.Name).GetValue(obj, null);
             }
 
             // Setting isOn fires the toggle's change event; the flag stops Change from writing the
             // value back and resaving during setup.
             initializing = true;
 
-            toogle.isOn = thebool;
+            toogle.isOn = value;
 
             initializing = false;
 
