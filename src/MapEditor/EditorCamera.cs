@@ -101,10 +101,10 @@ namespace MapEditor
         public bool IsPointerOverUICanvas()
         {
             var raycastResults = RaycastMouse();
-            foreach (var rayast in raycastResults)
+            foreach (var result in raycastResults)
             {
                 // Only hits from uiCanvas's raycaster count; other canvases do not block a drag.
-                if (rayast.module.gameObject == uiCanvas.gameObject)
+                if (result.module.gameObject == uiCanvas.gameObject)
                 {
                     return true;
                 }
