@@ -95,16 +95,16 @@ namespace EntityManager
 					if (this.rotationTimer <= 0.26f)
 					{
 						this.rotationTimer += Time.deltaTime;
-						Vector2 lhs = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
+						Vector2 shoulderPos = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
 						// Mirrors a target behind the shoulder to the front, reflecting it across
 						// the shoulder's x. This keeps the angle within -90..90, which suits a
 						// skeleton flipped to face the target.
-						if (this.mousePosAtAttack.x < lhs.x)
+						if (this.mousePosAtAttack.x < shoulderPos.x)
 						{
-							this.mousePosAtAttack.x = this.mousePosAtAttack.x + (lhs.x - this.mousePosAtAttack.x) * 2f;
+							this.mousePosAtAttack.x = this.mousePosAtAttack.x + (shoulderPos.x - this.mousePosAtAttack.x) * 2f;
 						}
 						// Converts radians to degrees. Example: target 1 up and 1 ahead gives 45°.
-						this.angle = Mathf.Atan2(this.mousePosAtAttack.y - lhs.y, this.mousePosAtAttack.x - lhs.x) * 180f / 3.1415927f;
+						this.angle = Mathf.Atan2(this.mousePosAtAttack.y - shoulderPos.y, this.mousePosAtAttack.x - shoulderPos.x) * 180f / 3.1415927f;
 						if (this.angle < 0f)
 						{
 							// Lifts downward aim by 10°, so -30° becomes -20°.
@@ -164,12 +164,12 @@ namespace EntityManager
 					float t2 = Time.deltaTime * 10f;
 					if (this.rotationTimer <= 0.5f)
 					{
-						Vector2 lhs2 = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
-						if (this.mousePosAtAttack.x < lhs2.x)
+						Vector2 shoulderPos = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
+						if (this.mousePosAtAttack.x < shoulderPos.x)
 						{
-							this.mousePosAtAttack.x = this.mousePosAtAttack.x + (lhs2.x - this.mousePosAtAttack.x) * 2f;
+							this.mousePosAtAttack.x = this.mousePosAtAttack.x + (shoulderPos.x - this.mousePosAtAttack.x) * 2f;
 						}
-						this.angle = Mathf.Atan2(this.mousePosAtAttack.y - lhs2.y, this.mousePosAtAttack.x - lhs2.x) * 180f / 3.1415927f;
+						this.angle = Mathf.Atan2(this.mousePosAtAttack.y - shoulderPos.y, this.mousePosAtAttack.x - shoulderPos.x) * 180f / 3.1415927f;
 						if (this.angle < 0f)
 						{
 							this.angle += 10f;
@@ -227,13 +227,13 @@ namespace EntityManager
 					// A drawn bow follows the live cursor every frame, unlike mining and spear,
 					// which use the point captured when the action started.
 					Vector2 worldCoordinates = BlockRaycast.GetWorldCoordinates();
-					Vector2 lhs3 = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
-					if (worldCoordinates.x < lhs3.x)
+					Vector2 shoulderPos = new Vector2(base.transform.position.x + this.arms.WorldX, base.transform.position.y + this.arms.WorldY);
+					if (worldCoordinates.x < shoulderPos.x)
 					{
-						worldCoordinates.x = worldCoordinates.x + (lhs3.x - worldCoordinates.x) * 2f;
+						worldCoordinates.x = worldCoordinates.x + (shoulderPos.x - worldCoordinates.x) * 2f;
 					}
 					// 57.29578 is 180/π, the same conversion as above.
-					this.angle = Mathf.Atan2(worldCoordinates.y - lhs3.y, worldCoordinates.x - lhs3.x) * 57.29578f;
+					this.angle = Mathf.Atan2(worldCoordinates.y - shoulderPos.y, worldCoordinates.x - shoulderPos.x) * 57.29578f;
 					// Pulls the aim down by 5° at horizontal, tapering to 0° at 90°. Below
 					// horizontal, Lerp clamps at 5°. Example: 45° becomes 42.5°.
 					this.angle -= Mathf.Lerp(5f, 0f, this.angle / 90f);
@@ -351,17 +351,17 @@ namespace EntityManager
 		{
 			// Sound kind: 1 footstep, 2 jump, 3 fall. It stays 0 for events that play no surface
 			// sound.
-			int num = 0;
+			int soundKind = 0;
 			switch (e.Data.Name)
 			{
 			case "Footstep":
-				num = 1;
+				soundKind = 1;
 				break;
 			case "Jump":
-				num = 2;
+				soundKind = 2;
 				break;
 			case "Fall":
-				num = 3;
+				soundKind = 3;
 				break;
 			case "Water on":
 				this.water.Play();
@@ -378,33 +378,33 @@ namespace EntityManager
 				this.watering = null;
 				break;
 			}
-			if (num > 0)
+			if (soundKind > 0)
 			{
 				// Probes downward in 0.25-unit steps, at most four steps (1 unit), until a
 				// non-zero id is found. Coverage takes priority. A building cell contributes no
 				// block id.
 				Vector3 position = base.transform.position;
-				ushort num2 = 0;
-				int num3 = 0;
+				ushort surfaceId = 0;
+				int probeSteps = 0;
 				do
 				{
 					position.y -= 0.25f;
 					ChunkBlock chunkBlock = Region.Instance.GetChunkBlock(position);
-					num2 = (ushort)Region.Instance.GetCoverage(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
-					if (num2 <= 0 && !Region.Instance.GetBuilding(chunkBlock.chunk, chunkBlock.x, chunkBlock.y))
+					surfaceId = (ushort)Region.Instance.GetCoverage(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
+					if (surfaceId <= 0 && !Region.Instance.GetBuilding(chunkBlock.chunk, chunkBlock.x, chunkBlock.y))
 					{
-						num2 = (ushort)Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x, chunkBlock.y, false);
+						surfaceId = (ushort)Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x, chunkBlock.y, false);
 					}
-					num3++;
+					probeSteps++;
 				}
-				while (num2 == 0 && num3 <= 3);
+				while (surfaceId == 0 && probeSteps <= 3);
 				Item item;
 				// An id of 0, or one not in the database, plays nothing.
-				if (ItemDatabase.Instance.items.TryGetValue((int)num2, out item))
+				if (ItemDatabase.Instance.items.TryGetValue((int)surfaceId, out item))
 				{
 					if (item is Coverage)
 					{
-						switch (num)
+						switch (soundKind)
 						{
 						case 1:
 							if ((item as Coverage).footstep)
@@ -433,7 +433,7 @@ namespace EntityManager
 					}
 					else if (item is Block)
 					{
-						switch (num)
+						switch (soundKind)
 						{
 						case 1:
 							if ((item as Block).footstep)
@@ -499,13 +499,13 @@ namespace EntityManager
 			{
 				// Adds a 0.05 s margin, so the empty animation queued after it starts only once
 				// the clip has ended.
-				float num = trackEntry.animation.duration + 0.05f;
-				this.skeleton.state.AddEmptyAnimation(1, 0.001f, num);
-				this.revealMainHandCoroutine = this.RevealMainHand(num);
+				float paddedDuration = trackEntry.animation.duration + 0.05f;
+				this.skeleton.state.AddEmptyAnimation(1, 0.001f, paddedDuration);
+				this.revealMainHandCoroutine = this.RevealMainHand(paddedDuration);
 				base.StartCoroutine(this.revealMainHandCoroutine);
 				// Reports 0.25 s less than the real length, so the caller can chain the next
 				// action before the clip visually ends. Example: a 1.0 s clip gives 1.05 then 0.8.
-				return num - 0.25f;
+				return paddedDuration - 0.25f;
 			}
 			if (time == 0f || (loop && time < 0f))
 			{
