@@ -163,14 +163,14 @@ namespace EntityManager
 				// toward the animated pose at a rate of 13 per second of frame time.
 				if (hands.Mining)
 				{
-					float num = Time.deltaTime * 13f;
+					float blend = Time.deltaTime * 13f;
 					if (rotationTimer > 0.26f)
 					{
-						currentRightArmRotation = Mathf.Lerp(currentRightArmRotation, animRightArmRotation, num);
-						currentLeftArmRotation = Mathf.Lerp(currentLeftArmRotation, animLeftArmRotation, num);
-						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, num);
-						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, num);
-						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, num);
+						currentRightArmRotation = Mathf.Lerp(currentRightArmRotation, animRightArmRotation, blend);
+						currentLeftArmRotation = Mathf.Lerp(currentLeftArmRotation, animLeftArmRotation, blend);
+						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, blend);
+						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, blend);
+						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, blend);
 						rightArm.rotation = currentRightArmRotation;
 						leftArm.rotation = currentLeftArmRotation;
 						chest1.rotation = currentChest1Rotation;
@@ -180,16 +180,16 @@ namespace EntityManager
 					else
 					{
 						rotationTimer += Time.deltaTime;
-						Vector2 vector = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
+						Vector2 shoulderPos = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
 						// A target left of the shoulder is mirrored to the right so the angle
 						// stays in the right half-plane, matching a skeleton that flips instead of
 						// rotating past vertical. Example: shoulder x 10, mouse x 7 gives 7 + 3*2
 						// = 13.
-						if (mousePosAtAttack.x < vector.x)
+						if (mousePosAtAttack.x < shoulderPos.x)
 						{
-							mousePosAtAttack.x += (vector.x - mousePosAtAttack.x) * 2f;
+							mousePosAtAttack.x += (shoulderPos.x - mousePosAtAttack.x) * 2f;
 						}
-						angle = Mathf.Atan2(mousePosAtAttack.y - vector.y, mousePosAtAttack.x - vector.x) * 180f / (float)Math.PI;
+						angle = Mathf.Atan2(mousePosAtAttack.y - shoulderPos.y, mousePosAtAttack.x - shoulderPos.x) * 180f / (float)Math.PI;
 						// Negative angles are nudged up by 10 degrees before clamping to -60..75,
 						// so a downward aim of -30 becomes -20.
 						if (angle < 0f)
@@ -227,16 +227,16 @@ namespace EntityManager
 				}
 				else if (state == AnimationState.Attack && hands.HandWeaponHandle == WeaponHandle.Spear)
 				{
-					float num2 = Time.deltaTime * 10f;
+					float blend = Time.deltaTime * 10f;
 					// Spear attacks aim for 0.5 s and then ease back at 10 per second; the timer
 					// keeps counting in both phases.
 					if (rotationTimer > 0.5f)
 					{
-						currentRightArmRotation = Mathf.Lerp(currentRightArmRotation, animRightArmRotation, num2);
-						currentLeftArmRotation = Mathf.Lerp(currentLeftArmRotation, animLeftArmRotation, num2);
-						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, num2);
-						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, num2);
-						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, num2);
+						currentRightArmRotation = Mathf.Lerp(currentRightArmRotation, animRightArmRotation, blend);
+						currentLeftArmRotation = Mathf.Lerp(currentLeftArmRotation, animLeftArmRotation, blend);
+						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, blend);
+						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, blend);
+						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, blend);
 						rightArm.rotation = currentRightArmRotation;
 						leftArm.rotation = currentLeftArmRotation;
 						chest1.rotation = currentChest1Rotation;
@@ -245,12 +245,12 @@ namespace EntityManager
 					}
 					else
 					{
-						Vector2 vector2 = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
-						if (mousePosAtAttack.x < vector2.x)
+						Vector2 shoulderPos = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
+						if (mousePosAtAttack.x < shoulderPos.x)
 						{
-							mousePosAtAttack.x += (vector2.x - mousePosAtAttack.x) * 2f;
+							mousePosAtAttack.x += (shoulderPos.x - mousePosAtAttack.x) * 2f;
 						}
-						angle = Mathf.Atan2(mousePosAtAttack.y - vector2.y, mousePosAtAttack.x - vector2.x) * 180f / (float)Math.PI;
+						angle = Mathf.Atan2(mousePosAtAttack.y - shoulderPos.y, mousePosAtAttack.x - shoulderPos.x) * 180f / (float)Math.PI;
 						if (angle < 0f)
 						{
 							angle += 10f;
@@ -290,34 +290,34 @@ namespace EntityManager
 					wasHoldingBow = true;
 					rotationTimer = 0f;
 					Vector2 worldCoordinates = BlockRaycast.GetWorldCoordinates();
-					Vector2 vector3 = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
-					if (worldCoordinates.x < vector3.x)
+					Vector2 shoulderPos = new Vector2(base.transform.position.x + arms.WorldX, base.transform.position.y + arms.WorldY);
+					if (worldCoordinates.x < shoulderPos.x)
 					{
-						worldCoordinates.x += (vector3.x - worldCoordinates.x) * 2f;
+						worldCoordinates.x += (shoulderPos.x - worldCoordinates.x) * 2f;
 					}
 					// 57.29578 converts radians to degrees; the extra -5 degrees offsets the bow
 					// aim.
-					angle = Mathf.Atan2(worldCoordinates.y - vector3.y, worldCoordinates.x - vector3.x) * 57.29578f;
+					angle = Mathf.Atan2(worldCoordinates.y - shoulderPos.y, worldCoordinates.x - shoulderPos.x) * 57.29578f;
 					angle -= 5f;
-					float num3 = Time.deltaTime * 10f;
+					float blend = Time.deltaTime * 10f;
 					if (angle >= 0f)
 					{
-						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation + angle * 0.45f, num3);
+						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation + angle * 0.45f, blend);
 						// Chest and helmet targets here are pure offsets from zero, not from the
 						// animated pose, which is why the lines below add them to the bone and
 						// subtract the setup rotation.
-						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, angle * 0.1f, num3);
-						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, angle * 0.15f, num3);
-						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, angle * 0.2f, num3);
-						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, (0f - angle) * 0.3f, num3);
+						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, angle * 0.1f, blend);
+						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, angle * 0.15f, blend);
+						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, angle * 0.2f, blend);
+						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, (0f - angle) * 0.3f, blend);
 					}
 					else
 					{
-						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation + angle * 0.25f, num3);
-						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, angle * 0.2f, num3);
-						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, angle * 0.25f, num3);
-						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, angle * 0.3f, num3);
-						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, (0f - angle) * 0.15f, num3);
+						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation + angle * 0.25f, blend);
+						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, angle * 0.2f, blend);
+						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, angle * 0.25f, blend);
+						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, angle * 0.3f, blend);
+						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, (0f - angle) * 0.15f, blend);
 					}
 					arms.rotation = currentArmRotation;
 					// Added onto the rotation Spine just set rather than assigned, so the animated
@@ -329,14 +329,14 @@ namespace EntityManager
 				}
 				else if (!hands.BowReloaded)
 				{
-					float num4 = Time.deltaTime * 5f;
+					float blend = Time.deltaTime * 5f;
 					if (rotationTimer > 0.3f)
 					{
-						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation, num4);
-						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, num4);
-						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, num4);
-						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, num4);
-						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, animHelmetWeightRotation, num4);
+						currentArmRotation = Mathf.Lerp(currentArmRotation, animArmRotation, blend);
+						currentChest1Rotation = Mathf.Lerp(currentChest1Rotation, animChest1Rotation, blend);
+						currentChest2Rotation = Mathf.Lerp(currentChest2Rotation, animChest2Rotation, blend);
+						currentChest3Rotation = Mathf.Lerp(currentChest3Rotation, animChest3Rotation, blend);
+						currentHelmetWeightRotation = Mathf.Lerp(currentHelmetWeightRotation, animHelmetWeightRotation, blend);
 						arms.rotation = currentArmRotation;
 						chest1.rotation = currentChest1Rotation;
 						chest2.rotation = currentChest2Rotation;
@@ -389,12 +389,12 @@ namespace EntityManager
 			if (state == AnimationState.Attack && args.Grounded)
 			{
 				float trackTime = base.skeleton.state.GetCurrent(0).TrackTime;
-				TrackEntry obj = base.skeleton.state.SetAnimation(0, groundAnimation, false);
+				TrackEntry next = base.skeleton.state.SetAnimation(0, groundAnimation, false);
 				// Time scale is briefly zeroed so setting TrackTime does not advance the new entry
 				// on the same update.
-				obj.TimeScale = 0f;
-				obj.TrackTime = trackTime;
-				obj.TimeScale = 1f;
+				next.TimeScale = 0f;
+				next.TrackTime = trackTime;
+				next.TimeScale = 1f;
 			}
 		}
 
@@ -402,17 +402,17 @@ namespace EntityManager
 		{
 			// 1, 2 and 3 stand for footstep, jump and fall sounds; 0 means the event plays no
 			// surface sound.
-			int num = 0;
+			int soundKind = 0;
 			switch (e.Data.Name)
 			{
 			case "Footstep":
-				num = 1;
+				soundKind = 1;
 				break;
 			case "Jump":
-				num = 2;
+				soundKind = 2;
 				break;
 			case "Fall":
-				num = 3;
+				soundKind = 3;
 				break;
 			case "Water on":
 				water.Play();
@@ -427,81 +427,81 @@ namespace EntityManager
 				watering = null;
 				break;
 			}
-			if (num <= 0)
+			if (soundKind <= 0)
 			{
 				return;
 			}
 			Vector3 position = base.transform.position;
-			ushort num2 = 0;
-			int num3 = 0;
+			ushort surfaceId = 0;
+			int probeSteps = 0;
 			// Probes the block a quarter unit below, then one more quarter unit if that is empty;
 			// coverage on a block wins over the block itself.
 			do
 			{
 				position.y -= 0.25f;
 				ChunkBlock chunkBlock = Region.Instance.GetChunkBlock(position);
-				num2 = (ushort)(int)Region.Instance.GetCoverage(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
-				if (num2 <= 0)
+				surfaceId = (ushort)(int)Region.Instance.GetCoverage(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
+				if (surfaceId <= 0)
 				{
-					num2 = (ushort)(int)Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
+					surfaceId = (ushort)(int)Region.Instance.GetBlock(chunkBlock.chunk, chunkBlock.x, chunkBlock.y);
 				}
-				num3++;
+				probeSteps++;
 			}
-			while (num2 == 0 && num3 <= 1);
+			while (surfaceId == 0 && probeSteps <= 1);
 			// Ids not in the item database, or items that are neither Coverage nor Block, play no
 			// sound.
-			if (!ItemDatabase.Instance.items.TryGetValue(num2, out var value))
+			if (!ItemDatabase.Instance.items.TryGetValue(surfaceId, out var item))
 			{
 				return;
 			}
-			if (value is Coverage)
+			if (item is Coverage)
 			{
-				switch (num)
+				switch (soundKind)
 				{
 				case 1:
-					if ((bool)(value as Coverage).footstep)
+					if ((bool)(item as Coverage).footstep)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Coverage).footstep, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Coverage).footstep, base.transform);
 					}
 					break;
 				case 2:
-					if ((bool)(value as Coverage).jump)
+					if ((bool)(item as Coverage).jump)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Coverage).jump, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Coverage).jump, base.transform);
 					}
 					break;
 				case 3:
-					if ((bool)(value as Coverage).fall)
+					if ((bool)(item as Coverage).fall)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Coverage).fall, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Coverage).fall, base.transform);
 					}
 					break;
 				}
 			}
 			else
 			{
-				if (!(value is Block))
+				if (!(item is Block))
 				{
 					return;
 				}
-				switch (num)
+				switch (soundKind)
 				{
 				case 1:
-					if ((bool)(value as Block).footstep)
+					if ((bool)(item as Block).footstep)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Block).footstep, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Block).footstep, base.transform);
 					}
 					break;
 				case 2:
-					if ((bool)(value as Block).jump)
+					if ((bool)(item as Block).jump)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Block).jump, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Block).jump, base.transform);
 					}
 					break;
 				case 3:
-					if ((bool)(value as Block).fall)
+					if ((bool)(item as Block).fall)
 					{
-						AudioManager.Instance.SpawnAndPlay((value as Block).fall, base.transform);
+						AudioManager.Instance.SpawnAndPlay((item as Block).fall, base.transform);
 					}
 					break;
 				}
@@ -537,17 +537,17 @@ namespace EntityManager
 			}
 			hands.HideMainHand = hideMainHand;
 			rotationTimer = 0f;
-			TrackEntry obj = base.skeleton.state.SetAnimation(1, animName, loop);
+			TrackEntry trackEntry = base.skeleton.state.SetAnimation(1, animName, loop);
 			// A non-looping clip with no given time lasts its duration plus 0.05 s; the caller
 			// gets 0.25 s less so it can chain the next action slightly early. Example: a 1.0 s
 			// clip returns 0.8.
 			if (time < 0f && !loop)
 			{
-				float num = obj.animation.duration + 0.05f;
-				base.skeleton.state.AddEmptyAnimation(1, 0.001f, num);
-				revealMainHandCoroutine = RevealMainHand(num);
+				float paddedDuration = trackEntry.animation.duration + 0.05f;
+				base.skeleton.state.AddEmptyAnimation(1, 0.001f, paddedDuration);
+				revealMainHandCoroutine = RevealMainHand(paddedDuration);
 				StartCoroutine(revealMainHandCoroutine);
-				return num - 0.25f;
+				return paddedDuration - 0.25f;
 			}
 			// Zero time, or a loop with no time, plays with no end and returns 100000 as a
 			// practically endless duration.
@@ -582,8 +582,8 @@ namespace EntityManager
 		protected void Damaged(object sender, DamageInfoEventArgs args)
 		{
 			// Track 4 is a hit flash layered on top and cleared after one play.
-			TrackEntry obj = base.skeleton.state.SetAnimation(4, "hit bright", false);
-			base.skeleton.state.AddEmptyAnimation(4, 0f, obj.animation.duration);
+			TrackEntry trackEntry = base.skeleton.state.SetAnimation(4, "hit bright", false);
+			base.skeleton.state.AddEmptyAnimation(4, 0f, trackEntry.animation.duration);
 		}
 
 		protected void SecondaryAnim(object sender, ActionEventArgs args)
@@ -606,11 +606,11 @@ namespace EntityManager
 		{
 			rotationTimer = 0f;
 			mousePosAtAttack = BlockRaycast.GetWorldCoordinates();
-			TrackEntry obj = base.skeleton.state.SetAnimation(1, args.AnimationName, false);
-			obj.TimeScale = args.AnimationSpeed;
+			TrackEntry trackEntry = base.skeleton.state.SetAnimation(1, args.AnimationName, false);
+			trackEntry.TimeScale = args.AnimationSpeed;
 			// The empty entry fades track 1 out 0.05 s after the clip, at the clip's unscaled
 			// duration even if AnimationSpeed changes it.
-			base.skeleton.state.AddEmptyAnimation(1, 0.001f, obj.animation.duration + 0.05f);
+			base.skeleton.state.AddEmptyAnimation(1, 0.001f, trackEntry.animation.duration + 0.05f);
 		}
 
 		public void OnBackStep(object sender, EventArgs args)
