@@ -57,14 +57,14 @@ public class ChunkCollider : MonoBehaviour
 		// Size is counted in half-unit blocks; values below 1 or above 32 are pulled into that
 		// range, so the box is 0.5 to 16 units wide.
 		size = Mathf.Clamp(size, 1, 32);
-		float num = 0.5f * (float)size;
-		float num2 = 0.5f + extra;
+		float width = 0.5f * (float)size;
+		float height = 0.5f + extra;
 		BoxCollider2D boxCollider2D = this.colliderRef as BoxCollider2D;
-		boxCollider2D.size = new Vector2(num, num2);
+		boxCollider2D.size = new Vector2(width, height);
 		// Offset is half the size, so the box's bottom-left corner sits on the transform position
 		// and the run grows right and up from it. Example: size 4, extra 0 gives a 2 x 0.5 box
 		// centred at (1, 0.25).
-		boxCollider2D.offset = new Vector2(num / 2f, num2 / 2f);
+		boxCollider2D.offset = new Vector2(width / 2f, height / 2f);
 	}
 
 	public void SetSingle(Vector2 position)
@@ -77,9 +77,9 @@ public class ChunkCollider : MonoBehaviour
 		BoxCollider2D boxCollider2D = this.colliderRef as BoxCollider2D;
 		// sqrt(0.5) is the diagonal of a half-unit block, about 0.707, so the thin box spans one
 		// block corner to corner once turned 45 degrees.
-		float num = Mathf.Sqrt(0.5f);
-		boxCollider2D.size = new Vector2(num / 4f, num);
-		boxCollider2D.offset = new Vector2(num / 8f, num / 2f);
+		float length = Mathf.Sqrt(0.5f);
+		boxCollider2D.size = new Vector2(length / 4f, length);
+		boxCollider2D.offset = new Vector2(length / 8f, length / 2f);
 		switch (direction)
 		{
 		case ChunkCollider.DiagonalDirection.NW:
@@ -109,9 +109,9 @@ public class ChunkCollider : MonoBehaviour
 		boxCollider2D.gameObject.name = "teste col";
 		// 1.41 is roughly the diagonal of a one-unit square, covering two half-unit blocks along
 		// the slope.
-		float num = 1.41f;
-		boxCollider2D.size = new Vector2(num / 8f, num);
-		boxCollider2D.offset = new Vector2(num / 16f, num / 2f);
+		float length = 1.41f;
+		boxCollider2D.size = new Vector2(length / 8f, length);
+		boxCollider2D.offset = new Vector2(length / 16f, length / 2f);
 		switch (direction)
 		{
 		case ChunkCollider.DiagonalDirection.NW:
