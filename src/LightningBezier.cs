@@ -73,13 +73,13 @@ public class LightningBezier : MonoBehaviour
 		// directions, which bends the bolt into an S shape.
 		if (Vector3.Distance(controlPoints[1], controlPoints[5]) > 3f)
 		{
-			int num = Random.Range(0, 2);
-			if (num == 0)
+			int sign = Random.Range(0, 2);
+			if (sign == 0)
 			{
-				num = -1;
+				sign = -1;
 			}
-			controlPoints[2] = new Vector3(controlPoints[2].x, controlPoints[2].y + Random.Range(control1Distance.x, control1Distance.y) * (float)num, controlPoints[2].z);
-			controlPoints[4] = new Vector3(controlPoints[4].x, controlPoints[4].y + Random.Range(control2Distance.x, control2Distance.y) * (float)num * -1f, controlPoints[4].z);
+			controlPoints[2] = new Vector3(controlPoints[2].x, controlPoints[2].y + Random.Range(control1Distance.x, control1Distance.y) * (float)sign, controlPoints[2].z);
+			controlPoints[4] = new Vector3(controlPoints[4].x, controlPoints[4].y + Random.Range(control2Distance.x, control2Distance.y) * (float)sign * -1f, controlPoints[4].z);
 		}
 	}
 
@@ -87,13 +87,13 @@ public class LightningBezier : MonoBehaviour
 	{
 		if (Vector3.Distance(controlPoints[1], controlPoints[5]) > 3f)
 		{
-			int num = Random.Range(0, 2);
-			if (num == 0)
+			int sign = Random.Range(0, 2);
+			if (sign == 0)
 			{
-				num = -1;
+				sign = -1;
 			}
-			controlPoints[2] = new Vector3(controlPoints[2].x + Random.Range(control1Distance.x, control1Distance.y) * (float)num, controlPoints[2].y, controlPoints[2].z);
-			controlPoints[4] = new Vector3(controlPoints[4].x + Random.Range(control2Distance.x, control2Distance.y) * (float)num * -1f, controlPoints[4].y, controlPoints[4].z);
+			controlPoints[2] = new Vector3(controlPoints[2].x + Random.Range(control1Distance.x, control1Distance.y) * (float)sign, controlPoints[2].y, controlPoints[2].z);
+			controlPoints[4] = new Vector3(controlPoints[4].x + Random.Range(control2Distance.x, control2Distance.y) * (float)sign * -1f, controlPoints[4].y, controlPoints[4].z);
 		}
 	}
 
@@ -154,19 +154,19 @@ public class LightningBezier : MonoBehaviour
 		lineRenderer.positionCount = numberOfPoints * (controlPoints.Length - 2);
 		for (int i = 0; i < controlPoints.Length - 2; i++)
 		{
-			Vector3 vector = 0.5f * (controlPoints[i] + controlPoints[i + 1]);
-			Vector3 vector2 = controlPoints[i + 1];
-			Vector3 vector3 = 0.5f * (controlPoints[i + 1] + controlPoints[i + 2]);
-			float num = 1f / (float)numberOfPoints;
+			Vector3 segmentStart = 0.5f * (controlPoints[i] + controlPoints[i + 1]);
+			Vector3 controlPoint = controlPoints[i + 1];
+			Vector3 segmentEnd = 0.5f * (controlPoints[i + 1] + controlPoints[i + 2]);
+			float tStep = 1f / (float)numberOfPoints;
 			// Only the last segment steps 1/(n-1), so its final point reaches t = 1 and the line
 			// ends exactly at the end point.
 			if (i == controlPoints.Length - 3)
 			{
-				num = 1f / ((float)numberOfPoints - 1f);
+				tStep = 1f / ((float)numberOfPoints - 1f);
 			}
 			for (int j = 0; j < numberOfPoints; j++)
 			{
-				Vector3 position = (1f - ((float)j * num)) * (1f - ((float)j * num)) * vector + 2f * (1f - ((float)j * num)) * ((float)j * num) * vector2 + ((float)j * num) * ((float)j * num) * vector3;
+				Vector3 position = (1f - ((float)j * tStep)) * (1f - ((float)j * tStep)) * segmentStart + 2f * (1f - ((float)j * tStep)) * ((float)j * tStep) * controlPoint + ((float)j * tStep) * ((float)j * tStep) * segmentEnd;
 				lineRenderer.SetPosition(j + i * numberOfPoints, position);
 			}
 		}
