@@ -41,12 +41,12 @@ public class LightningStrike : MonoBehaviour
 		lightning.SetEnd(new Vector3(position.x + 0.18f, position.y));
 		// The integer Range gives 0 or 1, which becomes a direction of -1 or +1 for the horizontal
 		// start offset.
-		float num = Random.Range(0, 2);
-		if (num == 0f)
+		float sign = Random.Range(0, 2);
+		if (sign == 0f)
 		{
-			num = -1f;
+			sign = -1f;
 		}
-		lightning.SetStart(new Vector3(position.x + Random.Range(startDistance.x, startDistance.y) * num, position.y + height));
+		lightning.SetStart(new Vector3(position.x + Random.Range(startDistance.x, startDistance.y) * sign, position.y + height));
 		lightning.Calculate();
 		hitGlow.Play();
 		particles.Play();
