@@ -317,14 +317,14 @@ public class Inventory : Window
         // The count is read from the stream, not taken from slots.Length, so a save with more
         // entries than this scene has slots throws here; fewer entries leave the remaining slots
         // as they were.
-        int num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        int slotCount = reader.ReadInt32();
+        for (int i = 0; i < slotCount; i++)
         {
             slots[i].LoadFromStream(reader);
         }
 
-        num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        slotCount = reader.ReadInt32();
+        for (int i = 0; i < slotCount; i++)
         {
             questSlots[i].LoadFromStream(reader);
         }
@@ -728,7 +728,7 @@ public class Inventory : Window
     {
         if(quantity <= 0)
             return false;
-        int num = 0;
+        int total = 0;
 
         if(item.Category == Category.Quest)
         {
@@ -737,8 +737,8 @@ public class Inventory : Window
                 ItemStack stack = questSlots[i].ItemStack;
                 if(stack != null && stack.Item.id == item.id)
                 {
-                    num += stack.Quantity;
-                    if(num >= quantity)
+                    total += stack.Quantity;
+                    if(total >= quantity)
                         return true;
                 }
             }
@@ -750,8 +750,8 @@ public class Inventory : Window
             ItemStack stack = hotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.id == item.id)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -760,8 +760,8 @@ public class Inventory : Window
             ItemStack stack = secondaryHotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.id == item.id)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -770,8 +770,8 @@ public class Inventory : Window
             ItemStack stack = slots[i].ItemStack;
             if(stack != null && stack.Item.id == item.id)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -787,14 +787,14 @@ public class Inventory : Window
     {
         if(quantity <= 0)
             return false;
-        int num = 0;
+        int total = 0;
         for(int i = 0; i < hotbarSlots.Length; i++)
         {
             ItemStack stack = hotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName == itemName)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -803,8 +803,8 @@ public class Inventory : Window
             ItemStack stack = secondaryHotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName == itemName)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -813,8 +813,8 @@ public class Inventory : Window
             ItemStack stack = slots[i].ItemStack;
             if(stack != null && stack.Item.itemName == itemName)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -823,8 +823,8 @@ public class Inventory : Window
             ItemStack stack = questSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName == itemName)
             {
-                num += stack.Quantity;
-                if(num >= quantity)
+                total += stack.Quantity;
+                if(total >= quantity)
                     return true;
             }
         }
@@ -839,14 +839,14 @@ public class Inventory : Window
     /// </summary>
     public bool HasItem(string itemName, int quantity, Condition.OperatorType op)
     {
-        int num = 0;
+        int total = 0;
 
         for(int i = 0; i < hotbarSlots.Length; i++)
         {
             ItemStack stack = hotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName.Equals(itemName, StringComparison.OrdinalIgnoreCase))
             {
-                num += stack.Quantity;
+                total += stack.Quantity;
             }
         }
         for (int i = 0; i < secondaryHotbarSlots.Length; i++)
@@ -854,7 +854,7 @@ public class Inventory : Window
             ItemStack stack = secondaryHotbarSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName.Equals(itemName, StringComparison.OrdinalIgnoreCase))
             {
-                num += stack.Quantity;
+                total += stack.Quantity;
             }
         }
         for(int i = 0; i < slots.Length; i++)
@@ -862,7 +862,7 @@ public class Inventory : Window
             ItemStack stack = slots[i].ItemStack;
             if(stack != null && stack.Item.itemName.Equals(itemName, StringComparison.OrdinalIgnoreCase))
             {
-                num += stack.Quantity;
+                total += stack.Quantity;
             }
         }
         for(int i = 0; i < questSlots.Length; i++)
@@ -870,34 +870,34 @@ public class Inventory : Window
             ItemStack stack = questSlots[i].ItemStack;
             if(stack != null && stack.Item.itemName == itemName)
             {
-                num += stack.Quantity;
+                total += stack.Quantity;
             }
         }
 
         switch(op)
         {
             case Condition.OperatorType.Equals:
-                if(num == quantity)
+                if(total == quantity)
                     return true;
                 break;
             case Condition.OperatorType.GreaterOrEqual:
-                if(num >= quantity)
+                if(total >= quantity)
                     return true;
                 break;
             case Condition.OperatorType.GreaterThan:
-                if(num > quantity)
+                if(total > quantity)
                     return true;
                 break;
             case Condition.OperatorType.LessOrEqual:
-                if(num <= quantity)
+                if(total <= quantity)
                     return true;
                 break;
             case Condition.OperatorType.LessThan:
-                if(num < quantity)
+                if(total < quantity)
                     return true;
                 break;
             case Condition.OperatorType.NotEquals:
-                if(num != quantity)
+                if(total != quantity)
                     return true;
                 break;
         }
@@ -911,7 +911,7 @@ public class Inventory : Window
     /// </summary>
     public int GetItemQuantity(Item item)
     {
-        int num = 0;
+        int total = 0;
 
         if(item is Placeholder)
         {
@@ -926,11 +926,11 @@ public class Inventory : Window
                         for(int j = 0; j < vars.Count; j++)
                         {
                             if(haveItem.Item.id == vars[j].id)
-                                num += haveItem.Quantity;
+                                total += haveItem.Quantity;
                         }
                     }
                 }
-                return num;
+                return total;
             }
             for(int i = 0; i < hotbarSlots.Length; i++)
             {
@@ -940,7 +940,7 @@ public class Inventory : Window
                     for(int j = 0; j < vars.Count; j++)
                     {
                         if(haveItem.Item.id == vars[j].id)
-                            num += haveItem.Quantity;
+                            total += haveItem.Quantity;
                     }
                 }
             }
@@ -952,7 +952,7 @@ public class Inventory : Window
                     for(int j = 0; j < vars.Count; j++)
                     {
                         if(haveItem.Item.id == vars[j].id)
-                            num += haveItem.Quantity;
+                            total += haveItem.Quantity;
                     }
                 }
             }
@@ -964,7 +964,7 @@ public class Inventory : Window
                     for(int j = 0; j < vars.Count; j++)
                     {
                         if(haveItem.Item.id == vars[j].id)
-                            num += haveItem.Quantity;
+                            total += haveItem.Quantity;
                     }
                 }
             }
@@ -978,17 +978,17 @@ public class Inventory : Window
                     ItemStack haveItem = questSlots[i].ItemStack;
                     if(haveItem != null && haveItem.Item.id == item.id)
                     {
-                        num += haveItem.Quantity;
+                        total += haveItem.Quantity;
                     }
                 }
-                return num;
+                return total;
             }
             for(int i = 0; i < hotbarSlots.Length; i++)
             {
                 ItemStack haveItem = hotbarSlots[i].ItemStack;
                 if(haveItem != null && haveItem.Item.id == item.id)
                 {
-                    num += haveItem.Quantity;
+                    total += haveItem.Quantity;
                 }
             }
             for(int i = 0; i < secondaryHotbarSlots.Length; i++)
@@ -996,7 +996,7 @@ public class Inventory : Window
                 ItemStack haveItem = secondaryHotbarSlots[i].ItemStack;
                 if(haveItem != null && haveItem.Item.id == item.id)
                 {
-                    num += haveItem.Quantity;
+                    total += haveItem.Quantity;
                 }
             }
             for(int i = 0; i < slots.Length; i++)
@@ -1004,12 +1004,12 @@ public class Inventory : Window
                 ItemStack haveItem = slots[i].ItemStack;
                 if(haveItem != null && haveItem.Item.id == item.id)
                 {
-                    num += haveItem.Quantity;
+                    total += haveItem.Quantity;
                 }
             }
         }
 
-        return num;
+        return total;
     }
 
     /// <summary>
