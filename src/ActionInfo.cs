@@ -75,10 +75,10 @@ public class ActionEvent
                     if (pos == Vector3.zero)
                         return;
                 }
-                GameObject obj2 = GameObject.Instantiate(prefab, pos, Quaternion.identity);
-                Particle part = obj2.GetComponent<Particle>();
+                GameObject particleObject = GameObject.Instantiate(prefab, pos, Quaternion.identity);
+                Particle part = particleObject.GetComponent<Particle>();
                 if (entity.LastFacedDirection != 1)
-                    obj2.transform.eulerAngles = new Vector3(180, 0, 180);
+                    particleObject.transform.eulerAngles = new Vector3(180, 0, 180);
                 part.Play();
                 break;
             case ActionEventType.ActivateHitbox:
