@@ -726,7 +726,7 @@ namespace EntityManager
 
         /// <summary>
         /// Recursive flood fill from the player's cell. It looks for a path to open air, meaning no
-        /// front block and either no back wall or a platform back wall. It starts with housed true
+        /// back wall and either no front block or a platform front block. It starts with housed true
         /// and sets it false once such a cell is reached. After that, all pending calls return at
         /// once.
         /// </summary>
@@ -742,20 +742,20 @@ namespace EntityManager
 
             fillCheck.Add(key);
 
-            BlockID front = Region.Instance.GetBlock(x, y, true);
-            BlockID back = Region.Instance.GetBlock(x, y, false);
+            BlockID back = Region.Instance.GetBlock(x, y, true);
+            BlockID front = Region.Instance.GetBlock(x, y, false);
 
             bool isPlatform = false;
-            if (back > BlockID.None)
-                isPlatform = ItemDatabase.Instance.GetItem<Block>((int) back).platform;
+            if (front > BlockID.None)
+                isPlatform = ItemDatabase.Instance.GetItem<Block>((int) front).platform;
 
             // An open cell with no wall behind it means outside, so the player is not housed.
-            if (front <= 0 && (back <= 0 || isPlatform))
+            if (back <= 0 && (front <= 0 || isPlatform))
             {
                 housed = false;
                 return;
             }
-            else if ((back > 0 && !isPlatform) || Mathf.Abs(x - origin.x) > 12 || Mathf.Abs(y - origin.y) > 12)
+            else if ((front > 0 && !isPlatform) || Mathf.Abs(x - origin.x) > 12 || Mathf.Abs(y - origin.y) > 12)
             {
                 return;
             }
