@@ -101,10 +101,10 @@ public class AudioManager : MonoBehaviour {
                             // Transition length is 60 seconds per game hour left until the given
                             // boundary, clamped at 0. For example, a boundary at 6 and a time of
                             // 5.5 give a 30 second fade.
-                            audioSettings.dawnSnapshot.TransitionTo(Mathf.Max(0, 60 * (audioSettings.nightTime.end - time)));
+                            audioSettings.dawnSnapshot.TransitionTo(Mathf.Max(0, TimeManager.hourSeconds * (audioSettings.nightTime.end - time)));
                         } else if (currentDaySection != DaySection.Day && time < audioSettings.nightTime.start && time >= audioSettings.dayTime.start && time < audioSettings.dayTime.end) {
                             currentDaySection = DaySection.Day;
-                            audioSettings.daySnapshot.TransitionTo(Mathf.Max(0, 60 * (audioSettings.dawnTime.end - time)));
+                            audioSettings.daySnapshot.TransitionTo(Mathf.Max(0, TimeManager.hourSeconds * (audioSettings.dawnTime.end - time)));
                         } else if (currentDaySection != DaySection.Night && (time >= audioSettings.nightTime.start || (time < audioSettings.nightTime.end && time < audioSettings.dawnTime.start))) {
                             currentDaySection = DaySection.Night;
                             // Past midnight and before dawn the night snapshot is applied at once,
@@ -112,7 +112,7 @@ public class AudioManager : MonoBehaviour {
                             if (time < audioSettings.dawnTime.start) {
                                 audioSettings.nightSnapshot.TransitionTo(0);
                             } else {
-                                audioSettings.nightSnapshot.TransitionTo(Mathf.Max(0, 60 * (audioSettings.dayTime.end - time)));
+                                audioSettings.nightSnapshot.TransitionTo(Mathf.Max(0, TimeManager.hourSeconds * (audioSettings.dayTime.end - time)));
                             }
                         }
                     }

@@ -594,7 +594,7 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
         if (SceneDefinitions.Instance.scene == SceneDefinitions.Scene.Region && (map == null || map.Type == Map.MapType.SpecialTerrain))
         {
             //Planta grama nueva cada cierto tiempo.
-            if (TimeManager.Instance.CurrentTime > spreadGrassTimer + 120)
+            if (TimeManager.Instance.CurrentTime > spreadGrassTimer + LevelPrefs.spreadGrassTime)
             {
                 // Wrapping here keeps the index valid after the window has shrunk since the last
                 // frame.
