@@ -205,8 +205,8 @@ public class RegionGenerator : MonoBehaviour {
 		float progressStep = 1.0f / 32;
 		int piece = Mathf.CeilToInt((float) chunks.Length / parallelism);
 		// This runs the same passes as Generate one after another on the main thread, yielding
-		// between passes. The loop bound is the literal 16, which equals parallelism.
-		for (int p = 0; p < 16; p++) {
+		// between passes.
+		for (int p = 0; p < parallelism; p++) {
 			int aux = p;
 			for (int i = piece * aux; i < piece * (aux + 1); i++) {
 				chunks[i].GenTerrain();
@@ -216,7 +216,7 @@ public class RegionGenerator : MonoBehaviour {
 
 		yield return null;
 
-		for (int p = 0; p < 16; p++) {
+		for (int p = 0; p < parallelism; p++) {
 			int aux = p;
 			for (int i = piece * aux; i < piece * (aux + 1); i++) {
 				chunks[i].GenCoverage();
@@ -228,7 +228,7 @@ public class RegionGenerator : MonoBehaviour {
 		// Here the item and clear passes each add 16 * 7/800 = 0.14, the same as the threaded
 		// path. The terrain pass adds only 16/32 = 0.5.
 		progressStep = 7.0f / 800;
-		for (int p = 0; p < 16; p++)
+		for (int p = 0; p < parallelism; p++)
 		{
 			int aux = p;
 			for (int i = piece * aux; i < piece * (aux + 1); i++)
@@ -240,7 +240,7 @@ public class RegionGenerator : MonoBehaviour {
 
 		yield return null;
 
-		for (int p = 0; p < 16; p++)
+		for (int p = 0; p < parallelism; p++)
 		{
 			int aux = p;
 			for (int i = piece * aux; i < piece * (aux + 1); i++)
