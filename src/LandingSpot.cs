@@ -24,11 +24,11 @@ public class LandingSpot : MonoBehaviour {
     /// Marks the spot taken, shows the parent and places the object at the given offset under this
     /// spot.
     /// </summary>
-    public void AddSomething(Transform something, Vector2 offset) {
+    public void Occupy(Transform occupant, Vector2 offset) {
         free = false;
         this.transform.parent.gameObject.SetActive(true);
         this.transform.eulerAngles = Vector3.zero;
-        something.SetParent(this.transform);
-        something.localPosition = offset;
+        occupant.SetParent(this.transform);
+        occupant.localPosition = offset;
     }
 }

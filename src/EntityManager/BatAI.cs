@@ -424,7 +424,7 @@ namespace EntityManager
                             {
                                 // The -1.1 offset matches the sleepPos computed from a landing
                                 // spot in SearchBlockToSleep.
-                                landingSpot.AddSomething(transform, new Vector2(0, -1.1f));
+                                landingSpot.Occupy(transform, new Vector2(0, -1.1f));
                             }
                             else
                             {

@@ -436,7 +436,7 @@ namespace EntityManager
                             {
                                 // Perches hang the bat 1.9 below the spot, matching the offset
                                 // used for sleepPos in SearchBlockToSleep.
-                                landingSpot.AddSomething(transform, new Vector2(0, -1.9f));
+                                landingSpot.Occupy(transform, new Vector2(0, -1.9f));
                             }
                             else
                             {
