@@ -130,7 +130,7 @@ public class EventActionGroup
                 case EventAction.ActionType.SetActive:
                     // Registered-block lookup: only blocks that carry a world item can be switched
                     // on or off.
-                    BlockItemMarked registered = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked registered = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                     if(registered.worldItem != null)
                     {
                         if((bool)actions[i].value2)
@@ -146,13 +146,13 @@ public class EventActionGroup
                 case EventAction.ActionType.DamageBlock:
                     // pos1 is relative to root. For example, pos1 (3,2) with root (100,50) damages
                     // block (103,52).
-                    Vector2i temp = ((Vector2i)actions[i].pos1 + root);
+                    Vector2i temp = (actions[i].pos1 + root);
                     ChunkBlock chunkBlock = Region.Instance.GetChunkBlock(temp.x, temp.y);
                     chunkBlock.chunk.DamageBlock((byte)actions[i].value1, chunkBlock.x, chunkBlock.y, 1, false, false, true);
                     break;
                 case EventAction.ActionType.DamageBlockArea:
-                    Vector2i start = ((Vector2i)actions[i].pos1 + root);
-                    Vector2i end = ((Vector2i)actions[i].pos2 + root);
+                    Vector2i start = (actions[i].pos1 + root);
+                    Vector2i end = (actions[i].pos2 + root);
 
                     // Orders the corners so that start has the smaller x and the larger y. This
                     // lets the loops below cover the rectangle whichever corners were stored.
@@ -244,7 +244,7 @@ public class EventActionGroup
                                 // removed here.
                                 entity.Input.EndAction += ContinueExecuting;
                             }
-                            entity.Input.WalkTo((Vector2i)actions[i].pos1 + root, (bool)actions[i].value2);
+                            entity.Input.WalkTo(actions[i].pos1 + root, (bool)actions[i].value2);
                         }
                         break;
                     }
@@ -272,7 +272,7 @@ public class EventActionGroup
                     {
                         // Positions are in block units, and the 0.5 factor turns them into world
                         // units. For example, block (10,4) places the entity at (5,2).
-                        teleportee.SetPosition(((Vector2i)actions[i].pos1 + root) * 0.5f);
+                        teleportee.SetPosition((actions[i].pos1 + root) * 0.5f);
                     }
                     break;
                 case EventAction.ActionType.ActivateEntity:
@@ -394,21 +394,21 @@ public class EventActionGroup
                     GameManager.Instance.ScreenSetDark();
                     break;
                 case EventAction.ActionType.SetInteractable:
-                    BlockItemMarked registered3 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked registered3 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                     if (registered3.worldItem != null)
                     {
                         registered3.worldItem.AllowInteraction = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetLocked:
-                    BlockItemMarked registered4 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked registered4 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                     if (registered4.worldItem != null && registered4.worldItem.lockable != null)
                     {
                         registered4.worldItem.lockable.Locked = (bool)actions[i].value2;
                     }
                     break;
                 case EventAction.ActionType.SetPermission:
-                    BlockItemMarked registered6 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                    BlockItemMarked registered6 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                     if (registered6.worldItem != null && registered6.worldItem.permissible != null)
                     {
                         registered6.worldItem.permissible.Permission = (bool)actions[i].value2;
@@ -418,7 +418,7 @@ public class EventActionGroup
                     var interactee = GameManager.Instance.GetEntity((string)actions[i].value1);
                     if (interactee != null)
                     {
-                        BlockItemMarked registered5 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked registered5 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                         // The object is only used when it currently allows interaction. A missing
                         // actor or object skips the action without logging.
                         if (registered5.worldItem != null && registered5.worldItem.IsInteractable)
@@ -430,7 +430,7 @@ public class EventActionGroup
                 case EventAction.ActionType.PlaySound:
                     // The sound is spawned at the world position, where block coordinates are
                     // multiplied by 0.5. A delay of 0 or less plays it at once.
-                    SFX sfx = AudioManager.Instance.Spawn((string)actions[i].value1, ((Vector2i)actions[i].pos1 + root) * 0.5f, true);
+                    SFX sfx = AudioManager.Instance.Spawn((string)actions[i].value1, (actions[i].pos1 + root) * 0.5f, true);
                     if(sfx != null)
                     {
                         float delay = (float)actions[i].value2;
@@ -457,7 +457,7 @@ public class EventActionGroup
                     GameManager.Instance.Zoom.CurrentSize = (float)actions[i].value1;
                     break;
                 case EventAction.ActionType.MoveCamera:
-                    GameManager.Instance.CamTrack.MoveTo((Vector2i)actions[i].pos1 + root, (float)actions[i].value1);
+                    GameManager.Instance.CamTrack.MoveTo(actions[i].pos1 + root, (float)actions[i].value1);
                     break;
                 case EventAction.ActionType.FollowCamera:
                     GameManager.Instance.CamTrack.SetTarget((string)actions[i].value1);
@@ -545,7 +545,7 @@ public class EventActionGroup
                     }
                     break;
                 case EventAction.ActionType.SpawnItem:
-                    Vector2i dPos = (Vector2i)actions[i].pos1 + root;
+                    Vector2i dPos = actions[i].pos1 + root;
                     ChunkBlock cell7 = Region.Instance.GetChunkBlock(dPos.x, dPos.y);
                     Misc miscItem = ItemDatabase.Instance.GetItem<Misc>((string)actions[i].value1);
                     if (miscItem != null)
@@ -556,7 +556,7 @@ public class EventActionGroup
                     }
                     break;
                 case EventAction.ActionType.DespawnItem:
-                    Vector2i dPos2 = (Vector2i)actions[i].pos1 + root;
+                    Vector2i dPos2 = actions[i].pos1 + root;
                     ChunkBlock cell8 = Region.Instance.GetChunkBlock(dPos2.x, dPos2.y);
                     cell8.chunk.RemoveItem(cell8.x, cell8.y);
                     break;
@@ -623,7 +623,7 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        BlockItemMarked registered9 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked registered9 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                         if (registered9.worldItem != null && registered9.worldItem.IsContainer)
                         {
                             registered9.worldItem.container.AddItem(extractedItem, (int)actions[i].value2);
@@ -634,7 +634,7 @@ public class EventActionGroup
                     {
                         Item extractedItem = ItemDatabase.Instance.GetItem((string)actions[i].value1);
                         if (extractedItem == null) break;
-                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                         if (registered10.worldItem != null && registered10.worldItem.IsContainer)
                         {
                             registered10.worldItem.container.RemoveItem(extractedItem, (int)actions[i].value2);
@@ -643,7 +643,7 @@ public class EventActionGroup
                     }
                 case EventAction.ActionType.ClearContainer:
                     {
-                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock((Vector2i)actions[i].pos1 + root);
+                        BlockItemMarked registered10 = Region.Instance.GetRegisteredBlock(actions[i].pos1 + root);
                         if (registered10.worldItem != null && registered10.worldItem.IsContainer)
                         {
                             registered10.worldItem.container.ClearContainer();
