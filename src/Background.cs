@@ -119,11 +119,11 @@ public class Background : MonoBehaviour
             Sprite loadedSprite = fieldLayers[i].GetComponent<SpriteRenderer>().sprite;
             fieldWidth[i] = (loadedSprite.bounds.max.x - loadedSprite.bounds.min.x) * fieldLayers[i].transform.localScale.x;
             fieldPlanes[i].AddFirst(fieldLayers[i]);
-            GameObject extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
+            GameObject extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(fieldPlanes[i].First.Value.transform.position.x - fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
             fieldPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(fieldPlanes[i].First.Value.transform.position.x - fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
             fieldPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
@@ -131,23 +131,23 @@ public class Background : MonoBehaviour
             // The first two field layers get one extra tile per side and a larger recycle distance
             // below, since they are tiled more widely than the other layers.
             if(i <= 1){
-                extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
+                extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].First.Value.transform.position, Quaternion.identity);
                 extra.transform.SetParent(transform);
                 extra.transform.position = new Vector3(fieldPlanes[i].First.Value.transform.position.x - fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
                 fieldPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
             }
 
-            extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(fieldPlanes[i].Last.Value.transform.position.x + fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
             fieldPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(fieldPlanes[i].Last.Value.transform.position.x + fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
             fieldPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
 
             if(i <= 1){
-                extra = (GameObject)Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
+                extra = Instantiate(fieldLayers[i].gameObject, fieldPlanes[i].Last.Value.transform.position, Quaternion.identity);
                 extra.transform.SetParent(transform);
                 extra.transform.position = new Vector3(fieldPlanes[i].Last.Value.transform.position.x + fieldWidth[i], extra.transform.position.y, extra.transform.position.z);
                 fieldPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
@@ -173,20 +173,20 @@ public class Background : MonoBehaviour
             // a little; with bounds width 8 and scale 2 the step is (8 - 0.05) * 2 = 15.9.
             cloudWidth[i] = (loadedSprite.bounds.max.x - loadedSprite.bounds.min.x - 0.05f) * cloudLayers[i].transform.localScale.x;
             cloudPlanes[i].AddFirst(cloudLayers[i]);
-            GameObject extra = (GameObject)Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].First.Value.transform.position, Quaternion.identity);
+            GameObject extra = Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(cloudPlanes[i].First.Value.transform.position.x - cloudWidth[i], extra.transform.position.y, extra.transform.position.z);
             cloudPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].First.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(cloudPlanes[i].First.Value.transform.position.x - cloudWidth[i], extra.transform.position.y, extra.transform.position.z);
             cloudPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
 
-            extra = (GameObject)Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(cloudPlanes[i].Last.Value.transform.position.x + cloudWidth[i], extra.transform.position.y, extra.transform.position.z);
             cloudPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(cloudLayers[i].gameObject, cloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(cloudPlanes[i].Last.Value.transform.position.x + cloudWidth[i], extra.transform.position.y, extra.transform.position.z);
             cloudPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
@@ -203,22 +203,22 @@ public class Background : MonoBehaviour
             Sprite loadedSprite = rainyCloudLayers[i].GetComponent<SpriteRenderer>().sprite;
             rainyCloudWidth[i] = (loadedSprite.bounds.max.x - loadedSprite.bounds.min.x - 0.05f) * rainyCloudLayers[i].transform.localScale.x;
             rainyCloudPlanes[i].AddFirst(rainyCloudLayers[i]);
-            GameObject extra = (GameObject)Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].First.Value.transform.position, Quaternion.identity);
+            GameObject extra = Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             // Each rainy copy gets its own small z offset, rising leftward and falling rightward,
             // so overlapping tiles never share a depth.
             extra.transform.position = new Vector3(rainyCloudPlanes[i].First.Value.transform.position.x - rainyCloudWidth[i], extra.transform.position.y, extra.transform.position.z + 0.001f);
             rainyCloudPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].First.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].First.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(rainyCloudPlanes[i].First.Value.transform.position.x - rainyCloudWidth[i], extra.transform.position.y, extra.transform.position.z + 0.002f);
             rainyCloudPlanes[i].AddFirst(extra.GetComponent<SpriteRenderer>());
 
-            extra = (GameObject)Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(rainyCloudPlanes[i].Last.Value.transform.position.x + rainyCloudWidth[i], extra.transform.position.y, extra.transform.position.z - 0.001f);
             rainyCloudPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
-            extra = (GameObject)Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
+            extra = Instantiate(rainyCloudLayers[i].gameObject, rainyCloudPlanes[i].Last.Value.transform.position, Quaternion.identity);
             extra.transform.SetParent(transform);
             extra.transform.position = new Vector3(rainyCloudPlanes[i].Last.Value.transform.position.x + rainyCloudWidth[i], extra.transform.position.y, extra.transform.position.z - 0.002f);
             rainyCloudPlanes[i].AddLast(extra.GetComponent<SpriteRenderer>());
