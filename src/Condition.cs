@@ -52,9 +52,9 @@ public struct Condition
                     default:
                         // A missing string reads as the empty one, so a null value1 never equals
                         // it.
-                        return (string)GameManager.Instance.player.GetString(name, "") == (string)value1;
+                        return GameManager.Instance.player.GetString(name, "") == (string)value1;
                     case OperatorType.NotEquals:
-                        return (string)GameManager.Instance.player.GetString(name, "") != (string)value1;
+                        return GameManager.Instance.player.GetString(name, "") != (string)value1;
                 }
             case ConditionType.Int:
                 switch (operatorType)
@@ -63,17 +63,17 @@ public struct Condition
                     default:
                         // Missing ints read as 0, so "greater than 0" also means "has been set to
                         // a positive value".
-                        return (int)GameManager.Instance.player.GetInt(name, 0) == (int)value1;
+                        return GameManager.Instance.player.GetInt(name, 0) == (int)value1;
                     case OperatorType.NotEquals:
-                        return !((int)GameManager.Instance.player.GetInt(name, 0) == (int)value1);
+                        return !(GameManager.Instance.player.GetInt(name, 0) == (int)value1);
                     case OperatorType.GreaterThan:
-                        return (int)GameManager.Instance.player.GetInt(name, 0) > (int)value1;
+                        return GameManager.Instance.player.GetInt(name, 0) > (int)value1;
                     case OperatorType.LessThan:
-                        return (int)GameManager.Instance.player.GetInt(name, 0) < (int)value1;
+                        return GameManager.Instance.player.GetInt(name, 0) < (int)value1;
                     case OperatorType.GreaterOrEqual:
-                        return (int)GameManager.Instance.player.GetInt(name, 0) >= (int)value1;
+                        return GameManager.Instance.player.GetInt(name, 0) >= (int)value1;
                     case OperatorType.LessOrEqual:
-                        return (int)GameManager.Instance.player.GetInt(name, 0) <= (int)value1;
+                        return GameManager.Instance.player.GetInt(name, 0) <= (int)value1;
                 }
             case ConditionType.Float:
                 switch (operatorType)
@@ -93,7 +93,7 @@ public struct Condition
                         return (float)GameManager.Instance.player.GetFloat(name, 0) <= (float)value1;
                 }
             case ConditionType.Bool:
-                return (bool)GameManager.Instance.player.GetBool(name, false) == (bool)value1;
+                return GameManager.Instance.player.GetBool(name, false) == (bool)value1;
             case ConditionType.Time:
                 // value1 true means "the stored time has passed"; an unset time reads as
                 // double.MaxValue, so it never passes.
