@@ -1632,11 +1632,11 @@ namespace EntityManager
         {
             if (Grounded && groundControllerIndex != -1)
             {
-                (controllers[groundControllerIndex] as EntityController).DoMove();
+                controllers[groundControllerIndex].DoMove();
             }
             else
             {
-                (controllers[airControllerIndex] as EntityController).DoMove();
+                controllers[airControllerIndex].DoMove();
             }
         }
         
