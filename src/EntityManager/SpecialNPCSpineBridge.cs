@@ -106,7 +106,7 @@ namespace EntityManager
             entity.Damaged += Damaged;
             entity.Death += Damaged;
             // This bridge registers itself so the entity can call Refresh when visibility changes.
-            entity.RegisterVisibleRefresh(this as IVisibleRefresh);
+            entity.RegisterVisibleRefresh(this);
 
             if (backstep)
             {
