@@ -197,7 +197,7 @@ namespace RiseQuest
                 Item item = ItemDatabase.Instance.GetItem(objective.itemID);
                 if (item != null)
                 {
-                    if ((Item)item is Placeholder)
+                    if (item is Placeholder)
                     {
                         System.Collections.Generic.List<Item> items = ((Placeholder)item).items;
                         for (int i = 0; i < items.Count; i++)
@@ -259,7 +259,7 @@ namespace RiseQuest
                 Item item = ItemDatabase.Instance.GetItem(objective.itemID);
                 // With no null check here, an unknown objective item throws, whereas OnItemAdded
                 // logs a warning.
-                if ((Item)item is Placeholder)
+                if (item is Placeholder)
                 {
                     System.Collections.Generic.List<Item> items = ((Placeholder)item).items;
                     for (int i = 0; i < items.Count; i++)
