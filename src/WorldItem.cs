@@ -489,7 +489,7 @@ public class WorldItem : MonoBehaviour {
             // The old item is detached without a pickup or save, then replaced by the final stage.
             // The worker assignment is copied over to the replacement before this object is
             // destroyed.
-            if ((Item)oldMisc != misc) {
+            if (oldMisc != misc) {
                 EntityManager.NPCData assignedCopy = null;
                 if (IsAssignable) {
                     assignable.CheckWorker();
@@ -881,7 +881,7 @@ public class WorldItem : MonoBehaviour {
             }
             return newWorldItem;
         } catch (Exception e) {
-            Debug.LogError("Error loading item: " + ((Item)loadedItem != null ? loadedItem.itemName : "misc not found.") + " ID: " + id + "  " + e);
+            Debug.LogError("Error loading item: " + (loadedItem != null ? loadedItem.itemName : "misc not found.") + " ID: " + id + "  " + e);
             return null;
         }
     }
@@ -991,7 +991,7 @@ public class WorldItem : MonoBehaviour {
                 }
             }
         } catch (Exception e) {
-            Debug.LogError("Error discarding item: " + ((Item)loadedItem != null ? loadedItem.itemName : "misc not found.") + " ID: " + id + "  " + e);
+            Debug.LogError("Error discarding item: " + (loadedItem != null ? loadedItem.itemName : "misc not found.") + " ID: " + id + "  " + e);
         }
     }
     #endregion
