@@ -349,7 +349,7 @@ public class WorldItem : MonoBehaviour {
     }
 
     public bool Rematch() {
-        return SetNeededMatch(chunk.CheckNeededBlocks(misc.neededBlocks, x, y, (misc.flipMarkedBlock && Side != misc.defaultSide) ? true : false));
+        return SetNeededMatch(chunk.CheckNeededBlocks(misc.neededBlocks, x, y, misc.flipMarkedBlock && Side != misc.defaultSide));
     }
 
     public delegate void LandingChanged(string message);
@@ -468,8 +468,8 @@ public class WorldItem : MonoBehaviour {
                 }
                 if (possibleItemToGrow.Count > 0) {
                     ItemToGrow randomGrow = Utils.RandomList(possibleItemToGrow);
-                    if (chunk.CheckMarkedBlocks(randomGrow.misc.markedBlocks, x, y, (randomGrow.misc.flipMarkedBlock && Side != randomGrow.misc.defaultSide) ? true : false, this)) {
-                        if (chunk.CheckNeededBlocks(randomGrow.misc.neededBlocks, x, y, (randomGrow.misc.flipMarkedBlock && Side != randomGrow.misc.defaultSide) ? true : false) != -1) {
+                    if (chunk.CheckMarkedBlocks(randomGrow.misc.markedBlocks, x, y, randomGrow.misc.flipMarkedBlock && Side != randomGrow.misc.defaultSide, this)) {
+                        if (chunk.CheckNeededBlocks(randomGrow.misc.neededBlocks, x, y, randomGrow.misc.flipMarkedBlock && Side != randomGrow.misc.defaultSide) != -1) {
                             t -= timeToGrow;
                             oldMisc = randomGrow.misc;
                             timeToGrow = oldMisc.timeToGrow;
@@ -526,8 +526,8 @@ public class WorldItem : MonoBehaviour {
     /// </summary>
     public void ChangeItem(Misc newItem, bool destroy = true, bool applyGrowAnimation = false) {
         if (newItem != null) {
-            if (chunk.CheckMarkedBlocks(newItem.markedBlocks, x, y, (newItem.flipMarkedBlock && Side != newItem.defaultSide) ? true : false, this)) {
-                if (chunk.CheckNeededBlocks(newItem.neededBlocks, x, y, (newItem.flipMarkedBlock && Side != newItem.defaultSide) ? true : false) != -1) {
+            if (chunk.CheckMarkedBlocks(newItem.markedBlocks, x, y, newItem.flipMarkedBlock && Side != newItem.defaultSide, this)) {
+                if (chunk.CheckNeededBlocks(newItem.neededBlocks, x, y, newItem.flipMarkedBlock && Side != newItem.defaultSide) != -1) {
                     Remove(false, false, false);
                     WorldItem worldItem = chunk.SetItem(x, y, newItem, false, side, placedByPlayer, true, true);
                     if (applyGrowAnimation) {
