@@ -341,11 +341,7 @@ public class WorldItem : MonoBehaviour {
     }
 
     public bool SetNeededMatch(int match) {
-        if (match >= 0 && match < misc.neededBlocks.Count) {
-            return true;
-        } else {
-            return false;
-        }
+        return match >= 0 && match < misc.neededBlocks.Count;
     }
 
     public bool Rematch() {
