@@ -162,14 +162,7 @@ public class SpeechBubble : MonoBehaviour
 
     public bool CompareText(string text)
     {
-        if(Text == text)
-        {
-            return true;
-        }
-        else
-        {
-            return false;
-        }
+        return Text == text;
     }
 
     public void Enqueue(string text, string soundName)
