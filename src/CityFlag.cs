@@ -32,14 +32,7 @@ public class CityFlag : MonoBehaviour, IInteractable, ICustomData, IInspectable
     {
         get
         {
-            if (worldItem.allowInteraction && MenuManager.Instance.CurrentTab == MenuManager.Tab.None && string.IsNullOrEmpty(City.cityName))
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return worldItem.allowInteraction && MenuManager.Instance.CurrentTab == MenuManager.Tab.None && string.IsNullOrEmpty(City.cityName);
         }
     }
 
