@@ -28,10 +28,7 @@ namespace EntityManager
       {
         // Any horizontal input ends the want, which lets another controller take over and triggers
         // OnLoseControl.
-        if ( currentBed != null && entity.Input.HorizontalAxisDigital == 0 )
-          return true;
-        else
-          return false;
+        return currentBed != null && entity.Input.HorizontalAxisDigital == 0;
       }
     }
 
