@@ -110,7 +110,7 @@ public class ControlsManager : MonoBehaviour
 			cInput.ChangeKey (name, kType, 
 			                  false,false,
 			                  kType == 1 ? false : true, kType == 1 ? false : true,
-			                  kType == 1 ? true : false);
+			                  kType == 1);
 
 			StartCoroutine(WaitScanning());
 		}
