@@ -28,7 +28,6 @@ public static class ItemFactory {
 
 		// The id is read first, and the database item then reads the rest. The base Item returns
 		// the shared database instance itself.
-		var item = ItemDatabase.Instance.GetItem<Item>(id).LoadFromStream(reader);	
-		return item;
+		return ItemDatabase.Instance.GetItem<Item>(id).LoadFromStream(reader);	
 	}	
 }
