@@ -382,8 +382,8 @@ public partial class Chunk : MonoBehaviour
 		{
 			float squareX = cx;
 			float squareY = cy;
-			float squareW = cxSize;
-			float squareH = cySize;
+			float squareW;
+			float squareH;
 			squareX += 0.453125f;
 			squareW = 0.046875f;
 			squareH = 0.046875f;
@@ -407,8 +407,8 @@ public partial class Chunk : MonoBehaviour
 		{
 			float squareX = cx;
 			float squareY = cy;
-			float squareW = cxSize;
-			float squareH = cySize;
+			float squareW;
+			float squareH;
 			squareW = 0.046875f;
 			squareH = 0.046875f;
 			AddVertice(renderer, new Vector3(squareX, squareY));
