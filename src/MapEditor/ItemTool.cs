@@ -171,10 +171,10 @@ namespace MapEditor {
                 int xMax = grid.x;
                 // Integer division shifts even sizes toward negative offsets. Example: width 4
                 // gives offsets -2..1; width 3 gives -1..1.
-                int xMin = -(int)(xMax / 2);
+                int xMin = -(xMax / 2);
                 xMax = xMin + xMax;
                 int yMax = grid.y;
-                int yMin = -(int)(yMax / 2);
+                int yMin = -(yMax / 2);
                 yMax = yMin + yMax;
 
                 // One MapBlockData value is shared by every key, and only the field for the
