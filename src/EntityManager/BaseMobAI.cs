@@ -86,6 +86,18 @@ namespace EntityManager
         {
             this.Target = entity;
         }
+
+		/// <summary>
+		/// OnDeath and OnDestroy clear target before a derived AI could unsubscribe from its death,
+		/// so a dead or destroyed AI's target-death handler only drops itself: true when it did.
+		/// </summary>
+		protected bool DropTargetDeathIfGone(object sender, System.EventHandler<DamageInfoEventArgs> handler)
+		{
+			if (this != null && entity.CurrentState != Entity.State.Dead)
+				return false;
+			((Entity)sender).Death -= handler;
+			return true;
+		}
 		protected override void ResetInputs()
 		{
 			x = 0;

@@ -57,27 +57,7 @@ namespace EntityManager
 
         private void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
-
-
-            // BaseMobAI clears target when this AI dies or is destroyed, before it could unsubscribe,
-
-
-            // so a dead or destroyed AI only drops its handler here.
-
-
-            if (this == null || entity.CurrentState == Entity.State.Dead)
-
-
-            {
-
-
-                ((Entity)sender).Death -= OnTargetDeath;
-
-
-                return;
-
-
-            }
+            if (DropTargetDeathIfGone(sender, OnTargetDeath)) return;
             // Calls the base setter directly, so this override does not force the state back to
             // Aggressive.
             base.SetTarget(null);

@@ -87,13 +87,7 @@ namespace EntityManager
         /// </summary>
         private void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
-            // BaseMobAI clears target when this AI dies or is destroyed, before it could unsubscribe,
-            // so a dead or destroyed AI only drops its handler here.
-            if (this == null || entity.CurrentState == Entity.State.Dead)
-            {
-                ((Entity)sender).Death -= OnTargetDeath;
-                return;
-            }
+            if (DropTargetDeathIfGone(sender, OnTargetDeath)) return;
             if (target != null)
             {
                 target.Death -= OnTargetDeath;

@@ -81,13 +81,7 @@ namespace EntityManager
         /// </summary>
         void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
-            // BaseMobAI clears target on this mammoth's death or destruction before it could
-            // unsubscribe, so a dead or destroyed mammoth only drops its handler here.
-            if (this == null || entity.CurrentState == Entity.State.Dead)
-            {
-                ((Entity)sender).Death -= OnTargetDeath;
-                return;
-            }
+            if (DropTargetDeathIfGone(sender, OnTargetDeath)) return;
             base.SetTarget(null);
             currentState = State.Wander;
             FSM();

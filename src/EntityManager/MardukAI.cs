@@ -67,13 +67,7 @@ namespace EntityManager
         /// </summary>
         void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
-            // BaseMobAI.OnDeath clears target before OnDeath runs, so a dead boss drops its
-            // handler here and leaves DropDelayed running.
-            if (entity.CurrentState == Entity.State.Dead)
-            {
-                ((Entity)sender).Death -= OnTargetDeath;
-                return;
-            }
+            if (DropTargetDeathIfGone(sender, OnTargetDeath)) return;
             base.SetTarget(null);
             currentState = State.Stay;
             FSM();

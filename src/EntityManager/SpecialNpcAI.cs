@@ -64,20 +64,7 @@ namespace EntityManager
 
         private void OnTargetDeath(object sender, DamageInfoEventArgs args)
         {
-
-            // BaseMobAI clears target when this AI dies or is destroyed, before it could unsubscribe,
-
-            // so a dead or destroyed AI only drops its handler here.
-
-            if (this == null || entity.CurrentState == Entity.State.Dead)
-
-            {
-
-                ((Entity)sender).Death -= OnTargetDeath;
-
-                return;
-
-            }
+            if (DropTargetDeathIfGone(sender, OnTargetDeath)) return;
             // Both this line and the CurrentState setter run FSM(), so it is started twice. The
             // second start stops the first.
             base.SetTarget(null);
