@@ -31,8 +31,8 @@ public class BarMask : MonoBehaviour
                     var c = images[i].color;
                     c.a = 1;
                     images[i].color = c;
-                    StartCoroutine(Fade());
                 }
+                StartCoroutine(Fade());
             }
         }
     }
