@@ -37,8 +37,7 @@ public class DamageInfoFactory
 
     public static DamageInfo Create(int damage, DamageType damageType, Entity entity = null, HitPower hitPower = HitPower.None, SFX sound = null)
     {
-        // The damageType argument is not passed on; the result is always Physical.
-        return new DamageInfo(entity != null ? Mathf.CeilToInt(damage * entity.EntityInfo.damageMultiplier) : damage, DamageType.Physical, entity, hitPower, sound);
+        return new DamageInfo(entity != null ? Mathf.CeilToInt(damage * entity.EntityInfo.damageMultiplier) : damage, damageType, entity, hitPower, sound);
     }
     public static DamageInfo Create(DamageInfo info)
     {
