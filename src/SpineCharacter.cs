@@ -167,16 +167,16 @@ public class SpineCharacter : MonoBehaviour {
 
 	void Start () {
 
+		// With autoInit off, Init has to be called by other code before any look method is used.
+		if(autoInit)
+			Init();
+
 		if(updateArmors){		
 			// Subscribes to equipment changes and applies the current equipment at once, so the
 			// first look does not wait for a change.
 			MenuManager.Instance.inventory.EquipmentChanged += UpdateArmorChanged;
 			UpdateArmorChanged();
 		}
-
-		// With autoInit off, Init has to be called by other code before any look method is used.
-		if(autoInit)
-			Init();
 
 	}
 
