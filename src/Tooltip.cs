@@ -139,13 +139,14 @@ public class Tooltip : MonoBehaviour
     }
 
     /// <summary>
-    /// A later duplicate destroys its own object, but instance is still reassigned to it.
+    /// A later duplicate destroys its own object and leaves instance to the first.
     /// </summary>
     private void Awake()
     {
         if (instance != null)
         {
             Destroy(gameObject);
+            return;
         }
         instance = this;
     }
