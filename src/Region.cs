@@ -865,7 +865,6 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
     //Se encarga de recibir el chunk a guardar y guardarlo en el archivo .rf
     public void SaveChunk(Chunk chunk)
     {
-        chunk.Compact(ref buffer);
         ChunkID id = chunk.ChunkId;
         // Row-major slot address: chunk (3,2) with cWidth=10 gives 16384 + (2*10 + 3)*1536 =
         // 51712.
@@ -875,6 +874,8 @@ public class Region : MonoBehaviour	// Clase creada para manejar el chunk genera
 
         lock (regionFile)
         {
+            // buffer is shared by the save thread and SaveAll, so it is filled under the lock.
+            chunk.Compact(ref buffer);
             try
             {
                 regionFile.Position = filePos;
